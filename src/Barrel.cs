@@ -1,0 +1,26 @@
+using UnityEngine;
+
+[RequireComponent(typeof(Attackable))]
+public class Barrel : VALVAVELBehaviour
+{
+	public GameObject PrefabToSpawn;
+	
+	void Start()
+	{
+		// The barrel reacts to the first attack only, since it is destroyed during the handler.
+		GetComponent<Attackable>().OnAttack += OnAttack;
+	}
+	
+	protected virtual void OnAttack(Attackable.AttackInfo attackInfo)
+	{
+		Singleton<ProgressManager>.GetInstance.AddProgressValue(ProgressCode.SmashedSmashables);
+		if(PrefabToSpawn != null)
+		{
+			// The drop is parented under the level root rather than the barrel, so it outlives the
+			// barrel's destruction.
+			UnityTool.InstantiateUnderComponent<SceneLevelRoot>(PrefabToSpawn, transform.position, Quaternion.identity);
+		}
+		// this should be the last statement in this function because it destroys the script
+		Destroy(gameObject);
+	}
+}

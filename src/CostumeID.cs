@@ -1,0 +1,9 @@
+using System;
+
+using UnityEngine;
+
+[Serializable]
+public class CostumeID {
+    public QuipActor Actor;
+    public Costume CostumeCode;
+}

@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class InventoryItemPrice
+{
+    public InventoryCode code;
+    public int amount;
+}

@@ -1,0 +1,39 @@
+using UnityEngine;
+
+[RequireComponent(typeof(Attackable))]
+[RequireComponent(typeof(LookupTable))]
+/// <summary>
+/// Spawns a random item when it is smashed.
+/// </summary>
+public class RandomSpawningBarrel : VALVAVELBehaviour
+{
+	public GameObject DestroyFXPrefab;
+	public LookupTable ItemLookupTable;
+
+	/// <summary>
+	/// Attach to an attack event handler to have the explosion trigger from attacks.
+	/// </summary>
+	private void Start()
+	{
+		GetComponent<Attackable>().OnAttack += OnAttack;
+	}
+
+	/// <summary>
+	/// Instantiate a new object and destroy this one. I hope there are events set up so that we can be destroyed!
+	/// (And compadability is a little maintained.)
+	/// </summary>
+	protected virtual void OnAttack(Attackable.AttackInfo attackInfo)
+	{
+		// Progress is counted before spawning, even when no item table is set.
+		Singleton<ProgressManager>.GetInstance.AddProgressValue(ProgressCode.SmashedSmashables, 1);
+
+		if (ItemLookupTable != null)
+			this.InstantiateUnderComponent<SceneLevelRoot>(
+				ItemLookupTable.GetRandomGameObjectByProbability, transform.position, Quaternion.identity);
+		if (DestroyFXPrefab != null)
+			Instantiate(DestroyFXPrefab, transform.position, Quaternion.identity);
+		// Destroyed on the first attack; later hits in the same frame would repeat the steps
+		// above.
+		Destroy(this.gameObject);
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class ShopClothingItem : VALVAVELBehaviour
+{
+    public ShopClothingItem()
+    { 
+    }
+}

@@ -1,0 +1,56 @@
+using UnityEngine;
+
+using System.Collections.Generic;
+
+[RequireComponent(typeof(Collider))]
+public class TriggerBanter : VALVAVELBehaviour
+{
+	public QuipActor[] triggeredBy;
+	public System.Collections.Generic.List<Quip> banter;
+	bool triggered = false;
+
+	void OnTriggerEnter(Collider other)
+	{
+		ActorPlayerChar player = other.GetComponent<ActorPlayerChar>();
+		if (null == player)
+		{
+			return;
+		}
+		
+		BeginTalk(player);
+	}
+	
+	/// <summary>
+	/// Without a player, Casey is assumed, so a scene object named "Casey" must exist.
+	/// </summary>
+	public void BeginTalk(ActorPlayerChar player = null)
+	{
+		if (player == null)
+		{
+			player = GameObject.Find("Casey").GetComponent<ActorPlayerChar>();
+		}
+		foreach (QuipActor triggerer in triggeredBy)
+		{
+			if (triggerer == player.quipActor)
+			{
+				triggered = true;
+				return;
+			}
+		}
+	}
+	
+	/// <summary>
+	/// The banter starts on the next Update rather than inside the trigger, and the object is then
+	/// destroyed so it fires only once.
+	/// </summary>
+	void Update()
+	{
+		if (triggered)
+		{
+			Singleton<PanelManager>.GetInstance.currentPanelController = Singleton<PanelManager>.GetInstance.quipPanelController;
+			Singleton<DeathQuipPanel>.GetInstance.StartBanter(banter);
+			
+			Destroy(this.gameObject);
+		}
+	}
+}

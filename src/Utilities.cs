@@ -1,0 +1,81 @@
+using UnityEngine;
+using P31RestKit;
+using System;
+
+public static class UnityTool {
+    public static int LayerMaskFromNames(params string[] layerNames) {
+        var mask = 0;
+        for (var i = 0; i < layerNames.Length; i++) {
+            // An unknown name gives -1, which & 31 turns into bit 31; layers 8 and 9 give 768.
+            mask |= (1 << (LayerMask.NameToLayer(layerNames[i]) & 31));
+        }
+        return mask;
+    }
+    
+    public static bool PointIn3DBox(Vector3 pt, Vector3 boxCenter, Vector3 boxSize) {
+        // Halved to get the extent from the centre; size 4 means ±2 on that axis.
+        boxSize /= 2;
+        // Strict comparisons, so a point lying exactly on a face counts as outside.
+        return pt.x > boxCenter.x - boxSize.x 
+            && pt.y > boxCenter.y - boxSize.y 
+            && pt.z > boxCenter.z - boxSize.z 
+            && pt.x < boxCenter.x + boxSize.x 
+            && pt.y < boxCenter.y + boxSize.y 
+            && pt.z < boxCenter.z + boxSize.z;
+    }
+    
+    /// <summary>
+    /// Returns null and spawns nothing when no T exists in the scene.
+    /// </summary>
+    public static GameObject InstantiateUnderComponent<T>(GameObject original, Vector3 position, Quaternion rotation) where T : Component {
+        var obj = UnityEngine.Object.FindObjectOfType(typeof(T)) as Component;
+        if (obj == null) {
+            return null;
+        }
+        return InstantiateUnderParent(original, position, rotation, obj.gameObject.transform);
+    }
+
+    public static GameObject InstantiateUnderParent(GameObject original, Vector3 position, Quaternion rotation, Transform parent) {
+        var spawnedObj = UnityEngine.Object.Instantiate(original, position, rotation) as GameObject;
+        // Assigning parent keeps the world position passed to Instantiate.
+        spawnedObj.transform.parent = parent;
+        return spawnedObj;
+    }
+
+    public static void ForEvery<T>(Action<T> action) where T : UnityEngine.Object {
+        foreach (var auto in UnityEngine.Object.FindObjectsOfType(typeof(T)))
+        {
+            var actor = (T)auto;
+            action.Invoke(actor);
+        }
+    }
+
+    public static void Fail(string message, UnityEngine.Object context = null) {
+        if (context != null) {
+            Debug.LogError("FAILURE: " + message, context);
+        } else {
+            Debug.LogError("FAILURE: " + message);
+        }
+        // Application.Quit is ignored in the editor, so there only the error remains.
+        Application.Quit();
+    }
+
+    /// <summary>
+    /// Signature matches Unity's log message callback; only exceptions end the app.
+    /// </summary>
+    public static void LogCallbackFailOnException(string condition, string stackTrace, LogType type) {
+        if (type == LogType.Exception) {
+            Fail("Internal Exception\n" + condition + "\n" + stackTrace);
+        }
+    }
+}
+
+public static class CameraExtensions {
+    public static void SmoothMoveTo(this Camera c, Camera target, float lag) {
+        // Each call closes 1/lag of the gap; lag 4 moves a quarter, lag 1 snaps.
+        c.transform.position += (target.transform.position - c.transform.position) / lag;
+        c.transform.rotation = Quaternion.Lerp(c.transform.rotation, target.transform.rotation, 1f / lag);
+        
+        c.fieldOfView += (target.fieldOfView - c.fieldOfView) / lag;
+    }
+}

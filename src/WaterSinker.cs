@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[RequireComponent(typeof(Rigidbody))]
+public class WaterSinker : VALVAVELBehaviour
+{
+}
