@@ -79,3 +79,64 @@ public static class CameraExtensions {
         c.fieldOfView += (target.fieldOfView - c.fieldOfView) / lag;
     }
 }
+
+public static class GameObjectExtensions {
+    /// <summary>
+    /// Runs the action with the object's T, if it has one; a missing object does nothing.
+    /// </summary>
+    public static void IfComponent<T>(this GameObject go, Action<T> action) where T : Component {
+        if (go == null) {
+            return;
+        }
+        var component = go.GetComponent<T>();
+        if (component != null) {
+            action(component);
+        }
+    }
+
+    public static void IfComponentInChildren<T>(this GameObject go, Action<T> action) where T : Component {
+        IfGetComponentInChildren(go, action, () => { });
+    }
+
+    /// <summary>
+    /// Runs found with the first T in the object's tree, or notFound; returns the T or null.
+    /// </summary>
+    public static T IfGetComponentInChildren<T>(this GameObject go, Action<T> found, Action notFound) where T : Component {
+        var component = go == null ? null : go.GetComponentInChildren<T>();
+        if (component != null) {
+            found(component);
+        } else {
+            notFound();
+        }
+        return component;
+    }
+
+    public static bool HasComponentInChildren<T>(this GameObject go) where T : Component {
+        return go.GetComponentInChildren<T>() != null;
+    }
+
+    /// <summary>
+    /// The first component that implements the interface I, or null.
+    /// </summary>
+    public static I GetComponentI<I>(this GameObject go) where I : class {
+        foreach (var component in go.GetComponents<Component>()) {
+            if (component is I) {
+                return component as I;
+            }
+        }
+        return null;
+    }
+
+    public static T EnsureComponent<T>(this Component c) where T : Component {
+        var component = c.GetComponent<T>();
+        return component != null ? component : c.gameObject.AddComponent<T>();
+    }
+
+    public static T SelectRandom<T>(this T[] items) {
+        return items[UnityEngine.Random.Range(0, items.Length)];
+    }
+
+    public static GameObject InstantiateUnderComponent<T>(this Component c, GameObject original, Vector3 position, Quaternion rotation) where T : Component {
+        return UnityTool.InstantiateUnderComponent<T>(original, position, rotation);
+    }
+}

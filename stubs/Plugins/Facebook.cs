@@ -1,0 +1,39 @@
+// Stand-in for the Prime31 Facebook plug-in: always signed out, so every graph request and image fetch fails.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Prime31
+{
+    public enum HTTPVerb { GET, POST }
+
+    public class Facebook
+    {
+        public static Facebook instance { get; } = new Facebook();
+
+        public string accessToken { get { return null; } }
+
+        public void graphRequest(string graphPath, Action<string, object> completionHandler)
+        {
+            graphRequest(graphPath, HTTPVerb.GET, null, completionHandler);
+        }
+
+        public void graphRequest(string graphPath, HTTPVerb verb, Action<string, object> completionHandler)
+        {
+            graphRequest(graphPath, verb, null, completionHandler);
+        }
+
+        public void graphRequest(string graphPath, HTTPVerb verb, Dictionary<string, object> parameters, Action<string, object> completionHandler)
+        {
+            if (completionHandler != null) completionHandler("not signed in to Facebook", null);
+        }
+
+        // No network and no session: the handler gets no texture.
+        public IEnumerator fetchImageAtUrl(string url, Action<Texture2D> completionHandler)
+        {
+            if (completionHandler != null) completionHandler(null);
+            yield break;
+        }
+    }
+}

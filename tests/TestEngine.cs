@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Each test starts from a clean engine: no objects, time at zero, and an empty saved-game
+/// folder of its own.
+/// </summary>
+public abstract class EngineTest : IDisposable
+{
+    readonly string dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+
+    protected EngineTest()
+    {
+        Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
+        PlayerLoop.Reset();
+    }
+
+    /// <summary>Restarts the engine: every object is gone and PlayerPrefs are read again from the saved file.</summary>
+    protected static void RestartEngine()
+    {
+        PlayerLoop.Reset();
+    }
+
+    public void Dispose()
+    {
+        PlayerLoop.Reset();
+        Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
+        if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
+    }
+}
