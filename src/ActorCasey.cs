@@ -731,7 +731,7 @@ public sealed class ActorCasey : ActorPlayerChar
 
 			actor.RB.velocity = new Vector3( actor.RB.velocity.x , jumpImpulse , actor.RB.velocity.z );
 			
-			if(Singleton<SceneLoadManager>.GetInstance.CurrLevelName != SceneLoadManager.LevelName.Level_0_Casey_Tutorial_1)
+			if(Singleton<SceneLoadManager>.GetInstance.CurrLevelName != LevelName.Tutorial)
 				Singleton<SoundSystem>.GetInstance.Play(actor.SoundBindings.Jump);
 		}
 

@@ -1,13 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-[System.Serializable]
-public class CostumeMaterial 
-{
-	public int CostumeCode;
-
-	public Material BodyMaterial = null;
-}
 
 public abstract class ActorPlayerChar : Actor
 {
@@ -306,10 +299,7 @@ public abstract class ActorPlayerChar : Actor
         {
             _jumpAllowCooldown = 5;
             _jumpingUpwards = true;
-            if(SceneLoadManager.GetInstance.CurrLevelName != Levels.TheDungeon)
-            {
-                SoundSystem.GetInstance.Play(p_jumpSound);
-            }
+            SoundSystem.GetInstance.Play(p_jumpSound);
             RB.velocity = new Vector3(RB.velocity.x, JumpImpulse, RB.velocity.z);
         }
 

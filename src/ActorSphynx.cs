@@ -184,7 +184,7 @@ public sealed class ActorSphynx : ActorPlayerChar
             sphynx.p_freeBodyMode = false;
             _curTilt = 0f;
             _timeCount = 0f;
-            if (Singleton<SceneLoadManager>.GetInstance.CurrLevelName != SceneLoadManager.LevelName.MAIN_MENU)
+            if (Singleton<SceneLoadManager>.GetInstance.CurrLevelName != LevelName.MainMenu)
                 Singleton<SoundSystem>.GetInstance.Play(sphynx.SoundBindings.JumpLandOnCasey);
         }
 
@@ -212,7 +212,7 @@ public sealed class ActorSphynx : ActorPlayerChar
             if (padState.jump.pressed)
             {
                 sphynx.RB.velocity = new Vector3(0f, CaseysHeadJumpPower);
-                if (Singleton<SceneLoadManager>.GetInstance.CurrLevelName != SceneLoadManager.LevelName.MAIN_MENU)
+                if (Singleton<SceneLoadManager>.GetInstance.CurrLevelName != LevelName.MainMenu)
                 {
                     Singleton<SoundSystem>.GetInstance.Play(sphynx.SoundBindings.JumpOffCasey);
                     Singleton<AchievementsManager>.GetInstance.AddProgress(

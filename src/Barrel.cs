@@ -13,7 +13,7 @@ public class Barrel : VALVAVELBehaviour
 	
 	protected virtual void OnAttack(Attackable.AttackInfo attackInfo)
 	{
-		Singleton<ProgressManager>.GetInstance.AddProgressValue(ProgressCode.SmashedSmashables);
+		Singleton<ProgressManager>.GetInstance.AddProgressValue(ProgressCode.SmashedSmashables, 1);
 		if(PrefabToSpawn != null)
 		{
 			// The drop is parented under the level root rather than the barrel, so it outlives the

@@ -13,5 +13,9 @@ public enum BuildPlatformTarget
 	LinuxSteam,
 	WindowsSteam,
 	OSXSteam,
-	WiiU
+	WiiU,
+	None,
+	Developer,
+	Amazon,
+	GooglePlay
 }

@@ -12,7 +12,7 @@ public class CaseyCorpseCostumeMaterial : VALVAVELBehaviour
 
 		foreach ( CostumeMaterial costume in ActorCasey.currInstance.CostumeMaterials )
 		{
-			if ( costumeID.Actor != Actor.CASEY ) return;
+			if ( costumeID.Actor != QuipActor.Casey ) return;
 
 			if ( costume.CostumeCode != costumeID.CostumeCode ) continue;
 

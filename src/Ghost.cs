@@ -16,9 +16,6 @@ using Empress;
  * CorpseFocused -- ghosts after corpses
  * 
  */
-public enum GhostState {
-	Ambivalent, Frozen, CaseyAggressive, CorpseFocused, SphynxFocused, CaseyFocused, Fleeing, Homesick
-}
 
 public class Ghost : VALVAVELBehaviour, IGhost {
 	

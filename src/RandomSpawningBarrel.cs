@@ -1,7 +1,6 @@
 using UnityEngine;
 
 [RequireComponent(typeof(Attackable))]
-[RequireComponent(typeof(LookupTable))]
 /// <summary>
 /// Spawns a random item when it is smashed.
 /// </summary>

@@ -127,7 +127,7 @@ public class SceneLevelRoot : VALVAVELBehaviour
 
     public void StartProgress()
     {
-        if( sceneType == SceneType.Gameplay )
+        if( sceneType == SceneType.Normal )
         {
             ProgressManager progress = Singleton<ProgressManager>.GetInstance;
             if( null == progress || progress.InvalidGameSlot() )
@@ -155,7 +155,7 @@ public class SceneLevelRoot : VALVAVELBehaviour
 
     public void StopProgress()
     {
-        if( sceneType == SceneType.Gameplay )
+        if( sceneType == SceneType.Normal )
         {
             ProgressManager progress = Singleton<ProgressManager>.GetInstance;
             if( null == progress || progress.InvalidGameSlot() )

@@ -16,7 +16,7 @@ public class ShopCostumeItem : ShopItem
     {
         get
         {
-            return (CostumeCode == Costume.Casey2 || 
+            return (CostumeCode == Costume.StandardCasey || 
 				(CostumeCode == Costume.StandardSphynx)) ||
                 PlayerPrefs.GetInt(PrefKey(CostumeCode), 0) > 0;
         }
@@ -48,7 +48,7 @@ public class ShopCostumeItem : ShopItem
             }
         }     
 
-        if (this.Actor == QuipActor.Casey1)
+        if (this.Actor == QuipActor.Casey)
         {
             ActorCasey.SetActiveCostume(CostumeCode, null);
         }

@@ -136,6 +136,23 @@ public static class GameObjectExtensions {
         return items[UnityEngine.Random.Range(0, items.Length)];
     }
 
+    /// <summary>
+    /// Moves the object one physics step at speed toward target, through its rigidbody when it
+    /// has one; returns whether it arrived.
+    /// </summary>
+    public static bool StepTowards(this Component c, Vector3 target, float speed) {
+        Vector3 diff = target - c.transform.position;
+        float step = speed * Time.fixedDeltaTime;
+        bool arrived = diff.sqrMagnitude <= step * step;
+        Vector3 pos = arrived ? target : c.transform.position + diff.normalized * step;
+        if (c.rigidbody != null) {
+            c.rigidbody.MovePosition(pos);
+        } else {
+            c.transform.position = pos;
+        }
+        return arrived;
+    }
+
     public static GameObject InstantiateUnderComponent<T>(this Component c, GameObject original, Vector3 position, Quaternion rotation) where T : Component {
         return UnityTool.InstantiateUnderComponent<T>(original, position, rotation);
     }

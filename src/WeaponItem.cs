@@ -45,7 +45,7 @@ public class WeaponItem : ProgressItem
         // a "special" weapon for special circumstances.
         if (usableOnlyVersion)
         {
-            if (actor.quipActor == QuipActor.CASEY && !isAvailable)
+            if (actor.quipActor == QuipActor.Casey && !isAvailable)
             {
                 return false;
             }

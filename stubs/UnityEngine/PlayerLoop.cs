@@ -18,6 +18,7 @@ namespace UnityEngine
             public readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
             public object waitingFor;
             public float resumeAt;
+            public int waitFrame;
             public Coroutine handle;
             public bool done;
         }
@@ -158,6 +159,7 @@ namespace UnityEngine
                 object current = top.Current;
                 if (current is IEnumerator nested) { r.stack.Push(nested); continue; }
                 r.waitingFor = current;
+                r.waitFrame = frameCount;
                 if (current is WaitForSeconds wait) r.resumeAt = Time.time + wait.seconds;
                 return;
             }
@@ -178,6 +180,7 @@ namespace UnityEngine
                 if (r.done || !phase(r.waitingFor)) continue;
                 if (r.owner.destroyed || !r.owner.owner.activeInHierarchy) { Finish(r); continue; }
                 if (r.waitingFor is WaitForSeconds && Time.time < r.resumeAt) continue;
+                if (r.waitFrame == frameCount && !(r.waitingFor is WaitForEndOfFrame)) continue;
                 if (r.waitingFor is Coroutine c && !c.done) continue;
                 r.waitingFor = null;
                 Advance(r);
