@@ -829,8 +829,10 @@ public sealed class ActorCasey : ActorPlayerChar
 
 		public override void exitState (ActorCasey actor)
 		{
-			// Clearing it makes the next fall state measure from its own entry height.
+			// Clearing it makes the next fall state measure from its own entry height; a water
+			// cushion covers only the fall it was given in.
 			actor._fallStartY = null;
+			actor._cushionedFall = false;
 		}
 
 		public override void updateAnimation (ActorCasey actor)
@@ -960,6 +962,7 @@ public sealed class ActorCasey : ActorPlayerChar
 		public override void exitState (ActorCasey actor)
 		{
 			actor._fallStartY = null;
+			actor._cushionedFall = false;
 		}
 
 		public override void updateAnimation(ActorCasey actor)
