@@ -89,6 +89,8 @@ public class ActorMummy : Actor {
             });
 
         var go = base.DieAndGetCorpse(deathType);
+        // Leaving the chase or attack state gives back its hold on Casey's CombatMode.
+        ChangeState(typeof(MummyDefaultState));
         Destroy(gameObject);
         return go;
     }

@@ -199,8 +199,11 @@ public class ActorsTests : EngineTest
         var body = Child(model, "Body", typeof(SkinnedMeshRenderer));
         var mount = Child(go, "ItemMount");
         var hands = Child(mount, "Hands", typeof(BoxCollider));
+        hands.GetComponent<BoxCollider>().size = new Vector3(3, 2, 2);
         hands.GetComponent<Collider>().isTrigger = true;
-        var weapon = Child(mount, who == QuipActor.Casey ? "Baton" : "Claws", typeof(Rigidbody), typeof(BoxCollider)).AddComponent<WeaponItem>();
+        hands.AddComponent<TriggerZone>();
+        var weapon = Child(mount, who == QuipActor.Casey ? "Baton" : "Claws", typeof(Rigidbody), typeof(BoxCollider), typeof(TriggerZone)).AddComponent<WeaponItem>();
+        weapon.GetComponent<BoxCollider>().size = new Vector3(3, 2, 2);
         weapon.code = ProgressCode.CaseyBaton;
         weapon.targetTypes = new[] { who == QuipActor.Casey ? TargetType.CaseyMonster : TargetType.SphynxMonster };
         weapon.GetComponent<Collider>().isTrigger = true;
@@ -345,5 +348,77 @@ public class ActorsTests : EngineTest
         PlayerLoop.Run(1.5f);
         Assert.Equal(1, Progress("CaseyDeaths", "Falling"));
         Assert.Equal(7, casey.Lives);
+    }
+
+    static ActorMummy Mummy(Vector3 at, int health = 1)
+    {
+        var go = new GameObject("Mummy", typeof(Rigidbody), typeof(CapsuleCollider), typeof(Attackable));
+        go.transform.position = at;
+        go.rigidbody.drag = 3;
+        go.GetComponent<CapsuleCollider>().height = 2;
+        go.AddComponent<Target>().targetTypes = new[] { TargetType.CaseyMonster };
+        Child(go, "CharacterModel", typeof(Animation));
+        Child(go, "CliffDetector", typeof(BoxCollider), typeof(LevelDetector));
+        var mummy = go.AddComponent<ActorMummy>();
+        mummy.Health = health;
+        mummy.CorpsePrefab = Prefab("MummyCorpse", typeof(Rigidbody), typeof(BoxCollider));
+        mummy.CorpsePrefab.tag = "Enemy";
+        return mummy;
+    }
+
+    [Fact]
+    public void MummyRisesChasesCaseyAndKillsHimOnContact()
+    {
+        ActorMummy mummy = null;
+        Level(more: () => mummy = Mummy(new Vector3(6, 1, 0)));
+        PlayerLoop.Run(1f);
+        Assert.Equal("Spawn", Clip(mummy));
+        Assert.True(mummy.rigidbody.isKinematic);
+        PlayerLoop.Run(3f);
+        Assert.Equal("Shuffle_armsUp", Clip(mummy));
+        Assert.Equal(1, casey.CombatMode);
+        Assert.True(mummy.transform.position.x < 5.5f, "mummy at " + mummy.transform.position);
+
+        mummy.SendMessage("OnCollisionEnter", new Collision(casey.collider, Vector3.zero));
+        PlayerLoop.Run(0.1f);
+        Assert.Equal(8, casey.Lives);
+        Assert.Equal(1, Progress("CaseyDeaths", "Eaten"));
+    }
+
+    [Fact]
+    public void CaseysBatonKnocksAMummyBackThenKillsItIntoACorpse()
+    {
+        ActorMummy mummy = null;
+        Level(more: () => mummy = Mummy(new Vector3(1.5f, 1, 0), health: 2));
+        ProgressManager.GetInstance.SetProgressValue(ProgressCode.CaseyBaton, 1);
+        PlayerLoop.Run(4f);
+        Assert.Equal(1, casey.CombatMode);
+
+        PlayerLoop.TapKey(KeyCode.Alpha3);
+        PlayerLoop.Run(0.1f);
+        Assert.Equal("Baton_Single", Clip(casey));
+        Assert.Equal("TakeHitDamage", Clip(mummy));
+        Assert.True(mummy.rigidbody.velocity.x > 3f, "knocked back at " + mummy.rigidbody.velocity);
+
+        PlayerLoop.Run(2.5f);
+        Assert.True(mummy.transform.position.x < 3f, "mummy at " + mummy.transform.position);
+        PlayerLoop.TapKey(KeyCode.Alpha3);
+        PlayerLoop.Run(0.1f);
+        Assert.True(mummy == null);
+        Assert.NotNull(GameObject.Find("MummyCorpse(Clone)"));
+        Assert.Equal(1, Progress("MonsterDeath", "KillMummies"));
+        Assert.Equal(0, casey.CombatMode);
+        Assert.Equal(9, casey.Lives);
+    }
+
+    [Fact]
+    public void AMummyKilledByAHazardWhileChasingLetsCaseyLeaveCombat()
+    {
+        ActorMummy mummy = null;
+        Level(more: () => { mummy = Mummy(new Vector3(6, 1, 0)); Zone("Spikes", new Vector3(3.5f, 1, 0), new Vector3(1, 2, 4), typeof(TriggerDeath)); });
+        PlayerLoop.Run(6f);
+        Assert.True(mummy == null);
+        Assert.Equal(1, Progress("MonsterDeath", "KillMummies"));
+        Assert.Equal(0, casey.CombatMode);
     }
 }
