@@ -112,7 +112,7 @@ public class ActorsTests : EngineTest
     /// <summary>An object kept inactive on a shelf, to be handed to the game as a prefab.</summary>
     static GameObject Prefab(string name, params Type[] components)
     {
-        if (shelf == null) { shelf = new GameObject("Prefabs"); shelf.SetActive(false); }
+        if (shelf == null) { shelf = new GameObject("Prefabs"); shelf.SetActive(false); UnityEngine.Object.DontDestroyOnLoad(shelf); }
         return Child(shelf, name, components);
     }
 
@@ -420,5 +420,63 @@ public class ActorsTests : EngineTest
         Assert.True(mummy == null);
         Assert.Equal(1, Progress("MonsterDeath", "KillMummies"));
         Assert.Equal(0, casey.CombatMode);
+    }
+
+    [Fact]
+    public void AtNoLivesABronzeAnkhIsSpentOtherwiseTheLevelEndsInFinalDeath()
+    {
+        Level(more: () => Zone("Spikes", new Vector3(20, 1, 0), new Vector3(1, 2, 4), typeof(TriggerDeath)));
+        PanelManager panels = PanelManager.GetInstance;
+        InventoryManager.GetInstance.SetCount(InventoryCode.BronzeAnkh, 1);
+        casey.SetLives(1);
+        casey.transform.position = new Vector3(20, 1, 0);
+        PlayerLoop.Run(5f);
+        Assert.Equal(1, casey.Lives);
+        Assert.Equal(0, InventoryManager.GetInstance.GetCount(InventoryCode.BronzeAnkh));
+        Assert.Same(panels.hudPanelController, panels.currentPanelController);
+
+        PlayerLoop.Run(6f);
+        casey.transform.position = new Vector3(20, 1, 0);
+        PlayerLoop.Run(2.5f);
+        Assert.Equal(0, casey.Lives);
+        Assert.Equal(2, Progress("CaseyDeaths", "Impaled"));
+        Assert.Same(panels.deathPanelController, panels.currentPanelController);
+        Assert.Equal("x 0", HUDPanel.GetInstance.labelLives.text);
+    }
+
+    [Fact]
+    public void AGoldAnkhUsedOnHisCorpseBringsCaseyBackThere()
+    {
+        var ankh = Prefab("GoldAnkh", typeof(BoxCollider), typeof(TriggerZone)).AddComponent<GoldAnkh>();
+        ankh.code = InventoryCode.GoldAnkh;
+        ankh.isConsumable = true;
+        ankh.targetTypes = new[] { TargetType.Corpse };
+        ankh.GetComponent<BoxCollider>().size = new Vector3(6, 4, 4);
+        PlayerLoop.AddResource("Items/GoldAnkh", ankh);
+        Level();
+        InventoryManager.GetInstance.SetCount(InventoryCode.GoldAnkh, 1);
+
+        casey.transform.position = new Vector3(30, 9, 0);
+        PlayerLoop.Run(12f);
+        var corpse = ((CaseyCorpse)UnityEngine.Object.FindObjectOfType(typeof(CaseyCorpse))).gameObject;
+        Assert.Equal(8, casey.Lives);
+        casey.transform.position = corpse.transform.position + Vector3.left + Vector3.up;
+
+        var button = new GameObject("GoldAnkhButton").AddComponent<ItemButton>();
+        button.localize = button.gameObject.AddComponent<UILocalize>();
+        button.sprite = button.gameObject.AddComponent<UISprite>();
+        button.quantityLabel = button.gameObject.AddComponent<UILabel>();
+        button.InitializeUsing(ankh, casey);
+        button.SendMessage("OnClick");
+        PlayerLoop.Run(0.1f);
+        Vector3 at = corpse.transform.position;
+        PlayerLoop.TapKey(KeyCode.Alpha4);
+        PlayerLoop.Run(0.1f);
+
+        Assert.Equal(9, casey.Lives);
+        Assert.True(corpse == null && GameObject.Find("CaseyCorpse(Clone)") == null);
+        Assert.True((casey.transform.position - at).magnitude < 1f, "Casey at " + casey.transform.position + ", corpse was at " + at);
+        Assert.Equal(0, InventoryManager.GetInstance.GetCount(InventoryCode.GoldAnkh));
+        Assert.Same(casey.unequippedItem, casey.currentlyUsing);
     }
 }
