@@ -88,6 +88,8 @@ public abstract class ActorPlayerChar : Actor
 
 	private bool _jumpingUpwards;
 
+	private bool _endingDig;
+
     private float moveForce;
 
 	protected override void actorStart()
@@ -449,7 +451,12 @@ public abstract class ActorPlayerChar : Actor
             else if (IsDigging)
             {
                 SetAnimation("Dig");
-                StartCoroutine(endDig());
+                // One dig ends once, however many frames it shows.
+                if (!_endingDig)
+                {
+                    _endingDig = true;
+                    StartCoroutine(endDig());
+                }
             }
             else if(Mathf.Abs(relativeVel) > DEFAULT_ANIMATION_BLEND_TIME || Mathf.Abs(moveForce) > DEFAULT_ANIMATION_BLEND_TIME)
             {
@@ -485,6 +492,7 @@ public abstract class ActorPlayerChar : Actor
         yield return new WaitForSeconds(seconds);
         go.IfComponent<ParticleSystem>(x => x.Stop());
 		IsDigging = false;
+		_endingDig = false;
 	}
 
 	void changeCostumeBroadcast( CostumeID costumeID )

@@ -64,7 +64,7 @@ public class ActorsTests : EngineTest
 
     /// <summary>
     /// Stands in for the engine's trigger detection at one trigger box: after each physics step it
-    /// sends OnTriggerEnter/Stay/Exit to the box and to each body whose collider overlaps it.
+    /// sends OnTriggerEnter/Stay/Exit to the box and to each collider of a body that overlaps it.
     /// </summary>
     class TriggerZone : MonoBehaviour
     {
@@ -78,15 +78,15 @@ public class ActorsTests : EngineTest
             {
                 yield return new WaitForFixedUpdate();
                 Collider self = collider;
-                foreach (Rigidbody rb in (Rigidbody[])FindObjectsOfType(typeof(Rigidbody)))
+                foreach (Collider other in (Collider[])FindObjectsOfType(typeof(Collider)))
                 {
-                    Collider body = rb.collider;
-                    if (body == null || rb.gameObject == gameObject || self == null) continue;
-                    string message = body.bounds.Intersects(self.bounds) ? inside.Add(body) ? "OnTriggerEnter" : "OnTriggerStay"
-                        : inside.Remove(body) ? "OnTriggerExit" : null;
+                    if (self == null || !self.enabled) break;
+                    if (other.gameObject == gameObject || (other.attachedRigidbody == null && self.attachedRigidbody == null)) continue;
+                    string message = other.enabled && other.bounds.Intersects(self.bounds) ? inside.Add(other) ? "OnTriggerEnter" : "OnTriggerStay"
+                        : inside.Remove(other) ? "OnTriggerExit" : null;
                     if (message == null) continue;
-                    SendMessage(message, body, SendMessageOptions.DontRequireReceiver);
-                    if (body != null) body.SendMessage(message, self, SendMessageOptions.DontRequireReceiver);
+                    SendMessage(message, other, SendMessageOptions.DontRequireReceiver);
+                    if (other != null && self != null) other.SendMessage(message, self, SendMessageOptions.DontRequireReceiver);
                 }
             }
         }
@@ -238,6 +238,7 @@ public class ActorsTests : EngineTest
             s.nightVision = new[] { Child(go, "NightVision", typeof(Light)).AddComponent<LightTweenToggle>() };
             s.DiggingParticles = Prefab("DigDust", typeof(ParticleSystem));
             s.DeathCloud = Prefab("DeathCloud");
+            s.InjuryResetPosition = at;
         }
         actor.unequippedItem = hands.GetComponent<Unequipped>();
         return go;
@@ -478,5 +479,108 @@ public class ActorsTests : EngineTest
         Assert.True((casey.transform.position - at).magnitude < 1f, "Casey at " + casey.transform.position + ", corpse was at " + at);
         Assert.Equal(0, InventoryManager.GetInstance.GetCount(InventoryCode.GoldAnkh));
         Assert.Same(casey.unequippedItem, casey.currentlyUsing);
+    }
+
+    [Fact]
+    public void SphynxRunsJumpsAndClimbsOnlyATaggedWall()
+    {
+        Level("Sphynx", () =>
+        {
+            Solid("Wall", new Vector3(2, 5, 0), new Vector3(1, 10, 4), Vector3.left).tag = ActorSphynx.SPHYNX_CLIMBABLE_TAG;
+            Solid("PlainWall", new Vector3(-8, 5, 0), new Vector3(1, 10, 4), Vector3.right);
+        });
+        Hold(KeyCode.LeftArrow, 1.5f);
+        Assert.True(sphynx.transform.position.y < 0.6f && sphynx.transform.position.x < -7.2f, "at " + sphynx.transform.position);
+        Assert.Equal("Run", Clip(sphynx));
+
+        PlayerLoop.PressKey(KeyCode.Alpha1);
+        PlayerLoop.Run(0.2f);
+        PlayerLoop.ReleaseKey(KeyCode.Alpha1);
+        Assert.True(sphynx.transform.position.y > 1.5f, "jumped to " + sphynx.transform.position);
+        Assert.Equal("Jump", Clip(sphynx));
+        PlayerLoop.Run(1f);
+
+        Hold(KeyCode.RightArrow, 3f);
+        PlayerLoop.PressKey(KeyCode.RightArrow);
+        PlayerLoop.Run(0.5f);
+        float y = sphynx.transform.position.y;
+        PlayerLoop.Run(0.5f);
+        Assert.True(sphynx.transform.position.y > y + 1f, "climbed from " + y + " to " + sphynx.transform.position);
+        Assert.Equal("Climb", Clip(sphynx));
+        Assert.False(sphynx.rigidbody.useGravity);
+        PlayerLoop.ReleaseKey(KeyCode.RightArrow);
+        PlayerLoop.TapKey(KeyCode.Alpha1);
+        PlayerLoop.Run(0.3f);
+        Assert.True(sphynx.rigidbody.useGravity);
+        Assert.True(sphynx.transform.position.x < 1f, "jumped off to " + sphynx.transform.position);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
+    public void SphynxHangsFromARoofOnlyWithTheHangingItem()
+    {
+        Level("Sphynx", () => Solid("Roof", new Vector3(-3, 3, 0), new Vector3(6, 1, 4), Vector3.down).tag = ActorSphynx.SPHYNX_ROOF_CLIMBABLE_TAG);
+        Hold(KeyCode.Alpha1, 0.5f);
+        PlayerLoop.Run(1f);
+        Assert.True(sphynx.transform.position.y < 0.6f, "at " + sphynx.transform.position);
+
+        InventoryManager.GetInstance.SetCount(InventoryCode.Hanging, 1);
+        Hold(KeyCode.Alpha1, 0.5f);
+        PlayerLoop.Run(1f);
+        Assert.True(sphynx.transform.position.y > 1.9f, "at " + sphynx.transform.position);
+        Assert.Equal(-1f, sphynx.transform.Find("CharacterModel").localScale.y);
+        Hold(KeyCode.LeftArrow, 0.4f);
+        Assert.True(sphynx.transform.position.x < -4f && sphynx.transform.position.y > 1.9f, "hung to " + sphynx.transform.position);
+
+        PlayerLoop.TapKey(KeyCode.Alpha1);
+        PlayerLoop.Run(1f);
+        Assert.True(sphynx.transform.position.y < 0.6f, "dropped to " + sphynx.transform.position);
+        Assert.Equal(1f, sphynx.transform.Find("CharacterModel").localScale.y);
+    }
+
+    [Fact]
+    public void SphynxRidesCaseysHeadAndJumpsFromIt()
+    {
+        Level("Sphynx", () => Child(casey.gameObject, "HeadGrab", typeof(BoxCollider), typeof(TriggerSphynxHeadGrab), typeof(TriggerZone))
+            .transform.localPosition = Vector3.up * 1.5f);
+        casey.transform.Find("HeadGrab").collider.isTrigger = true;
+        sphynx.transform.position = new Vector3(0, 3, 0);
+        PlayerLoop.Run(0.5f);
+        Assert.True(sphynx.IsInClingToTransformMode());
+        Assert.Equal("HeadBalance", Clip(sphynx));
+        casey.transform.position += Vector3.right * 0.05f;
+        PlayerLoop.Run(0.1f);
+        Assert.True((sphynx.transform.position - casey.transform.Find("HeadGrab").position).magnitude < 0.01f, "rides at " + sphynx.transform.position);
+
+        PlayerLoop.TapKey(KeyCode.Alpha1);
+        Assert.False(sphynx.IsInClingToTransformMode());
+        Assert.True(sphynx.rigidbody.velocity.y > 10f, "jumped at " + sphynx.rigidbody.velocity);
+        Assert.Equal(1, Progress("Tutorial", "HeadJump"));
+    }
+
+    [Fact]
+    public void SphynxDigsWithTheDiggingItemOnce()
+    {
+        GameObject sand = null;
+        Level("Sphynx", () =>
+        {
+            sand = Box("Sand", new Vector3(-2, 0.5f, 0), Vector3.one);
+            var dig = Box("DigHere", new Vector3(-2, 0.5f, 0), Vector3.one).AddComponent<SphynxDigRegion>();
+            dig.targetTypes = new[] { TargetType.Sandy };
+            dig.objectToDig = sand;
+        });
+        PlayerLoop.TapKey(KeyCode.Alpha4);
+        PlayerLoop.Run(1.5f);
+        Assert.False(sand == null);
+
+        InventoryManager.GetInstance.SetCount(InventoryCode.Digging, 1);
+        PlayerLoop.TapKey(KeyCode.Alpha4);
+        PlayerLoop.Run(0.3f);
+        Assert.True(sphynx.IsDigging);
+        Assert.Equal("Dig", Clip(sphynx));
+        PlayerLoop.Run(1f);
+        Assert.True(sand == null);
+        Assert.False(sphynx.IsDigging);
+        Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(ParticleSystem)).Where(p => p.name == "DigDust(Clone)"));
     }
 }
