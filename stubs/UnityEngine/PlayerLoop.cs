@@ -105,7 +105,8 @@ namespace UnityEngine
             Time.deltaTime = frameDelta;
             Broadcast("Update");
             RunInvokes();
-            ResumeRoutines(w => w == null || w is WaitForSeconds || w is IEnumerator || w is Coroutine || w is WWW);
+            // Any other value (null, a number, a WaitForSeconds, a coroutine, a WWW) resumes after Update, as in the engine.
+            ResumeRoutines(w => !(w is WaitForFixedUpdate) && !(w is WaitForEndOfFrame));
             Broadcast("LateUpdate");
             ResumeRoutines(w => w is WaitForEndOfFrame);
             RunDestroys();
