@@ -583,4 +583,59 @@ public class ActorsTests : EngineTest
         Assert.False(sphynx.IsDigging);
         Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(ParticleSystem)).Where(p => p.name == "DigDust(Clone)"));
     }
+
+    static GasCloud GasCloud(Vector3 at)
+    {
+        var puff = Prefab("Gas", typeof(BoxCollider), typeof(TriggerZone));
+        puff.collider.isTrigger = true;
+        var burns = puff.AddComponent<Combustable>();
+        burns.targetTypes = new[] { TargetType.Combustable };
+        burns.GetComponent<Target>().targetTypes = new[] { TargetType.Combustable };
+        puff.AddComponent<Gas>().visibleGas = Child(puff, "Visible");
+        var cloud = Zone("GasCloud", at, Vector3.one).AddComponent<GasCloud>();
+        cloud.gasPrefab = puff;
+        return cloud;
+    }
+
+    static Combustable Burnable(GameObject on, Vector3 at, bool burning = false, float incinerate = 6f)
+    {
+        var go = on.name == "Crate" ? on : Child(on, "Burnable", typeof(BoxCollider));
+        go.transform.position = at;
+        go.collider.isTrigger = go != on;
+        var fire = go.AddComponent<Combustable>();
+        fire.targetTypes = new[] { TargetType.Combustable, TargetType.Water };
+        fire.GetComponent<Target>().targetTypes = new[] { TargetType.Combustable };
+        fire.isPlayer = on.GetComponent<ActorPlayerChar>() != null;
+        fire.isBurning = burning;
+        fire.secondsToIncinerate = incinerate;
+        go.AddComponent<TriggerZone>();
+        return fire;
+    }
+
+    [Fact]
+    public void GasFireSteamAndDeepWaterInjureTheSphynxAndSheRespawnsAtHerResetPoint()
+    {
+        var zones = new List<GameObject>();
+        Level("Sphynx", () =>
+        {
+            zones.Add(GasCloud(new Vector3(10, 2, 0)).gameObject);
+            zones.Add(Box("Crate", new Vector3(20, 0.5f, 0), Vector3.one));
+            Burnable(zones[1], zones[1].transform.position, burning: true, incinerate: 0f);
+            Burnable(sphynx.gameObject, sphynx.transform.position, incinerate: 1f);
+            zones.Add(Zone("Steam", new Vector3(30, 1, 0), new Vector3(2, 2, 4), typeof(Steam)));
+            zones.Add(Zone("Water", new Vector3(40, 1, 0), new Vector3(4, 2, 4), typeof(Water)));
+        });
+        int injuries = 0;
+        sphynx.OnInjure += (o, e) => injuries++;
+        foreach (GameObject zone in zones)
+        {
+            sphynx.transform.position = zone.transform.position + Vector3.left * 0.5f;
+            for (int i = 0; i < 150 && sphynx.transform.position.x > -500; i++) PlayerLoop.Step();
+            Assert.True(sphynx.transform.position.x < -500, zone.name + " left her at " + sphynx.transform.position);
+            PlayerLoop.Run(4f);
+            Assert.True((sphynx.transform.position - new Vector3(-3, 0.5f, 0)).magnitude < 0.1f, "after " + zone.name + " at " + sphynx.transform.position);
+        }
+        Assert.True(injuries >= 4, injuries + " injuries");
+        Assert.Equal(9, casey.Lives);
+    }
 }
