@@ -426,7 +426,7 @@ public sealed class ActorSphynx : ActorPlayerChar
                 );
             };
 
-        SetActiveCostume((Costume)PlayerPrefs.GetInt(PREF_COSTUME_KEY, 0));
+        SetActiveCostume((Costume)PlayerPrefs.GetInt(PREF_COSTUME_KEY, (int)Costume.StandardSphynx));
     }
 
     protected override void actorFixedUpdate()
@@ -503,7 +503,7 @@ public sealed class ActorSphynx : ActorPlayerChar
 
     public static Costume GetActiveCostume()
     {
-        return (Costume)PlayerPrefs.GetInt(PREF_COSTUME_KEY, 0);
+        return (Costume)PlayerPrefs.GetInt(PREF_COSTUME_KEY, (int)Costume.StandardSphynx);
     }
 
     /// <summary>

@@ -275,7 +275,7 @@ public class ActorsTests : EngineTest
     {
         Level();
         Hold(KeyCode.RightArrow, 0.5f);
-        Assert.True(casey.transform.position.x > 1f, "ran to " + casey.transform.position.x);
+        Assert.True(casey.transform.position.x > 1f);
         Assert.Equal("Run", Clip(casey));
         PlayerLoop.Run(0.5f);
 
@@ -292,7 +292,7 @@ public class ActorsTests : EngineTest
             return top - y0;
         }
         float tapped = Peak(0.05f), held = Peak(1f);
-        Assert.True(tapped > 1f && held > tapped + 0.5f, "tapped " + tapped + ", held " + held);
+        Assert.True(tapped > 1f && held > tapped + 0.5f);
         Assert.Equal(9, casey.Lives);
         Assert.Empty(PlayerLoop.exceptions);
     }
@@ -313,11 +313,11 @@ public class ActorsTests : EngineTest
         Assert.Equal("x 8", HUDPanel.GetInstance.labelLives.text);
         Assert.Equal(1, Progress("CaseyDeaths", "Falling"));
         Assert.NotNull(GameObject.Find("CaseyCorpse(Clone)"));
-        Assert.True(casey.transform.position.z < -50, "parked at " + casey.transform.position);
+        Assert.True(casey.transform.position.z < -50);
 
         PlayerLoop.Run(2f);
         Assert.Equal(new Vector3(0, 1, 0), casey.ResetPosition);
-        Assert.True((casey.transform.position - casey.ResetPosition).magnitude < 0.1f, "respawned at " + casey.transform.position);
+        Assert.True((casey.transform.position - casey.ResetPosition).magnitude < 0.1f);
         Assert.True(casey.IsInvulnerable);
         Assert.Same(PanelManager.GetInstance.quipPanelController, PanelManager.GetInstance.currentPanelController);
         casey.OnAttack(new Attackable.AttackInfo { Damage = 1, DeathTypeFromAttack = DeathType.Eaten });
@@ -378,7 +378,7 @@ public class ActorsTests : EngineTest
         PlayerLoop.Run(3f);
         Assert.Equal("Shuffle_armsUp", Clip(mummy));
         Assert.Equal(1, casey.CombatMode);
-        Assert.True(mummy.transform.position.x < 5.5f, "mummy at " + mummy.transform.position);
+        Assert.True(mummy.transform.position.x < 5.5f);
 
         mummy.SendMessage("OnCollisionEnter", new Collision(casey.collider, Vector3.zero));
         PlayerLoop.Run(0.1f);
@@ -399,10 +399,10 @@ public class ActorsTests : EngineTest
         PlayerLoop.Run(0.1f);
         Assert.Equal("Baton_Single", Clip(casey));
         Assert.Equal("TakeHitDamage", Clip(mummy));
-        Assert.True(mummy.rigidbody.velocity.x > 3f, "knocked back at " + mummy.rigidbody.velocity);
+        Assert.True(mummy.rigidbody.velocity.x > 3f);
 
         PlayerLoop.Run(2.5f);
-        Assert.True(mummy.transform.position.x < 3f, "mummy at " + mummy.transform.position);
+        Assert.True(mummy.transform.position.x < 3f);
         PlayerLoop.TapKey(KeyCode.Alpha3);
         PlayerLoop.Run(0.1f);
         Assert.True(mummy == null);
@@ -476,7 +476,7 @@ public class ActorsTests : EngineTest
 
         Assert.Equal(9, casey.Lives);
         Assert.True(corpse == null && GameObject.Find("CaseyCorpse(Clone)") == null);
-        Assert.True((casey.transform.position - at).magnitude < 1f, "Casey at " + casey.transform.position + ", corpse was at " + at);
+        Assert.True((casey.transform.position - at).magnitude < 1f);
         Assert.Equal(0, InventoryManager.GetInstance.GetCount(InventoryCode.GoldAnkh));
         Assert.Same(casey.unequippedItem, casey.currentlyUsing);
     }
@@ -490,13 +490,13 @@ public class ActorsTests : EngineTest
             Solid("PlainWall", new Vector3(-8, 5, 0), new Vector3(1, 10, 4), Vector3.right);
         });
         Hold(KeyCode.LeftArrow, 1.5f);
-        Assert.True(sphynx.transform.position.y < 0.6f && sphynx.transform.position.x < -7.2f, "at " + sphynx.transform.position);
+        Assert.True(sphynx.transform.position.y < 0.6f && sphynx.transform.position.x < -7.2f);
         Assert.Equal("Run", Clip(sphynx));
 
         PlayerLoop.PressKey(KeyCode.Alpha1);
         PlayerLoop.Run(0.2f);
         PlayerLoop.ReleaseKey(KeyCode.Alpha1);
-        Assert.True(sphynx.transform.position.y > 1.5f, "jumped to " + sphynx.transform.position);
+        Assert.True(sphynx.transform.position.y > 1.5f);
         Assert.Equal("Jump", Clip(sphynx));
         PlayerLoop.Run(1f);
 
@@ -505,14 +505,14 @@ public class ActorsTests : EngineTest
         PlayerLoop.Run(0.5f);
         float y = sphynx.transform.position.y;
         PlayerLoop.Run(0.5f);
-        Assert.True(sphynx.transform.position.y > y + 1f, "climbed from " + y + " to " + sphynx.transform.position);
+        Assert.True(sphynx.transform.position.y > y + 1f);
         Assert.Equal("Climb", Clip(sphynx));
         Assert.False(sphynx.rigidbody.useGravity);
         PlayerLoop.ReleaseKey(KeyCode.RightArrow);
         PlayerLoop.TapKey(KeyCode.Alpha1);
         PlayerLoop.Run(0.3f);
         Assert.True(sphynx.rigidbody.useGravity);
-        Assert.True(sphynx.transform.position.x < 1f, "jumped off to " + sphynx.transform.position);
+        Assert.True(sphynx.transform.position.x < 1f);
         Assert.Empty(PlayerLoop.exceptions);
     }
 
@@ -522,19 +522,19 @@ public class ActorsTests : EngineTest
         Level("Sphynx", () => Solid("Roof", new Vector3(-3, 3, 0), new Vector3(6, 1, 4), Vector3.down).tag = ActorSphynx.SPHYNX_ROOF_CLIMBABLE_TAG);
         Hold(KeyCode.Alpha1, 0.5f);
         PlayerLoop.Run(1f);
-        Assert.True(sphynx.transform.position.y < 0.6f, "at " + sphynx.transform.position);
+        Assert.True(sphynx.transform.position.y < 0.6f);
 
         InventoryManager.GetInstance.SetCount(InventoryCode.Hanging, 1);
         Hold(KeyCode.Alpha1, 0.5f);
         PlayerLoop.Run(1f);
-        Assert.True(sphynx.transform.position.y > 1.9f, "at " + sphynx.transform.position);
+        Assert.True(sphynx.transform.position.y > 1.9f);
         Assert.Equal(-1f, sphynx.transform.Find("CharacterModel").localScale.y);
         Hold(KeyCode.LeftArrow, 0.4f);
-        Assert.True(sphynx.transform.position.x < -4f && sphynx.transform.position.y > 1.9f, "hung to " + sphynx.transform.position);
+        Assert.True(sphynx.transform.position.x < -4f && sphynx.transform.position.y > 1.9f);
 
         PlayerLoop.TapKey(KeyCode.Alpha1);
         PlayerLoop.Run(1f);
-        Assert.True(sphynx.transform.position.y < 0.6f, "dropped to " + sphynx.transform.position);
+        Assert.True(sphynx.transform.position.y < 0.6f);
         Assert.Equal(1f, sphynx.transform.Find("CharacterModel").localScale.y);
     }
 
@@ -550,11 +550,11 @@ public class ActorsTests : EngineTest
         Assert.Equal("HeadBalance", Clip(sphynx));
         casey.transform.position += Vector3.right * 0.05f;
         PlayerLoop.Run(0.1f);
-        Assert.True((sphynx.transform.position - casey.transform.Find("HeadGrab").position).magnitude < 0.01f, "rides at " + sphynx.transform.position);
+        Assert.True((sphynx.transform.position - casey.transform.Find("HeadGrab").position).magnitude < 0.01f);
 
         PlayerLoop.TapKey(KeyCode.Alpha1);
         Assert.False(sphynx.IsInClingToTransformMode());
-        Assert.True(sphynx.rigidbody.velocity.y > 10f, "jumped at " + sphynx.rigidbody.velocity);
+        Assert.True(sphynx.rigidbody.velocity.y > 10f);
         Assert.Equal(1, Progress("Tutorial", "HeadJump"));
     }
 
@@ -631,11 +631,40 @@ public class ActorsTests : EngineTest
         {
             sphynx.transform.position = zone.transform.position + Vector3.left * 0.5f;
             for (int i = 0; i < 150 && sphynx.transform.position.x > -500; i++) PlayerLoop.Step();
-            Assert.True(sphynx.transform.position.x < -500, zone.name + " left her at " + sphynx.transform.position);
+            Assert.True(sphynx.transform.position.x < -500, zone.name);
             PlayerLoop.Run(4f);
-            Assert.True((sphynx.transform.position - new Vector3(-3, 0.5f, 0)).magnitude < 0.1f, "after " + zone.name + " at " + sphynx.transform.position);
+            Assert.True((sphynx.transform.position - new Vector3(-3, 0.5f, 0)).magnitude < 0.1f);
         }
-        Assert.True(injuries >= 4, injuries + " injuries");
+        Assert.True(injuries >= 4);
         Assert.Equal(9, casey.Lives);
+    }
+
+    static MeshRenderer Part(Actor who, QuipActor actor, Costume costume)
+    {
+        var part = Child(who.gameObject, costume + "Part", typeof(MeshRenderer));
+        part.AddComponent<CostumeComponent>().ID = new CostumeID { Actor = actor, CostumeCode = costume };
+        return part.GetComponent<MeshRenderer>();
+    }
+
+    [Fact]
+    public void ChosenCostumesAreStoredShownOnTheHeroesAndCarriedToCaseysCorpse()
+    {
+        var parts = new List<MeshRenderer>();
+        Level(more: () => parts.AddRange(new[] { Part(casey, QuipActor.Casey, Costume.StandardCasey),
+            Part(casey, QuipActor.Casey, Costume.EgyptianCasey), Part(sphynx, QuipActor.Sphynx, Costume.StandardSphynx) }));
+        Assert.Equal(new[] { true, false, true }, parts.Select(p => p.enabled));
+        Assert.Equal("StandardSphynx", sphynx.BodyMaterial.sharedMaterial.name);
+        Assert.Equal(Costume.StandardSphynx, ActorSphynx.GetActiveCostume());
+
+        ActorCasey.SetActiveCostume(Costume.EgyptianCasey);
+        ActorSphynx.SetActiveCostume(Costume.CopSphynx);
+        Assert.Equal(new[] { false, true, false }, parts.Select(p => p.enabled));
+        Assert.Equal("EgyptianCasey", casey.BodyMaterial.sharedMaterial.name);
+        Assert.Equal("CopSphynx", sphynx.BodyMaterial.sharedMaterial.name);
+        Assert.Equal((int)Costume.EgyptianCasey, PlayerPrefs.GetInt("Costume.Casey.current"));
+
+        casey.transform.position = new Vector3(0, 9, 0);
+        PlayerLoop.Run(1.5f);
+        Assert.Equal("EgyptianCasey", ((CaseyCorpse)UnityEngine.Object.FindObjectOfType(typeof(CaseyCorpse))).renderer.sharedMaterial.name);
     }
 }
