@@ -175,11 +175,11 @@ public class ActorsTests : EngineTest
             panels.radialMenuPanelController = Page<RadialMenuPanelController>(panels, "RadialMenu");
             panels.achievementUnlockedPanelController = Page<AchievementUnlockedPanelController>(panels, "AchievementUnlocked");
 
-            new GameObject("SceneLevelRoot").AddComponent<SceneLevelRoot>().sceneType = SceneType.Normal;
             Solid("Floor", new Vector3(0, -0.5f, 0), new Vector3(200, 1, 4), Vector3.up);
             casey = Hero<ActorCasey>("Casey", new Vector3(0, 1, 0), 2f, QuipActor.Casey, driven == "Casey").GetComponent<ActorCasey>();
             sphynx = Hero<ActorSphynx>("Sphynx", new Vector3(-3, 0.5f, 0), 1f, QuipActor.Sphynx, driven == "Sphynx").GetComponent<ActorSphynx>();
             more?.Invoke();
+            new GameObject("SceneLevelRoot").AddComponent<SceneLevelRoot>().sceneType = SceneType.Normal;
         });
         Application.LoadLevel("Level1");
         PlayerLoop.Run(0.2f);
@@ -666,5 +666,49 @@ public class ActorsTests : EngineTest
         casey.transform.position = new Vector3(0, 9, 0);
         PlayerLoop.Run(1.5f);
         Assert.Equal("EgyptianCasey", ((CaseyCorpse)UnityEngine.Object.FindObjectOfType(typeof(CaseyCorpse))).renderer.sharedMaterial.name);
+    }
+
+    static GameObject Enemy(string name, Vector3 at, TargetType type, params Type[] components)
+    {
+        var go = new GameObject(name, new[] { typeof(Rigidbody), typeof(CapsuleCollider), typeof(Attackable) }.Concat(components).ToArray());
+        go.transform.position = at;
+        go.AddComponent<Target>().targetTypes = new[] { type };
+        Child(go, "CharacterModel", typeof(Animation));
+        return go;
+    }
+
+    [Fact]
+    public void ScarabClimbsOutWalksChasesAndHurtsTheSphynxAndDiesToHerClaws()
+    {
+        ActorScarab scarab = null;
+        Level("Sphynx", () =>
+        {
+            scarab = Enemy("Scarab", new Vector3(-12, 0.5f, 0), TargetType.SphynxMonster, typeof(WalkingCollider)).AddComponent<ActorScarab>();
+            scarab.GetComponent<CapsuleCollider>().height = 1;
+            scarab.StartsFacingLeft = false;
+            scarab.AnimationComponent.Play("ClimbOutOfGround"); // its default clip, which the engine plays on load
+        });
+        PlayerLoop.Run(0.5f);
+        Assert.Equal("ClimbOutOfGround", Clip(scarab));
+        PlayerLoop.Run(0.9f);
+        Assert.Equal("Walk", Clip(scarab));
+        Assert.InRange(scarab.rigidbody.velocity.x, 0.5f, 2.9f);
+        PlayerLoop.Run(2f);
+        Assert.True(scarab.rigidbody.velocity.x > 2.9f);
+
+        scarab.SendMessage("OnCollisionStay", new Collision(sphynx.collider, Vector3.zero));
+        Assert.True(sphynx.rigidbody.velocity.y > 7f);
+        PlayerLoop.Run(0.5f);
+        sphynx.rigidbody.velocity = Vector3.zero;
+        scarab.SendMessage("OnCollisionStay", new Collision(sphynx.collider, Vector3.zero));
+        Assert.True(sphynx.rigidbody.velocity.y < 1f);
+
+        PlayerLoop.Run(1.5f);
+        scarab.transform.position = sphynx.transform.position + Vector3.left;
+        PlayerLoop.Run(0.1f);
+        PlayerLoop.TapKey(KeyCode.Alpha3);
+        PlayerLoop.Run(0.1f);
+        Assert.True(scarab == null);
+        Assert.Equal(1, Progress("MonsterDeath", "KillScarabs"));
     }
 }
