@@ -257,9 +257,9 @@ public class ActorsTests : EngineTest
         return corpse;
     }
 
-    static string Clip(Actor actor)
+    static string Clip(Component actor)
     {
-        foreach (AnimationState s in actor.AnimationComponent) if (s.enabled) return s.name;
+        foreach (AnimationState s in actor.GetComponentInChildren<Animation>()) if (s.enabled) return s.name;
         return null;
     }
 
@@ -710,5 +710,64 @@ public class ActorsTests : EngineTest
         PlayerLoop.Run(0.1f);
         Assert.True(scarab == null);
         Assert.Equal(1, Progress("MonsterDeath", "KillScarabs"));
+    }
+
+    [Fact]
+    public void AHexDollsGhostEatsACorpseIsFrozenByTheFlashlightAndDiesWhenTheDollIsSmashed()
+    {
+        HexDoll doll = null;
+        Flashlight light = null;
+        Level(more: () =>
+        {
+            Zone("Dark", new Vector3(0, 5, 0), new Vector3(100, 20, 10), typeof(TriggerTheDark));
+            var ghost = Prefab("Ghost", typeof(Rigidbody), typeof(BoxCollider), typeof(MeshRenderer));
+            ghost.AddComponent<Target>().targetTypes = new[] { TargetType.LightSensitive };
+            var g = ghost.AddComponent<Ghost>();
+            g.ColoredSkin = ghost.renderer;
+            Child(ghost, "Model", typeof(Animation));
+            var senses = Child(ghost, "Senses", typeof(BoxCollider), typeof(TriggerZone));
+            senses.GetComponent<BoxCollider>().size = new Vector3(30, 30, 10);
+            senses.collider.isTrigger = true;
+            (g.corpseDetector = senses.AddComponent<TargetDetector>()).targetTypes = new[] { TargetType.Corpse };
+            doll = Box("HexDoll", new Vector3(12, 1.5f, 0), Vector3.one, typeof(Attackable)).AddComponent<HexDoll>();
+            doll.gameObject.AddComponent<Target>().targetTypes = new[] { TargetType.CaseyMonster };
+            doll.PrefabToSpawn = ghost;
+            UnityEngine.Object.Instantiate(casey.CorpsePrefab, new Vector3(16, 1, 0), Quaternion.identity);
+            light = Child(casey.gameObject, "Flashlight", typeof(BoxCollider), typeof(Light), typeof(TriggerZone)).AddComponent<Flashlight>();
+            light.GetComponent<BoxCollider>().size = new Vector3(40, 20, 10);
+            light.code = ProgressCode.CaseyFlashLight;
+            light.targetTypes = new[] { TargetType.LightSensitive };
+            light.lightRef = light.GetComponent<Light>();
+            light.secondsToDrain = 1;
+            light.toggleObjects = new GameObject[0];
+            casey.flashLight = light;
+            casey.flashLightAdditional = new GameObject[0];
+        });
+        var spawned = (Ghost)UnityEngine.Object.FindObjectOfType(typeof(Ghost));
+        Assert.Same(doll, spawned.hexDoll);
+        PlayerLoop.Run(4f);
+        Assert.Equal(GhostState.CorpseFocused, spawned.ghostState);
+        Assert.Equal("Consume", Clip(spawned));
+
+        ProgressManager.GetInstance.SetProgressValue(ProgressCode.CaseyFlashLight, 1);
+        PlayerLoop.Run(3.5f);
+        Assert.False(light.lightRef.enabled);
+        for (int i = 0; i < 120 && !light.lightRef.enabled; i++) PlayerLoop.Step();
+        PlayerLoop.Step();
+        Assert.Equal(GhostState.Frozen, spawned.ghostState);
+        Assert.Equal("Stun", Clip(spawned));
+        Assert.True(Progress("MonsterDeath", "StunGhosts") >= 1);
+        PlayerLoop.Run(1.2f);
+        Assert.False(light.lightRef.enabled);
+
+        ProgressManager.GetInstance.SetProgressValue(ProgressCode.CaseyBaton, 1);
+        casey.transform.position = new Vector3(11, 1, 0);
+        PlayerLoop.Run(0.1f);
+        PlayerLoop.TapKey(KeyCode.Alpha3);
+        PlayerLoop.Run(0.5f);
+        Assert.True(doll == null && spawned == null);
+        Assert.Equal(1, Progress("MonsterDeath", "KillHexDolls"));
+        Assert.Equal(1, ProgressManager.GetInstance.GetLevelProgressValue(ProgressCode.SmashedSmashables));
+        Assert.Equal(1, ProgressManager.GetInstance.GetLevelProgressValue(ProgressCode.IlluminatedGhosts));
     }
 }
