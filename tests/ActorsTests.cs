@@ -175,14 +175,14 @@ public class ActorsTests : EngineTest
             panels.radialMenuPanelController = Page<RadialMenuPanelController>(panels, "RadialMenu");
             panels.achievementUnlockedPanelController = Page<AchievementUnlockedPanelController>(panels, "AchievementUnlocked");
 
-            Solid("Floor", new Vector3(0, -0.5f, 0), new Vector3(200, 1, 4), Vector3.up);
-            casey = Hero<ActorCasey>("Casey", new Vector3(0, 1, 0), 2f, QuipActor.Casey, driven == "Casey").GetComponent<ActorCasey>();
-            sphynx = Hero<ActorSphynx>("Sphynx", new Vector3(-3, 0.5f, 0), 1f, QuipActor.Sphynx, driven == "Sphynx").GetComponent<ActorSphynx>();
+            Solid("Floor", V(0, -0.5f, 0), V(200, 1, 4), Vector3.up);
+            casey = Hero<ActorCasey>("Casey", V(0, 1, 0), 2f, QuipActor.Casey, driven == "Casey").GetComponent<ActorCasey>();
+            sphynx = Hero<ActorSphynx>("Sphynx", V(-3, 0.5f, 0), 1f, QuipActor.Sphynx, driven == "Sphynx").GetComponent<ActorSphynx>();
             more?.Invoke();
             new GameObject("SceneLevelRoot").AddComponent<SceneLevelRoot>().sceneType = SceneType.Normal;
         });
         Application.LoadLevel("Level1");
-        PlayerLoop.Run(0.2f);
+        Run(0.2f);
     }
 
     static GameObject Hero<T>(string name, Vector3 at, float height, QuipActor who, bool driven) where T : ActorPlayerChar
@@ -199,11 +199,11 @@ public class ActorsTests : EngineTest
         var body = Child(model, "Body", typeof(SkinnedMeshRenderer));
         var mount = Child(go, "ItemMount");
         var hands = Child(mount, "Hands", typeof(BoxCollider));
-        hands.GetComponent<BoxCollider>().size = new Vector3(3, 2, 2);
+        hands.GetComponent<BoxCollider>().size = V(3, 2, 2);
         hands.GetComponent<Collider>().isTrigger = true;
         hands.AddComponent<TriggerZone>();
         var weapon = Child(mount, who == QuipActor.Casey ? "Baton" : "Claws", typeof(Rigidbody), typeof(BoxCollider), typeof(TriggerZone)).AddComponent<WeaponItem>();
-        weapon.GetComponent<BoxCollider>().size = new Vector3(3, 2, 2);
+        weapon.GetComponent<BoxCollider>().size = V(3, 2, 2);
         weapon.code = ProgressCode.CaseyBaton;
         weapon.targetTypes = new[] { who == QuipActor.Casey ? TargetType.CaseyMonster : TargetType.SphynxMonster };
         weapon.GetComponent<Collider>().isTrigger = true;
@@ -227,6 +227,13 @@ public class ActorsTests : EngineTest
             c.RespawnSprayPrefab = Prefab("RespawnSpray");
             c.nightVision = new[] { Child(go, "NightVision", typeof(Light)).AddComponent<LightTweenToggle>() };
             c.CorpsePrefab = CaseyCorpsePrefab();
+            var light = c.flashLight = Child(go, "Flashlight", typeof(BoxCollider), typeof(Light), typeof(TriggerZone)).AddComponent<Flashlight>();
+            light.GetComponent<BoxCollider>().size = V(40, 20, 10);
+            light.code = ProgressCode.CaseyFlashLight;
+            light.targetTypes = new[] { TargetType.LightSensitive };
+            light.lightRef = light.GetComponent<Light>();
+            light.lightModel = Child(light.gameObject, "Model");
+            light.toggleObjects = c.flashLightAdditional = new GameObject[0];
             Child(model, "Casey_mesh_baton", typeof(MeshRenderer));
             Child(model, "GoldBaton", typeof(MeshRenderer));
         }
@@ -263,10 +270,16 @@ public class ActorsTests : EngineTest
         return null;
     }
 
+    static void Run(float seconds) { PlayerLoop.Run(seconds); }
+    static void Tap(KeyCode key) { PlayerLoop.TapKey(key); }
+    static void Step() { PlayerLoop.Step(); }
+    static Vector3 V(float x, float y, float z = 0) { return new Vector3(x, y, z); }
+    static T Find<T>() where T : UnityEngine.Object { return (T)UnityEngine.Object.FindObjectOfType(typeof(T)); }
+
     static void Hold(KeyCode key, float seconds)
     {
         PlayerLoop.PressKey(key);
-        PlayerLoop.Run(seconds);
+        Run(seconds);
         PlayerLoop.ReleaseKey(key);
     }
 
@@ -277,7 +290,7 @@ public class ActorsTests : EngineTest
         Hold(KeyCode.RightArrow, 0.5f);
         Assert.True(casey.transform.position.x > 1f);
         Assert.Equal("Run", Clip(casey));
-        PlayerLoop.Run(0.5f);
+        Run(0.5f);
 
         float Peak(float held)
         {
@@ -286,7 +299,7 @@ public class ActorsTests : EngineTest
             for (float t = 0; t < 1.5f; t += 1f / 60)
             {
                 if (t >= held) PlayerLoop.ReleaseKey(KeyCode.Alpha1);
-                PlayerLoop.Step();
+                Step();
                 top = Math.Max(top, casey.transform.position.y);
             }
             return top - y0;
@@ -306,8 +319,8 @@ public class ActorsTests : EngineTest
     public void CaseyDiesFromAHighFallLeavesACorpseAndRespawnsInvulnerable()
     {
         Level();
-        casey.transform.position = new Vector3(0, 9, 0);
-        PlayerLoop.Run(1.5f);
+        casey.transform.position = V(0, 9, 0);
+        Run(1.5f);
 
         Assert.Equal(8, casey.Lives);
         Assert.Equal("x 8", HUDPanel.GetInstance.labelLives.text);
@@ -315,15 +328,15 @@ public class ActorsTests : EngineTest
         Assert.NotNull(GameObject.Find("CaseyCorpse(Clone)"));
         Assert.True(casey.transform.position.z < -50);
 
-        PlayerLoop.Run(2f);
-        Assert.Equal(new Vector3(0, 1, 0), casey.ResetPosition);
+        Run(2f);
+        Assert.Equal(V(0, 1, 0), casey.ResetPosition);
         Assert.True((casey.transform.position - casey.ResetPosition).magnitude < 0.1f);
         Assert.True(casey.IsInvulnerable);
         Assert.Same(PanelManager.GetInstance.quipPanelController, PanelManager.GetInstance.currentPanelController);
         casey.OnAttack(new Attackable.AttackInfo { Damage = 1, DeathTypeFromAttack = DeathType.Eaten });
         Assert.Equal(8, casey.Lives);
 
-        PlayerLoop.Run(3f);
+        Run(3f);
         Assert.False(casey.IsInvulnerable);
         casey.OnAttack(new Attackable.AttackInfo { Damage = 1, DeathTypeFromAttack = DeathType.Eaten });
         Assert.Equal(7, casey.Lives);
@@ -334,19 +347,19 @@ public class ActorsTests : EngineTest
     [Fact]
     public void CaseyDrownsAndAfterTheSwimAHighFallStillKills()
     {
-        Level(more: () => Zone("Water", new Vector3(12, 2, 0), new Vector3(4, 4, 4), typeof(Water)));
-        casey.transform.position = new Vector3(12, 2, 0);
-        PlayerLoop.Run(8.5f);
+        Level(more: () => Zone("Water", V(12, 2, 0), V(4, 4, 4), typeof(Water)));
+        casey.transform.position = V(12, 2, 0);
+        Run(8.5f);
         Assert.Equal(9, casey.Lives);
         Assert.Equal("Fall", Clip(casey));
-        PlayerLoop.Run(1f);
+        Run(1f);
         Assert.Equal(8, casey.Lives);
         Assert.Equal(1, Progress("CaseyDeaths", "Drowning"));
 
-        PlayerLoop.Run(11f);
+        Run(11f);
         Assert.False(casey.Walker.Underwater);
-        casey.transform.position = new Vector3(0, 9, 0);
-        PlayerLoop.Run(1.5f);
+        casey.transform.position = V(0, 9, 0);
+        Run(1.5f);
         Assert.Equal(1, Progress("CaseyDeaths", "Falling"));
         Assert.Equal(7, casey.Lives);
     }
@@ -371,17 +384,17 @@ public class ActorsTests : EngineTest
     public void MummyRisesChasesCaseyAndKillsHimOnContact()
     {
         ActorMummy mummy = null;
-        Level(more: () => mummy = Mummy(new Vector3(6, 1, 0)));
-        PlayerLoop.Run(1f);
+        Level(more: () => mummy = Mummy(V(6, 1, 0)));
+        Run(1f);
         Assert.Equal("Spawn", Clip(mummy));
         Assert.True(mummy.rigidbody.isKinematic);
-        PlayerLoop.Run(3f);
+        Run(3f);
         Assert.Equal("Shuffle_armsUp", Clip(mummy));
         Assert.Equal(1, casey.CombatMode);
         Assert.True(mummy.transform.position.x < 5.5f);
 
         mummy.SendMessage("OnCollisionEnter", new Collision(casey.collider, Vector3.zero));
-        PlayerLoop.Run(0.1f);
+        Run(0.1f);
         Assert.Equal(8, casey.Lives);
         Assert.Equal(1, Progress("CaseyDeaths", "Eaten"));
     }
@@ -390,21 +403,21 @@ public class ActorsTests : EngineTest
     public void CaseysBatonKnocksAMummyBackThenKillsItIntoACorpse()
     {
         ActorMummy mummy = null;
-        Level(more: () => mummy = Mummy(new Vector3(1.5f, 1, 0), health: 2));
+        Level(more: () => mummy = Mummy(V(1.5f, 1, 0), health: 2));
         ProgressManager.GetInstance.SetProgressValue(ProgressCode.CaseyBaton, 1);
-        PlayerLoop.Run(4f);
+        Run(4f);
         Assert.Equal(1, casey.CombatMode);
 
-        PlayerLoop.TapKey(KeyCode.Alpha3);
-        PlayerLoop.Run(0.1f);
+        Tap(KeyCode.Alpha3);
+        Run(0.1f);
         Assert.Equal("Baton_Single", Clip(casey));
         Assert.Equal("TakeHitDamage", Clip(mummy));
         Assert.True(mummy.rigidbody.velocity.x > 3f);
 
-        PlayerLoop.Run(2.5f);
+        Run(2.5f);
         Assert.True(mummy.transform.position.x < 3f);
-        PlayerLoop.TapKey(KeyCode.Alpha3);
-        PlayerLoop.Run(0.1f);
+        Tap(KeyCode.Alpha3);
+        Run(0.1f);
         Assert.True(mummy == null);
         Assert.NotNull(GameObject.Find("MummyCorpse(Clone)"));
         Assert.Equal(1, Progress("MonsterDeath", "KillMummies"));
@@ -416,8 +429,8 @@ public class ActorsTests : EngineTest
     public void AMummyKilledByAHazardWhileChasingLetsCaseyLeaveCombat()
     {
         ActorMummy mummy = null;
-        Level(more: () => { mummy = Mummy(new Vector3(6, 1, 0)); Zone("Spikes", new Vector3(3.5f, 1, 0), new Vector3(1, 2, 4), typeof(TriggerDeath)); });
-        PlayerLoop.Run(6f);
+        Level(more: () => { mummy = Mummy(V(6, 1, 0)); Zone("Spikes", V(3.5f, 1, 0), V(1, 2, 4), typeof(TriggerDeath)); });
+        Run(6f);
         Assert.True(mummy == null);
         Assert.Equal(1, Progress("MonsterDeath", "KillMummies"));
         Assert.Equal(0, casey.CombatMode);
@@ -426,19 +439,19 @@ public class ActorsTests : EngineTest
     [Fact]
     public void AtNoLivesABronzeAnkhIsSpentOtherwiseTheLevelEndsInFinalDeath()
     {
-        Level(more: () => Zone("Spikes", new Vector3(20, 1, 0), new Vector3(1, 2, 4), typeof(TriggerDeath)));
+        Level(more: () => Zone("Spikes", V(20, 1, 0), V(1, 2, 4), typeof(TriggerDeath)));
         PanelManager panels = PanelManager.GetInstance;
         InventoryManager.GetInstance.SetCount(InventoryCode.BronzeAnkh, 1);
         casey.SetLives(1);
-        casey.transform.position = new Vector3(20, 1, 0);
-        PlayerLoop.Run(5f);
+        casey.transform.position = V(20, 1, 0);
+        Run(5f);
         Assert.Equal(1, casey.Lives);
         Assert.Equal(0, InventoryManager.GetInstance.GetCount(InventoryCode.BronzeAnkh));
         Assert.Same(panels.hudPanelController, panels.currentPanelController);
 
-        PlayerLoop.Run(6f);
-        casey.transform.position = new Vector3(20, 1, 0);
-        PlayerLoop.Run(2.5f);
+        Run(6f);
+        casey.transform.position = V(20, 1, 0);
+        Run(2.5f);
         Assert.Equal(0, casey.Lives);
         Assert.Equal(2, Progress("CaseyDeaths", "Impaled"));
         Assert.Same(panels.deathPanelController, panels.currentPanelController);
@@ -452,14 +465,14 @@ public class ActorsTests : EngineTest
         ankh.code = InventoryCode.GoldAnkh;
         ankh.isConsumable = true;
         ankh.targetTypes = new[] { TargetType.Corpse };
-        ankh.GetComponent<BoxCollider>().size = new Vector3(6, 4, 4);
+        ankh.GetComponent<BoxCollider>().size = V(6, 4, 4);
         PlayerLoop.AddResource("Items/GoldAnkh", ankh);
         Level();
         InventoryManager.GetInstance.SetCount(InventoryCode.GoldAnkh, 1);
 
-        casey.transform.position = new Vector3(30, 9, 0);
-        PlayerLoop.Run(12f);
-        var corpse = ((CaseyCorpse)UnityEngine.Object.FindObjectOfType(typeof(CaseyCorpse))).gameObject;
+        casey.transform.position = V(30, 9, 0);
+        Run(12f);
+        var corpse = Find<CaseyCorpse>().gameObject;
         Assert.Equal(8, casey.Lives);
         casey.transform.position = corpse.transform.position + Vector3.left + Vector3.up;
 
@@ -469,10 +482,10 @@ public class ActorsTests : EngineTest
         button.quantityLabel = button.gameObject.AddComponent<UILabel>();
         button.InitializeUsing(ankh, casey);
         button.SendMessage("OnClick");
-        PlayerLoop.Run(0.1f);
+        Run(0.1f);
         Vector3 at = corpse.transform.position;
-        PlayerLoop.TapKey(KeyCode.Alpha4);
-        PlayerLoop.Run(0.1f);
+        Tap(KeyCode.Alpha4);
+        Run(0.1f);
 
         Assert.Equal(9, casey.Lives);
         Assert.True(corpse == null && GameObject.Find("CaseyCorpse(Clone)") == null);
@@ -486,31 +499,31 @@ public class ActorsTests : EngineTest
     {
         Level("Sphynx", () =>
         {
-            Solid("Wall", new Vector3(2, 5, 0), new Vector3(1, 10, 4), Vector3.left).tag = ActorSphynx.SPHYNX_CLIMBABLE_TAG;
-            Solid("PlainWall", new Vector3(-8, 5, 0), new Vector3(1, 10, 4), Vector3.right);
+            Solid("Wall", V(2, 5, 0), V(1, 10, 4), Vector3.left).tag = ActorSphynx.SPHYNX_CLIMBABLE_TAG;
+            Solid("PlainWall", V(-8, 5, 0), V(1, 10, 4), Vector3.right);
         });
         Hold(KeyCode.LeftArrow, 1.5f);
         Assert.True(sphynx.transform.position.y < 0.6f && sphynx.transform.position.x < -7.2f);
         Assert.Equal("Run", Clip(sphynx));
 
         PlayerLoop.PressKey(KeyCode.Alpha1);
-        PlayerLoop.Run(0.2f);
+        Run(0.2f);
         PlayerLoop.ReleaseKey(KeyCode.Alpha1);
         Assert.True(sphynx.transform.position.y > 1.5f);
         Assert.Equal("Jump", Clip(sphynx));
-        PlayerLoop.Run(1f);
+        Run(1f);
 
         Hold(KeyCode.RightArrow, 3f);
         PlayerLoop.PressKey(KeyCode.RightArrow);
-        PlayerLoop.Run(0.5f);
+        Run(0.5f);
         float y = sphynx.transform.position.y;
-        PlayerLoop.Run(0.5f);
+        Run(0.5f);
         Assert.True(sphynx.transform.position.y > y + 1f);
         Assert.Equal("Climb", Clip(sphynx));
         Assert.False(sphynx.rigidbody.useGravity);
         PlayerLoop.ReleaseKey(KeyCode.RightArrow);
-        PlayerLoop.TapKey(KeyCode.Alpha1);
-        PlayerLoop.Run(0.3f);
+        Tap(KeyCode.Alpha1);
+        Run(0.3f);
         Assert.True(sphynx.rigidbody.useGravity);
         Assert.True(sphynx.transform.position.x < 1f);
         Assert.Empty(PlayerLoop.exceptions);
@@ -519,21 +532,21 @@ public class ActorsTests : EngineTest
     [Fact]
     public void SphynxHangsFromARoofOnlyWithTheHangingItem()
     {
-        Level("Sphynx", () => Solid("Roof", new Vector3(-3, 3, 0), new Vector3(6, 1, 4), Vector3.down).tag = ActorSphynx.SPHYNX_ROOF_CLIMBABLE_TAG);
+        Level("Sphynx", () => Solid("Roof", V(-3, 3, 0), V(6, 1, 4), Vector3.down).tag = ActorSphynx.SPHYNX_ROOF_CLIMBABLE_TAG);
         Hold(KeyCode.Alpha1, 0.5f);
-        PlayerLoop.Run(1f);
+        Run(1f);
         Assert.True(sphynx.transform.position.y < 0.6f);
 
         InventoryManager.GetInstance.SetCount(InventoryCode.Hanging, 1);
         Hold(KeyCode.Alpha1, 0.5f);
-        PlayerLoop.Run(1f);
+        Run(1f);
         Assert.True(sphynx.transform.position.y > 1.9f);
         Assert.Equal(-1f, sphynx.transform.Find("CharacterModel").localScale.y);
         Hold(KeyCode.LeftArrow, 0.4f);
         Assert.True(sphynx.transform.position.x < -4f && sphynx.transform.position.y > 1.9f);
 
-        PlayerLoop.TapKey(KeyCode.Alpha1);
-        PlayerLoop.Run(1f);
+        Tap(KeyCode.Alpha1);
+        Run(1f);
         Assert.True(sphynx.transform.position.y < 0.6f);
         Assert.Equal(1f, sphynx.transform.Find("CharacterModel").localScale.y);
     }
@@ -544,15 +557,15 @@ public class ActorsTests : EngineTest
         Level("Sphynx", () => Child(casey.gameObject, "HeadGrab", typeof(BoxCollider), typeof(TriggerSphynxHeadGrab), typeof(TriggerZone))
             .transform.localPosition = Vector3.up * 1.5f);
         casey.transform.Find("HeadGrab").collider.isTrigger = true;
-        sphynx.transform.position = new Vector3(0, 3, 0);
-        PlayerLoop.Run(0.5f);
+        sphynx.transform.position = V(0, 3, 0);
+        Run(0.5f);
         Assert.True(sphynx.IsInClingToTransformMode());
         Assert.Equal("HeadBalance", Clip(sphynx));
         casey.transform.position += Vector3.right * 0.05f;
-        PlayerLoop.Run(0.1f);
+        Run(0.1f);
         Assert.True((sphynx.transform.position - casey.transform.Find("HeadGrab").position).magnitude < 0.01f);
 
-        PlayerLoop.TapKey(KeyCode.Alpha1);
+        Tap(KeyCode.Alpha1);
         Assert.False(sphynx.IsInClingToTransformMode());
         Assert.True(sphynx.rigidbody.velocity.y > 10f);
         Assert.Equal(1, Progress("Tutorial", "HeadJump"));
@@ -564,21 +577,21 @@ public class ActorsTests : EngineTest
         GameObject sand = null;
         Level("Sphynx", () =>
         {
-            sand = Box("Sand", new Vector3(-2, 0.5f, 0), Vector3.one);
-            var dig = Box("DigHere", new Vector3(-2, 0.5f, 0), Vector3.one).AddComponent<SphynxDigRegion>();
+            sand = Box("Sand", V(-2, 0.5f, 0), Vector3.one);
+            var dig = Box("DigHere", V(-2, 0.5f, 0), Vector3.one).AddComponent<SphynxDigRegion>();
             dig.targetTypes = new[] { TargetType.Sandy };
             dig.objectToDig = sand;
         });
-        PlayerLoop.TapKey(KeyCode.Alpha4);
-        PlayerLoop.Run(1.5f);
+        Tap(KeyCode.Alpha4);
+        Run(1.5f);
         Assert.False(sand == null);
 
         InventoryManager.GetInstance.SetCount(InventoryCode.Digging, 1);
-        PlayerLoop.TapKey(KeyCode.Alpha4);
-        PlayerLoop.Run(0.3f);
+        Tap(KeyCode.Alpha4);
+        Run(0.3f);
         Assert.True(sphynx.IsDigging);
         Assert.Equal("Dig", Clip(sphynx));
-        PlayerLoop.Run(1f);
+        Run(1f);
         Assert.True(sand == null);
         Assert.False(sphynx.IsDigging);
         Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(ParticleSystem)).Where(p => p.name == "DigDust(Clone)"));
@@ -618,22 +631,22 @@ public class ActorsTests : EngineTest
         var zones = new List<GameObject>();
         Level("Sphynx", () =>
         {
-            zones.Add(GasCloud(new Vector3(10, 2, 0)).gameObject);
-            zones.Add(Box("Crate", new Vector3(20, 0.5f, 0), Vector3.one));
+            zones.Add(GasCloud(V(10, 2, 0)).gameObject);
+            zones.Add(Box("Crate", V(20, 0.5f, 0), Vector3.one));
             Burnable(zones[1], zones[1].transform.position, burning: true, incinerate: 0f);
             Burnable(sphynx.gameObject, sphynx.transform.position, incinerate: 1f);
-            zones.Add(Zone("Steam", new Vector3(30, 1, 0), new Vector3(2, 2, 4), typeof(Steam)));
-            zones.Add(Zone("Water", new Vector3(40, 1, 0), new Vector3(4, 2, 4), typeof(Water)));
+            zones.Add(Zone("Steam", V(30, 1, 0), V(2, 2, 4), typeof(Steam)));
+            zones.Add(Zone("Water", V(40, 1, 0), V(4, 2, 4), typeof(Water)));
         });
         int injuries = 0;
         sphynx.OnInjure += (o, e) => injuries++;
         foreach (GameObject zone in zones)
         {
             sphynx.transform.position = zone.transform.position + Vector3.left * 0.5f;
-            for (int i = 0; i < 150 && sphynx.transform.position.x > -500; i++) PlayerLoop.Step();
+            for (int i = 0; i < 150 && sphynx.transform.position.x > -500; i++) Step();
             Assert.True(sphynx.transform.position.x < -500, zone.name);
-            PlayerLoop.Run(4f);
-            Assert.True((sphynx.transform.position - new Vector3(-3, 0.5f, 0)).magnitude < 0.1f);
+            Run(4f);
+            Assert.True((sphynx.transform.position - V(-3, 0.5f, 0)).magnitude < 0.1f);
         }
         Assert.True(injuries >= 4);
         Assert.Equal(9, casey.Lives);
@@ -663,9 +676,9 @@ public class ActorsTests : EngineTest
         Assert.Equal("CopSphynx", sphynx.BodyMaterial.sharedMaterial.name);
         Assert.Equal((int)Costume.EgyptianCasey, PlayerPrefs.GetInt("Costume.Casey.current"));
 
-        casey.transform.position = new Vector3(0, 9, 0);
-        PlayerLoop.Run(1.5f);
-        Assert.Equal("EgyptianCasey", ((CaseyCorpse)UnityEngine.Object.FindObjectOfType(typeof(CaseyCorpse))).renderer.sharedMaterial.name);
+        casey.transform.position = V(0, 9, 0);
+        Run(1.5f);
+        Assert.Equal("EgyptianCasey", Find<CaseyCorpse>().renderer.sharedMaterial.name);
     }
 
     static GameObject Enemy(string name, Vector3 at, TargetType type, params Type[] components)
@@ -683,31 +696,31 @@ public class ActorsTests : EngineTest
         ActorScarab scarab = null;
         Level("Sphynx", () =>
         {
-            scarab = Enemy("Scarab", new Vector3(-12, 0.5f, 0), TargetType.SphynxMonster, typeof(WalkingCollider)).AddComponent<ActorScarab>();
+            scarab = Enemy("Scarab", V(-12, 0.5f, 0), TargetType.SphynxMonster, typeof(WalkingCollider)).AddComponent<ActorScarab>();
             scarab.GetComponent<CapsuleCollider>().height = 1;
             scarab.StartsFacingLeft = false;
             scarab.AnimationComponent.Play("ClimbOutOfGround"); // its default clip, which the engine plays on load
         });
-        PlayerLoop.Run(0.5f);
+        Run(0.5f);
         Assert.Equal("ClimbOutOfGround", Clip(scarab));
-        PlayerLoop.Run(0.9f);
+        Run(0.9f);
         Assert.Equal("Walk", Clip(scarab));
         Assert.InRange(scarab.rigidbody.velocity.x, 0.5f, 2.9f);
-        PlayerLoop.Run(2f);
+        Run(2f);
         Assert.True(scarab.rigidbody.velocity.x > 2.9f);
 
         scarab.SendMessage("OnCollisionStay", new Collision(sphynx.collider, Vector3.zero));
         Assert.True(sphynx.rigidbody.velocity.y > 7f);
-        PlayerLoop.Run(0.5f);
+        Run(0.5f);
         sphynx.rigidbody.velocity = Vector3.zero;
         scarab.SendMessage("OnCollisionStay", new Collision(sphynx.collider, Vector3.zero));
         Assert.True(sphynx.rigidbody.velocity.y < 1f);
 
-        PlayerLoop.Run(1.5f);
+        Run(1.5f);
         scarab.transform.position = sphynx.transform.position + Vector3.left;
-        PlayerLoop.Run(0.1f);
-        PlayerLoop.TapKey(KeyCode.Alpha3);
-        PlayerLoop.Run(0.1f);
+        Run(0.1f);
+        Tap(KeyCode.Alpha3);
+        Run(0.1f);
         Assert.True(scarab == null);
         Assert.Equal(1, Progress("MonsterDeath", "KillScarabs"));
     }
@@ -719,55 +732,106 @@ public class ActorsTests : EngineTest
         Flashlight light = null;
         Level(more: () =>
         {
-            Zone("Dark", new Vector3(0, 5, 0), new Vector3(100, 20, 10), typeof(TriggerTheDark));
+            Zone("Dark", V(0, 5, 0), V(100, 20, 10), typeof(TriggerTheDark));
             var ghost = Prefab("Ghost", typeof(Rigidbody), typeof(BoxCollider), typeof(MeshRenderer));
             ghost.AddComponent<Target>().targetTypes = new[] { TargetType.LightSensitive };
             var g = ghost.AddComponent<Ghost>();
             g.ColoredSkin = ghost.renderer;
             Child(ghost, "Model", typeof(Animation));
             var senses = Child(ghost, "Senses", typeof(BoxCollider), typeof(TriggerZone));
-            senses.GetComponent<BoxCollider>().size = new Vector3(30, 30, 10);
+            senses.GetComponent<BoxCollider>().size = V(30, 30, 10);
             senses.collider.isTrigger = true;
             (g.corpseDetector = senses.AddComponent<TargetDetector>()).targetTypes = new[] { TargetType.Corpse };
-            doll = Box("HexDoll", new Vector3(12, 1.5f, 0), Vector3.one, typeof(Attackable)).AddComponent<HexDoll>();
+            doll = Box("HexDoll", V(12, 1.5f, 0), Vector3.one, typeof(Attackable)).AddComponent<HexDoll>();
             doll.gameObject.AddComponent<Target>().targetTypes = new[] { TargetType.CaseyMonster };
             doll.PrefabToSpawn = ghost;
-            UnityEngine.Object.Instantiate(casey.CorpsePrefab, new Vector3(16, 1, 0), Quaternion.identity);
-            light = Child(casey.gameObject, "Flashlight", typeof(BoxCollider), typeof(Light), typeof(TriggerZone)).AddComponent<Flashlight>();
-            light.GetComponent<BoxCollider>().size = new Vector3(40, 20, 10);
-            light.code = ProgressCode.CaseyFlashLight;
-            light.targetTypes = new[] { TargetType.LightSensitive };
-            light.lightRef = light.GetComponent<Light>();
-            light.secondsToDrain = 1;
-            light.toggleObjects = new GameObject[0];
-            casey.flashLight = light;
-            casey.flashLightAdditional = new GameObject[0];
+            UnityEngine.Object.Instantiate(casey.CorpsePrefab, V(16, 1, 0), Quaternion.identity);
+            (light = casey.flashLight).secondsToDrain = 1;
         });
-        var spawned = (Ghost)UnityEngine.Object.FindObjectOfType(typeof(Ghost));
+        var spawned = Find<Ghost>();
         Assert.Same(doll, spawned.hexDoll);
-        PlayerLoop.Run(4f);
+        Run(4f);
         Assert.Equal(GhostState.CorpseFocused, spawned.ghostState);
         Assert.Equal("Consume", Clip(spawned));
 
         ProgressManager.GetInstance.SetProgressValue(ProgressCode.CaseyFlashLight, 1);
-        PlayerLoop.Run(3.5f);
+        Run(3.5f);
         Assert.False(light.lightRef.enabled);
-        for (int i = 0; i < 120 && !light.lightRef.enabled; i++) PlayerLoop.Step();
-        PlayerLoop.Step();
+        for (int i = 0; i < 120 && !light.lightRef.enabled; i++) Step();
+        Step();
         Assert.Equal(GhostState.Frozen, spawned.ghostState);
         Assert.Equal("Stun", Clip(spawned));
         Assert.True(Progress("MonsterDeath", "StunGhosts") >= 1);
-        PlayerLoop.Run(1.2f);
+        Run(1.2f);
         Assert.False(light.lightRef.enabled);
 
         ProgressManager.GetInstance.SetProgressValue(ProgressCode.CaseyBaton, 1);
-        casey.transform.position = new Vector3(11, 1, 0);
-        PlayerLoop.Run(0.1f);
-        PlayerLoop.TapKey(KeyCode.Alpha3);
-        PlayerLoop.Run(0.5f);
+        casey.transform.position = V(11, 1, 0);
+        Run(0.1f);
+        Tap(KeyCode.Alpha3);
+        Run(0.5f);
         Assert.True(doll == null && spawned == null);
         Assert.Equal(1, Progress("MonsterDeath", "KillHexDolls"));
         Assert.Equal(1, ProgressManager.GetInstance.GetLevelProgressValue(ProgressCode.SmashedSmashables));
         Assert.Equal(1, ProgressManager.GetInstance.GetLevelProgressValue(ProgressCode.IlluminatedGhosts));
+    }
+
+    static T Item<T>(string name, Vector3 at, float size, params TargetType[] types) where T : UsableItem
+    {
+        var go = name.StartsWith("Items/") ? Prefab(name.Substring(6), typeof(BoxCollider)) : Box(name, at, V(size, size, 4), typeof(Rigidbody));
+        go.transform.position = at;
+        go.GetComponent<BoxCollider>().size = V(size, size, 4);
+        go.collider.isTrigger = true;
+        go.AddComponent<TriggerZone>();
+        var item = go.AddComponent<T>();
+        item.targetTypes = types;
+        if (item is InventoryItem i) { i.code = (InventoryCode)Enum.Parse(typeof(InventoryCode), go.name); i.isConsumable = true; PlayerLoop.AddResource(name, item); }
+        else go.AddComponent<Target>().targetTypes = new[] { TargetType.CaseyHandles };
+        return item;
+    }
+
+    static void Choose(ActorPlayerChar who, UsableItem item)
+    {
+        var button = new GameObject("ItemButton", typeof(UILocalize), typeof(UISprite), typeof(UILabel)).AddComponent<ItemButton>();
+        button.localize = button.GetComponent<UILocalize>();
+        button.sprite = button.GetComponent<UISprite>();
+        button.quantityLabel = button.GetComponent<UILabel>();
+        button.InitializeUsing(item, who);
+        button.SendMessage("OnClick");
+        Run(0.1f);
+    }
+
+    [Fact]
+    public void CrowbarAndFlareSpendTheirStoredCountsOnAJammedDoorAndAGasCloudThatExplodes()
+    {
+        var crowbar = Item<Crowbar>("Items/Crowbar", V(0, 0), 6, TargetType.JammedDoor);
+        var flare = Item<Flare>("Items/Flare", V(0, 0), 6, TargetType.Combustable);
+        GameObject door = null, corpse = null;
+        ActorMummy mummy = null;
+        Level(more: () =>
+        {
+            (door = Box("Door", V(-1.5f, 1), V(1, 2, 4))).AddComponent<Target>().targetTypes = new[] { TargetType.JammedDoor };
+            GasCloud(V(4, 1));
+            mummy = Mummy(V(5, 1));
+            corpse = UnityEngine.Object.Instantiate(casey.CorpsePrefab, V(6, 1), Quaternion.identity) as GameObject;
+        });
+        InventoryManager.GetInstance.SetCount(InventoryCode.Crowbar, 2);
+        InventoryManager.GetInstance.SetCount(InventoryCode.Flare, 1);
+        Choose(casey, crowbar);
+        Tap(KeyCode.Alpha4);
+        Assert.Equal("Crowbar_smash", Clip(casey));
+        Run(1.2f);
+        Assert.True(door == null);
+        Assert.Equal(1, PlayerPrefs.GetInt("InventoryManager.Crowbar.count`"));
+
+        Choose(casey, flare);
+        Tap(KeyCode.Alpha4);
+        Run(0.1f);
+        Assert.Equal("Flare_burnDoor", Clip(casey));
+        Assert.Equal(0, InventoryManager.GetInstance.GetCount(InventoryCode.Flare));
+        Assert.True(mummy == null);
+        Assert.Equal(1, Progress("MonsterDeath", "KillMummies"));
+        Assert.True(corpse.GetComponentInChildren<Rigidbody>().velocity.y > 1f);
+        Assert.Equal(9, casey.Lives);
     }
 }
