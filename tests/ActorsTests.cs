@@ -781,7 +781,7 @@ public class ActorsTests : EngineTest
         var go = name.StartsWith("Items/") ? Prefab(name.Substring(6), typeof(BoxCollider)) : Box(name, at, V(size, size, 4), typeof(Rigidbody));
         go.transform.position = at;
         go.GetComponent<BoxCollider>().size = V(size, size, 4);
-        go.collider.isTrigger = true;
+        go.collider.isTrigger = name.StartsWith("Items/");
         go.AddComponent<TriggerZone>();
         var item = go.AddComponent<T>();
         item.targetTypes = types;
@@ -833,5 +833,52 @@ public class ActorsTests : EngineTest
         Assert.Equal(1, Progress("MonsterDeath", "KillMummies"));
         Assert.True(corpse.GetComponentInChildren<Rigidbody>().velocity.y > 1f);
         Assert.Equal(9, casey.Lives);
+    }
+
+    [Fact]
+    public void KeysAndOilCansArePickedUpDroppedAndUsedOnTheDoorsAndCratesTheyFit()
+    {
+        KeyItem key = null;
+        DoorTarget door = null, other = null;
+        MetalCrate crate = null;
+        Level(more: () =>
+        {
+            key = Item<KeyItem>("Key", V(1, 1), 3, TargetType.Door);
+            door = Box("Door", V(12, 1), V(1, 2, 4), typeof(Switchable)).AddComponent<DoorTarget>();
+            other = Box("OtherDoor", V(-12, 1), V(1, 2, 4), typeof(Switchable)).AddComponent<DoorTarget>();
+            foreach (var d in new[] { door, other }) { d.targetTypes = new[] { TargetType.Door }; d.switchable = d.GetComponents<Switchable>(); }
+            other.keys = new[] { Item<KeyItem>("OtherKey", V(-30, 1), 1) };
+            Item<OilCan>("OilCan", V(31, 1), 3, TargetType.Greaseable);
+            (crate = Box("Crate", V(32, 1), V(1, 1, 1), typeof(MetalCrate)).GetComponent<MetalCrate>()).targetTypes = new[] { TargetType.Greaseable };
+            crate.rigidbody.isKinematic = true;
+        });
+        Tap(KeyCode.Alpha4);
+        Assert.Same(key, casey.currentlyUsing);
+        Assert.Same(casey.itemMount, key.transform.parent);
+        casey.transform.position = V(6, 1);
+        Run(0.2f);
+        Tap(KeyCode.Alpha4);
+        Assert.Same(casey.unequippedItem, casey.currentlyUsing);
+        Assert.True(key.rigidbody.useGravity && key.transform.position.x > 5);
+
+        Tap(KeyCode.Alpha4);
+        Assert.Same(key, casey.currentlyUsing);
+        casey.transform.position = V(-11, 1);
+        Run(0.2f);
+        Tap(KeyCode.Alpha4);
+        Assert.False(other.GetComponent<Switchable>().SwitchedOn);
+        casey.transform.position = V(11, 1);
+        Run(0.2f);
+        Tap(KeyCode.Alpha4);
+        Assert.True(door.GetComponent<Switchable>().SwitchedOn);
+        Run(0.1f);
+        Assert.True(key == null);
+
+        casey.transform.position = V(30, 1);
+        Run(0.2f);
+        Tap(KeyCode.Alpha4);
+        Tap(KeyCode.Alpha4);
+        Assert.False(crate.rigidbody.isKinematic);
+        Assert.Same(casey.unequippedItem, casey.currentlyUsing);
     }
 }
