@@ -26,7 +26,8 @@ public class Flashlight : ProgressItem
 		}
 		else
 		{
-			(actor as ActorCasey).flashLight.Equip(actor);
+			// Whoever picks it up, the light it unlocks is Casey's.
+			ActorCasey.currInstance.flashLight.Equip(ActorCasey.currInstance);
 		}
 	}
 

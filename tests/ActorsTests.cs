@@ -881,4 +881,28 @@ public class ActorsTests : EngineTest
         Assert.False(crate.rigidbody.isKinematic);
         Assert.Same(casey.unequippedItem, casey.currentlyUsing);
     }
+
+    [Fact]
+    public void AFlashlightPickupAutoEquipsCountsOnceAndLightsCaseysFlashlightWhoeverTakesIt()
+    {
+        var pickups = new List<Flashlight>();
+        Level("Sphynx", () =>
+        {
+            foreach (float x in new[] { -3.5f, 0.5f })
+            {
+                var pickup = Item<Flashlight>("FlashlightPickup", V(x, 1), 1);
+                pickup.usableOnlyVersion = false;
+                pickup.code = ProgressCode.CaseyFlashLight;
+                pickup.lightRef = pickup.gameObject.AddComponent<Light>();
+                pickup.gameObject.AddComponent<AutoEquip>().ForSphynx = pickup.gameObject.AddComponent<AutoEquip>().ForCasey = true;
+                pickups.Add(pickup);
+            }
+        });
+        Run(0.3f);
+        Assert.True(pickups.All(p => p == null));
+        Assert.Equal(1, ProgressManager.GetInstance.GetLevelProgressValue(ProgressCode.CaseyFlashLight));
+        Assert.True(casey.flashLight.lightModel.activeSelf);
+        Assert.Same(sphynx.unequippedItem, sphynx.currentlyUsing);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
 }
