@@ -143,7 +143,7 @@ public class SceneLevelRoot : VALVAVELBehaviour
                 if( (cp != null) && (cp.externalRespawnPoint != null) )
                 {
                     ActorCasey.currInstance.ResetPosition = cp.externalRespawnPoint.position;
-                    ActorSphynx.currInstance.ResetPosition = cp.externalRespawnPoint.position;
+                    ActorSphynx.currInstance.InjuryResetPosition = cp.externalRespawnPoint.position;
                 }
                 else
                 {

@@ -11,6 +11,7 @@ public class ActorsTests : EngineTest
     static ActorCasey casey;
     static ActorSphynx sphynx;
     static GameObject shelf;
+    static SceneLevelRoot levelRoot;
 
     /// <summary>
     /// Stands in for the engine's contact solver at one solid box: after each physics step it holds
@@ -149,7 +150,12 @@ public class ActorsTests : EngineTest
     {
         PlayerLoop.RegisterLevel("Level1", () =>
         {
+            var root = new GameObject("SceneLevelRoot");
+            root.SetActive(false);
+            (levelRoot = root.AddComponent<SceneLevelRoot>()).sceneType = SceneType.Normal;
+            if (SceneLoadManager.GetInstance != null) { Built(driven, more); return; }
             var managers = new GameObject("Managers");
+            UnityEngine.Object.DontDestroyOnLoad(managers);
             foreach (Type t in new[] { typeof(SceneLoadManager), typeof(InventoryManager), typeof(AchievementsManager),
                 typeof(ProgressManager), typeof(MusicSystem), typeof(ReportingManager) })
                 Child(managers, t.Name, t);
@@ -175,14 +181,20 @@ public class ActorsTests : EngineTest
             panels.radialMenuPanelController = Page<RadialMenuPanelController>(panels, "RadialMenu");
             panels.achievementUnlockedPanelController = Page<AchievementUnlockedPanelController>(panels, "AchievementUnlocked");
 
-            Solid("Floor", V(0, -0.5f, 0), V(200, 1, 4), Vector3.up);
-            casey = Hero<ActorCasey>("Casey", V(0, 1, 0), 2f, QuipActor.Casey, driven == "Casey").GetComponent<ActorCasey>();
-            sphynx = Hero<ActorSphynx>("Sphynx", V(-3, 0.5f, 0), 1f, QuipActor.Sphynx, driven == "Sphynx").GetComponent<ActorSphynx>();
-            more?.Invoke();
-            new GameObject("SceneLevelRoot").AddComponent<SceneLevelRoot>().sceneType = SceneType.Normal;
+            Built(driven, more);
         });
         Application.LoadLevel("Level1");
         Run(0.2f);
+    }
+
+    static void Built(string driven, Action more)
+    {
+        Solid("Floor", V(0, -0.5f, 0), V(200, 1, 4), Vector3.up);
+        casey = Hero<ActorCasey>("Casey", V(0, 1, 0), 2f, QuipActor.Casey, driven == "Casey").GetComponent<ActorCasey>();
+        sphynx = Hero<ActorSphynx>("Sphynx", V(-3, 0.5f, 0), 1f, QuipActor.Sphynx, driven == "Sphynx").GetComponent<ActorSphynx>();
+        more?.Invoke();
+        levelRoot.checkpoints = ((TriggerCheckpoint[])UnityEngine.Object.FindObjectsOfType(typeof(TriggerCheckpoint))).OrderBy(c => c.transform.position.x).ToArray();
+        levelRoot.gameObject.SetActive(true);
     }
 
     static GameObject Hero<T>(string name, Vector3 at, float height, QuipActor who, bool driven) where T : ActorPlayerChar
@@ -904,5 +916,34 @@ public class ActorsTests : EngineTest
         Assert.True(casey.flashLight.lightModel.activeSelf);
         Assert.Same(sphynx.unequippedItem, sphynx.currentlyUsing);
         Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
+    public void ACheckpointSetsBothRespawnPointsSavesSelectsItsIdolAndRefillsLivesAndALoadStartsThereAgain()
+    {
+        Switchable idol = null;
+        Level(more: () =>
+        {
+            Zone("Start", V(-20, 1), V(1, 2, 4), typeof(TriggerCheckpoint));
+            var cp = Zone("Checkpoint", V(10, 1), V(1, 2, 4), typeof(TriggerCheckpoint)).GetComponent<TriggerCheckpoint>();
+            cp.CatIdol = Box("Idol", V(10, 3), Vector3.one, typeof(Switchable)).AddComponent<CatIdol>();
+            cp.CatIdol.ThingToToggle = idol = cp.CatIdol.GetComponent<Switchable>();
+        });
+        casey.SetLives(4);
+        casey.transform.position = V(10, 1);
+        Run(0.1f);
+        Assert.Equal(V(10, 1), casey.ResetPosition);
+        Assert.Equal(V(10, 1), sphynx.InjuryResetPosition);
+        Assert.Equal(1, ProgressManager.GetInstance.GetCheckpointID());
+        Assert.True(idol.SwitchedOn);
+        Assert.Equal(9, casey.Lives);
+
+        SceneLoadManager.GetInstance.LoadLevel(LevelName.Level1);
+        Run(0.5f);
+        Assert.Equal(V(-20, 1), casey.ResetPosition);
+        Assert.Equal(V(-20, 1), sphynx.InjuryResetPosition);
+        sphynx.Injure();
+        Run(2f);
+        Assert.True((sphynx.transform.position - V(-20, 1)).magnitude < 0.5f);
     }
 }
