@@ -42,7 +42,7 @@ public class TheDark : VALVAVELBehaviour
     /// <summary>
     /// Cleared on level unload so materials from the old scene are not reused.
     /// </summary>
-    void OnSceneLevelRootUnload()
+    void SceneLevelRootUnload()
     {
         lightMaterials.Clear();
         darkMaterials.Clear();

@@ -221,6 +221,8 @@ public class ActorsTests : EngineTest
         weapon.GetComponent<Collider>().isTrigger = true;
         weapon.rigidbody.isKinematic = true;
 
+        var night = Child(go, "NightVision", typeof(Light)).AddComponent<LightTweenToggle>();
+        night.light.enabled = false;
         T actor = go.AddComponent<T>();
         actor.quipActor = who;
         actor.currentWeapon = weapon;
@@ -237,7 +239,6 @@ public class ActorsTests : EngineTest
             hands.AddComponent<Unequipped>().targetTypes = new[] { TargetType.CaseyHandles, TargetType.Corpse };
             c.WaterSpray = Child(go, "WaterSpray", typeof(ParticleSystem)).GetComponent<ParticleSystem>();
             c.RespawnSprayPrefab = Prefab("RespawnSpray");
-            c.nightVision = new[] { Child(go, "NightVision", typeof(Light)).AddComponent<LightTweenToggle>() };
             c.CorpsePrefab = CaseyCorpsePrefab();
             var light = c.flashLight = Child(go, "Flashlight", typeof(BoxCollider), typeof(Light), typeof(TriggerZone)).AddComponent<Flashlight>();
             light.GetComponent<BoxCollider>().size = V(40, 20, 10);
@@ -254,12 +255,12 @@ public class ActorsTests : EngineTest
             var s = (ActorSphynx)(ActorPlayerChar)actor;
             hands.AddComponent<SphynxUnequipped>().targetTypes = new[] { TargetType.SphynxHandles, TargetType.Sandy };
             hands.AddComponent<Digging>().targetTypes = new[] { TargetType.Sandy };
-            s.nightVision = new[] { Child(go, "NightVision", typeof(Light)).AddComponent<LightTweenToggle>() };
             s.DiggingParticles = Prefab("DigDust", typeof(ParticleSystem));
             s.DeathCloud = Prefab("DeathCloud");
             s.InjuryResetPosition = at;
         }
         actor.unequippedItem = hands.GetComponent<Unequipped>();
+        if (actor is ActorCasey k) k.nightVision = new[] { night }; else ((ActorSphynx)(ActorPlayerChar)actor).nightVision = new[] { night };
         return go;
     }
 
@@ -945,5 +946,40 @@ public class ActorsTests : EngineTest
         sphynx.Injure();
         Run(2f);
         Assert.True((sphynx.transform.position - V(-20, 1)).magnitude < 0.5f);
+    }
+
+    [Fact]
+    public void DarknessLightsEachHerosNightVisionAndDarkensTheSceneOnlyWhenBothAreInItWithMaterialsOfItsOwnLevel()
+    {
+        PlayerLoop.AddResource("TheDark", new Material((Shader)null) { name = "TheDark" });
+        var textures = new Queue<Texture>(new[] { new Texture2D(1, 1), new Texture2D(1, 1) });
+        Renderer wall = null;
+        Level(more: () =>
+        {
+            Zone("Dark", V(20, 2), V(12, 6, 4), typeof(TriggerTheDark));
+            wall = Child(levelRoot.gameObject, "Wall", typeof(MeshRenderer)).GetComponent<Renderer>();
+            wall.sharedMaterial = new Material((Shader)null) { name = "Wall", mainTexture = textures.Dequeue() };
+            wall.gameObject.AddComponent<TheDark>();
+        });
+        Light caseys = casey.nightVision[0].light, hers = sphynx.nightVision[0].light;
+        casey.transform.position = V(20, 1);
+        Run(1f);
+        Assert.True(caseys.enabled && !hers.enabled);
+        Assert.Equal(Color.white, RenderSettings.ambientLight);
+        sphynx.transform.position = V(22, 1);
+        Run(1f);
+        Assert.True(hers.enabled);
+        Assert.Equal(Color.black, RenderSettings.ambientLight);
+        casey.transform.position = V(0, 1);
+        Run(1f);
+        Assert.False(caseys.enabled);
+        Assert.Equal(Color.white, RenderSettings.ambientLight);
+
+        Texture first = wall.sharedMaterial.mainTexture;
+        Assert.Equal("Dark Wall", wall.sharedMaterial.name);
+        SceneLoadManager.GetInstance.LoadLevel(LevelName.Level1);
+        Run(0.5f);
+        Assert.Equal("Dark Wall", wall.sharedMaterial.name);
+        Assert.NotSame(first, wall.sharedMaterial.mainTexture);
     }
 }
