@@ -439,14 +439,17 @@ public class ActorsTests : EngineTest
     }
 
     [Fact]
-    public void AMummyKilledByAHazardWhileChasingLetsCaseyLeaveCombat()
+    public void HazardsKillWithTheirDeathTypeAndAMummyKilledWhileChasingLetsCaseyLeaveCombat()
     {
         ActorMummy mummy = null;
-        Level(more: () => { mummy = Mummy(V(6, 1, 0)); Zone("Spikes", V(3.5f, 1, 0), V(1, 2, 4), typeof(TriggerDeath)); });
+        Level(more: () => { mummy = Mummy(V(6, 1, 0)); Zone("Spikes", V(3.5f, 1, 0), V(1, 2, 4), typeof(TriggerDeath)); Zone("Bouncy", V(-20, 3), V(4, 6, 4), typeof(BouncyDeadlyRegion)); });
         Run(6f);
         Assert.True(mummy == null);
         Assert.Equal(1, Progress("MonsterDeath", "KillMummies"));
         Assert.Equal(0, casey.CombatMode);
+        casey.transform.position = V(-20, 1);
+        Run(0.2f);
+        Assert.Equal(1, Progress("CaseyDeaths", "GasCloud"));
     }
 
     [Fact]
@@ -650,6 +653,7 @@ public class ActorsTests : EngineTest
             Burnable(sphynx.gameObject, sphynx.transform.position, incinerate: 1f);
             zones.Add(Zone("Steam", V(30, 1, 0), V(2, 2, 4), typeof(Steam)));
             zones.Add(Zone("Water", V(40, 1, 0), V(4, 2, 4), typeof(Water)));
+            zones.Add(Zone("Bouncy", V(50, 3), V(4, 6, 4), typeof(BouncyDeadlyRegion)));
         });
         int injuries = 0;
         sphynx.OnInjure += (o, e) => injuries++;
@@ -981,5 +985,65 @@ public class ActorsTests : EngineTest
         Run(0.5f);
         Assert.Equal("Dark Wall", wall.sharedMaterial.name);
         Assert.NotSame(first, wall.sharedMaterial.mainTexture);
+    }
+
+    [Fact]
+    public void FireSpreadsBetweenCombustablesBurnsThemAwayAndWaterInRangePutsItOut()
+    {
+        var fires = new List<Combustable>();
+        Level(more: () =>
+        {
+            foreach (float x in new[] { 10f, 10.9f, 11.8f })
+                fires.Add(Burnable(Box("Crate", V(x, 0.5f), Vector3.one, typeof(Rigidbody)), V(x, 0.5f), x == 10, x == 10.9f ? 2f : 0f));
+            fires.ForEach(f => f.rigidbody.isKinematic = true);
+            Box("Pool", V(12.7f, 0.5f), Vector3.one, typeof(Water)).AddComponent<Target>().targetTypes = new[] { TargetType.Water };
+        });
+        Run(0.4f);
+        Assert.Equal(new[] { true, false, false }, fires.Select(f => f.isBurning));
+        Run(1f);
+        Assert.True(fires[1].isBurning && fires[2].isBurning);
+        Run(1.6f);
+        Assert.True(fires[1] == null && fires[0].isBurning && !fires[2].isBurning);
+    }
+
+    [Fact]
+    public void TriggerZonesMoveTheSphynxsRespawnTeleportTheOtherHeroAndStartTalkAndBanter()
+    {
+        var skin = ScriptableObject.CreateInstance<GUISkin>();
+        skin.customStyles = new[] { new GUIStyle { name = "WordBubble" } };
+        PlayerLoop.AddResource("MainGUISkin", skin);
+        Level(more: () =>
+        {
+            Zone("Mini", V(-10, 1), V(1, 2, 4), typeof(TriggerSphynxMiniCheckpt));
+            Zone("Teleport", V(10, 1), V(1, 2, 4), typeof(TriggerTeleport)).GetComponent<TriggerTeleport>().externalRespawnPoint = new GameObject("There").transform;
+            GameObject.Find("There").transform.position = V(12, 1);
+            var talk = Zone("Talk", V(30, 1), V(1, 2, 4), typeof(TriggerTalk)).GetComponent<TriggerTalk>();
+            talk.TalkLine = "hello";
+            talk.TriggeredBy = TriggerTalk.cr.Casey;
+            var banter = Zone("Banter", V(40, 1), V(1, 2, 4), typeof(TriggerBanter)).GetComponent<TriggerBanter>();
+            banter.triggeredBy = new[] { QuipActor.Casey };
+            banter.banter = new List<Quip> { new Quip { textKey = "b1", saidBy = QuipActor.Sphynx }, new Quip { textKey = "b2" } };
+        });
+        sphynx.transform.position = V(-10, 0.5f);
+        Run(0.1f);
+        Assert.Equal(V(-10, 1), sphynx.InjuryResetPosition);
+        casey.transform.position = V(10, 1);
+        Run(0.1f);
+        Assert.Equal(12, sphynx.transform.position.x, 1);
+        casey.transform.position = V(30, 1);
+        Run(0.1f);
+        Assert.Equal("hello", casey.GetComponent<WordBubble>().Text);
+        casey.transform.position = V(40, 1);
+        Run(0.1f);
+        DeathQuipPanel quips = DeathQuipPanel.GetInstance;
+        Assert.Same(PanelManager.GetInstance.quipPanelController, PanelManager.GetInstance.currentPanelController);
+        Assert.Equal("b1", quips.quipLocalizer.key);
+        Assert.Equal("SphynxFace", quips.quipSprite.spriteName);
+        Assert.Null(GameObject.Find("Banter"));
+        quips.ContinueBanter();
+        Assert.Equal("b2", quips.quipLocalizer.key);
+        quips.ContinueBanter();
+        Run(0.1f);
+        Assert.Same(PanelManager.GetInstance.hudPanelController, PanelManager.GetInstance.currentPanelController);
     }
 }
