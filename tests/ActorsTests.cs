@@ -14,92 +14,54 @@ public class ActorsTests : EngineTest
     static SceneLevelRoot levelRoot;
 
     /// <summary>
-    /// Stands in for the engine's contact solver at one solid box: after each physics step it holds
-    /// the bodies that reach it at its face (normal points out of that face) and sends them, and
-    /// their LevelDetectors, the collision and trigger messages the engine would send.
+    /// Stands in for the engine's physics at one box, after each physics step. A solid box holds
+    /// the bodies that reach it at its face (normal points out of it) and sends them collision
+    /// messages, and their LevelDetectors trigger messages; a trigger box sends OnTriggerEnter/
+    /// Stay/Exit to itself and to each collider of a body that overlaps it.
     /// </summary>
-    class SolidFace : MonoBehaviour
+    class Contacts : MonoBehaviour
     {
-        public Vector3 normal = Vector3.up;
-        readonly HashSet<Collider> touching = new HashSet<Collider>();
-
-        void Start() { StartCoroutine(Contacts()); }
-
-        IEnumerator Contacts()
-        {
-            for (; ; )
-            {
-                yield return new WaitForFixedUpdate();
-                Collider self = collider;
-                Bounds solid = self.bounds;
-                solid.Expand(0.02f);
-                foreach (Rigidbody rb in (Rigidbody[])FindObjectsOfType(typeof(Rigidbody)))
-                {
-                    Collider body = rb.collider;
-                    if (body == null || body.isTrigger || rb.gameObject == gameObject) continue;
-                    bool now = body.bounds.Intersects(solid) && !rb.isKinematic;
-                    if (now)
-                    {
-                        int a = normal.x != 0 ? 0 : normal.y != 0 ? 1 : 2;
-                        float s = normal[a], pen = s > 0 ? self.bounds.max[a] - body.bounds.min[a] : body.bounds.max[a] - self.bounds.min[a];
-                        if (pen > 0) rb.transform.position += normal * pen;
-                        Vector3 v = rb.velocity;
-                        if (v[a] * s < 0) { v[a] = 0; rb.velocity = v; }
-                        var hit = new Collision(self, Vector3.zero, new ContactPoint(body.transform.position, normal, body, self));
-                        if (touching.Add(body))
-                        {
-                            rb.SendMessage("OnCollisionEnter", hit, SendMessageOptions.DontRequireReceiver);
-                            foreach (var d in rb.GetComponentsInChildren<LevelDetector>()) d.SendMessage("OnTriggerEnter", self);
-                        }
-                        rb.SendMessage("OnCollisionStay", hit, SendMessageOptions.DontRequireReceiver);
-                    }
-                    else if (touching.Remove(body))
-                    {
-                        rb.SendMessage("OnCollisionExit", new Collision(self, Vector3.zero), SendMessageOptions.DontRequireReceiver);
-                        foreach (var d in rb.GetComponentsInChildren<LevelDetector>()) d.SendMessage("OnTriggerExit", self);
-                    }
-                }
-            }
-        }
-    }
-
-    /// <summary>
-    /// Stands in for the engine's trigger detection at one trigger box: after each physics step it
-    /// sends OnTriggerEnter/Stay/Exit to the box and to each collider of a body that overlaps it.
-    /// </summary>
-    class TriggerZone : MonoBehaviour
-    {
+        public Vector3 normal;
         readonly HashSet<Collider> inside = new HashSet<Collider>();
 
-        void Start() { StartCoroutine(Triggers()); }
+        void Start() { StartCoroutine(Step()); }
 
-        IEnumerator Triggers()
+        void Send(Component to, string message, object arg) { to.SendMessage(message, arg, SendMessageOptions.DontRequireReceiver); }
+
+        IEnumerator Step()
         {
-            for (; ; )
+            for (Collider self = collider; self != null; self = collider)
             {
                 yield return new WaitForFixedUpdate();
-                Collider self = collider;
                 foreach (Collider other in (Collider[])FindObjectsOfType(typeof(Collider)))
                 {
-                    if (self == null || !self.enabled) break;
-                    if (other.gameObject == gameObject || (other.attachedRigidbody == null && self.attachedRigidbody == null)) continue;
-                    string message = other.enabled && other.bounds.Intersects(self.bounds) ? inside.Add(other) ? "OnTriggerEnter" : "OnTriggerStay"
-                        : inside.Remove(other) ? "OnTriggerExit" : null;
-                    if (message == null) continue;
-                    SendMessage(message, other, SendMessageOptions.DontRequireReceiver);
-                    if (other != null && self != null) other.SendMessage(message, self, SendMessageOptions.DontRequireReceiver);
+                    Rigidbody rb = other.attachedRigidbody;
+                    if (other.gameObject == gameObject || self == null || (rb == null && self.attachedRigidbody == null)) continue;
+                    bool solid = normal != Vector3.zero;
+                    Bounds reach = self.bounds;
+                    reach.Expand(solid ? 0.02f : 0f);
+                    bool now = other.enabled && self.enabled && other.bounds.Intersects(reach);
+                    if (solid && (rb == null || rb.collider != other || other.isTrigger)) continue;
+                    string message = now ? inside.Add(other) ? "Enter" : "Stay" : inside.Remove(other) ? "Exit" : null;
+                    if (message == null || !solid)
+                    {
+                        if (message == null) continue;
+                        Send(this, "OnTrigger" + message, other);
+                        if (other != null) Send(other, "OnTrigger" + message, self);
+                        continue;
+                    }
+                    int a = normal.x != 0 ? 0 : 1;
+                    float pen = normal[a] > 0 ? self.bounds.max[a] - other.bounds.min[a] : other.bounds.max[a] - self.bounds.min[a];
+                    if (now && pen > 0 && !rb.isKinematic) rb.transform.position += normal * pen;
+                    Vector3 v = rb.velocity;
+                    if (now && v[a] * normal[a] < 0) { v[a] = 0; rb.velocity = v; }
+                    var hit = new Collision(self, Vector3.zero, new ContactPoint(rb.transform.position, normal, other, self));
+                    Send(rb, "OnCollision" + message, hit);
+                    if (message == "Enter") Send(rb, "OnCollisionStay", hit);
+                    if (message != "Stay") foreach (var d in rb.GetComponentsInChildren<LevelDetector>()) Send(d, "OnTrigger" + message, self);
                 }
             }
         }
-    }
-
-    static GameObject Zone(string name, Vector3 position, Vector3 size, params Type[] components)
-    {
-        var go = Box(name, position, size);
-        go.collider.isTrigger = true;
-        foreach (Type t in components) go.AddComponent(t);
-        go.AddComponent<TriggerZone>();
-        return go;
     }
 
     static GameObject Child(GameObject parent, string name, params Type[] components)
@@ -110,41 +72,57 @@ public class ActorsTests : EngineTest
         return go;
     }
 
-    /// <summary>An object kept inactive on a shelf, to be handed to the game as a prefab.</summary>
-    static GameObject Prefab(string name, params Type[] components)
+    /// <summary>An object on an inactive shelf kept across loads, handed to the game as a prefab.</summary>
+    static GameObject Prefab(string name, params Type[] components) { return Child(Shelf(), name, components); }
+
+    static GameObject Shelf()
     {
         if (shelf == null) { shelf = new GameObject("Prefabs"); shelf.SetActive(false); UnityEngine.Object.DontDestroyOnLoad(shelf); }
-        return Child(shelf, name, components);
+        return shelf;
     }
 
-    static GameObject Box(string name, Vector3 position, Vector3 size, params Type[] components)
+    static GameObject Box(string name, Vector3 at, Vector3 size, params Type[] components)
     {
         var go = new GameObject(name, components);
-        go.transform.position = position;
+        go.transform.position = at;
         (go.GetComponent<BoxCollider>() ?? go.AddComponent<BoxCollider>()).size = size;
         return go;
     }
 
-    static GameObject Solid(string name, Vector3 position, Vector3 size, Vector3 normal)
+    static GameObject Solid(string name, Vector3 at, Vector3 size, Vector3 normal)
     {
-        var go = Box(name, position, size);
-        go.AddComponent<SolidFace>().normal = normal;
+        var go = Box(name, at, size);
+        go.AddComponent<Contacts>().normal = normal;
         return go;
+    }
+
+    static GameObject Zone(string name, Vector3 at, Vector3 size, params Type[] components)
+    {
+        var go = Box(name, at, size);
+        go.collider.isTrigger = true;
+        foreach (Type t in components) go.AddComponent(t);
+        go.AddComponent<Contacts>();
+        return go;
+    }
+
+    static T Add<T>(GameObject parent, string name, params Type[] components) where T : Component
+    {
+        var go = Child(parent, name, components);
+        return go.GetComponent<T>() ?? go.AddComponent<T>();
     }
 
     static T Page<T>(PanelManager panels, string name, bool active = false) where T : PanelController
     {
-        var page = new GameObject(name, typeof(UIPanel));
-        page.transform.parent = panels.transform;
-        page.SetActive(active);
-        var controller = Child(panels.gameObject, name + "Controller").AddComponent<T>();
+        Add<UIPanel>(panels.gameObject, name).gameObject.SetActive(active);
+        var controller = Add<T>(panels.gameObject, name + "Controller");
         controller.panelName = name;
         return controller;
     }
 
     /// <summary>
-    /// What a level holds for the heroes: the managers, the UI pages the deaths open, the level
-    /// root, the floor, Casey and the Sphynx. The one named in driven reads the keyboard.
+    /// Loads a level holding what the heroes' jobs need: the managers (kept across loads) with the
+    /// UI pages that deaths open, the floor, Casey, the Sphynx, what more adds, and the level root.
+    /// The hero named in driven reads the keyboard.
     /// </summary>
     static void Level(string driven = "Casey", Action more = null)
     {
@@ -153,128 +131,145 @@ public class ActorsTests : EngineTest
             var root = new GameObject("SceneLevelRoot");
             root.SetActive(false);
             (levelRoot = root.AddComponent<SceneLevelRoot>()).sceneType = SceneType.Normal;
-            if (SceneLoadManager.GetInstance != null) { Built(driven, more); return; }
-            var managers = new GameObject("Managers");
-            UnityEngine.Object.DontDestroyOnLoad(managers);
-            foreach (Type t in new[] { typeof(SceneLoadManager), typeof(InventoryManager), typeof(AchievementsManager),
-                typeof(ProgressManager), typeof(MusicSystem), typeof(ReportingManager) })
-                Child(managers, t.Name, t);
-            var sound = Child(managers, "SoundSystem", typeof(AudioSource)).AddComponent<SoundSystem>();
-            sound.SoundSource = sound.audio;
-            MusicSystem.GetInstance.Tracks = new List<MusicSystem.MusicTrack>();
-            Child(managers, "Main Camera", typeof(Camera)).AddComponent<GameCamera>().tag = "MainCamera";
-
-            var panels = Child(managers, "UI Root (2D)").AddComponent<PanelManager>();
-            panels.panelParent = panels.transform;
-            panels.hudPanelController = Page<HUDPanelController>(panels, "HUD");
-            var hud = panels.transform.Find("HUD").gameObject.AddComponent<HUDPanel>();
-            hud.labelLives = Child(hud.gameObject, "Lives", typeof(UILabel)).GetComponent<UILabel>();
-            hud.spriteLives = Child(hud.gameObject, "Face", typeof(UISprite)).GetComponent<UISprite>();
-            panels.deathPanelController = Page<PanelController>(panels, "Death");
-            panels.quipPanelController = Page<PanelController>(panels, "Quip", true);
-            var quip = panels.transform.Find("Quip").gameObject.AddComponent<DeathQuipPanel>();
-            quip.quipLocalizer = Child(quip.gameObject, "Text", typeof(UILocalize)).GetComponent<UILocalize>();
-            quip.quipSprite = Child(quip.gameObject, "Face", typeof(UISprite)).GetComponent<UISprite>();
-            quip.spriteNames = new[] { "CaseyFace", "SphynxFace" };
-            quip.deathQuips = new DeathQuip[0];
-            panels.pausePanelController = Page<ActorLockedPanelController>(panels, "Pause");
-            panels.radialMenuPanelController = Page<RadialMenuPanelController>(panels, "RadialMenu");
-            panels.achievementUnlockedPanelController = Page<AchievementUnlockedPanelController>(panels, "AchievementUnlocked");
-
-            Built(driven, more);
+            if (SceneLoadManager.GetInstance == null)
+            {
+                var managers = new GameObject("Managers");
+                UnityEngine.Object.DontDestroyOnLoad(managers);
+                foreach (Type t in new[] { typeof(SceneLoadManager), typeof(InventoryManager), typeof(AchievementsManager), typeof(ProgressManager), typeof(MusicSystem) })
+                    Child(managers, t.Name, t);
+                MusicSystem.GetInstance.Tracks = new List<MusicSystem.MusicTrack>();
+                var sound = Add<SoundSystem>(managers, "SoundSystem", typeof(AudioSource));
+                sound.SoundSource = sound.audio;
+                Add<GameCamera>(managers, "Main Camera", typeof(Camera)).tag = "MainCamera";
+                var panels = Add<PanelManager>(managers, "UI Root (2D)");
+                panels.panelParent = panels.transform;
+                panels.hudPanelController = Page<HUDPanelController>(panels, "HUD");
+                var hud = panels.transform.Find("HUD").gameObject.AddComponent<HUDPanel>();
+                hud.labelLives = Add<UILabel>(hud.gameObject, "Lives");
+                hud.spriteLives = Add<UISprite>(hud.gameObject, "Face");
+                panels.deathPanelController = Page<PanelController>(panels, "Death");
+                panels.quipPanelController = Page<PanelController>(panels, "Quip", true);
+                var quip = panels.transform.Find("Quip").gameObject.AddComponent<DeathQuipPanel>();
+                quip.quipLocalizer = Add<UILocalize>(quip.gameObject, "Text");
+                quip.quipSprite = Add<UISprite>(quip.gameObject, "Face");
+                quip.spriteNames = new[] { "CaseyFace", "SphynxFace" };
+                quip.deathQuips = new DeathQuip[0];
+                panels.pausePanelController = Page<ActorLockedPanelController>(panels, "Pause");
+                panels.radialMenuPanelController = Page<RadialMenuPanelController>(panels, "RadialMenu");
+                panels.achievementUnlockedPanelController = Page<AchievementUnlockedPanelController>(panels, "AchievementUnlocked");
+            }
+            Solid("Floor", V(0, -0.5f), V(200, 1, 4), Vector3.up);
+            casey = Hero<ActorCasey>("Casey", V(0, 1), 2f, driven);
+            sphynx = Hero<ActorSphynx>("Sphynx", V(-3, 0.5f), 1f, driven);
+            more?.Invoke();
+            levelRoot.checkpoints = ((TriggerCheckpoint[])UnityEngine.Object.FindObjectsOfType(typeof(TriggerCheckpoint))).OrderBy(c => At(c).x).ToArray();
+            root.SetActive(true);
         });
         Application.LoadLevel("Level1");
         Run(0.2f);
     }
 
-    static void Built(string driven, Action more)
-    {
-        Solid("Floor", V(0, -0.5f, 0), V(200, 1, 4), Vector3.up);
-        casey = Hero<ActorCasey>("Casey", V(0, 1, 0), 2f, QuipActor.Casey, driven == "Casey").GetComponent<ActorCasey>();
-        sphynx = Hero<ActorSphynx>("Sphynx", V(-3, 0.5f, 0), 1f, QuipActor.Sphynx, driven == "Sphynx").GetComponent<ActorSphynx>();
-        more?.Invoke();
-        levelRoot.checkpoints = ((TriggerCheckpoint[])UnityEngine.Object.FindObjectsOfType(typeof(TriggerCheckpoint))).OrderBy(c => c.transform.position.x).ToArray();
-        levelRoot.gameObject.SetActive(true);
-    }
-
-    static GameObject Hero<T>(string name, Vector3 at, float height, QuipActor who, bool driven) where T : ActorPlayerChar
+    static T Hero<T>(string name, Vector3 at, float height, string driven) where T : ActorPlayerChar
     {
         var go = new GameObject(name, typeof(Rigidbody), typeof(CapsuleCollider), typeof(WalkingCollider), typeof(DarkSensitive));
         go.transform.position = at;
-        go.GetComponent<CapsuleCollider>().height = height;
-        go.GetComponent<CapsuleCollider>().radius = height / 4;
-        go.AddComponent<Gamepad_AndroidKeys>().Enabled = driven;
-        go.AddComponent<GameCameraTarget>().Enabled = driven;
+        var capsule = go.GetComponent<CapsuleCollider>();
+        capsule.height = height;
+        capsule.radius = height / 4;
+        go.AddComponent<Gamepad_AndroidKeys>().Enabled = go.AddComponent<GameCameraTarget>().Enabled = name == driven;
         var model = Child(go, "CharacterModel", typeof(Animation));
         Child(model, "FloorDetector", typeof(BoxCollider), typeof(LevelDetector));
         Child(model, "EdgeDetector", typeof(BoxCollider), typeof(LevelDetector));
-        var body = Child(model, "Body", typeof(SkinnedMeshRenderer));
-        var mount = Child(go, "ItemMount");
-        var hands = Child(mount, "Hands", typeof(BoxCollider));
-        hands.GetComponent<BoxCollider>().size = V(3, 2, 2);
-        hands.GetComponent<Collider>().isTrigger = true;
-        hands.AddComponent<TriggerZone>();
-        var weapon = Child(mount, who == QuipActor.Casey ? "Baton" : "Claws", typeof(Rigidbody), typeof(BoxCollider), typeof(TriggerZone)).AddComponent<WeaponItem>();
-        weapon.GetComponent<BoxCollider>().size = V(3, 2, 2);
-        weapon.code = ProgressCode.CaseyBaton;
-        weapon.targetTypes = new[] { who == QuipActor.Casey ? TargetType.CaseyMonster : TargetType.SphynxMonster };
-        weapon.GetComponent<Collider>().isTrigger = true;
-        weapon.rigidbody.isKinematic = true;
-
-        var night = Child(go, "NightVision", typeof(Light)).AddComponent<LightTweenToggle>();
+        var night = Add<LightTweenToggle>(go, "NightVision", typeof(Light));
         night.light.enabled = false;
+        var mount = Child(go, "ItemMount");
+        var hands = name == "Casey" ? Item<Unequipped>(mount, "Hands", 3, TargetType.CaseyHandles) : Item<SphynxUnequipped>(mount, "Paws", 3, TargetType.SphynxHandles);
+        var weapon = Item<WeaponItem>(mount, name == "Casey" ? "Baton" : "Claws", 3, name == "Casey" ? TargetType.CaseyMonster : TargetType.SphynxMonster);
+        weapon.code = ProgressCode.CaseyBaton;
+        weapon.gameObject.AddComponent<Rigidbody>().isKinematic = true;
+
         T actor = go.AddComponent<T>();
-        actor.quipActor = who;
+        actor.quipActor = name == "Casey" ? QuipActor.Casey : QuipActor.Sphynx;
         actor.currentWeapon = weapon;
+        actor.unequippedItem = hands;
         actor.itemMount = mount.transform;
-        actor.BodyMaterial = body.GetComponent<SkinnedMeshRenderer>();
+        actor.BodyMaterial = Add<SkinnedMeshRenderer>(model, "Body");
         actor.CostumeMaterials = Enum.GetValues(typeof(Costume)).Cast<Costume>()
             .Select(c => new CostumeMaterial { CostumeCode = c, BodyMaterial = new Material((Shader)null) { name = c.ToString() } }).ToList();
-        actor.HorizontalMoveForce = 1f;
         actor.MaxHorizontalSpeed = 6f;
         actor.JumpImpulse = 12f;
         actor.JumpHoldForce = 0.5f;
         if (actor is ActorCasey c)
         {
-            hands.AddComponent<Unequipped>().targetTypes = new[] { TargetType.CaseyHandles, TargetType.Corpse };
-            c.WaterSpray = Child(go, "WaterSpray", typeof(ParticleSystem)).GetComponent<ParticleSystem>();
+            c.nightVision = new[] { night };
+            c.WaterSpray = Add<ParticleSystem>(go, "WaterSpray");
             c.RespawnSprayPrefab = Prefab("RespawnSpray");
-            c.CorpsePrefab = CaseyCorpsePrefab();
-            var light = c.flashLight = Child(go, "Flashlight", typeof(BoxCollider), typeof(Light), typeof(TriggerZone)).AddComponent<Flashlight>();
-            light.GetComponent<BoxCollider>().size = V(40, 20, 10);
-            light.code = ProgressCode.CaseyFlashLight;
-            light.targetTypes = new[] { TargetType.LightSensitive };
-            light.lightRef = light.GetComponent<Light>();
-            light.lightModel = Child(light.gameObject, "Model");
-            light.toggleObjects = c.flashLightAdditional = new GameObject[0];
+            c.CorpsePrefab = Prefab("CaseyCorpse");
+            c.CorpsePrefab.tag = "Enemy";
+            var body = Add<CaseyCorpse>(c.CorpsePrefab, "Body", typeof(Rigidbody), typeof(BoxCollider), typeof(SkinnedMeshRenderer), typeof(CaseyCorpseCostumeMaterial));
+            body.targetTypes = new[] { TargetType.Corpse };
+            typeof(CaseyCorpse).GetField("entireCorpse", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(body, c.CorpsePrefab);
+            Child(c.CorpsePrefab, "Platform", typeof(BoxCollider));
             Child(model, "Casey_mesh_baton", typeof(MeshRenderer));
             Child(model, "GoldBaton", typeof(MeshRenderer));
+            var light = c.flashLight = Item<Flashlight>(go, "Flashlight", 40, TargetType.LightSensitive);
+            light.code = ProgressCode.CaseyFlashLight;
+            light.lightRef = light.gameObject.AddComponent<Light>();
+            light.lightModel = Child(light.gameObject, "Model");
+            light.toggleObjects = c.flashLightAdditional = new GameObject[0];
         }
         else
         {
             var s = (ActorSphynx)(ActorPlayerChar)actor;
-            hands.AddComponent<SphynxUnequipped>().targetTypes = new[] { TargetType.SphynxHandles, TargetType.Sandy };
-            hands.AddComponent<Digging>().targetTypes = new[] { TargetType.Sandy };
+            s.nightVision = new[] { night };
+            hands.gameObject.AddComponent<Digging>().targetTypes = new[] { TargetType.Sandy };
             s.DiggingParticles = Prefab("DigDust", typeof(ParticleSystem));
             s.DeathCloud = Prefab("DeathCloud");
             s.InjuryResetPosition = at;
         }
-        actor.unequippedItem = hands.GetComponent<Unequipped>();
-        if (actor is ActorCasey k) k.nightVision = new[] { night }; else ((ActorSphynx)(ActorPlayerChar)actor).nightVision = new[] { night };
-        return go;
+        return actor;
     }
 
-    /// <summary>Casey's corpse prefab: a ragdoll body, its platform and its costume material.</summary>
-    static GameObject CaseyCorpsePrefab()
+    /// <summary>
+    /// An item on its parent (an inventory item is a prefab on the shelf, handed to Resources under
+    /// "Items/"); its box is what it reaches.
+    /// </summary>
+    static T Item<T>(GameObject parent, string name, float size, params TargetType[] types) where T : UsableItem
     {
-        var corpse = Prefab("CaseyCorpse");
-        corpse.tag = "Enemy";
-        var body = Child(corpse, "Body", typeof(Rigidbody), typeof(BoxCollider), typeof(SkinnedMeshRenderer), typeof(CaseyCorpseCostumeMaterial));
-        var target = body.AddComponent<CaseyCorpse>();
-        target.targetTypes = new[] { TargetType.Corpse };
-        typeof(CaseyCorpse).GetField("entireCorpse", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(target, corpse);
-        Child(corpse, "Platform", typeof(BoxCollider));
-        return corpse;
+        var go = parent == null ? new GameObject(name, typeof(BoxCollider)) : Child(parent, name, typeof(BoxCollider));
+        go.GetComponent<BoxCollider>().size = V(size, size, 4);
+        go.collider.isTrigger = true;
+        go.AddComponent<Contacts>();
+        var item = go.AddComponent<T>();
+        item.targetTypes = types;
+        if (item is InventoryItem i)
+        {
+            i.code = (InventoryCode)Enum.Parse(typeof(InventoryCode), name);
+            i.isConsumable = true;
+            PlayerLoop.AddResource("Items/" + name, item);
+        }
+        return item;
+    }
+
+    static T Droppable<T>(string name, Vector3 at, float size, params TargetType[] types) where T : DroppableItem
+    {
+        var item = Item<T>(null, name, size, types);
+        item.transform.position = at;
+        item.collider.isTrigger = false;
+        item.gameObject.AddComponent<Rigidbody>();
+        item.gameObject.AddComponent<Target>().targetTypes = new[] { TargetType.CaseyHandles };
+        return item;
+    }
+
+    static void Choose(ActorPlayerChar who, UsableItem item)
+    {
+        var button = new GameObject("ItemButton", typeof(UILocalize), typeof(UISprite), typeof(UILabel)).AddComponent<ItemButton>();
+        button.localize = button.GetComponent<UILocalize>();
+        button.sprite = button.GetComponent<UISprite>();
+        button.quantityLabel = button.GetComponent<UILabel>();
+        button.InitializeUsing(item, who);
+        button.SendMessage("OnClick");
+        Run(0.1f);
     }
 
     static string Clip(Component actor)
@@ -283,11 +278,17 @@ public class ActorsTests : EngineTest
         return null;
     }
 
+    static void Put(Component c, float x, float y) { c.transform.position = V(x, y); }
+    static Vector3 At(Component c) { return c.transform.position; }
+    static void Own(InventoryCode code, int count) { InventoryManager.GetInstance.SetCount(code, count); }
+    static ProgressManager Saved { get { return ProgressManager.GetInstance; } }
+    static PanelManager Panels { get { return PanelManager.GetInstance; } }
     static void Run(float seconds) { PlayerLoop.Run(seconds); }
     static void Tap(KeyCode key) { PlayerLoop.TapKey(key); }
     static void Step() { PlayerLoop.Step(); }
     static Vector3 V(float x, float y, float z = 0) { return new Vector3(x, y, z); }
     static T Find<T>() where T : UnityEngine.Object { return (T)UnityEngine.Object.FindObjectOfType(typeof(T)); }
+    static int Progress(string category, string field) { return PlayerPrefs.GetInt("AchievementsManager.Progress." + category + "." + field, 0); }
 
     static void Hold(KeyCode key, float seconds)
     {
@@ -301,19 +302,19 @@ public class ActorsTests : EngineTest
     {
         Level();
         Hold(KeyCode.RightArrow, 0.5f);
-        Assert.True(casey.transform.position.x > 1f);
+        Assert.True(At(casey).x > 1f);
         Assert.Equal("Run", Clip(casey));
         Run(0.5f);
 
         float Peak(float held)
         {
-            float y0 = casey.transform.position.y, top = y0;
+            float y0 = At(casey).y, top = y0;
             PlayerLoop.PressKey(KeyCode.Alpha1);
             for (float t = 0; t < 1.5f; t += 1f / 60)
             {
                 if (t >= held) PlayerLoop.ReleaseKey(KeyCode.Alpha1);
                 Step();
-                top = Math.Max(top, casey.transform.position.y);
+                top = Math.Max(top, At(casey).y);
             }
             return top - y0;
         }
@@ -323,29 +324,24 @@ public class ActorsTests : EngineTest
         Assert.Empty(PlayerLoop.exceptions);
     }
 
-    static int Progress(string category, string field)
-    {
-        return PlayerPrefs.GetInt("AchievementsManager.Progress." + category + "." + field, 0);
-    }
-
     [Fact]
     public void CaseyDiesFromAHighFallLeavesACorpseAndRespawnsInvulnerable()
     {
         Level();
-        casey.transform.position = V(0, 9, 0);
+        Put(casey, 0, 9);
         Run(1.5f);
 
         Assert.Equal(8, casey.Lives);
         Assert.Equal("x 8", HUDPanel.GetInstance.labelLives.text);
         Assert.Equal(1, Progress("CaseyDeaths", "Falling"));
         Assert.NotNull(GameObject.Find("CaseyCorpse(Clone)"));
-        Assert.True(casey.transform.position.z < -50);
+        Assert.True(At(casey).z < -50);
 
         Run(2f);
-        Assert.Equal(V(0, 1, 0), casey.ResetPosition);
-        Assert.True((casey.transform.position - casey.ResetPosition).magnitude < 0.1f);
+        Assert.Equal(V(0, 1), casey.ResetPosition);
+        Assert.True((At(casey) - casey.ResetPosition).magnitude < 0.1f);
         Assert.True(casey.IsInvulnerable);
-        Assert.Same(PanelManager.GetInstance.quipPanelController, PanelManager.GetInstance.currentPanelController);
+        Assert.Same(Panels.quipPanelController, Panels.currentPanelController);
         casey.OnAttack(new Attackable.AttackInfo { Damage = 1, DeathTypeFromAttack = DeathType.Eaten });
         Assert.Equal(8, casey.Lives);
 
@@ -360,8 +356,8 @@ public class ActorsTests : EngineTest
     [Fact]
     public void CaseyDrownsAndAfterTheSwimAHighFallStillKills()
     {
-        Level(more: () => Zone("Water", V(12, 2, 0), V(4, 4, 4), typeof(Water)));
-        casey.transform.position = V(12, 2, 0);
+        Level(more: () => Zone("Water", V(12, 2), V(4, 4, 4), typeof(Water)));
+        Put(casey, 12, 2);
         Run(8.5f);
         Assert.Equal(9, casey.Lives);
         Assert.Equal("Fall", Clip(casey));
@@ -371,7 +367,7 @@ public class ActorsTests : EngineTest
 
         Run(11f);
         Assert.False(casey.Walker.Underwater);
-        casey.transform.position = V(0, 9, 0);
+        Put(casey, 0, 9);
         Run(1.5f);
         Assert.Equal(1, Progress("CaseyDeaths", "Falling"));
         Assert.Equal(7, casey.Lives);
@@ -397,14 +393,14 @@ public class ActorsTests : EngineTest
     public void MummyRisesChasesCaseyAndKillsHimOnContact()
     {
         ActorMummy mummy = null;
-        Level(more: () => mummy = Mummy(V(6, 1, 0)));
+        Level(more: () => mummy = Mummy(V(6, 1)));
         Run(1f);
         Assert.Equal("Spawn", Clip(mummy));
         Assert.True(mummy.rigidbody.isKinematic);
         Run(3f);
         Assert.Equal("Shuffle_armsUp", Clip(mummy));
         Assert.Equal(1, casey.CombatMode);
-        Assert.True(mummy.transform.position.x < 5.5f);
+        Assert.True(At(mummy).x < 5.5f);
 
         mummy.SendMessage("OnCollisionEnter", new Collision(casey.collider, Vector3.zero));
         Run(0.1f);
@@ -416,8 +412,8 @@ public class ActorsTests : EngineTest
     public void CaseysBatonKnocksAMummyBackThenKillsItIntoACorpse()
     {
         ActorMummy mummy = null;
-        Level(more: () => mummy = Mummy(V(1.5f, 1, 0), health: 2));
-        ProgressManager.GetInstance.SetProgressValue(ProgressCode.CaseyBaton, 1);
+        Level(more: () => mummy = Mummy(V(1.5f, 1), health: 2));
+        Saved.SetProgressValue(ProgressCode.CaseyBaton, 1);
         Run(4f);
         Assert.Equal(1, casey.CombatMode);
 
@@ -428,7 +424,7 @@ public class ActorsTests : EngineTest
         Assert.True(mummy.rigidbody.velocity.x > 3f);
 
         Run(2.5f);
-        Assert.True(mummy.transform.position.x < 3f);
+        Assert.True(At(mummy).x < 3f);
         Tap(KeyCode.Alpha3);
         Run(0.1f);
         Assert.True(mummy == null);
@@ -442,12 +438,12 @@ public class ActorsTests : EngineTest
     public void HazardsKillWithTheirDeathTypeAndAMummyKilledWhileChasingLetsCaseyLeaveCombat()
     {
         ActorMummy mummy = null;
-        Level(more: () => { mummy = Mummy(V(6, 1, 0)); Zone("Spikes", V(3.5f, 1, 0), V(1, 2, 4), typeof(TriggerDeath)); Zone("Bouncy", V(-20, 3), V(4, 6, 4), typeof(BouncyDeadlyRegion)); });
+        Level(more: () => { mummy = Mummy(V(6, 1)); Zone("Spikes", V(3.5f, 1), V(1, 2, 4), typeof(TriggerDeath)); Zone("Bouncy", V(-20, 3), V(4, 6, 4), typeof(BouncyDeadlyRegion)); });
         Run(6f);
         Assert.True(mummy == null);
         Assert.Equal(1, Progress("MonsterDeath", "KillMummies"));
         Assert.Equal(0, casey.CombatMode);
-        casey.transform.position = V(-20, 1);
+        Put(casey, -20, 1);
         Run(0.2f);
         Assert.Equal(1, Progress("CaseyDeaths", "GasCloud"));
     }
@@ -455,57 +451,43 @@ public class ActorsTests : EngineTest
     [Fact]
     public void AtNoLivesABronzeAnkhIsSpentOtherwiseTheLevelEndsInFinalDeath()
     {
-        Level(more: () => Zone("Spikes", V(20, 1, 0), V(1, 2, 4), typeof(TriggerDeath)));
-        PanelManager panels = PanelManager.GetInstance;
-        InventoryManager.GetInstance.SetCount(InventoryCode.BronzeAnkh, 1);
+        Level(more: () => Zone("Spikes", V(20, 1), V(1, 2, 4), typeof(TriggerDeath)));
+        Own(InventoryCode.BronzeAnkh, 1);
         casey.SetLives(1);
-        casey.transform.position = V(20, 1, 0);
+        Put(casey, 20, 1);
         Run(5f);
         Assert.Equal(1, casey.Lives);
         Assert.Equal(0, InventoryManager.GetInstance.GetCount(InventoryCode.BronzeAnkh));
-        Assert.Same(panels.hudPanelController, panels.currentPanelController);
+        Assert.Same(Panels.hudPanelController, Panels.currentPanelController);
 
         Run(6f);
-        casey.transform.position = V(20, 1, 0);
+        Put(casey, 20, 1);
         Run(2.5f);
         Assert.Equal(0, casey.Lives);
         Assert.Equal(2, Progress("CaseyDeaths", "Impaled"));
-        Assert.Same(panels.deathPanelController, panels.currentPanelController);
+        Assert.Same(Panels.deathPanelController, Panels.currentPanelController);
         Assert.Equal("x 0", HUDPanel.GetInstance.labelLives.text);
     }
 
     [Fact]
     public void AGoldAnkhUsedOnHisCorpseBringsCaseyBackThere()
     {
-        var ankh = Prefab("GoldAnkh", typeof(BoxCollider), typeof(TriggerZone)).AddComponent<GoldAnkh>();
-        ankh.code = InventoryCode.GoldAnkh;
-        ankh.isConsumable = true;
-        ankh.targetTypes = new[] { TargetType.Corpse };
-        ankh.GetComponent<BoxCollider>().size = V(6, 4, 4);
-        PlayerLoop.AddResource("Items/GoldAnkh", ankh);
+        var ankh = Item<GoldAnkh>(Shelf(), "GoldAnkh", 6, TargetType.Corpse);
         Level();
-        InventoryManager.GetInstance.SetCount(InventoryCode.GoldAnkh, 1);
-
-        casey.transform.position = V(30, 9, 0);
+        Own(InventoryCode.GoldAnkh, 1);
+        Put(casey, 30, 9);
         Run(12f);
         var corpse = Find<CaseyCorpse>().gameObject;
         Assert.Equal(8, casey.Lives);
         casey.transform.position = corpse.transform.position + Vector3.left + Vector3.up;
-
-        var button = new GameObject("GoldAnkhButton").AddComponent<ItemButton>();
-        button.localize = button.gameObject.AddComponent<UILocalize>();
-        button.sprite = button.gameObject.AddComponent<UISprite>();
-        button.quantityLabel = button.gameObject.AddComponent<UILabel>();
-        button.InitializeUsing(ankh, casey);
-        button.SendMessage("OnClick");
-        Run(0.1f);
+        Choose(casey, ankh);
         Vector3 at = corpse.transform.position;
         Tap(KeyCode.Alpha4);
         Run(0.1f);
 
         Assert.Equal(9, casey.Lives);
         Assert.True(corpse == null && GameObject.Find("CaseyCorpse(Clone)") == null);
-        Assert.True((casey.transform.position - at).magnitude < 1f);
+        Assert.True((At(casey) - at).magnitude < 1f);
         Assert.Equal(0, InventoryManager.GetInstance.GetCount(InventoryCode.GoldAnkh));
         Assert.Same(casey.unequippedItem, casey.currentlyUsing);
     }
@@ -515,71 +497,71 @@ public class ActorsTests : EngineTest
     {
         Level("Sphynx", () =>
         {
-            Solid("Wall", V(2, 5, 0), V(1, 10, 4), Vector3.left).tag = ActorSphynx.SPHYNX_CLIMBABLE_TAG;
-            Solid("PlainWall", V(-8, 5, 0), V(1, 10, 4), Vector3.right);
+            Solid("Wall", V(2, 5), V(1, 10, 4), Vector3.left).tag = ActorSphynx.SPHYNX_CLIMBABLE_TAG;
+            Solid("PlainWall", V(-8, 5), V(1, 10, 4), Vector3.right);
         });
         Hold(KeyCode.LeftArrow, 1.5f);
-        Assert.True(sphynx.transform.position.y < 0.6f && sphynx.transform.position.x < -7.2f);
+        Assert.True(At(sphynx).y < 0.6f && At(sphynx).x < -7.2f);
         Assert.Equal("Run", Clip(sphynx));
 
         PlayerLoop.PressKey(KeyCode.Alpha1);
         Run(0.2f);
         PlayerLoop.ReleaseKey(KeyCode.Alpha1);
-        Assert.True(sphynx.transform.position.y > 1.5f);
+        Assert.True(At(sphynx).y > 1.5f);
         Assert.Equal("Jump", Clip(sphynx));
         Run(1f);
 
         Hold(KeyCode.RightArrow, 3f);
         PlayerLoop.PressKey(KeyCode.RightArrow);
         Run(0.5f);
-        float y = sphynx.transform.position.y;
+        float y = At(sphynx).y;
         Run(0.5f);
-        Assert.True(sphynx.transform.position.y > y + 1f);
+        Assert.True(At(sphynx).y > y + 1f);
         Assert.Equal("Climb", Clip(sphynx));
         Assert.False(sphynx.rigidbody.useGravity);
         PlayerLoop.ReleaseKey(KeyCode.RightArrow);
         Tap(KeyCode.Alpha1);
         Run(0.3f);
         Assert.True(sphynx.rigidbody.useGravity);
-        Assert.True(sphynx.transform.position.x < 1f);
+        Assert.True(At(sphynx).x < 1f);
         Assert.Empty(PlayerLoop.exceptions);
     }
 
     [Fact]
     public void SphynxHangsFromARoofOnlyWithTheHangingItem()
     {
-        Level("Sphynx", () => Solid("Roof", V(-3, 3, 0), V(6, 1, 4), Vector3.down).tag = ActorSphynx.SPHYNX_ROOF_CLIMBABLE_TAG);
+        Level("Sphynx", () => Solid("Roof", V(-3, 3), V(6, 1, 4), Vector3.down).tag = ActorSphynx.SPHYNX_ROOF_CLIMBABLE_TAG);
         Hold(KeyCode.Alpha1, 0.5f);
         Run(1f);
-        Assert.True(sphynx.transform.position.y < 0.6f);
+        Assert.True(At(sphynx).y < 0.6f);
 
-        InventoryManager.GetInstance.SetCount(InventoryCode.Hanging, 1);
+        Own(InventoryCode.Hanging, 1);
         Hold(KeyCode.Alpha1, 0.5f);
         Run(1f);
-        Assert.True(sphynx.transform.position.y > 1.9f);
+        Assert.True(At(sphynx).y > 1.9f);
         Assert.Equal(-1f, sphynx.transform.Find("CharacterModel").localScale.y);
         Hold(KeyCode.LeftArrow, 0.4f);
-        Assert.True(sphynx.transform.position.x < -4f && sphynx.transform.position.y > 1.9f);
+        Assert.True(At(sphynx).x < -4f && At(sphynx).y > 1.9f);
 
         Tap(KeyCode.Alpha1);
         Run(1f);
-        Assert.True(sphynx.transform.position.y < 0.6f);
+        Assert.True(At(sphynx).y < 0.6f);
         Assert.Equal(1f, sphynx.transform.Find("CharacterModel").localScale.y);
     }
 
     [Fact]
     public void SphynxRidesCaseysHeadAndJumpsFromIt()
     {
-        Level("Sphynx", () => Child(casey.gameObject, "HeadGrab", typeof(BoxCollider), typeof(TriggerSphynxHeadGrab), typeof(TriggerZone))
+        Level("Sphynx", () => Child(casey.gameObject, "HeadGrab", typeof(BoxCollider), typeof(TriggerSphynxHeadGrab), typeof(Contacts))
             .transform.localPosition = Vector3.up * 1.5f);
         casey.transform.Find("HeadGrab").collider.isTrigger = true;
-        sphynx.transform.position = V(0, 3, 0);
+        Put(sphynx, 0, 3);
         Run(0.5f);
         Assert.True(sphynx.IsInClingToTransformMode());
         Assert.Equal("HeadBalance", Clip(sphynx));
         casey.transform.position += Vector3.right * 0.05f;
         Run(0.1f);
-        Assert.True((sphynx.transform.position - casey.transform.Find("HeadGrab").position).magnitude < 0.01f);
+        Assert.True((At(sphynx) - casey.transform.Find("HeadGrab").position).magnitude < 0.01f);
 
         Tap(KeyCode.Alpha1);
         Assert.False(sphynx.IsInClingToTransformMode());
@@ -593,8 +575,8 @@ public class ActorsTests : EngineTest
         GameObject sand = null;
         Level("Sphynx", () =>
         {
-            sand = Box("Sand", V(-2, 0.5f, 0), Vector3.one);
-            var dig = Box("DigHere", V(-2, 0.5f, 0), Vector3.one).AddComponent<SphynxDigRegion>();
+            sand = Box("Sand", V(-2, 0.5f), Vector3.one);
+            var dig = Box("DigHere", V(-2, 0.5f), Vector3.one).AddComponent<SphynxDigRegion>();
             dig.targetTypes = new[] { TargetType.Sandy };
             dig.objectToDig = sand;
         });
@@ -602,7 +584,7 @@ public class ActorsTests : EngineTest
         Run(1.5f);
         Assert.False(sand == null);
 
-        InventoryManager.GetInstance.SetCount(InventoryCode.Digging, 1);
+        Own(InventoryCode.Digging, 1);
         Tap(KeyCode.Alpha4);
         Run(0.3f);
         Assert.True(sphynx.IsDigging);
@@ -615,7 +597,7 @@ public class ActorsTests : EngineTest
 
     static GasCloud GasCloud(Vector3 at)
     {
-        var puff = Prefab("Gas", typeof(BoxCollider), typeof(TriggerZone));
+        var puff = Prefab("Gas", typeof(BoxCollider), typeof(Contacts));
         puff.collider.isTrigger = true;
         var burns = puff.AddComponent<Combustable>();
         burns.targetTypes = new[] { TargetType.Combustable };
@@ -637,7 +619,7 @@ public class ActorsTests : EngineTest
         fire.isPlayer = on.GetComponent<ActorPlayerChar>() != null;
         fire.isBurning = burning;
         fire.secondsToIncinerate = incinerate;
-        go.AddComponent<TriggerZone>();
+        go.AddComponent<Contacts>();
         return fire;
     }
 
@@ -647,12 +629,12 @@ public class ActorsTests : EngineTest
         var zones = new List<GameObject>();
         Level("Sphynx", () =>
         {
-            zones.Add(GasCloud(V(10, 2, 0)).gameObject);
-            zones.Add(Box("Crate", V(20, 0.5f, 0), Vector3.one));
+            zones.Add(GasCloud(V(10, 2)).gameObject);
+            zones.Add(Box("Crate", V(20, 0.5f), Vector3.one));
             Burnable(zones[1], zones[1].transform.position, burning: true, incinerate: 0f);
-            Burnable(sphynx.gameObject, sphynx.transform.position, incinerate: 1f);
-            zones.Add(Zone("Steam", V(30, 1, 0), V(2, 2, 4), typeof(Steam)));
-            zones.Add(Zone("Water", V(40, 1, 0), V(4, 2, 4), typeof(Water)));
+            Burnable(sphynx.gameObject, At(sphynx), incinerate: 1f);
+            zones.Add(Zone("Steam", V(30, 1), V(2, 2, 4), typeof(Steam)));
+            zones.Add(Zone("Water", V(40, 1), V(4, 2, 4), typeof(Water)));
             zones.Add(Zone("Bouncy", V(50, 3), V(4, 6, 4), typeof(BouncyDeadlyRegion)));
         });
         int injuries = 0;
@@ -660,10 +642,10 @@ public class ActorsTests : EngineTest
         foreach (GameObject zone in zones)
         {
             sphynx.transform.position = zone.transform.position + Vector3.left * 0.5f;
-            for (int i = 0; i < 150 && sphynx.transform.position.x > -500; i++) Step();
-            Assert.True(sphynx.transform.position.x < -500, zone.name);
+            for (int i = 0; i < 150 && At(sphynx).x > -500; i++) Step();
+            Assert.True(At(sphynx).x < -500, zone.name);
             Run(4f);
-            Assert.True((sphynx.transform.position - V(-3, 0.5f, 0)).magnitude < 0.1f);
+            Assert.True((At(sphynx) - V(-3, 0.5f)).magnitude < 0.1f);
         }
         Assert.True(injuries >= 4);
         Assert.Equal(9, casey.Lives);
@@ -693,7 +675,7 @@ public class ActorsTests : EngineTest
         Assert.Equal("CopSphynx", sphynx.BodyMaterial.sharedMaterial.name);
         Assert.Equal((int)Costume.EgyptianCasey, PlayerPrefs.GetInt("Costume.Casey.current"));
 
-        casey.transform.position = V(0, 9, 0);
+        Put(casey, 0, 9);
         Run(1.5f);
         Assert.Equal("EgyptianCasey", Find<CaseyCorpse>().renderer.sharedMaterial.name);
     }
@@ -713,7 +695,7 @@ public class ActorsTests : EngineTest
         ActorScarab scarab = null;
         Level("Sphynx", () =>
         {
-            scarab = Enemy("Scarab", V(-12, 0.5f, 0), TargetType.SphynxMonster, typeof(WalkingCollider)).AddComponent<ActorScarab>();
+            scarab = Enemy("Scarab", V(-12, 0.5f), TargetType.SphynxMonster, typeof(WalkingCollider)).AddComponent<ActorScarab>();
             scarab.GetComponent<CapsuleCollider>().height = 1;
             scarab.StartsFacingLeft = false;
             scarab.AnimationComponent.Play("ClimbOutOfGround"); // its default clip, which the engine plays on load
@@ -734,7 +716,7 @@ public class ActorsTests : EngineTest
         Assert.True(sphynx.rigidbody.velocity.y < 1f);
 
         Run(1.5f);
-        scarab.transform.position = sphynx.transform.position + Vector3.left;
+        scarab.transform.position = At(sphynx) + Vector3.left;
         Run(0.1f);
         Tap(KeyCode.Alpha3);
         Run(0.1f);
@@ -749,20 +731,20 @@ public class ActorsTests : EngineTest
         Flashlight light = null;
         Level(more: () =>
         {
-            Zone("Dark", V(0, 5, 0), V(100, 20, 10), typeof(TriggerTheDark));
+            Zone("Dark", V(0, 5), V(100, 20, 10), typeof(TriggerTheDark));
             var ghost = Prefab("Ghost", typeof(Rigidbody), typeof(BoxCollider), typeof(MeshRenderer));
             ghost.AddComponent<Target>().targetTypes = new[] { TargetType.LightSensitive };
             var g = ghost.AddComponent<Ghost>();
             g.ColoredSkin = ghost.renderer;
             Child(ghost, "Model", typeof(Animation));
-            var senses = Child(ghost, "Senses", typeof(BoxCollider), typeof(TriggerZone));
+            var senses = Child(ghost, "Senses", typeof(BoxCollider), typeof(Contacts));
             senses.GetComponent<BoxCollider>().size = V(30, 30, 10);
             senses.collider.isTrigger = true;
             (g.corpseDetector = senses.AddComponent<TargetDetector>()).targetTypes = new[] { TargetType.Corpse };
-            doll = Box("HexDoll", V(12, 1.5f, 0), Vector3.one, typeof(Attackable)).AddComponent<HexDoll>();
+            doll = Box("HexDoll", V(12, 1.5f), Vector3.one, typeof(Attackable)).AddComponent<HexDoll>();
             doll.gameObject.AddComponent<Target>().targetTypes = new[] { TargetType.CaseyMonster };
             doll.PrefabToSpawn = ghost;
-            UnityEngine.Object.Instantiate(casey.CorpsePrefab, V(16, 1, 0), Quaternion.identity);
+            UnityEngine.Object.Instantiate(casey.CorpsePrefab, V(16, 1), Quaternion.identity);
             (light = casey.flashLight).secondsToDrain = 1;
         });
         var spawned = Find<Ghost>();
@@ -771,7 +753,7 @@ public class ActorsTests : EngineTest
         Assert.Equal(GhostState.CorpseFocused, spawned.ghostState);
         Assert.Equal("Consume", Clip(spawned));
 
-        ProgressManager.GetInstance.SetProgressValue(ProgressCode.CaseyFlashLight, 1);
+        Saved.SetProgressValue(ProgressCode.CaseyFlashLight, 1);
         Run(3.5f);
         Assert.False(light.lightRef.enabled);
         for (int i = 0; i < 120 && !light.lightRef.enabled; i++) Step();
@@ -782,47 +764,22 @@ public class ActorsTests : EngineTest
         Run(1.2f);
         Assert.False(light.lightRef.enabled);
 
-        ProgressManager.GetInstance.SetProgressValue(ProgressCode.CaseyBaton, 1);
-        casey.transform.position = V(11, 1, 0);
+        Saved.SetProgressValue(ProgressCode.CaseyBaton, 1);
+        Put(casey, 11, 1);
         Run(0.1f);
         Tap(KeyCode.Alpha3);
         Run(0.5f);
         Assert.True(doll == null && spawned == null);
         Assert.Equal(1, Progress("MonsterDeath", "KillHexDolls"));
-        Assert.Equal(1, ProgressManager.GetInstance.GetLevelProgressValue(ProgressCode.SmashedSmashables));
-        Assert.Equal(1, ProgressManager.GetInstance.GetLevelProgressValue(ProgressCode.IlluminatedGhosts));
-    }
-
-    static T Item<T>(string name, Vector3 at, float size, params TargetType[] types) where T : UsableItem
-    {
-        var go = name.StartsWith("Items/") ? Prefab(name.Substring(6), typeof(BoxCollider)) : Box(name, at, V(size, size, 4), typeof(Rigidbody));
-        go.transform.position = at;
-        go.GetComponent<BoxCollider>().size = V(size, size, 4);
-        go.collider.isTrigger = name.StartsWith("Items/");
-        go.AddComponent<TriggerZone>();
-        var item = go.AddComponent<T>();
-        item.targetTypes = types;
-        if (item is InventoryItem i) { i.code = (InventoryCode)Enum.Parse(typeof(InventoryCode), go.name); i.isConsumable = true; PlayerLoop.AddResource(name, item); }
-        else go.AddComponent<Target>().targetTypes = new[] { TargetType.CaseyHandles };
-        return item;
-    }
-
-    static void Choose(ActorPlayerChar who, UsableItem item)
-    {
-        var button = new GameObject("ItemButton", typeof(UILocalize), typeof(UISprite), typeof(UILabel)).AddComponent<ItemButton>();
-        button.localize = button.GetComponent<UILocalize>();
-        button.sprite = button.GetComponent<UISprite>();
-        button.quantityLabel = button.GetComponent<UILabel>();
-        button.InitializeUsing(item, who);
-        button.SendMessage("OnClick");
-        Run(0.1f);
+        Assert.Equal(1, Saved.GetLevelProgressValue(ProgressCode.SmashedSmashables));
+        Assert.Equal(1, Saved.GetLevelProgressValue(ProgressCode.IlluminatedGhosts));
     }
 
     [Fact]
     public void CrowbarAndFlareSpendTheirStoredCountsOnAJammedDoorAndAGasCloudThatExplodes()
     {
-        var crowbar = Item<Crowbar>("Items/Crowbar", V(0, 0), 6, TargetType.JammedDoor);
-        var flare = Item<Flare>("Items/Flare", V(0, 0), 6, TargetType.Combustable);
+        var crowbar = Item<Crowbar>(Shelf(), "Crowbar", 6, TargetType.JammedDoor);
+        var flare = Item<Flare>(Shelf(), "Flare", 6, TargetType.Combustable);
         GameObject door = null, corpse = null;
         ActorMummy mummy = null;
         Level(more: () =>
@@ -832,8 +789,8 @@ public class ActorsTests : EngineTest
             mummy = Mummy(V(5, 1));
             corpse = UnityEngine.Object.Instantiate(casey.CorpsePrefab, V(6, 1), Quaternion.identity) as GameObject;
         });
-        InventoryManager.GetInstance.SetCount(InventoryCode.Crowbar, 2);
-        InventoryManager.GetInstance.SetCount(InventoryCode.Flare, 1);
+        Own(InventoryCode.Crowbar, 2);
+        Own(InventoryCode.Flare, 1);
         Choose(casey, crowbar);
         Tap(KeyCode.Alpha4);
         Assert.Equal("Crowbar_smash", Clip(casey));
@@ -860,38 +817,38 @@ public class ActorsTests : EngineTest
         MetalCrate crate = null;
         Level(more: () =>
         {
-            key = Item<KeyItem>("Key", V(1, 1), 3, TargetType.Door);
+            key = Droppable<KeyItem>("Key", V(1, 1), 3, TargetType.Door);
             door = Box("Door", V(12, 1), V(1, 2, 4), typeof(Switchable)).AddComponent<DoorTarget>();
             other = Box("OtherDoor", V(-12, 1), V(1, 2, 4), typeof(Switchable)).AddComponent<DoorTarget>();
             foreach (var d in new[] { door, other }) { d.targetTypes = new[] { TargetType.Door }; d.switchable = d.GetComponents<Switchable>(); }
-            other.keys = new[] { Item<KeyItem>("OtherKey", V(-30, 1), 1) };
-            Item<OilCan>("OilCan", V(31, 1), 3, TargetType.Greaseable);
+            other.keys = new[] { Droppable<KeyItem>("OtherKey", V(-30, 1), 1) };
+            Droppable<OilCan>("OilCan", V(31, 1), 3, TargetType.Greaseable);
             (crate = Box("Crate", V(32, 1), V(1, 1, 1), typeof(MetalCrate)).GetComponent<MetalCrate>()).targetTypes = new[] { TargetType.Greaseable };
             crate.rigidbody.isKinematic = true;
         });
         Tap(KeyCode.Alpha4);
         Assert.Same(key, casey.currentlyUsing);
         Assert.Same(casey.itemMount, key.transform.parent);
-        casey.transform.position = V(6, 1);
+        Put(casey, 6, 1);
         Run(0.2f);
         Tap(KeyCode.Alpha4);
         Assert.Same(casey.unequippedItem, casey.currentlyUsing);
-        Assert.True(key.rigidbody.useGravity && key.transform.position.x > 5);
+        Assert.True(key.rigidbody.useGravity && At(key).x > 5);
 
         Tap(KeyCode.Alpha4);
         Assert.Same(key, casey.currentlyUsing);
-        casey.transform.position = V(-11, 1);
+        Put(casey, -11, 1);
         Run(0.2f);
         Tap(KeyCode.Alpha4);
         Assert.False(other.GetComponent<Switchable>().SwitchedOn);
-        casey.transform.position = V(11, 1);
+        Put(casey, 11, 1);
         Run(0.2f);
         Tap(KeyCode.Alpha4);
         Assert.True(door.GetComponent<Switchable>().SwitchedOn);
         Run(0.1f);
         Assert.True(key == null);
 
-        casey.transform.position = V(30, 1);
+        Put(casey, 30, 1);
         Run(0.2f);
         Tap(KeyCode.Alpha4);
         Tap(KeyCode.Alpha4);
@@ -907,7 +864,7 @@ public class ActorsTests : EngineTest
         {
             foreach (float x in new[] { -3.5f, 0.5f })
             {
-                var pickup = Item<Flashlight>("FlashlightPickup", V(x, 1), 1);
+                var pickup = Droppable<Flashlight>("FlashlightPickup", V(x, 1), 1);
                 pickup.usableOnlyVersion = false;
                 pickup.code = ProgressCode.CaseyFlashLight;
                 pickup.lightRef = pickup.gameObject.AddComponent<Light>();
@@ -917,7 +874,7 @@ public class ActorsTests : EngineTest
         });
         Run(0.3f);
         Assert.True(pickups.All(p => p == null));
-        Assert.Equal(1, ProgressManager.GetInstance.GetLevelProgressValue(ProgressCode.CaseyFlashLight));
+        Assert.Equal(1, Saved.GetLevelProgressValue(ProgressCode.CaseyFlashLight));
         Assert.True(casey.flashLight.lightModel.activeSelf);
         Assert.Same(sphynx.unequippedItem, sphynx.currentlyUsing);
         Assert.Empty(PlayerLoop.exceptions);
@@ -935,11 +892,11 @@ public class ActorsTests : EngineTest
             cp.CatIdol.ThingToToggle = idol = cp.CatIdol.GetComponent<Switchable>();
         });
         casey.SetLives(4);
-        casey.transform.position = V(10, 1);
+        Put(casey, 10, 1);
         Run(0.1f);
         Assert.Equal(V(10, 1), casey.ResetPosition);
         Assert.Equal(V(10, 1), sphynx.InjuryResetPosition);
-        Assert.Equal(1, ProgressManager.GetInstance.GetCheckpointID());
+        Assert.Equal(1, Saved.GetCheckpointID());
         Assert.True(idol.SwitchedOn);
         Assert.Equal(9, casey.Lives);
 
@@ -949,7 +906,7 @@ public class ActorsTests : EngineTest
         Assert.Equal(V(-20, 1), sphynx.InjuryResetPosition);
         sphynx.Injure();
         Run(2f);
-        Assert.True((sphynx.transform.position - V(-20, 1)).magnitude < 0.5f);
+        Assert.True((At(sphynx) - V(-20, 1)).magnitude < 0.5f);
     }
 
     [Fact]
@@ -966,15 +923,15 @@ public class ActorsTests : EngineTest
             wall.gameObject.AddComponent<TheDark>();
         });
         Light caseys = casey.nightVision[0].light, hers = sphynx.nightVision[0].light;
-        casey.transform.position = V(20, 1);
+        Put(casey, 20, 1);
         Run(1f);
         Assert.True(caseys.enabled && !hers.enabled);
         Assert.Equal(Color.white, RenderSettings.ambientLight);
-        sphynx.transform.position = V(22, 1);
+        Put(sphynx, 22, 1);
         Run(1f);
         Assert.True(hers.enabled);
         Assert.Equal(Color.black, RenderSettings.ambientLight);
-        casey.transform.position = V(0, 1);
+        Put(casey, 0, 1);
         Run(1f);
         Assert.False(caseys.enabled);
         Assert.Equal(Color.white, RenderSettings.ambientLight);
@@ -1024,19 +981,19 @@ public class ActorsTests : EngineTest
             banter.triggeredBy = new[] { QuipActor.Casey };
             banter.banter = new List<Quip> { new Quip { textKey = "b1", saidBy = QuipActor.Sphynx }, new Quip { textKey = "b2" } };
         });
-        sphynx.transform.position = V(-10, 0.5f);
+        Put(sphynx, -10, 0.5f);
         Run(0.1f);
         Assert.Equal(V(-10, 1), sphynx.InjuryResetPosition);
-        casey.transform.position = V(10, 1);
+        Put(casey, 10, 1);
         Run(0.1f);
-        Assert.Equal(12, sphynx.transform.position.x, 1);
-        casey.transform.position = V(30, 1);
+        Assert.Equal(12, At(sphynx).x, 1);
+        Put(casey, 30, 1);
         Run(0.1f);
         Assert.Equal("hello", casey.GetComponent<WordBubble>().Text);
-        casey.transform.position = V(40, 1);
+        Put(casey, 40, 1);
         Run(0.1f);
         DeathQuipPanel quips = DeathQuipPanel.GetInstance;
-        Assert.Same(PanelManager.GetInstance.quipPanelController, PanelManager.GetInstance.currentPanelController);
+        Assert.Same(Panels.quipPanelController, Panels.currentPanelController);
         Assert.Equal("b1", quips.quipLocalizer.key);
         Assert.Equal("SphynxFace", quips.quipSprite.spriteName);
         Assert.Null(GameObject.Find("Banter"));
@@ -1044,6 +1001,6 @@ public class ActorsTests : EngineTest
         Assert.Equal("b2", quips.quipLocalizer.key);
         quips.ContinueBanter();
         Run(0.1f);
-        Assert.Same(PanelManager.GetInstance.hudPanelController, PanelManager.GetInstance.currentPanelController);
+        Assert.Same(Panels.hudPanelController, Panels.currentPanelController);
     }
 }
