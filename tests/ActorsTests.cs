@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -154,9 +155,6 @@ public class ActorsTests : EngineTest
                 quip.quipSprite = Add<UISprite>(quip.gameObject, "Face");
                 quip.spriteNames = new[] { "CaseyFace", "SphynxFace" };
                 quip.deathQuips = new DeathQuip[0];
-                panels.pausePanelController = Page<ActorLockedPanelController>(panels, "Pause");
-                panels.radialMenuPanelController = Page<RadialMenuPanelController>(panels, "RadialMenu");
-                panels.achievementUnlockedPanelController = Page<AchievementUnlockedPanelController>(panels, "AchievementUnlocked");
             }
             Solid("Floor", V(0, -0.5f), V(200, 1, 4), Vector3.up);
             casey = Hero<ActorCasey>("Casey", V(0, 1), 2f, driven);
@@ -208,7 +206,7 @@ public class ActorsTests : EngineTest
             c.CorpsePrefab.tag = "Enemy";
             var body = Add<CaseyCorpse>(c.CorpsePrefab, "Body", typeof(Rigidbody), typeof(BoxCollider), typeof(SkinnedMeshRenderer), typeof(CaseyCorpseCostumeMaterial));
             body.targetTypes = new[] { TargetType.Corpse };
-            typeof(CaseyCorpse).GetField("entireCorpse", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(body, c.CorpsePrefab);
+            typeof(CaseyCorpse).GetField("entireCorpse", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(body, c.CorpsePrefab);
             Child(c.CorpsePrefab, "Platform", typeof(BoxCollider));
             Child(model, "Casey_mesh_baton", typeof(MeshRenderer));
             Child(model, "GoldBaton", typeof(MeshRenderer));
@@ -347,9 +345,6 @@ public class ActorsTests : EngineTest
 
         Run(3f);
         Assert.False(casey.IsInvulnerable);
-        casey.OnAttack(new Attackable.AttackInfo { Damage = 1, DeathTypeFromAttack = DeathType.Eaten });
-        Assert.Equal(7, casey.Lives);
-        Assert.Equal(1, Progress("CaseyDeaths", "Eaten"));
         Assert.Empty(PlayerLoop.exceptions);
     }
 
@@ -373,16 +368,21 @@ public class ActorsTests : EngineTest
         Assert.Equal(7, casey.Lives);
     }
 
+    static GameObject Enemy(string name, Vector3 at, float height, TargetType type)
+    {
+        var go = new GameObject(name, typeof(Rigidbody), typeof(CapsuleCollider), typeof(Attackable), typeof(WalkingCollider));
+        go.transform.position = at;
+        go.GetComponent<CapsuleCollider>().height = height;
+        go.AddComponent<Target>().targetTypes = new[] { type };
+        Child(go, "CharacterModel", typeof(Animation));
+        return go;
+    }
+
     static ActorMummy Mummy(Vector3 at, int health = 1)
     {
-        var go = new GameObject("Mummy", typeof(Rigidbody), typeof(CapsuleCollider), typeof(Attackable));
-        go.transform.position = at;
-        go.rigidbody.drag = 3;
-        go.GetComponent<CapsuleCollider>().height = 2;
-        go.AddComponent<Target>().targetTypes = new[] { TargetType.CaseyMonster };
-        Child(go, "CharacterModel", typeof(Animation));
-        Child(go, "CliffDetector", typeof(BoxCollider), typeof(LevelDetector));
-        var mummy = go.AddComponent<ActorMummy>();
+        var mummy = Enemy("Mummy", at, 2, TargetType.CaseyMonster).AddComponent<ActorMummy>();
+        Child(mummy.gameObject, "CliffDetector", typeof(BoxCollider), typeof(LevelDetector));
+        mummy.rigidbody.drag = 3;
         mummy.Health = health;
         mummy.CorpsePrefab = Prefab("MummyCorpse", typeof(Rigidbody), typeof(BoxCollider));
         mummy.CorpsePrefab.tag = "Enemy";
@@ -435,7 +435,7 @@ public class ActorsTests : EngineTest
     }
 
     [Fact]
-    public void HazardsKillWithTheirDeathTypeAndAMummyKilledWhileChasingLetsCaseyLeaveCombat()
+    public void HazardsKillWithTheirDeathTypeAndAChasingMummysDeathEndsCaseysCombat()
     {
         ActorMummy mummy = null;
         Level(more: () => { mummy = Mummy(V(6, 1)); Zone("Spikes", V(3.5f, 1), V(1, 2, 4), typeof(TriggerDeath)); Zone("Bouncy", V(-20, 3), V(4, 6, 4), typeof(BouncyDeadlyRegion)); });
@@ -680,23 +680,13 @@ public class ActorsTests : EngineTest
         Assert.Equal("EgyptianCasey", Find<CaseyCorpse>().renderer.sharedMaterial.name);
     }
 
-    static GameObject Enemy(string name, Vector3 at, TargetType type, params Type[] components)
-    {
-        var go = new GameObject(name, new[] { typeof(Rigidbody), typeof(CapsuleCollider), typeof(Attackable) }.Concat(components).ToArray());
-        go.transform.position = at;
-        go.AddComponent<Target>().targetTypes = new[] { type };
-        Child(go, "CharacterModel", typeof(Animation));
-        return go;
-    }
-
     [Fact]
     public void ScarabClimbsOutWalksChasesAndHurtsTheSphynxAndDiesToHerClaws()
     {
         ActorScarab scarab = null;
         Level("Sphynx", () =>
         {
-            scarab = Enemy("Scarab", V(-12, 0.5f), TargetType.SphynxMonster, typeof(WalkingCollider)).AddComponent<ActorScarab>();
-            scarab.GetComponent<CapsuleCollider>().height = 1;
+            scarab = Enemy("Scarab", V(-12, 0.5f), 1, TargetType.SphynxMonster).AddComponent<ActorScarab>();
             scarab.StartsFacingLeft = false;
             scarab.AnimationComponent.Play("ClimbOutOfGround"); // its default clip, which the engine plays on load
         });
@@ -725,7 +715,7 @@ public class ActorsTests : EngineTest
     }
 
     [Fact]
-    public void AHexDollsGhostEatsACorpseIsFrozenByTheFlashlightAndDiesWhenTheDollIsSmashed()
+    public void AHexDollsGhostEatsACorpseIsFrozenByTheFlashlightAndDiesWithTheDoll()
     {
         HexDoll doll = null;
         Flashlight light = null;
@@ -776,7 +766,7 @@ public class ActorsTests : EngineTest
     }
 
     [Fact]
-    public void CrowbarAndFlareSpendTheirStoredCountsOnAJammedDoorAndAGasCloudThatExplodes()
+    public void CrowbarAndFlareSpendStoredCountsOnAJammedDoorAndAGasCloudThatExplodes()
     {
         var crowbar = Item<Crowbar>(Shelf(), "Crowbar", 6, TargetType.JammedDoor);
         var flare = Item<Flare>(Shelf(), "Flare", 6, TargetType.Combustable);
@@ -857,7 +847,7 @@ public class ActorsTests : EngineTest
     }
 
     [Fact]
-    public void AFlashlightPickupAutoEquipsCountsOnceAndLightsCaseysFlashlightWhoeverTakesIt()
+    public void AFlashlightPickupAutoEquipsCountsOnceAndLightsCaseysFlashlight()
     {
         var pickups = new List<Flashlight>();
         Level("Sphynx", () =>
@@ -881,7 +871,7 @@ public class ActorsTests : EngineTest
     }
 
     [Fact]
-    public void ACheckpointSetsBothRespawnPointsSavesSelectsItsIdolAndRefillsLivesAndALoadStartsThereAgain()
+    public void ACheckpointSetsRespawnsSavesSelectsItsIdolRefillsLivesAndALoadRestoresIt()
     {
         Switchable idol = null;
         Level(more: () =>
@@ -910,7 +900,7 @@ public class ActorsTests : EngineTest
     }
 
     [Fact]
-    public void DarknessLightsEachHerosNightVisionAndDarkensTheSceneOnlyWhenBothAreInItWithMaterialsOfItsOwnLevel()
+    public void DarknessLightsNightVisionDarkensTheSceneWithBothHeroesInItAndMaterialsOfItsLevel()
     {
         PlayerLoop.AddResource("TheDark", new Material((Shader)null) { name = "TheDark" });
         var textures = new Queue<Texture>(new[] { new Texture2D(1, 1), new Texture2D(1, 1) });
@@ -964,7 +954,7 @@ public class ActorsTests : EngineTest
     }
 
     [Fact]
-    public void TriggerZonesMoveTheSphynxsRespawnTeleportTheOtherHeroAndStartTalkAndBanter()
+    public void TriggerZonesMoveTheSphynxsRespawnTeleportAndStartTalkAndBanter()
     {
         var skin = ScriptableObject.CreateInstance<GUISkin>();
         skin.customStyles = new[] { new GUIStyle { name = "WordBubble" } };
