@@ -2,8 +2,8 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Dialog with either OK or Yes/No. The chosen callback runs when the panel is disabled, and then
-/// all callbacks are cleared.
+/// Dialog with either OK or Yes/No. When the panel is disabled, all callbacks are cleared and then
+/// the chosen one runs.
 /// </summary>
 public class DialogPanelController : PanelController
 {
@@ -64,14 +64,14 @@ public class DialogPanelController : PanelController
                 func = onYes;
                 break;
         }
-        // Runs at most one callback and skips a null one.
-        if (null != func)
-            func();
-        // Cleared here, so each SetData call serves exactly one close.
+        // Cleared first, so each SetData call serves exactly one close.
         onCancel = null;
         onNo = null;
         onYes = null;
         base.DisablePanel();
+        // Runs at most one callback, after closing, so a callback may open another dialog.
+        if (null != func)
+            func();
     }
 
     /// <summary>
