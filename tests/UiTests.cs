@@ -11,7 +11,7 @@ public class UiTests : EngineTest
     /// <summary>The UI root: a UI camera with the back-key listener, and the PanelManager whose pages sit under it.</summary>
     static PanelManager UiRoot()
     {
-        var root = new GameObject("UI Root (2D)");
+        var root = Add<Transform>(Boot(), "UI Root (2D)").gameObject;
         new GameObject("Camera", typeof(Camera), typeof(UICamera), typeof(AndroidKeyListener)).transform.parent = root.transform;
         var panels = root.AddComponent<PanelManager>();
         panels.panelParent = root.transform;
@@ -47,7 +47,52 @@ public class UiTests : EngineTest
         return message.gameObject;
     }
 
-    static T Manager<T>() where T : Component { return Add<T>(null, typeof(T).Name); }
+    /// <summary>The boot scene's root, kept across level loads; the managers sit under it.</summary>
+    static GameObject Boot()
+    {
+        GameObject boot = GameObject.Find(SceneLoadManager.BOOT_SCENE);
+        if (boot == null)
+            (boot = new GameObject(SceneLoadManager.BOOT_SCENE)).AddComponent<PersistentObject>();
+        return boot;
+    }
+
+    static T Manager<T>() where T : Component { return Add<T>(Boot(), typeof(T).Name); }
+
+    /// <summary>A prefab: an object under an inactive holder, so that it is not live but its copies are.</summary>
+    static GameObject Prefab(string name)
+    {
+        var holder = new GameObject("Prefabs");
+        holder.SetActive(false);
+        return Add<Transform>(holder, name).gameObject;
+    }
+
+    /// <summary>A level as its scene holds it: a SceneLevelRoot of its type.</summary>
+    static void Level(LevelName level, SceneType type = SceneType.Normal, LevelName next = LevelName.MainMenu)
+    {
+        PlayerLoop.RegisterLevel(level.ToString(), () =>
+        {
+            var root = new GameObject("SceneLevelRoot").AddComponent<SceneLevelRoot>();
+            root.sceneType = type;
+            root.nextLevelName = next;
+        });
+    }
+
+    static AdManager Ads()
+    {
+        var ads = Manager<AdManager>();
+        var settings = ads.gameObject.AddComponent<CloudSettings>();
+        settings.fileName = "settings.json";
+        settings.defaultSettings = (TextAsset)Resources.Load("settings.json", typeof(TextAsset));
+        return ads;
+    }
+
+    static LoadingPanelController Loading(PanelManager panels, out GameObject page)
+    {
+        var loading = panels.loadingPanelController = Page<LoadingPanelController>(panels, "Loading", out page);
+        loading.isBackButtonCapable = false;
+        loading.localizeMessage = Add<UILabel>(page, "Message").gameObject.AddComponent<UILocalize>();
+        return loading;
+    }
 
     static MusicSystem Music(params string[] tracks)
     {
@@ -178,5 +223,157 @@ public class UiTests : EngineTest
         Frames();
         Assert.True(secondYes);
         Assert.False(Shown(page));
+    }
+
+    // ---- 2. main menu and options ----
+
+    [Fact]
+    public void MainMenuDisablesTheLeaderboardButton()
+    {
+        PanelManager panels = UiRoot();
+        GameObject page;
+        panels.mainMenuPanelController = Page<PanelController>(panels, "MainMenu", out page);
+        var menu = page.AddComponent<MainMenuPanel>();
+        menu.leaderboardButton = Add<UIButton>(page, "Leaderboard");
+        Frames();
+
+        panels.currentPanelController = panels.mainMenuPanelController;
+        Frames();
+        Assert.True(Shown(page));
+        Assert.False(menu.leaderboardButton.isEnabled);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
+    public void OptionsStoreVolumesTutorialsAndPlayersAndShowCreditsOnlyOnTheTitleScreen()
+    {
+        SoundSystem sound = Manager<SoundSystem>();
+        MusicSystem music = Music();
+        ProgressManager progress = Manager<ProgressManager>();
+        PanelManager panels = UiRoot();
+        GameObject page, pausePage;
+        var optionsController = Page<PanelController>(panels, "Options", out page);
+        optionsController.isOverlay = true;
+        var pause = Page<PanelController>(panels, "Pause", out pausePage);
+        pause.isPausing = true;
+        var options = page.AddComponent<OptionsPanel>();
+        options.soundSlider = Add<UISlider>(page, "SFX");
+        options.soundSlider.eventReceiver = page;
+        options.soundSlider.functionName = "OnSoundChange";
+        options.musicSlider = Add<UISlider>(page, "Music");
+        options.musicSlider.eventReceiver = page;
+        options.musicSlider.functionName = "OnMusicChange";
+        options.tutorialCheckbox = Add<UICheckbox>(page, "Tutorials");
+        options.tutorialCheckbox.eventReceiver = page;
+        options.tutorialCheckbox.functionName = "EnableTutorials";
+        options.multiplayerCheckbox = Add<UICheckbox>(page, "CoOp");
+        options.multiplayerCheckbox.eventReceiver = page;
+        options.multiplayerCheckbox.functionName = "EnableMultiplayer";
+        options.creditsButton = Add<UIButton>(page, "Credits");
+        Frames();
+        try
+        {
+            panels.currentPanelController = optionsController;
+            Frames();
+            Assert.Equal(0.75f, options.soundSlider.sliderValue);
+            Assert.True(options.tutorialCheckbox.isChecked);
+            Assert.False(options.multiplayerCheckbox.isChecked);
+            Assert.True(Shown(options.creditsButton.gameObject));
+
+            options.soundSlider.sliderValue = 0.3f;
+            options.musicSlider.sliderValue = 0.5f;
+            UICamera.Click(options.tutorialCheckbox.gameObject);
+            UICamera.Click(options.multiplayerCheckbox.gameObject);
+            Assert.Equal(0.3f, sound.globalVolume);
+            Assert.Equal(0.5f, music.globalVolume);
+            Assert.Equal(1, progress.GetPermanentProgressValue(ProgressCode.AtlasSeen));
+            Assert.Equal(1, progress.GetPermanentProgressValue(ProgressCode.TouchSeen));
+            Assert.Equal(2, PlayerInputManager.DesiredNumberOfPlayers);
+            Assert.Equal(2, PlayerPrefs.GetInt(OptionsPanel.DESIRED_PLAYERS_KEY));
+
+            panels.ClosePanel();
+            panels.currentPanelController = pause;
+            panels.currentPanelController = optionsController;
+            Frames();
+            Assert.True(Shown(page));
+            Assert.False(Shown(options.creditsButton.gameObject));
+            Assert.False(options.tutorialCheckbox.isChecked);
+            Assert.True(options.multiplayerCheckbox.isChecked);
+        }
+        finally
+        {
+            PlayerInputManager.DesiredNumberOfPlayers = 1;
+        }
+    }
+
+    // ---- 3. save slots ----
+
+    [Fact]
+    public void SaveSlotsShowLevelAndTimeAndPlayOrClearASlot()
+    {
+        VALVAVELStore.SetInt("SlotSerializer.PermaLEVEL_KEY.1", (int)LevelName.Level3);
+        VALVAVELStore.SetLong("SlotSerializer.PermaPLAYTIME_KEY.1", 3723000);
+        VALVAVELStore.SetInt("SlotSerializer.PermaLEVEL_KEY.2", (int)LevelName.Level2);
+        VALVAVELStore.SetLong("SlotSerializer.PermaPLAYTIME_KEY.2", 83000);
+        ProgressManager progress = Manager<ProgressManager>();
+        PanelManager panels = UiRoot();
+        GameObject page, levelPage;
+        var slotsController = Page<PanelController>(panels, "GameSlots", out page);
+        var slots = page.AddComponent<GameSlotPanel>();
+        for (int i = 0; i < 3; i++)
+        {
+            slots.gameSlots[i] = new GameSlotPanel.GameSlot { levelLabel = Add<UILabel>(page, "Level" + i), playedLabel = Add<UILabel>(page, "Played" + i) };
+            Button(page, "Play" + i, slots, "ClickPlay" + i);
+            Button(page, "Clear" + i, slots, "ClickClear" + i);
+        }
+        LevelSelect(panels, out levelPage);
+        Frames();
+
+        panels.currentPanelController = slotsController;
+        Frames();
+        Assert.Equal(new[] { "Level 1", "Level 3", "Level 2" }, Array.ConvertAll(slots.gameSlots, g => g.levelLabel.text));
+        Assert.Equal(new[] { "0:00", "1:02:03", "1:23" }, Array.ConvertAll(slots.gameSlots, g => g.playedLabel.text));
+
+        UICamera.Click(page.transform.Find("Clear2").gameObject);
+        Assert.Equal("Level 1", slots.gameSlots[2].levelLabel.text);
+        Assert.Equal("0:00", slots.gameSlots[2].playedLabel.text);
+
+        UICamera.Click(page.transform.Find("Play1").gameObject);
+        Frames();
+        Assert.Equal(1, progress.gameSlot);
+        Assert.Equal(LevelName.Level3, progress.GetLevel());
+        Assert.Same(panels.levelSelectPanelController, panels.currentPanelController);
+        Assert.True(Shown(levelPage));
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    // ---- 4. level select and locked levels ----
+
+    static LevelSelectPanelController LevelSelect(PanelManager panels, out GameObject page, params LevelName[] loadAndPlay)
+    {
+        var select = panels.levelSelectPanelController = Page<LevelSelectPanelController>(panels, "LevelSelect", out page);
+        var strip = Add<UIPanel>(page, "Strip").gameObject;
+        select.draggablePanel = strip.AddComponent<UIDraggablePanel>();
+        select.levelGrid = Add<UIGrid>(strip, "Grid");
+        select.levelGrid.gameObject.AddComponent<BoxCollider>();
+        select.backButton = Add<UIDraggingKeys>(page, "Back");
+        select.backButton.gameObject.AddComponent<BackButton>();
+        GameObject button = Prefab("LevelButton");
+        var level = button.AddComponent<LevelSelectButton>();
+        level.Levelname = Add<UILabel>(button, "Name");
+        level.Levelname.gameObject.AddComponent<UILocalize>();
+        level.BestTimeLabel = Add<UILabel>(button, "BestTime");
+        level.ScoreLabel = Add<UILabel>(button, "Score");
+        level.BackPanel = Add<UISprite>(button, "Back");
+        button.AddComponent<UIPanel>();
+        button.AddComponent<BoxCollider>();
+        button.AddComponent<UIButton>();
+        button.AddComponent<UIDraggingKeys>();
+        button.AddComponent<UIFBFriendLevelFiller>();
+        select.levelbuttonPrefab = button;
+        select.levelDescriptors = new LevelSelectDescriptor[loadAndPlay.Length / 2];
+        for (int i = 0; i < select.levelDescriptors.Length; i++)
+            select.levelDescriptors[i] = new LevelSelectDescriptor { loadLevel = loadAndPlay[2 * i], playLevel = loadAndPlay[2 * i + 1] };
+        return select;
     }
 }
