@@ -155,7 +155,7 @@ namespace UnityEngine
                 try { more = top.MoveNext(); }
                 catch (Exception e) { Debug.LogException(e); more = false; r.stack.Clear(); }
                 if (r.done) return;
-                if (!more) { r.stack.Pop(); continue; }
+                if (!more) { if (r.stack.Count > 0) r.stack.Pop(); continue; }
                 object current = top.Current;
                 if (current is IEnumerator nested) { r.stack.Push(nested); continue; }
                 r.waitingFor = current;
