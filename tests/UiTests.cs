@@ -67,20 +67,25 @@ public class UiTests : EngineTest
     }
 
     /// <summary>A level as its scene holds it: a SceneLevelRoot of its type.</summary>
-    static void Level(LevelName level, SceneType type = SceneType.Normal, LevelName next = LevelName.MainMenu)
+    static void Level(LevelName level, SceneType type = SceneType.Normal, LevelName next = LevelName.MainMenu, Action holds = null)
     {
         PlayerLoop.RegisterLevel(level.ToString(), () =>
         {
             var root = new GameObject("SceneLevelRoot").AddComponent<SceneLevelRoot>();
             root.sceneType = type;
             root.nextLevelName = next;
+            if (holds != null) holds();
         });
     }
 
+    /// <summary>A level's input manager, with no heroes and no pads: only what the reports read.</summary>
+    static void Input() { new GameObject("PlayerInputManager").AddComponent<PlayerInputManager>().enabled = false; }
+
     static AdManager Ads()
     {
+        if (Revisioning.GetInstance == null) Manager<Revisioning>();
         var ads = Manager<AdManager>();
-        var settings = ads.gameObject.AddComponent<CloudSettings>();
+        var settings = ads.GetComponent<CloudSettings>() ?? ads.gameObject.AddComponent<CloudSettings>();
         settings.fileName = "settings.json";
         settings.defaultSettings = (TextAsset)Resources.Load("settings.json", typeof(TextAsset));
         return ads;
@@ -348,6 +353,96 @@ public class UiTests : EngineTest
     }
 
     // ---- 4. level select and locked levels ----
+
+    [Fact]
+    public void LevelSelectShowsEachLevelLocksTheUnreachedAndLoadsTheClickedOne()
+    {
+        VALVAVELStore.SetBool("SlotSerializer.PermaUNLOCKED_KEYLevel1.0", true);
+        VALVAVELStore.SetInt("SlotSerializer.PermaBESTRANK_KEYLevel1.0", 120);
+        VALVAVELStore.SetLong("SlotSerializer.PermaBESTTIME_KEYLevel1.0", 83000);
+        Manager<ProgressManager>();
+        Manager<SceneLoadManager>();
+        Ads();
+        PanelManager panels = UiRoot();
+        GameObject page, loadingPage;
+        LevelSelectPanelController select = LevelSelect(panels, out page,
+            LevelName.Cutscene1, LevelName.Level1, LevelName.Cutscene2, LevelName.Level2, LevelName.Cutscene3, LevelName.Level3);
+        Loading(panels, out loadingPage);
+        Level(LevelName.Cutscene1, SceneType.Cutscene);
+        Frames();
+
+        panels.currentPanelController = select;
+        Frames();
+        Transform grid = select.levelGrid.transform;
+        Assert.Equal(3, grid.childCount);
+        LevelSelectButton first = grid.GetChild(0).GetComponent<LevelSelectButton>(), locked = grid.GetChild(2).GetComponent<LevelSelectButton>();
+        Assert.Equal("Level 1", first.Levelname.text);
+        Assert.Equal("1:23", first.BestTimeLabel.text);
+        Assert.Equal("120", first.ScoreLabel.text);
+        Assert.Equal(Color.white, first.Levelname.color);
+        Assert.Same(first.gameObject, UICamera.selectedObject);
+        Assert.Equal("locked.label", locked.Levelname.text);
+        Assert.Equal(Color.grey, locked.Levelname.color);
+        Assert.Equal("0", locked.ScoreLabel.text);
+
+        UICamera.Click(locked.gameObject);
+        Frames();
+        Assert.Same(select, panels.currentPanelController);
+
+        UICamera.Click(first.gameObject);
+        PlayerLoop.Run(0.5f);
+        Assert.Equal("Cutscene1", Application.loadedLevelName);
+        Assert.Equal(LevelName.Cutscene1, SceneLoadManager.GetInstance.CurrLevelName);
+        Assert.False(Shown(page));
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
+    public void LockedLevelLoadsOnceBoughtElseReturnsToTheMainMenu()
+    {
+        Manager<ProgressManager>();
+        Manager<ReportingManager>();
+        Manager<SoundSystem>();
+        Manager<GameCamera>();
+        SceneLoadManager loader = Manager<SceneLoadManager>();
+        Ads();
+        PanelManager panels = UiRoot();
+        GameObject page, menuPage, loadingPage;
+        var locked = panels.lockedLevelPanelController = Page<LockedLevelPanelController>(panels, "LockedLevel", out page);
+        panels.mainMenuPanelController = Page<PanelController>(panels, "MainMenu", out menuPage);
+        Loading(panels, out loadingPage);
+        Level(LevelName.MainMenu, SceneType.MainMenu);
+        Level(LevelName.Level1, SceneType.Normal, LevelName.Cutscene2, Input);
+        Level(LevelName.Cutscene2, SceneType.Cutscene);
+        Frames();
+        loader.LoadLevel(LevelName.Level1);
+        PlayerLoop.Run(0.5f);
+
+        loader.NextLevel();
+        Frames();
+        Assert.Equal("Level1", Application.loadedLevelName);
+        Assert.True(Shown(page));
+        PlayerLoop.TapKey(KeyCode.Escape);
+        PlayerLoop.Run(0.5f);
+        Assert.Equal("MainMenu", Application.loadedLevelName);
+        Assert.True(Shown(menuPage));
+
+        loader.LoadLevel(LevelName.Cutscene2);
+        Frames();
+        Assert.Same(locked, panels.currentPanelController);
+        PlayerLoop.TapKey(KeyCode.Escape);
+        PlayerLoop.Run(0.5f);
+        Assert.Equal("MainMenu", Application.loadedLevelName);
+        Assert.False(Shown(page));
+        Assert.True(Shown(menuPage));
+
+        loader.LoadLevel(LevelName.Cutscene2);
+        loader.MarkLevelAvailable(LevelName.Cutscene2);
+        panels.ClosePanel();
+        PlayerLoop.Run(0.5f);
+        Assert.Equal("Cutscene2", Application.loadedLevelName);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
 
     static LevelSelectPanelController LevelSelect(PanelManager panels, out GameObject page, params LevelName[] loadAndPlay)
     {
