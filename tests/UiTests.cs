@@ -61,7 +61,7 @@ public class UiTests : EngineTest
     /// <summary>A prefab: an object under an inactive holder, so that it is not live but its copies are.</summary>
     static GameObject Prefab(string name)
     {
-        var holder = new GameObject("Prefabs");
+        var holder = Add<Transform>(Boot(), "Prefabs").gameObject;
         holder.SetActive(false);
         return Add<Transform>(holder, name).gameObject;
     }
@@ -83,12 +83,17 @@ public class UiTests : EngineTest
 
     static AdManager Ads()
     {
+        return Settings(Manager<AdManager>());
+    }
+
+    /// <summary>A manager that reads the remote settings, with the default ones.</summary>
+    static T Settings<T>(T manager) where T : Component
+    {
         if (Revisioning.GetInstance == null) Manager<Revisioning>();
-        var ads = Manager<AdManager>();
-        var settings = ads.GetComponent<CloudSettings>() ?? ads.gameObject.AddComponent<CloudSettings>();
+        var settings = manager.GetComponent<CloudSettings>() ?? manager.gameObject.AddComponent<CloudSettings>();
         settings.fileName = "settings.json";
         settings.defaultSettings = (TextAsset)Resources.Load("settings.json", typeof(TextAsset));
-        return ads;
+        return manager;
     }
 
     static LoadingPanelController Loading(PanelManager panels, out GameObject page)
@@ -470,5 +475,110 @@ public class UiTests : EngineTest
         for (int i = 0; i < select.levelDescriptors.Length; i++)
             select.levelDescriptors[i] = new LevelSelectDescriptor { loadLevel = loadAndPlay[2 * i], playLevel = loadAndPlay[2 * i + 1] };
         return select;
+    }
+
+    // ---- 5. loading, level complete, puzzle summary ----
+
+    [Fact]
+    public void LoadingShowsTheSponsorMessageAndRunsTheInterstitialOnlyWhenAsked()
+    {
+        Manager<ProgressManager>();
+        Manager<SoundSystem>();
+        Manager<GameCamera>();
+        SceneLoadManager loader = Manager<SceneLoadManager>();
+        Ads();
+        PanelManager panels = UiRoot();
+        GameObject page;
+        LoadingPanelController loading = Loading(panels, out page);
+        UILabel message = loading.localizeMessage.GetComponent<UILabel>();
+        Level(LevelName.Level1);
+        Frames();
+
+        loader.LoadLevel(LevelName.Level1, true);
+        Frames(1);
+        Assert.True(Shown(page));
+        Assert.Equal("sponsor_label", message.text);
+        PlayerLoop.Run(0.5f);
+        Assert.Equal("Level1", Application.loadedLevelName);
+        Assert.False(Shown(page));
+        Assert.Equal(1, VALVAVELStore.GetInt(AdManager.SKIPPED_KEY, 0));
+
+        loader.LoadLevel(LevelName.Level1, false);
+        Frames(1);
+        Assert.Equal("loading_label", message.text);
+        PlayerLoop.Run(0.5f);
+        Assert.False(Shown(page));
+        Assert.Equal(1, VALVAVELStore.GetInt(AdManager.SKIPPED_KEY, 0));
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
+    public void LevelCompleteShowsTimesScoresAndFriendsAndRetriesOrContinues()
+    {
+        VALVAVELStore.SetInt("SlotSerializer.PermaBESTRANK_KEYLevel1.0", 900);
+        ProgressManager progress = Manager<ProgressManager>();
+        Manager<ReportingManager>();
+        Manager<SoundSystem>();
+        Manager<GameCamera>();
+        RankingManager ranking = Settings(Manager<RankingManager>());
+        SceneLoadManager loader = Manager<SceneLoadManager>();
+        Ads();
+        PanelManager panels = UiRoot();
+        GameObject page, loadingPage;
+        Loading(panels, out loadingPage);
+        var complete = panels.levelCompletePanelController = Page<LevelCompletePanelController>(panels, "LevelComplete", out page);
+        complete.levelName = Add<UILabel>(page, "Name");
+        complete.currTimeTaken = Add<UILabel>(page, "Time");
+        complete.bestTimeTaken = Add<UILabel>(page, "BestTime");
+        complete.currScore = Add<UILabel>(page, "Score");
+        complete.bestScore = Add<UILabel>(page, "BestScore");
+        complete.twitterButton = Button(page, "Twitter", complete, "ClickTwitter").GetComponent<UIButton>();
+        Button(page, "Retry", complete, "ClickRetry");
+        Button(page, "Continue", complete, "ClickContinue");
+        var friends = page.AddComponent<UIFBFriendLevelFiller>();
+        friends.friendGrid = Add<UIGrid>(page, "Friends");
+        GameObject row = Prefab("FriendRow");
+        var friendButton = row.AddComponent<FriendButton>();
+        friendButton.rankSprite = Add<UISprite>(row, "Rank");
+        friendButton.orderLabel = Add<UILabel>(row, "Order");
+        friendButton.nameLabel = Add<UILabel>(row, "Name");
+        friendButton.scoreLabel = Add<UILabel>(row, "Score");
+        friends.friendButtonPrefab = row;
+        Level(LevelName.Level1, SceneType.Normal, LevelName.Tutorial, Input);
+        Level(LevelName.Tutorial);
+        Frames();
+        ranking.SendMessage("CreateDebugData");
+        loader.LoadLevel(LevelName.Level1);
+        PlayerLoop.Run(0.5f);
+
+        progress.StartPuzzle(PuzzleIdentifier.OneA);
+        progress.FinishPuzzle(new ProgressManager.PuzzleData { score = 450, medals = 2 });
+        progress.FinishLevel();
+        panels.currentPanelController = complete;
+        Frames();
+        Assert.Equal("Level 1 Completed!", complete.levelName.text);
+        Assert.Equal("0:00", complete.currTimeTaken.text);
+        Assert.Equal("450", complete.currScore.text);
+        Assert.Equal("900", complete.bestScore.text);
+        FriendButton shown = friends.friendGrid.GetComponentInChildren<FriendButton>();
+        Assert.Equal("Debugging", shown.nameLabel.text);
+        Assert.Equal("90210", shown.scoreLabel.text);
+        Assert.Equal("1", shown.orderLabel.text);
+
+        UICamera.Click(complete.twitterButton.gameObject);
+        Assert.False(complete.twitterButton.isEnabled);
+        UICamera.Click(page.transform.Find("Retry").gameObject);
+        PlayerLoop.Run(0.5f);
+        Assert.Equal("Level1", Application.loadedLevelName);
+        Assert.Equal(1, VALVAVELStore.GetInt(AdManager.SKIPPED_KEY, 0));
+        Assert.False(Shown(page));
+
+        panels.currentPanelController = complete;
+        Frames();
+        Assert.True(complete.twitterButton.isEnabled);
+        UICamera.Click(page.transform.Find("Continue").gameObject);
+        PlayerLoop.Run(0.5f);
+        Assert.Equal("Tutorial", Application.loadedLevelName);
+        Assert.Empty(PlayerLoop.exceptions);
     }
 }
