@@ -581,4 +581,99 @@ public class UiTests : EngineTest
         Assert.Equal("Tutorial", Application.loadedLevelName);
         Assert.Empty(PlayerLoop.exceptions);
     }
+
+    /// <summary>A hero standing still: the actor component only, not running.</summary>
+    static T Hero<T>(string name, Vector3 at) where T : ActorPlayerChar
+    {
+        var hero = new GameObject(name, typeof(BoxCollider));
+        hero.transform.position = at;
+        T actor = hero.AddComponent<T>();
+        actor.enabled = false;
+        return actor;
+    }
+
+    static AirlockDoor Door(string name, float x)
+    {
+        var door = new GameObject(name).AddComponent<AirlockDoor>();
+        door.transform.position = new Vector3(x, 0f, 0f);
+        Add<Transform>(door.gameObject, "Slider").position = new Vector3(x + 2f, 0f, 0f);
+        return door;
+    }
+
+    static void PassThrough(AirlockDoor door)
+    {
+        door.SendMessage("OnTriggerEnter", ActorCasey.currInstance.collider);
+        door.SendMessage("OnTriggerEnter", ActorSphynx.currInstance.collider);
+    }
+
+    [Fact]
+    public void PuzzleSummaryShowsTheRunAndRetriesFromTheEntranceOrContinues()
+    {
+        Manager<ProgressManager>();
+        Manager<ReportingManager>();
+        Manager<SoundSystem>();
+        Manager<GameCamera>();
+        Manager<AchievementsManager>();
+        Settings(Manager<RankingManager>());
+        SceneLoadManager loader = Manager<SceneLoadManager>();
+        Ads();
+        PanelManager panels = UiRoot();
+        GameObject page, loadingPage;
+        Loading(panels, out loadingPage);
+        var summary = panels.puzzleSummaryPanelController = Page<PuzzleSummaryPanelController>(panels, "PuzzleSummary", out page);
+        summary.puzzleTitle = Add<UILabel>(page, "Title").gameObject.AddComponent<UILocalize>();
+        summary.LabelLivesUsed = Add<UILabel>(page, "Lives");
+        summary.LabelScore = Add<UILabel>(page, "Score");
+        summary.LabelTime = Add<UILabel>(page, "Time");
+        summary.twitterButton = Button(page, "Twitter", summary, "ClickTwitter").GetComponent<UIButton>();
+        Button(page, "Retry", summary, "ClickRetry");
+        Button(page, "Continue", summary, "ClickContinue");
+        summary.medalSpriteNames = new[] { "bronze", "silver", "gold" };
+        summary.disabledMedalSpriteName = "none";
+        for (int i = 0; i < 3; i++) summary.medals[i] = Add<UISprite>(page, "Medal" + i);
+        page.AddComponent<UIFBFriendPuzzleFiller>();
+        Level(LevelName.Level1, SceneType.Normal, LevelName.Tutorial, () =>
+        {
+            Input();
+            Hero<ActorCasey>("Casey", Vector3.zero);
+            Hero<ActorSphynx>("Sphynx", Vector3.zero);
+            var puzzle = new GameObject("PuzzleOneA").AddComponent<PuzzleObserver>();
+            puzzle.puzzleIdentifier = PuzzleIdentifier.OneA;
+            puzzle.Entrance = Door("Entrance", 10f);
+            puzzle.Exit = Door("Exit", 30f);
+            puzzle.PuzzleConfig = new PuzzleObserver.PuzzleScoreRange { PerfectTime = 60f, Deaths = 0 };
+        });
+        Frames();
+        loader.LoadLevel(LevelName.Level1);
+        PlayerLoop.Run(0.5f);
+
+        PuzzleObserver observer = (PuzzleObserver)UnityEngine.Object.FindObjectOfType(typeof(PuzzleObserver));
+        PassThrough(observer.Entrance);
+        PassThrough(observer.Exit);
+        Frames();
+        Assert.True(Shown(page));
+        Assert.Equal("One A", summary.puzzleTitle.GetComponent<UILabel>().text);
+        Assert.Equal("0", summary.LabelLivesUsed.text);
+        Assert.StartsWith("99999", summary.LabelScore.text);
+        Assert.Equal(new[] { "bronze", "silver", "gold" }, Array.ConvertAll(summary.medals, m => m.spriteName));
+        Assert.True(AchievementsManager.GetInstance.AchievementsTable.Achievements.Find(a => a.Title == "Perfect OneA").IsUnlocked);
+
+        UICamera.Click(page.transform.Find("Retry").gameObject);
+        PlayerLoop.Run(0.5f);
+        Assert.Equal(7f, ActorCasey.currInstance.transform.position.x, 3);
+        Transform slider = GameObject.Find("Entrance").transform.Find("Slider");
+        Assert.Equal(0f, slider.position.y);
+        PlayerLoop.Run(1.5f);
+        Assert.True(slider.position.y < 0f);
+
+        observer = (PuzzleObserver)UnityEngine.Object.FindObjectOfType(typeof(PuzzleObserver));
+        PassThrough(observer.Exit);
+        Frames();
+        UICamera.Click(page.transform.Find("Continue").gameObject);
+        Frames();
+        Assert.False(Shown(page));
+        Assert.True(observer == null);
+        Assert.Equal("Level1", Application.loadedLevelName);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
 }
