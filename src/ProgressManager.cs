@@ -163,7 +163,10 @@ public class ProgressManager : Singleton<ProgressManager>
         {
             VALVAVELStore.SetLong(PrefPermaKey(TIMESTAMP_KEY), timestamp);
             VALVAVELStore.SetInt(PrefPermaKey(LEVEL_KEY), (int)level);
+            VALVAVELStore.SetInt(PrefPermaKey(PUZZLE_KEY), (int)puzzle);
             VALVAVELStore.SetLong(PrefPermaKey(PLAYTIME_KEY), playTime);
+            VALVAVELStore.SetInt(PrefLevelKey(CHECKPOINT_KEY), checkpointID);
+            VALVAVELStore.SetInt(PrefLevelKey(LIVES_KEY), lives);
 
            foreach (ProgressCode code in Enum.GetValues(typeof(ProgressCode)))
             {
@@ -516,7 +519,7 @@ public class ProgressManager : Singleton<ProgressManager>
 
     public void ClearProgress(int forGameSlot)
     {
-        if (InvalidGameSlot())
+        if (forGameSlot >= SlotSerializers.Length || forGameSlot < 0)
         { Debug.LogWarning("ClearProgress() called for invalid game slot:" + forGameSlot); return; }
 
         SlotSerializers[forGameSlot].ClearProgress();

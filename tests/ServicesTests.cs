@@ -101,6 +101,65 @@ public class ServicesTests : EngineTest
         Assert.Empty(PlayerLoop.exceptions);
     }
 
+    [Fact]
+    public void SaveSlotKeepsProgressThroughARestartAndClears()
+    {
+        ProgressManager progress = NewManager<ProgressManager>();
+        progress.gameSlot = 1;
+        progress.SetLevel(LevelName.Level1);
+        progress.AddProgressValue(ProgressCode.Gems, 5);
+        progress.AddProgressValue(ProgressCode.Gems, 2);
+        progress.SetPermanentProgressValue(ProgressCode.AtlasSeen, 1);
+        progress.StartPuzzle(PuzzleIdentifier.TwoA);
+        progress.FinishPuzzle(new ProgressManager.PuzzleData { score = 700000, medals = 2, time = 45000 });
+        progress.FinishLevel();
+        progress.SetCheckpointID(2);
+        progress.SetLives(4);
+        progress.SaveProgress();
+        long played = progress.GetTimePlayed();
+
+        RestartEngine();
+        progress = NewManager<ProgressManager>();
+
+        Assert.Equal(1, progress.gameSlot);
+        Assert.Equal(LevelName.Level1, progress.GetLevel());
+        Assert.True(progress.GetLevelUnlocked(LevelName.Level1));
+        Assert.False(progress.GetLevelUnlocked(LevelName.Level2));
+        Assert.Equal(7, progress.GetPermanentProgressValue(ProgressCode.Gems));
+        Assert.Equal(0, progress.GetLevelProgressValue(ProgressCode.Gems));
+        Assert.True(progress.HasCollected(ProgressCode.AtlasSeen));
+        Assert.Equal(700000, progress.GetBestPuzzleScore(PuzzleIdentifier.TwoA));
+        Assert.Equal(700000, progress.GetBestLevelScore(LevelName.Level1));
+        Assert.Equal(played, progress.GetBestLevelTime(LevelName.Level1));
+        Assert.Equal(played, progress.GetTimePlayed());
+        Assert.Equal(2, progress.GetCheckpointID());
+        Assert.Equal(4, progress.GetLives());
+
+        progress.ClearProgress(1);
+        RestartEngine();
+        progress = NewManager<ProgressManager>();
+        progress.gameSlot = 1;
+        Assert.Equal(0, progress.GetAggregateProgressValue(ProgressCode.Gems));
+        Assert.Equal(0, progress.GetBestLevelScore(LevelName.Level1));
+        Assert.Equal(0, progress.GetCheckpointID());
+        Assert.Equal(ProgressManager.DEFAULT_LIVES, progress.GetLives());
+    }
+
+    [Fact]
+    public void ClearingAnotherOrAMissingSlotLeavesTheCurrentSlot()
+    {
+        ProgressManager progress = NewManager<ProgressManager>();
+        progress.gameSlot = 2;
+        progress.AddProgressValue(ProgressCode.Gems, 3);
+        progress.SaveProgress();
+
+        progress.ClearProgress(0);
+        progress.ClearProgress(ProgressManager.NUM_GAME_SLOTS + 1);
+
+        Assert.Equal(2, progress.gameSlot);
+        Assert.Equal(3, progress.GetAggregateProgressValue(ProgressCode.Gems));
+    }
+
     // ---- helpers ----
 
     /// <summary>The start's boot scene and main menu, as Program.Main builds them.</summary>
@@ -108,6 +167,11 @@ public class ServicesTests : EngineTest
     {
         Console.SetIn(new StringReader(""));
         Program.Main();
+    }
+
+    private static T NewManager<T>() where T : Component
+    {
+        return new GameObject(typeof(T).Name).AddComponent<T>();
     }
 
     private static T Add<T>(GameObject parent, string name, Vector3 position) where T : Component
