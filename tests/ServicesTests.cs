@@ -160,6 +160,59 @@ public class ServicesTests : EngineTest
         Assert.Equal(3, progress.GetAggregateProgressValue(ProgressCode.Gems));
     }
 
+    [Fact]
+    public void PuzzleRunIsTimedScoredRecordedShownAndReported()
+    {
+        PuzzleSummaryPanelController summary = BootIntoLevel();
+        PuzzleObserver puzzle = Puzzle(PuzzleIdentifier.TwoA, 600f, 1);
+        PlayerLoop.Step();
+
+        PassDoor(puzzle.Entrance);
+        ActorSphynx.currInstance.Injure();
+        ActorSphynx.currInstance.Injure();
+        string log = Capture(() => PassDoor(puzzle.Exit));
+
+        ProgressManager progress = ProgressManager.GetInstance;
+        int score = progress.GetBestPuzzleScore(PuzzleIdentifier.TwoA);
+        Assert.InRange(score, 799000, 799999);          // 7 x 100000 and almost all of the time budget
+        Assert.Equal(2, progress.GetCurrPuzzleMedals());  // one stun past the allowed deaths: silver
+        Assert.Same(summary, PanelManager.GetInstance.currentPanelController);
+        Assert.Equal(score.ToString(), summary.LabelScore.text);
+        Assert.Equal("silver", summary.medals[1].spriteName);
+        Assert.Equal("none", summary.medals[2].spriteName);
+        Assert.Contains("\"eventId\":\"Puzzle TwoA\"", log);
+        Assert.Contains("\"sphynx stuns\":\"2\"", log);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
+    public void PuzzleMedalNeedsBothTheTimeAndTheDeathLimitForGold()
+    {
+        BootIntoLevel();
+        ProgressManager progress = ProgressManager.GetInstance;
+        PuzzleObserver gold = Puzzle(PuzzleIdentifier.OneA, 600f, 0);
+        PuzzleObserver late = Puzzle(PuzzleIdentifier.OneB, 0.01f, 0);
+        PuzzleObserver bronze = Puzzle(PuzzleIdentifier.TwoB, 600f, 1);
+        PlayerLoop.Step();
+
+        PassDoor(gold.Entrance);
+        PassDoor(gold.Exit);
+        Assert.Equal(3, progress.GetCurrPuzzleMedals());
+        Assert.True(AchievementsManager.GetInstance.AchievementsTable.Achievements.Find(a => a.Title == "Perfect OneA").IsUnlocked);
+
+        PassDoor(late.Entrance);
+        System.Threading.Thread.Sleep(30);
+        PassDoor(late.Exit);
+        Assert.Equal(2, progress.GetCurrPuzzleMedals());
+        Assert.InRange(progress.GetCurrPuzzleScore(), 0, 899999);   // past 1.5 x the perfect time the time term is negative
+
+        PassDoor(bronze.Entrance);
+        for (int i = 0; i < 3; i++) ActorSphynx.currInstance.Injure();
+        PassDoor(bronze.Exit);
+        Assert.Equal(1, progress.GetCurrPuzzleMedals());
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
     // ---- helpers ----
 
     /// <summary>The start's boot scene and main menu, as Program.Main builds them.</summary>
@@ -167,6 +220,58 @@ public class ServicesTests : EngineTest
     {
         Console.SetIn(new StringReader(""));
         Program.Main();
+    }
+
+    /// <summary>
+    /// Boots the start and loads Level1 with the heroes; the puzzle summary page's widgets are wired
+    /// as the inspector would.
+    /// </summary>
+    private static PuzzleSummaryPanelController BootIntoLevel()
+    {
+        Boot();
+        PlayerLoop.RegisterLevel("Level1", () => Heroes(new GameObject("SceneLevelRoot").AddComponent<SceneLevelRoot>().gameObject));
+        SceneLoadManager.GetInstance.LoadLevel(LevelName.Level1);
+        PlayerLoop.Run(1f);
+
+        PuzzleSummaryPanelController summary = PanelManager.GetInstance.puzzleSummaryPanelController;
+        var page = new GameObject("PuzzleSummary", typeof(UIPanel));
+        page.transform.parent = PanelManager.GetInstance.panelParent;
+        page.SetActive(false);
+        summary.puzzleTitle = page.AddComponent<UILocalize>();
+        summary.LabelScore = Add<UILabel>(page, "Score", Vector3.zero);
+        summary.LabelTime = Add<UILabel>(page, "Time", Vector3.zero);
+        summary.LabelLivesUsed = Add<UILabel>(page, "Lives", Vector3.zero);
+        summary.twitterButton = Add<UIButton>(page, "Twitter", Vector3.zero);
+        summary.medals = new[] { Add<UISprite>(page, "M1", Vector3.zero), Add<UISprite>(page, "M2", Vector3.zero), Add<UISprite>(page, "M3", Vector3.zero) };
+        summary.medalSpriteNames = new[] { "bronze", "silver", "gold" };
+        summary.disabledMedalSpriteName = "none";
+        return summary;
+    }
+
+    /// <summary>A puzzle region of the current level: its observer with an entrance and an exit door.</summary>
+    private static PuzzleObserver Puzzle(PuzzleIdentifier id, float perfectTime, int deaths)
+    {
+        var root = SceneLoadManager.GetInstance.CurrLevelRoot.gameObject;
+        PuzzleObserver puzzle = Add<PuzzleObserver>(root, "Puzzle" + id, Vector3.zero);
+        puzzle.puzzleIdentifier = id;
+        puzzle.PuzzleConfig = new PuzzleObserver.PuzzleScoreRange { PerfectTime = perfectTime, Deaths = deaths };
+        puzzle.Entrance = Door(root, "Entrance", -10f);
+        puzzle.Exit = Door(root, "Exit", 10f);
+        return puzzle;
+    }
+
+    private static AirlockDoor Door(GameObject root, string name, float x)
+    {
+        AirlockDoor door = Add<BoxCollider>(root, name, new Vector3(x, 0f, 0f)).gameObject.AddComponent<AirlockDoor>();
+        Add<Transform>(door.gameObject, "Slider", new Vector3(x + 1f, 0f, 0f));
+        return door;
+    }
+
+    /// <summary>Both heroes walk into the door's trigger, as the physics engine reports it.</summary>
+    private static void PassDoor(AirlockDoor door)
+    {
+        door.SendMessage("OnTriggerEnter", ActorCasey.currInstance.collider);
+        door.SendMessage("OnTriggerEnter", ActorSphynx.currInstance.collider);
     }
 
     private static T NewManager<T>() where T : Component
@@ -184,13 +289,17 @@ public class ServicesTests : EngineTest
 
     /// <summary>
     /// Casey and Sphynx as a level holds them, with the input manager that finds them; only their
-    /// Awake runs, the rest of the actors is not under test.
+    /// Awake runs (the actors' own play is not under test), Sphynx has what an injury needs.
     /// </summary>
     private static ActorCasey Heroes(GameObject root)
     {
-        ActorCasey casey = Add<ActorCasey>(root, "Casey", Vector3.zero);
+        ActorCasey casey = Add<BoxCollider>(root, "Casey", Vector3.zero).gameObject.AddComponent<ActorCasey>();
         casey.enabled = false;
-        Add<ActorSphynx>(root, "Sphynx", Vector3.zero).enabled = false;
+        var sphynx = Add<BoxCollider>(root, "Sphynx", Vector3.zero).gameObject;
+        sphynx.AddComponent<Rigidbody>();
+        sphynx.AddComponent<GameCameraTarget>();
+        sphynx.AddComponent<ActorSphynx>().enabled = false;
+        sphynx.GetComponent<ActorSphynx>().DeathCloud = new GameObject("DeathCloud");
         new GameObject("Input").AddComponent<PlayerInputManager>().enabled = false;
         return casey;
     }
