@@ -213,6 +213,38 @@ public class ServicesTests : EngineTest
         Assert.Empty(PlayerLoop.exceptions);
     }
 
+    [Fact]
+    public void PlayersComingFrom1015GetAdsOffAndTheLevelPack()
+    {
+        PlayerPrefs.SetString("Revisioning.REVISION_KEY", "1.0.15");
+        PlayerPrefs.Save();
+        RestartEngine();
+        Boot();
+
+        Assert.True(Revisioning.GetInstance.revisionChanged);
+        Assert.Equal("1.0.16", PlayerPrefs.GetString("Revisioning.REVISION_KEY"));
+        foreach (LevelName level in new[] { LevelName.Cutscene2, LevelName.Level2, LevelName.Level3, LevelName.Level4, LevelName.CutsceneFinal })
+            Assert.True(SceneLoadManager.GetInstance.IsLevelAvailable(level));
+        AdManager.GetInstance.RunInterstital();
+        Assert.Equal(0, PlayerPrefs.GetInt(AdManager.SKIPPED_KEY, 0));   // disabled ads never reach the skip count
+    }
+
+    [Fact]
+    public void OtherRevisionsAreRecordedWithoutTheGrant()
+    {
+        PlayerPrefs.SetString("Revisioning.REVISION_KEY", "1.0.13");
+        PlayerPrefs.Save();
+        RestartEngine();
+        Boot();
+        Assert.True(Revisioning.GetInstance.revisionChanged);
+        Assert.False(SceneLoadManager.GetInstance.IsLevelAvailable(LevelName.Level2));
+        Assert.False(PlayerPrefs.GetInt(AdManager.DISABLE_ADS_KEY, 0) != 0);
+
+        RestartEngine();
+        Boot();
+        Assert.False(Revisioning.GetInstance.revisionChanged);
+    }
+
     // ---- helpers ----
 
     /// <summary>The start's boot scene and main menu, as Program.Main builds them.</summary>
