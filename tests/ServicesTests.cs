@@ -245,6 +245,34 @@ public class ServicesTests : EngineTest
         Assert.False(Revisioning.GetInstance.revisionChanged);
     }
 
+    [Fact]
+    public void SettingsComeFromASignedCacheElseFromTheDefaults()
+    {
+        string cache = Path.Combine(Application.persistentDataPath, "1.0-settings.json");
+        const string cached = "{\"interstitialProviders\": [\"cached\"]}";
+        Assert.Equal("adcolony", FirstProvider(LoadSettings()));   // first launch: no cache, and the web fails here
+
+        Directory.CreateDirectory(Application.persistentDataPath);
+        File.WriteAllText(cache, cached);
+        PlayerPrefs.SetString("CloudSettings.SigKey:settings.json",
+            BitConverter.ToString(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(cached))).Replace("-", "").ToLower());
+        PlayerPrefs.Save();
+        RestartEngine();
+        Assert.Equal("cached", FirstProvider(LoadSettings()));
+
+        File.WriteAllText(cache, cached.Replace("cached", "tampered"));
+        RestartEngine();
+        Assert.Equal("adcolony", FirstProvider(LoadSettings()));
+
+        File.WriteAllText(cache, cached);
+        PlayerPrefs.SetString("Revisioning.REVISION_KEY", "1.0.13");
+        PlayerPrefs.Save();
+        RestartEngine();
+        Assert.Equal("adcolony", FirstProvider(LoadSettings()));
+        Assert.False(File.Exists(cache));
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
     // ---- helpers ----
 
     /// <summary>The start's boot scene and main menu, as Program.Main builds them.</summary>
@@ -304,6 +332,28 @@ public class ServicesTests : EngineTest
     {
         door.SendMessage("OnTriggerEnter", ActorCasey.currInstance.collider);
         door.SendMessage("OnTriggerEnter", ActorSphynx.currInstance.collider);
+    }
+
+    /// <summary>
+    /// A manager's CloudSettings as the start wires it, processed once; returns every parse it hands
+    /// back over a second of frames.
+    /// </summary>
+    private static object LoadSettings()
+    {
+        NewManager<Revisioning>();
+        var settings = NewManager<CloudSettings>();
+        settings.fileName = "settings.json";
+        settings.defaultSettings = (TextAsset)Resources.Load("settings.json", typeof(TextAsset));
+        var parsed = new List<object>();
+        settings.ProcessSettings(data => parsed.Add(data));
+        PlayerLoop.Run(1f);
+        Assert.Single(parsed);
+        return parsed[0];
+    }
+
+    private static string FirstProvider(object settings)
+    {
+        return (string)((object[])((Dictionary<string, object>)settings)["interstitialProviders"])[0];
     }
 
     private static T NewManager<T>() where T : Component
