@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -52,5 +53,347 @@ public class ServicesTests : EngineTest
         RestartEngine();
 
         Assert.True(new GameObject("SceneLoadManager").AddComponent<SceneLoadManager>().IsLevelAvailable(LevelName.Level2));
+    }
+
+    [Fact]
+    public void LevelLoadsBehindTheLoadingPanelAndNextLevelFinishesItIntoTheLockedPack()
+    {
+        Boot();
+        ActorCasey casey = null;
+        TriggerCheckpoint start = null;
+        PlayerLoop.RegisterLevel("Level1", () =>
+        {
+            var root = new GameObject("SceneLevelRoot").AddComponent<SceneLevelRoot>();
+            root.nextLevelName = LevelName.Level2;
+            start = Add<TriggerCheckpoint>(root.gameObject, "Start", new Vector3(7f, 1f, 0f));
+            root.checkpoints = new[] { start, Add<TriggerCheckpoint>(root.gameObject, "Cave", new Vector3(40f, 0f, 0f)) };
+            casey = Heroes(root.gameObject);
+        });
+        SceneLoadManager loader = SceneLoadManager.GetInstance;
+        PanelManager panels = PanelManager.GetInstance;
+        ProgressManager progress = ProgressManager.GetInstance;
+        SceneLevelRoot menuRoot = loader.CurrLevelRoot;
+
+        loader.LoadLevel(LevelName.Level1, false, new Vector3(3f, 2f, 0f));
+        Assert.Same(panels.loadingPanelController, panels.currentPanelController);
+        PlayerLoop.Run(1f);
+
+        Assert.True(menuRoot == null);
+        Assert.Equal("Level1", Application.loadedLevelName);
+        Assert.Equal(LevelName.Level1, loader.CurrLevelName);
+        Assert.Same(start.transform.parent.GetComponent<SceneLevelRoot>(), loader.CurrLevelRoot);
+        Assert.Equal(LevelName.Level1, progress.GetLevel());
+        Assert.True(progress.GetLevelUnlocked(LevelName.Level1));
+        Assert.Equal(new Vector3(7f, 1f, 0f), casey.ResetPosition);
+        Assert.Equal(new Vector3(7f, 1f, 0f), ActorSphynx.currInstance.ResetPosition);
+        Assert.Equal(new Vector3(3f, 2f, 0f), casey.transform.position);
+
+        progress.StartPuzzle(PuzzleIdentifier.OneA);
+        progress.FinishPuzzle(new ProgressManager.PuzzleData { score = 640000 });
+        string log = Capture(() => loader.NextLevel());
+
+        Assert.Equal(640000, progress.GetBestLevelScore(LevelName.Level1));
+        Assert.Equal(progress.GetCurrLevelTime(), progress.GetBestLevelTime(LevelName.Level1));
+        Assert.Contains("\"eventId\":\"Finish Level Level1\"", log);
+        Assert.Same(panels.lockedLevelPanelController, panels.currentPanelController);
+        PlayerLoop.Run(0.5f);
+        Assert.Equal("Level1", Application.loadedLevelName);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
+    public void SaveSlotKeepsProgressThroughARestartAndClears()
+    {
+        ProgressManager progress = NewManager<ProgressManager>();
+        progress.gameSlot = 1;
+        progress.SetLevel(LevelName.Level1);
+        progress.AddProgressValue(ProgressCode.Gems, 5);
+        progress.AddProgressValue(ProgressCode.Gems, 2);
+        progress.SetPermanentProgressValue(ProgressCode.AtlasSeen, 1);
+        progress.StartPuzzle(PuzzleIdentifier.TwoA);
+        progress.FinishPuzzle(new ProgressManager.PuzzleData { score = 700000, medals = 2, time = 45000 });
+        progress.FinishLevel();
+        progress.SetCheckpointID(2);
+        progress.SetLives(4);
+        progress.SaveProgress();
+        long played = progress.GetTimePlayed();
+
+        RestartEngine();
+        progress = NewManager<ProgressManager>();
+
+        Assert.Equal(1, progress.gameSlot);
+        Assert.Equal(LevelName.Level1, progress.GetLevel());
+        Assert.True(progress.GetLevelUnlocked(LevelName.Level1));
+        Assert.False(progress.GetLevelUnlocked(LevelName.Level2));
+        Assert.Equal(7, progress.GetPermanentProgressValue(ProgressCode.Gems));
+        Assert.Equal(0, progress.GetLevelProgressValue(ProgressCode.Gems));
+        Assert.True(progress.HasCollected(ProgressCode.AtlasSeen));
+        Assert.Equal(700000, progress.GetBestPuzzleScore(PuzzleIdentifier.TwoA));
+        Assert.Equal(700000, progress.GetBestLevelScore(LevelName.Level1));
+        Assert.Equal(played, progress.GetBestLevelTime(LevelName.Level1));
+        Assert.Equal(played, progress.GetTimePlayed());
+        Assert.Equal(2, progress.GetCheckpointID());
+        Assert.Equal(4, progress.GetLives());
+
+        progress.ClearProgress(1);
+        RestartEngine();
+        progress = NewManager<ProgressManager>();
+        progress.gameSlot = 1;
+        Assert.Equal(0, progress.GetAggregateProgressValue(ProgressCode.Gems));
+        Assert.Equal(0, progress.GetBestLevelScore(LevelName.Level1));
+        Assert.Equal(0, progress.GetCheckpointID());
+        Assert.Equal(ProgressManager.DEFAULT_LIVES, progress.GetLives());
+    }
+
+    [Fact]
+    public void ClearingAnotherOrAMissingSlotLeavesTheCurrentSlot()
+    {
+        ProgressManager progress = NewManager<ProgressManager>();
+        progress.gameSlot = 2;
+        progress.AddProgressValue(ProgressCode.Gems, 3);
+        progress.SaveProgress();
+
+        progress.ClearProgress(0);
+        progress.ClearProgress(ProgressManager.NUM_GAME_SLOTS + 1);
+
+        Assert.Equal(2, progress.gameSlot);
+        Assert.Equal(3, progress.GetAggregateProgressValue(ProgressCode.Gems));
+    }
+
+    [Fact]
+    public void PuzzleRunIsTimedScoredRecordedShownAndReported()
+    {
+        PuzzleSummaryPanelController summary = BootIntoLevel();
+        PuzzleObserver puzzle = Puzzle(PuzzleIdentifier.TwoA, 600f, 1);
+        PlayerLoop.Step();
+
+        PassDoor(puzzle.Entrance);
+        ActorSphynx.currInstance.Injure();
+        ActorSphynx.currInstance.Injure();
+        string log = Capture(() => PassDoor(puzzle.Exit));
+
+        ProgressManager progress = ProgressManager.GetInstance;
+        int score = progress.GetBestPuzzleScore(PuzzleIdentifier.TwoA);
+        Assert.InRange(score, 799000, 799999);          // 7 x 100000 and almost all of the time budget
+        Assert.Equal(2, progress.GetCurrPuzzleMedals());  // one stun past the allowed deaths: silver
+        Assert.Same(summary, PanelManager.GetInstance.currentPanelController);
+        Assert.Equal(score.ToString(), summary.LabelScore.text);
+        Assert.Equal("silver", summary.medals[1].spriteName);
+        Assert.Equal("none", summary.medals[2].spriteName);
+        Assert.Contains("\"eventId\":\"Puzzle TwoA\"", log);
+        Assert.Contains("\"sphynx stuns\":\"2\"", log);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
+    public void PuzzleMedalNeedsBothTheTimeAndTheDeathLimitForGold()
+    {
+        BootIntoLevel();
+        ProgressManager progress = ProgressManager.GetInstance;
+        PuzzleObserver gold = Puzzle(PuzzleIdentifier.OneA, 600f, 0);
+        PuzzleObserver late = Puzzle(PuzzleIdentifier.OneB, 0.01f, 0);
+        PuzzleObserver bronze = Puzzle(PuzzleIdentifier.TwoB, 600f, 1);
+        PlayerLoop.Step();
+
+        PassDoor(gold.Entrance);
+        PassDoor(gold.Exit);
+        Assert.Equal(3, progress.GetCurrPuzzleMedals());
+        Assert.True(AchievementsManager.GetInstance.AchievementsTable.Achievements.Find(a => a.Title == "Perfect OneA").IsUnlocked);
+
+        PassDoor(late.Entrance);
+        System.Threading.Thread.Sleep(30);
+        PassDoor(late.Exit);
+        Assert.Equal(2, progress.GetCurrPuzzleMedals());
+        Assert.InRange(progress.GetCurrPuzzleScore(), 0, 899999);   // past 1.5 x the perfect time the time term is negative
+
+        PassDoor(bronze.Entrance);
+        for (int i = 0; i < 3; i++) ActorSphynx.currInstance.Injure();
+        PassDoor(bronze.Exit);
+        Assert.Equal(1, progress.GetCurrPuzzleMedals());
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
+    public void PlayersComingFrom1015GetAdsOffAndTheLevelPack()
+    {
+        PlayerPrefs.SetString("Revisioning.REVISION_KEY", "1.0.15");
+        PlayerPrefs.Save();
+        RestartEngine();
+        Boot();
+
+        Assert.True(Revisioning.GetInstance.revisionChanged);
+        Assert.Equal("1.0.16", PlayerPrefs.GetString("Revisioning.REVISION_KEY"));
+        foreach (LevelName level in new[] { LevelName.Cutscene2, LevelName.Level2, LevelName.Level3, LevelName.Level4, LevelName.CutsceneFinal })
+            Assert.True(SceneLoadManager.GetInstance.IsLevelAvailable(level));
+        AdManager.GetInstance.RunInterstital();
+        Assert.Equal(0, PlayerPrefs.GetInt(AdManager.SKIPPED_KEY, 0));   // disabled ads never reach the skip count
+    }
+
+    [Fact]
+    public void OtherRevisionsAreRecordedWithoutTheGrant()
+    {
+        PlayerPrefs.SetString("Revisioning.REVISION_KEY", "1.0.13");
+        PlayerPrefs.Save();
+        RestartEngine();
+        Boot();
+        Assert.True(Revisioning.GetInstance.revisionChanged);
+        Assert.False(SceneLoadManager.GetInstance.IsLevelAvailable(LevelName.Level2));
+        Assert.False(PlayerPrefs.GetInt(AdManager.DISABLE_ADS_KEY, 0) != 0);
+
+        RestartEngine();
+        Boot();
+        Assert.False(Revisioning.GetInstance.revisionChanged);
+    }
+
+    [Fact]
+    public void SettingsComeFromASignedCacheElseFromTheDefaults()
+    {
+        string cache = Path.Combine(Application.persistentDataPath, "1.0-settings.json");
+        const string cached = "{\"interstitialProviders\": [\"cached\"]}";
+        Assert.Equal("adcolony", FirstProvider(LoadSettings()));   // first launch: no cache, and the web fails here
+
+        Directory.CreateDirectory(Application.persistentDataPath);
+        File.WriteAllText(cache, cached);
+        PlayerPrefs.SetString("CloudSettings.SigKey:settings.json",
+            BitConverter.ToString(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(cached))).Replace("-", "").ToLower());
+        PlayerPrefs.Save();
+        RestartEngine();
+        Assert.Equal("cached", FirstProvider(LoadSettings()));
+
+        File.WriteAllText(cache, cached.Replace("cached", "tampered"));
+        RestartEngine();
+        Assert.Equal("adcolony", FirstProvider(LoadSettings()));
+
+        File.WriteAllText(cache, cached);
+        PlayerPrefs.SetString("Revisioning.REVISION_KEY", "1.0.13");
+        PlayerPrefs.Save();
+        RestartEngine();
+        Assert.Equal("adcolony", FirstProvider(LoadSettings()));
+        Assert.False(File.Exists(cache));
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    // ---- helpers ----
+
+    /// <summary>The start's boot scene and main menu, as Program.Main builds them.</summary>
+    private static void Boot()
+    {
+        Console.SetIn(new StringReader(""));
+        Program.Main();
+    }
+
+    /// <summary>
+    /// Boots the start and loads Level1 with the heroes; the puzzle summary page's widgets are wired
+    /// as the inspector would.
+    /// </summary>
+    private static PuzzleSummaryPanelController BootIntoLevel()
+    {
+        Boot();
+        PlayerLoop.RegisterLevel("Level1", () => Heroes(new GameObject("SceneLevelRoot").AddComponent<SceneLevelRoot>().gameObject));
+        SceneLoadManager.GetInstance.LoadLevel(LevelName.Level1);
+        PlayerLoop.Run(1f);
+
+        PuzzleSummaryPanelController summary = PanelManager.GetInstance.puzzleSummaryPanelController;
+        var page = new GameObject("PuzzleSummary", typeof(UIPanel));
+        page.transform.parent = PanelManager.GetInstance.panelParent;
+        page.SetActive(false);
+        summary.puzzleTitle = page.AddComponent<UILocalize>();
+        summary.LabelScore = Add<UILabel>(page, "Score", Vector3.zero);
+        summary.LabelTime = Add<UILabel>(page, "Time", Vector3.zero);
+        summary.LabelLivesUsed = Add<UILabel>(page, "Lives", Vector3.zero);
+        summary.twitterButton = Add<UIButton>(page, "Twitter", Vector3.zero);
+        summary.medals = new[] { Add<UISprite>(page, "M1", Vector3.zero), Add<UISprite>(page, "M2", Vector3.zero), Add<UISprite>(page, "M3", Vector3.zero) };
+        summary.medalSpriteNames = new[] { "bronze", "silver", "gold" };
+        summary.disabledMedalSpriteName = "none";
+        return summary;
+    }
+
+    /// <summary>A puzzle region of the current level: its observer with an entrance and an exit door.</summary>
+    private static PuzzleObserver Puzzle(PuzzleIdentifier id, float perfectTime, int deaths)
+    {
+        var root = SceneLoadManager.GetInstance.CurrLevelRoot.gameObject;
+        PuzzleObserver puzzle = Add<PuzzleObserver>(root, "Puzzle" + id, Vector3.zero);
+        puzzle.puzzleIdentifier = id;
+        puzzle.PuzzleConfig = new PuzzleObserver.PuzzleScoreRange { PerfectTime = perfectTime, Deaths = deaths };
+        puzzle.Entrance = Door(root, "Entrance", -10f);
+        puzzle.Exit = Door(root, "Exit", 10f);
+        return puzzle;
+    }
+
+    private static AirlockDoor Door(GameObject root, string name, float x)
+    {
+        AirlockDoor door = Add<BoxCollider>(root, name, new Vector3(x, 0f, 0f)).gameObject.AddComponent<AirlockDoor>();
+        Add<Transform>(door.gameObject, "Slider", new Vector3(x + 1f, 0f, 0f));
+        return door;
+    }
+
+    /// <summary>Both heroes walk into the door's trigger, as the physics engine reports it.</summary>
+    private static void PassDoor(AirlockDoor door)
+    {
+        door.SendMessage("OnTriggerEnter", ActorCasey.currInstance.collider);
+        door.SendMessage("OnTriggerEnter", ActorSphynx.currInstance.collider);
+    }
+
+    /// <summary>
+    /// A manager's CloudSettings as the start wires it, processed once; returns every parse it hands
+    /// back over a second of frames.
+    /// </summary>
+    private static object LoadSettings()
+    {
+        NewManager<Revisioning>();
+        var settings = NewManager<CloudSettings>();
+        settings.fileName = "settings.json";
+        settings.defaultSettings = (TextAsset)Resources.Load("settings.json", typeof(TextAsset));
+        var parsed = new List<object>();
+        settings.ProcessSettings(data => parsed.Add(data));
+        PlayerLoop.Run(1f);
+        Assert.Single(parsed);
+        return parsed[0];
+    }
+
+    private static string FirstProvider(object settings)
+    {
+        return (string)((object[])((Dictionary<string, object>)settings)["interstitialProviders"])[0];
+    }
+
+    private static T NewManager<T>() where T : Component
+    {
+        return new GameObject(typeof(T).Name).AddComponent<T>();
+    }
+
+    private static T Add<T>(GameObject parent, string name, Vector3 position) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.parent = parent.transform;
+        go.transform.position = position;
+        return go.AddComponent<T>();
+    }
+
+    /// <summary>
+    /// Casey and Sphynx as a level holds them, with the input manager that finds them; only their
+    /// Awake runs (the actors' own play is not under test), Sphynx has what an injury needs.
+    /// </summary>
+    private static ActorCasey Heroes(GameObject root)
+    {
+        ActorCasey casey = Add<BoxCollider>(root, "Casey", Vector3.zero).gameObject.AddComponent<ActorCasey>();
+        casey.enabled = false;
+        var sphynx = Add<BoxCollider>(root, "Sphynx", Vector3.zero).gameObject;
+        sphynx.AddComponent<Rigidbody>();
+        sphynx.AddComponent<GameCameraTarget>();
+        sphynx.AddComponent<ActorSphynx>().enabled = false;
+        sphynx.GetComponent<ActorSphynx>().DeathCloud = new GameObject("DeathCloud");
+        new GameObject("Input").AddComponent<PlayerInputManager>().enabled = false;
+        return casey;
+    }
+
+    /// <summary>What the game prints (Debug.Log and the analytics stand-in) while the action runs.</summary>
+    private static string Capture(Action action)
+    {
+        TextWriter console = Console.Out;
+        var log = new StringWriter();
+        Console.SetOut(log);
+        try { action(); }
+        finally { Console.SetOut(console); }
+        return log.ToString();
     }
 }
