@@ -90,6 +90,8 @@ public class Room : VALVAVELBehaviour {
 	void Start() {
 		if (!LoadOnStart) {
 			setRoomActive(false);
+		} else {
+			_activeState = ActiveState.Enabled;
 		}
 	}
 

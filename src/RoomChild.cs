@@ -53,6 +53,8 @@ public class RoomChild : VALVAVELBehaviour {
 
 	private void OnDisable() {
 		cleanup();
+		// Forgotten, so that once enabled again FixedUpdate finds the room and subscribes anew.
+		_curParent = null;
 	}
 
 	private void OnDestroy() {

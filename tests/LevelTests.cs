@@ -1,0 +1,259 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Rooms, camera, switches, elevators, puzzles and props of the level scenes.</summary>
+public class LevelTests : EngineTest
+{
+    // Boots the game as the start does and loads Level1 through the scene loader; build makes what
+    // the level scene holds beside its SceneLevelRoot. Returns after the level's first frame.
+    static SceneLevelRoot PlayLevel(Action<SceneLevelRoot> build)
+    {
+        Console.SetIn(new StringReader(""));
+        Program.Main();
+        PlayerLoop.RegisterLevel(LevelName.Level1.ToString(), () =>
+        {
+            var root = new GameObject("SceneLevelRoot").AddComponent<SceneLevelRoot>();
+            build(root);
+        });
+        SceneLoadManager.GetInstance.LoadLevel(LevelName.Level1);
+        PlayerLoop.Step();
+        return SceneLevelRoot.Instance;
+    }
+
+    static T Make<T>(string name, float x = 0f, float y = 0f, Component parent = null) where T : Component
+    {
+        var go = new GameObject(name);
+        if (parent != null) go.transform.parent = parent.transform;
+        go.transform.position = new Vector3(x, y, 0f);
+        return go.GetComponent<T>() ?? go.AddComponent<T>();
+    }
+
+    // A hero as the level holds it, its own scripts kept still (their job is another part's): the
+    // body, the camera target and the empty hand that finds use-button targets.
+    static T Hero<T>(string name, float x = 0f, float y = 0f) where T : ActorPlayerChar
+    {
+        var go = new GameObject(name, typeof(Rigidbody), typeof(CapsuleCollider), typeof(GameCameraTarget));
+        go.transform.position = new Vector3(x, y, 0f);
+        T hero = go.AddComponent<T>();
+        hero.enabled = false;
+        hero.unequippedItem = Make<Unequipped>("Hand", x, y, hero);
+        hero.unequippedItem.useCenter = hero.unequippedItem.transform;
+        hero.unequippedItem.Equip(hero);
+        return hero;
+    }
+
+    // The hero stands at the target and presses the use button.
+    static void UseButton(ActorPlayerChar hero, Component target)
+    {
+        Enter(hero.unequippedItem, target);
+        hero.unequippedItem.TryInteractUseButtonTarget();
+    }
+
+    static Room MakeRoom(string name, float x, float width)
+    {
+        var room = Make<Room>(name, x);
+        room.GetComponent<Bounds2D>().Size = new Vector2(width, 10f);
+        return room;
+    }
+
+    static Collider Body(Component c) { return c.GetComponent<Collider>() ?? c.gameObject.AddComponent<BoxCollider>(); }
+    static void Enter(Component region, Component who) { region.gameObject.SendMessage("OnTriggerEnter", Body(who)); }
+    static void Exit(Component region, Component who) { region.gameObject.SendMessage("OnTriggerExit", Body(who)); }
+    static void Stay(Component region, Component who) { region.gameObject.SendMessage("OnTriggerStay", Body(who)); }
+
+    static GameObject Prefab(string name)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        return go;
+    }
+
+    static int Count(string name) { return UnityEngine.Object.FindObjectsOfType(typeof(Transform)).Count(t => t.name.StartsWith(name)); }
+
+    // ---- Rooms and the level root
+
+    [Fact]
+    public void RoomShowsItsContentsWhileTheCameraSeesItAndHidesThemFiveSecondsAfter()
+    {
+        Room tomb = null;
+        GameObject lamp = null, torch = null;
+        RoomDetectorCamera view = null;
+        PlayLevel(root =>
+        {
+            tomb = MakeRoom("Tomb", 0f, 10f);
+            lamp = Make<Transform>("Lamp", 0f, 0f, tomb).gameObject;
+            var hall = MakeRoom("Hall", 60f, 10f);
+            hall.LoadOnStart = true;
+            torch = Make<Transform>("Torch", 60f, 0f, hall).gameObject;
+            view = Make<RoomDetectorCamera>("View", -30f);
+            view.transform.position = new Vector3(-30f, 0f, -10f);
+        });
+        var lampOnWhenWarned = new List<bool>();
+        tomb.OnBeforeRoomDisable += (s, e) => lampOnWhenWarned.Add(lamp.activeSelf);
+        PlayerLoop.Run(0.1f);
+        Assert.False(lamp.activeSelf);
+        Assert.True(torch.activeSelf);
+
+        view.transform.position = new Vector3(0f, 0f, -10f);
+        PlayerLoop.Run(0.1f);
+        Assert.True(lamp.activeSelf);
+
+        view.transform.position = new Vector3(-30f, 0f, -10f);
+        PlayerLoop.Run(4.8f);
+        Assert.True(lamp.activeSelf);
+        PlayerLoop.Run(0.4f);
+        Assert.False(lamp.activeSelf);
+        Assert.Equal(new[] { true }, lampOnWhenWarned);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
+    public void MovingObjectGoesUnderTheRoomThatHoldsItAndSpawnsGoUnderTheRoomAtTheirPoint()
+    {
+        Room west = null, east = null;
+        RoomChild crate = null;
+        var root = PlayLevel(r =>
+        {
+            west = MakeRoom("West", 0f, 10f);
+            east = MakeRoom("East", 10f, 10f);
+            var player = Make<RoomDetectorObject>("Viewer", 5f);
+            player.GetComponent<Bounds2D>().Size = new Vector2(30f, 10f);
+            crate = Make<RoomChild>("Crate", -2f);
+        });
+        PlayerLoop.Run(0.1f);
+        Assert.Same(west.transform, crate.transform.parent);
+        crate.transform.position = new Vector3(12f, 0f, 0f);
+        PlayerLoop.Run(0.1f);
+        Assert.Same(east.transform, crate.transform.parent);
+
+        Assert.Same(east, root.GetRoomAtPoint(new Vector3(13f, 1f, 0f)));
+        Assert.Null(root.GetRoomAtPoint(new Vector3(40f, 0f, 0f)));
+        var coin = Prefab("Coin");
+        Assert.Same(west.transform, root.InstantiateUnderRoomAtPoint(coin, new Vector3(-3f, 0f, 0f), Quaternion.identity).transform.parent);
+        Assert.Same(root.transform, root.InstantiateUnderRoomAtPoint(coin, new Vector3(40f, 0f, 0f), Quaternion.identity).transform.parent);
+    }
+
+    [Fact]
+    public void DroppedObjectStillMovesToTheNextRoomWhenItsRoomTurnsOff()
+    {
+        Room west = null, east = null;
+        RoomDetectorObject eastViewer = null;
+        RoomChild crate = null;
+        PlayLevel(r =>
+        {
+            west = MakeRoom("West", 0f, 10f);
+            east = MakeRoom("East", 8f, 10f);
+            Make<RoomDetectorObject>("West viewer", -3f);
+            eastViewer = Make<RoomDetectorObject>("East viewer", 11f);
+            crate = Make<RoomChild>("Crate", 4f);
+        });
+        PlayerLoop.Run(0.1f);
+        crate.transform.parent = east.transform;
+        PlayerLoop.Run(0.1f);
+        // Picked up and dropped again where it was, as a DroppableItem does.
+        crate.enabled = false;
+        crate.enabled = true;
+        PlayerLoop.Run(0.1f);
+
+        eastViewer.transform.position = new Vector3(40f, 0f, 0f);
+        PlayerLoop.Run(5.5f);
+        Assert.Same(west.transform, crate.transform.parent);
+        Assert.True(crate.gameObject.activeInHierarchy);
+    }
+
+    [Fact]
+    public void RoomLoadedOnStartTakesTheObjectsInIt()
+    {
+        Room hall = null;
+        RoomChild crate = null;
+        PlayLevel(r =>
+        {
+            hall = MakeRoom("Hall", 0f, 10f);
+            hall.LoadOnStart = true;
+            crate = Make<RoomChild>("Crate", 1f);
+        });
+        PlayerLoop.Run(0.1f);
+        Assert.True(hall.RoomActive);
+        Assert.Same(hall.transform, crate.transform.parent);
+    }
+
+    [Fact]
+    public void LevelRootLightsTheSceneNumbersCheckpointsAndOpensTheHudAFrameLater()
+    {
+        TriggerCheckpoint first = null, third = null;
+        PlayLevel(r =>
+        {
+            Hero<ActorCasey>("Casey");
+            Hero<ActorSphynx>("Sphynx");
+            r.sceneType = SceneType.Normal;
+            r.ambientLight = new Color(0.2f, 0.3f, 0.4f);
+            first = Make<TriggerCheckpoint>("Gate", 5f);
+            third = Make<TriggerCheckpoint>("Well", 9f);
+            r.checkpoints = new[] { first, null, third };
+        });
+        PanelManager panels = PanelManager.GetInstance;
+        Assert.Equal(new Color(0.2f, 0.3f, 0.4f), RenderSettings.ambientLight);
+        Assert.Equal(0, first.checkpointID);
+        Assert.Equal(2, third.checkpointID);
+        Assert.Same(panels.loadingPanelController, panels.currentPanelController);
+        PlayerLoop.Step();
+        Assert.Same(panels.hudPanelController, panels.currentPanelController);
+        Assert.Equal(new Vector3(5f, 0f, 0f), ActorSphynx.currInstance.ResetPosition);
+    }
+
+    [Fact]
+    public void SceneDarknessFadesInEqualStepsAndBack()
+    {
+        var root = PlayLevel(r => r.ambientLight = Color.white);
+        root.SetSceneDarkness(true);
+        PlayerLoop.Run(0.06f);
+        Assert.Equal(0.875f, RenderSettings.ambientLight.r, 3);
+        PlayerLoop.Run(0.5f);
+        Assert.Equal(Color.black, RenderSettings.ambientLight);
+        root.SetSceneDarkness(false);
+        PlayerLoop.Run(0.5f);
+        Assert.Equal(Color.white, RenderSettings.ambientLight);
+    }
+
+    [Fact]
+    public void DeathsShowTheirQuipAndUnloadStopsTheLevel()
+    {
+        DeathQuipPanel quips = null;
+        var root = PlayLevel(r =>
+        {
+            quips = Make<DeathQuipPanel>("Quip");
+            quips.quipSprite = Make<UISprite>("Face", 0f, 0f, quips);
+            quips.quipLocalizer = Make<UILocalize>("Text", 0f, 0f, quips);
+            quips.spriteNames = new[] { "casey", "sphynx" };
+            quips.deathQuips = new[]
+            {
+                new DeathQuip { textKey = "spiked", deathFor = QuipActor.Casey, saidBy = QuipActor.Sphynx },
+                new DeathQuip { textKey = "game_over", deathFor = QuipActor.Casey, onGameOver = true },
+            };
+        });
+        PlayerLoop.Step();
+        PanelManager panels = PanelManager.GetInstance;
+
+        root.MinorDeath(DeathType.Impaled);
+        Assert.Equal("spiked", quips.quipLocalizer.key);
+        Assert.Equal(1f, quips.quipSprite.alpha);
+        Assert.Same(panels.quipPanelController, panels.currentPanelController);
+        PlayerLoop.Run(2.1f);
+        Assert.Same(panels.hudPanelController, panels.currentPanelController);
+
+        root.FinalDeath(QuipActor.Casey, DeathType.Impaled);
+        Assert.Equal("game_over", quips.quipLocalizer.key);
+        Assert.Equal(0f, quips.quipSprite.alpha);
+        Assert.Same(panels.quipPanelController, panels.currentPanelController);
+        PlayerLoop.Run(2.1f);
+        Assert.Same(panels.deathPanelController, panels.currentPanelController);
+
+        root.Unload();
+        Assert.Null(root.GetRoomAtPoint(Vector3.zero));
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+}
