@@ -36,6 +36,8 @@ public class FixedCamConfig : VALVAVELBehaviour, ICameraController
 		{
 			sect.camera.enabled = false;
 		}
+
+		Singleton<GameCamera>.GetInstance.SetBaseController(this);
 	}
 	
 	private Camera getActiveCamera()

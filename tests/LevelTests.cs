@@ -38,6 +38,7 @@ public class LevelTests : EngineTest
     {
         var go = new GameObject(name, typeof(Rigidbody), typeof(CapsuleCollider), typeof(GameCameraTarget));
         go.transform.position = new Vector3(x, y, 0f);
+        go.GetComponent<Rigidbody>().useGravity = false;   // standing on the floor
         T hero = go.AddComponent<T>();
         hero.enabled = false;
         hero.unequippedItem = Make<Unequipped>("Hand", x, y, hero);
@@ -256,4 +257,128 @@ public class LevelTests : EngineTest
         Assert.Null(root.GetRoomAtPoint(Vector3.zero));
         Assert.Empty(PlayerLoop.exceptions);
     }
+
+    // ---- Camera
+
+    static Vector3 CameraAt { get { return GameCamera.GetInstance.transform.position; } }
+
+    [Fact]
+    public void CameraFollowsTheTopTargetAndFramesTwoEqualOnesTogether()
+    {
+        GameCameraTarget casey = null, sphynx = null;
+        PlayLevel(r =>
+        {
+            casey = Make<GameCameraTarget>("Casey", 10f);
+            sphynx = Make<GameCameraTarget>("Sphynx", -10f, 4f);
+            Make<GameCameraTarget>("Torch", 50f).Priority = -1;
+            casey.Priority = sphynx.Priority = 1;
+        });
+        GameCamera.GetInstance.StaticOffset = new Vector3(0f, 2f, -15f);
+        PlayerLoop.Run(3f);
+        Assert.Equal(new Vector3(0f, 4f, -15f - new Vector2(20f, 4f).magnitude), CameraAt, new VectorNear());
+
+        sphynx.Enabled = false;
+        PlayerLoop.Run(3f);
+        Assert.Equal(new Vector3(10f, 2f, -15f), CameraAt, new VectorNear());
+        Assert.Equal(40f, GameCamera.GetInstance.camera.fieldOfView, 1);
+    }
+
+    [Fact]
+    public void CameraEventTakesTheCameraFreezingActorsThenSwitchesItsTargetsAndLetsGo()
+    {
+        SwitchableCameraEvent pan = null;
+        Switchable door = null;
+        PlayLevel(r =>
+        {
+            Make<GameCameraTarget>("Casey");
+            door = Make<Switchable>("Door", 30f);
+            pan = Make<SwitchableCameraEvent>("Pan to door", 30f);
+            pan.transform.position = new Vector3(30f, 0f, -10f);
+            pan.SwitchTargets = new[] { door };
+            pan.TimeAlive = 3f;
+        });
+        PlayerLoop.Step();
+        pan.Switch(null, true);
+        PlayerLoop.Step();
+        Assert.True(Actor.FreezeAll);
+        Assert.True(GamepadMonitor.BlockInput);
+        Assert.False(door.SwitchedOn);
+
+        PlayerLoop.Run(1.5f);
+        Assert.True(door.SwitchedOn);
+        Assert.True((CameraAt - new Vector3(30f, 0f, -10f)).magnitude < 2f);
+
+        PlayerLoop.Run(1.6f);
+        Assert.False(Actor.FreezeAll);
+        Assert.False(GamepadMonitor.BlockInput);
+        Assert.True(pan == null);
+        PlayerLoop.Run(3f);
+        Assert.True(CameraAt.x < 1f);
+    }
+
+    [Fact]
+    public void ZoomTriggerTakesTheCameraWhileAHeroIsInside()
+    {
+        GameCameraZoomTrigger zoom = null;
+        ActorCasey casey = null;
+        PlayLevel(r =>
+        {
+            casey = Hero<ActorCasey>("Casey");
+            Hero<ActorSphynx>("Sphynx", -5f);
+            zoom = Make<GameCameraZoomTrigger>("Altar zoom", 20f, 3f);
+        });
+        for (int i = 0; i < 150; i++)
+        {
+            Stay(zoom, casey);
+            PlayerLoop.Step(0.02f);
+        }
+        Assert.True(zoom.Enabled);
+        Assert.Equal(new Vector3(20f, 3f, 0f), CameraAt, new VectorNear());
+        PlayerLoop.Step(0.02f);
+        Assert.False(zoom.Enabled);
+    }
+
+    [Fact]
+    public void FixedCamConfigMovesTheCameraToTheSectionHoldingBothHeroes()
+    {
+        ActorCasey casey = null;
+        PlayLevel(r =>
+        {
+            casey = Hero<ActorCasey>("Casey", 10f);
+            Hero<ActorSphynx>("Sphynx", 12f);
+            var config = Make<FixedCamConfig>("Puzzle cameras");
+            config.FullViewCamera = Make<Camera>("Full view", 0f, 5f);
+            config.FullViewCamera.transform.position = new Vector3(0f, 5f, -40f);
+            var section = new FixedCamConfig.CameraSection { camera = Make<Camera>("Right room", 10f, 2f), triggerBounds = Make<Bounds2D>("Right room bounds", 10f) };
+            section.camera.transform.position = new Vector3(10f, 2f, -12f);
+            section.triggerBounds.Size = new Vector2(10f, 10f);
+            config.CameraSections = new[] { section };
+        });
+        PlayerLoop.Run(3f);
+        Assert.Equal(new Vector3(10f, 2f, -12f), CameraAt, new VectorNear());
+        casey.transform.position = new Vector3(-20f, 0f, 0f);
+        PlayerLoop.Run(3f);
+        Assert.Equal(new Vector3(0f, 5f, -40f), CameraAt, new VectorNear());
+    }
+
+    [Fact]
+    public void FogOfWarFadesOutOverTwoSecondsThenGoes()
+    {
+        var fog = Make<MeshRenderer>("Fog");
+        var trigger = Make<FogOfWarTrigger>("Fog trigger");
+        trigger.Fogs = new Renderer[] { fog };
+        PlayerLoop.Step();
+        Enter(trigger, Make<BoxCollider>("Casey"));
+        PlayerLoop.Run(1f);
+        Assert.Equal(0.5f, fog.material.color.a, 1);
+        PlayerLoop.Run(1.1f);
+        Assert.True(fog == null);
+        Assert.True(trigger == null);
+    }
+}
+
+class VectorNear : IEqualityComparer<Vector3>
+{
+    public bool Equals(Vector3 a, Vector3 b) { return (a - b).magnitude < 0.01f; }
+    public int GetHashCode(Vector3 v) { return 0; }
 }
