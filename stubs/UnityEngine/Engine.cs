@@ -45,6 +45,7 @@ namespace UnityEngine
         static readonly HashSet<string> held = new HashSet<string>(), wasHeld = new HashSet<string>(), pressed = new HashSet<string>();
         internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         internal static Touch[] touchList = new Touch[0];
+        internal static string[] joystickNames = new string[0];
 
         internal static void Press(string name) { pressed.Add(name); }
         internal static void Release(string name) { pressed.Remove(name); }
@@ -55,7 +56,7 @@ namespace UnityEngine
             held.Clear();
             held.UnionWith(pressed);
         }
-        internal static void Reset() { held.Clear(); wasHeld.Clear(); pressed.Clear(); axes.Clear(); touchList = new Touch[0]; }
+        internal static void Reset() { held.Clear(); wasHeld.Clear(); pressed.Clear(); axes.Clear(); touchList = new Touch[0]; joystickNames = new string[0]; }
 
         public static bool GetKey(KeyCode key) { return held.Contains(key.ToString()); }
         public static bool GetKeyDown(KeyCode key) { return held.Contains(key.ToString()) && !wasHeld.Contains(key.ToString()); }
@@ -66,7 +67,7 @@ namespace UnityEngine
         public static float GetAxis(string name) { return axes.TryGetValue(name, out float v) ? v : 0f; }
         public static bool anyKey { get { return held.Count > 0; } }
         public static bool anyKeyDown { get { return held.Any(k => !wasHeld.Contains(k)); } }
-        public static string[] GetJoystickNames() { return new string[0]; }
+        public static string[] GetJoystickNames() { return (string[])joystickNames.Clone(); }
         public static int touchCount { get { return touchList.Length; } }
         public static Touch[] touches { get { return (Touch[])touchList.Clone(); } }
         public static Touch GetTouch(int index) { return touchList[index]; }

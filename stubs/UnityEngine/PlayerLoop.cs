@@ -62,6 +62,8 @@ namespace UnityEngine
         public static void ReleaseButton(string button) { Input.Release("button:" + button); }
         public static void SetAxis(string axis, float value) { Input.axes[axis] = value; }
         public static void SetTouches(params Touch[] touches) { Input.touchList = touches; }
+        /// <summary>Plugs in engine joysticks by name (what Input.GetJoystickNames reports).</summary>
+        public static void SetJoysticks(params string[] names) { Input.joystickNames = names; }
 
         /// <summary>Presses a key for one frame and releases it.</summary>
         public static void TapKey(KeyCode key)
