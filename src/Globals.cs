@@ -11,5 +11,5 @@ public class Globals {
 	
 	public static bool useGT
 	{ get { return BuildPlatformTarget.None == buildPlatformTarget ||
-                   BuildPlatformTarget.GooglePlayGT != buildPlatformTarget; } }
+                   BuildPlatformTarget.GooglePlayGT == buildPlatformTarget; } }
 }

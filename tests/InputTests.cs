@@ -196,6 +196,25 @@ public class InputTests : EngineTest
     // ---- Controller discovery and hero assignment ----
 
     [Fact]
+    public void HeroesGetTouchWithoutPadsAndThePadOnceOneConnects()
+    {
+        BuildBoot();
+        PlayerInputManager input = BuildPlayers();
+        Assert.IsType<Gamepad_TouchScreen>(Monitor("Sphynx"));
+        Assert.IsType<Gamepad_TouchScreen>(Monitor("Casey"));
+        Assert.Same(GameObject.Find("Sphynx"), input.ActiveChar);
+        Assert.True(Monitor("Sphynx").Enabled && CameraTarget("Sphynx").Enabled);
+        Assert.False(Monitor("Casey").Enabled || CameraTarget("Casey").Enabled);
+        Assert.True(input.UsingTouchScreen && touchControls.activeSelf);
+
+        Pads(0);
+        PlayerLoop.Run(0.1f);
+        Assert.True(Assert.IsType<Gamepad_GreenThrottle>(Monitor("Sphynx")).Enabled);
+        Assert.False(Monitor("Casey").Enabled);
+        Assert.False(input.UsingTouchScreen || touchControls.activeSelf);
+    }
+
+    [Fact]
     public void EngineJoystickDrivesTheHeroAndAnOuyaPadInvertsTheMenuJoystick()
     {
         BuildBoot();
@@ -207,6 +226,23 @@ public class InputTests : EngineTest
         Assert.True(input.GetActiveGamepadState().jump.held);
         Assert.True(uiCamera.invertJoystick1);
         Assert.False(touchControls.activeSelf);
+    }
+
+    [Fact]
+    public void SwitchButtonSwapsTheActiveHeroInOnePlayerMode()
+    {
+        BuildBoot();
+        PlayerInputManager input = BuildPlayers();
+        Pads(0);
+        PlayerLoop.Run(0.1f);
+        int swaps = 0;
+        input.OnCharacterSwap += (sender, args) => swaps++;
+        Tap(8, 0);
+        PlayerLoop.Run(0.1f);
+        Assert.Equal(1, swaps);
+        Assert.Same(GameObject.Find("Casey"), input.ActiveChar);
+        Assert.True(Monitor("Casey").Enabled && CameraTarget("Casey").Enabled);
+        Assert.False(Monitor("Sphynx").Enabled || CameraTarget("Sphynx").Enabled);
     }
 
     [Fact]
@@ -268,6 +304,64 @@ public class InputTests : EngineTest
     }
 
     // ---- Green Throttle menus and the menus' input helpers ----
+
+    [Fact]
+    public void PadNavigatesClicksAndBacksOutFromTheFirstConnectedPadOnly()
+    {
+        BuildBoot();
+        GameObject menu = Page("MainMenu");
+        var play = Child(menu, "Play", typeof(BoxCollider), typeof(UIDraggingKeys)).GetComponent<UIDraggingKeys>();
+        var credits = Child(menu, "Credits", typeof(BoxCollider), typeof(UIDraggingKeys), typeof(UIOpenPanel)).GetComponent<UIDraggingKeys>();
+        credits.GetComponent<UIOpenPanel>().panelController = panels.creditsPanelController;
+        play.selectOnRight = credits;
+        credits.selectOnLeft = play;
+        panels.mainMenuPanelController.defaultActive = play.gameObject;
+        panels.OpenSceneRootPanel(SceneType.MainMenu);
+        Pads(0, 1);
+        PlayerLoop.Step();
+
+        Tap(7, 0);
+        Assert.Same(credits.gameObject, UICamera.selectedObject);
+        Tap(0, 1);
+        Assert.Same(panels.mainMenuPanelController, panels.currentPanelController);
+        Tap(0, 0);
+        Assert.Same(panels.creditsPanelController, panels.currentPanelController);
+        Tap(1, 0);
+        Assert.Same(panels.mainMenuPanelController, panels.currentPanelController);
+        Assert.Same(play.gameObject, UICamera.selectedObject);
+
+        // B on the main menu leaves the game; the first press after coming back is dropped.
+        Assert.Contains("moveTaskToBack", Logged(() => Tap(1, 0)));
+        Tap(7, 0);
+        Assert.Same(play.gameObject, UICamera.selectedObject);
+        PlayerLoop.Run(0.2f);
+        Tap(7, 0);
+        Assert.Same(credits.gameObject, UICamera.selectedObject);
+    }
+
+    [Fact]
+    public void LosingAPadOpensTheNoticeWhichAOrATapCloses()
+    {
+        BuildBoot();
+        GreenThrottleDisconnectPanelController notice = panels.greenThrottleDisconnectPanelController;
+        GameObject tap = Child(Page("GreenThrottleDisconnect"), "Tap", typeof(BoxCollider), typeof(GreenThrottleDisconnectPanelTapHandler));
+        panels.OpenSceneRootPanel(SceneType.MainMenu);
+        Pads(0, 1);
+        PlayerLoop.Step();
+        gt.connectedState[1] = false;
+        PlayerLoop.Step();
+        Assert.Same(notice, panels.currentPanelController);
+        gt.SetButton(0, 0, true);
+        PlayerLoop.Step();
+        Assert.Same(panels.mainMenuPanelController, panels.currentPanelController);
+
+        gt.SetButton(0, 0, false);
+        gt.connectedState[0] = false;
+        PlayerLoop.Run(0.05f);
+        Assert.Same(notice, panels.currentPanelController);
+        UICamera.Click(tap);
+        Assert.Same(panels.mainMenuPanelController, panels.currentPanelController);
+    }
 
     [Fact]
     public void GetAPadButtonStaysWithoutAPadAndOpensTheStore()
