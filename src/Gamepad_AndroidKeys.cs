@@ -20,13 +20,13 @@ public class Gamepad_AndroidKeys : GamepadMonitor
 
 	protected override GamepadState computeGamepadState() {
 		// Arrows and WASD share the left stick; left wins over right and up over down when both
-		// are held. Up maps to -1 here, unlike the right stick's K key.
+		// are held.
 		return new GamepadState {
 			leftStick = {
 				x = Input.GetKey (KeyCode.LeftArrow) || Input.GetKey (KeyCode.A) ? -1f : (
 						Input.GetKey (KeyCode.RightArrow) || Input.GetKey (KeyCode.D) ? 1f : 0f ),
-				y = Input.GetKey (KeyCode.UpArrow) || Input.GetKey (KeyCode.W) ? -1f : (
-						Input.GetKey (KeyCode.DownArrow) || Input.GetKey (KeyCode.S) ? 1f : 0f )
+				y = Input.GetKey (KeyCode.UpArrow) || Input.GetKey (KeyCode.W) ? 1f : (
+						Input.GetKey (KeyCode.DownArrow) || Input.GetKey (KeyCode.S) ? -1f : 0f )
 			},
 			rightStick = {
 				x = Input.GetKey (KeyCode.J) ? -1f : ( Input.GetKey(KeyCode.L) ? 1f : 0f ),

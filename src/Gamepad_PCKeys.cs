@@ -19,7 +19,7 @@ public class Gamepad_PCKeys : GamepadMonitor
 		return new GamepadState {
 			leftStick = { 
 				x = Input.GetKey (KeyCode.LeftArrow) ? -1f : ( Input.GetKey(KeyCode.RightArrow) ? 1f : 0f ),
-				y = Input.GetKey (KeyCode.UpArrow) ? -1f : (Input.GetKey (KeyCode.DownArrow) ? 1f : 0f)
+				y = Input.GetKey (KeyCode.UpArrow) ? 1f : (Input.GetKey (KeyCode.DownArrow) ? -1f : 0f)
 			},
 			rightStick = {
 				x = Input.GetKey (KeyCode.A) ? -1f : ( Input.GetKey(KeyCode.D) ? 1f : 0f ),

@@ -110,6 +110,27 @@ public class InputTests : EngineTest
     }
 
     [Fact]
+    public void KeyboardSourcesMapTheirKeysAndUpIsAPositiveStickY()
+    {
+        var pc = new GameObject("Casey").AddComponent<Gamepad_PCKeys>();
+        var android = new GameObject("Sphynx").AddComponent<Gamepad_AndroidKeys>();
+        pc.Enabled = android.Enabled = true;
+        foreach (KeyCode key in new[] { KeyCode.UpArrow, KeyCode.Space, KeyCode.Alpha6, KeyCode.C })
+            PlayerLoop.PressKey(key);
+        PlayerLoop.Run(0.05f);
+        Assert.Equal(1f, pc.CurrentState.leftStick.y);
+        Assert.True(pc.CurrentState.jump.held && pc.CurrentState.attack.held);
+        Assert.Equal(1f, android.CurrentState.leftStick.y);
+        Assert.True(android.CurrentState.switchCharacter.held);
+
+        PlayerLoop.ReleaseKey(KeyCode.UpArrow);
+        PlayerLoop.PressKey(KeyCode.S);
+        PlayerLoop.Run(0.05f);
+        Assert.Equal(-1f, android.CurrentState.leftStick.y);
+        Assert.Equal(-1f, pc.CurrentState.rightStick.y);
+    }
+
+    [Fact]
     public void Pc360PadTurnsItsDownwardYAxisUpward()
     {
         var pad = new GameObject("Casey").AddComponent<Gamepad_PC360>();
