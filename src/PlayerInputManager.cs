@@ -65,11 +65,10 @@ public sealed class PlayerInputManager : VALVAVELBehaviour
 	{
 		if(!Globals.useGT) return 0;
 		if(!(GreenThrottle.Instance.isServiceActive)) return 0;
-	    int i=0;
-		// Counts only the connected slots before the first disconnected one, up to 4. Slots 0 and
-		// 1 connected with slot 2 free gives 2, while only slot 1 connected gives 0.
-		for(; i<4 && GreenThrottle.Instance.connectedState[i]; ++i);
-		return i;
+	    int n=0;
+		// Counts every connected slot, as the gamepad list adds each one.
+		for(int i=0; i<4; ++i) if(GreenThrottle.Instance.connectedState[i]) ++n;
+		return n;
 	}
 	public static int CountControllers_UnityJoystick()
 	{
@@ -261,6 +260,7 @@ public sealed class PlayerInputManager : VALVAVELBehaviour
         }
         else
         {
+            UsingTouchScreen = false;
             Debug.Log("Using paired controllers. If you do not intend on using controllers and would rather use the default input (touch or keyboard), disconnect controllers from your device.");
         }
 
@@ -297,8 +297,8 @@ public sealed class PlayerInputManager : VALVAVELBehaviour
 
         var controllerCount = CountControllers();
 
-        // Two players with no counted controller leaves the heroes and monitors unchanged.
-        if (numOfPlayers == MULTIPLAYER && controllerCount < 1)
+        // Two players with fewer than two counted controllers leaves the heroes and monitors unchanged.
+        if (numOfPlayers == MULTIPLAYER && controllerCount < 2)
         {
             // can't have a second player if we don't have another controller
             return;
@@ -345,10 +345,10 @@ public sealed class PlayerInputManager : VALVAVELBehaviour
         if (numOfPlayers == SINGLEPLAYER)
         {
             // Assign the first available gamepad type to the single player
-            activeCharGamepadController = setCharGamepad(ActiveChar, gamepadTypes.TypeIndexPairs[0].Key, 0);
-            // Both heroes get the first gamepad type at index 0. Only the active one is enabled,
-            // and swapping flips which one.
-            secondCharGamepadController = setCharGamepad(secondPlayer, gamepadTypes.TypeIndexPairs[0].Key, 0);
+            activeCharGamepadController = setCharGamepad(ActiveChar, gamepadTypes.TypeIndexPairs[0].Key, gamepadTypes.TypeIndexPairs[0].Value);
+            // Both heroes get the first gamepad. Only the active one is enabled, and swapping flips
+            // which one.
+            secondCharGamepadController = setCharGamepad(secondPlayer, gamepadTypes.TypeIndexPairs[0].Key, gamepadTypes.TypeIndexPairs[0].Value);
         }
         else
         {

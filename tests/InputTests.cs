@@ -236,6 +236,54 @@ public class InputTests : EngineTest
     }
 
     [Fact]
+    public void StoredTwoPlayerSettingGivesEachHeroItsOwnPadOnceTwoConnect()
+    {
+        PlayerPrefs.SetInt(PLAYERS_KEY, 2);
+        BuildBoot();
+        PlayerInputManager input = BuildPlayers();
+        Assert.Equal(1, input.NumberOfPlayers);
+
+        Pads(0, 1);
+        PlayerLoop.Run(0.1f);
+        var sphynx = Assert.IsType<Gamepad_GreenThrottle>(Monitor("Sphynx"));
+        var casey = Assert.IsType<Gamepad_GreenThrottle>(Monitor("Casey"));
+        Assert.Equal(2, input.NumberOfPlayers);
+        Assert.Equal(0, sphynx.GamepadID);
+        Assert.Equal(1, casey.GamepadID);
+        Assert.True(sphynx.Enabled && casey.Enabled && CameraTarget("Casey").Enabled);
+        Assert.False(touchControls.activeSelf);
+        // The list is kept while the same pads stay connected.
+        PlayerLoop.Run(0.1f);
+        Assert.Same(sphynx, Monitor("Sphynx"));
+    }
+
+    [Fact]
+    public void LonePadInALaterSlotDrivesTheActiveHero()
+    {
+        BuildBoot();
+        PlayerInputManager input = BuildPlayers();
+        Pads(3);
+        gt.SetButton(0, 3, true);
+        PlayerLoop.Run(0.1f);
+        GamepadMonitor sphynx = Monitor("Sphynx");
+        Assert.True(input.GetActiveGamepadState().jump.held);
+        PlayerLoop.Run(0.1f);
+        Assert.Same(sphynx, Monitor("Sphynx"));
+    }
+
+    [Fact]
+    public void TwoPlayersAreRefusedWithOnlyOneController()
+    {
+        BuildBoot();
+        PlayerInputManager input = BuildPlayers();
+        GamepadMonitor sphynx = Monitor("Sphynx");
+        input.SetControlMode(PlayerInputManager.MULTIPLAYER, input.Gamepads);
+        PlayerLoop.Step();
+        Assert.Equal(1, input.NumberOfPlayers);
+        Assert.Same(sphynx, Monitor("Sphynx"));
+    }
+
+    [Fact]
     public void EngineJoystickDrivesTheHeroAndAnOuyaPadInvertsTheMenuJoystick()
     {
         BuildBoot();
