@@ -69,10 +69,9 @@ public class AndroidKeyListener : VALVAVELBehaviour
         }
 
 
-        // Outside the credits panel, the sequence is left alone except when the index sits two
-        // short of its end.
+        // Outside the credits panel, the sequence is left alone except for its last key.
         if (Singleton<PanelManager>.GetInstance.currentPanelController != Singleton<PanelManager>.GetInstance.creditsPanelController &&
-            i + 2 != code.Length)  // last key move to url instead
+            i + 1 != code.Length)  // last key move to url instead
         {
             return;
         }

@@ -372,6 +372,25 @@ public class InputTests : EngineTest
         Assert.False(GamepadMonitor.BlockInput);
     }
 
+    [Fact]
+    public void CodeOnTheCreditsOpensTheLinkFromTheKeysAndFromAPad()
+    {
+        BuildBoot();
+        panels.OpenSceneRootPanel(SceneType.MainMenu);
+        panels.currentPanelController = panels.creditsPanelController;
+        PlayerLoop.Step();
+        KeyCode[] code = { KeyCode.UpArrow, KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.LeftArrow,
+            KeyCode.RightArrow, KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.B, KeyCode.A };
+        Assert.Contains("OpenURL http", Logged(() => { foreach (KeyCode key in code) PlayerLoop.TapKey(key); }));
+
+        // A pad's keys reach the listener through the broadcaster beside it; its B closes the
+        // credits before the last key.
+        Pads(0);
+        string log = Logged(() => { foreach (int button in new[] { 5, 5, 4, 4, 6, 7, 6, 7, 1, 0 }) Tap(button, 0); });
+        Assert.Same(panels.mainMenuPanelController, panels.currentPanelController);
+        Assert.Contains("OpenURL http", log);
+    }
+
     // ---- Green Throttle menus and the menus' input helpers ----
 
     [Fact]
