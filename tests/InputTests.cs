@@ -8,17 +8,30 @@ using Xunit;
 
 /// <summary>Input: the monitors and their sources, controller discovery and hero assignment, Android keys,
 /// Green Throttle menu navigation and the small input helpers of the menus.</summary>
-public class InputTests : EngineTest
+public class InputTests : EngineTest, IDisposable
 {
     const string PLAYERS_KEY = "OptionsPanel.DESIRED_PLAYERS_KEY";
     readonly GreenThrottle gt = new GreenThrottle();
-    GameObject uiRoot, touchControls;
+    GameObject uiRoot, mainMenu, touchControls;
     PanelManager panels;
     UICamera uiCamera;
 
     public InputTests()
     {
+        ClearInput();
         GreenThrottle.Instance = gt;
+    }
+
+    // The engine's reset sends no OnDestroy, so a broadcaster of a test would stay subscribed.
+    void IDisposable.Dispose()
+    {
+        ClearInput();
+        GreenThrottle.Instance = new GreenThrottle();
+        Dispose();
+    }
+
+    static void ClearInput()
+    {
         typeof(GreenThrottle).GetField("ButtonStateChange", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         GamepadMonitor.BlockInput = false;
         NGUIControlHandler.NotifyControlsClose();
@@ -397,9 +410,8 @@ public class InputTests : EngineTest
     public void PadNavigatesClicksAndBacksOutFromTheFirstConnectedPadOnly()
     {
         BuildBoot();
-        GameObject menu = Page("MainMenu");
-        var play = Child(menu, "Play", typeof(BoxCollider), typeof(UIDraggingKeys)).GetComponent<UIDraggingKeys>();
-        var credits = Child(menu, "Credits", typeof(BoxCollider), typeof(UIDraggingKeys), typeof(UIOpenPanel)).GetComponent<UIDraggingKeys>();
+        var play = Child(mainMenu, "Play", typeof(BoxCollider), typeof(UIDraggingKeys)).GetComponent<UIDraggingKeys>();
+        var credits = Child(mainMenu, "Credits", typeof(BoxCollider), typeof(UIDraggingKeys), typeof(UIOpenPanel)).GetComponent<UIDraggingKeys>();
         credits.GetComponent<UIOpenPanel>().panelController = panels.creditsPanelController;
         play.selectOnRight = credits;
         credits.selectOnLeft = play;
@@ -519,6 +531,7 @@ public class InputTests : EngineTest
         panels.panelParent = uiRoot.transform;
 
         panels.mainMenuPanelController = Controller<PanelController>("MainMenu");
+        mainMenu = Page("MainMenu");
         panels.hudPanelController = Controller<HUDPanelController>("HUD");
         var hud = Page("HUD").AddComponent<HUDPanel>();
         hud.spriteLives = Child(hud.gameObject, "Lives", typeof(UISprite)).GetComponent<UISprite>();
