@@ -8,17 +8,30 @@ using Xunit;
 
 /// <summary>Input: the monitors and their sources, controller discovery and hero assignment, Android keys,
 /// Green Throttle menu navigation and the small input helpers of the menus.</summary>
-public class InputTests : EngineTest
+public class InputTests : EngineTest, IDisposable
 {
     const string PLAYERS_KEY = "OptionsPanel.DESIRED_PLAYERS_KEY";
     readonly GreenThrottle gt = new GreenThrottle();
-    GameObject uiRoot, touchControls;
+    GameObject uiRoot, mainMenu, touchControls;
     PanelManager panels;
     UICamera uiCamera;
 
     public InputTests()
     {
+        ClearInput();
         GreenThrottle.Instance = gt;
+    }
+
+    // The engine's reset sends no OnDestroy, so a broadcaster of a test would stay subscribed.
+    void IDisposable.Dispose()
+    {
+        ClearInput();
+        GreenThrottle.Instance = new GreenThrottle();
+        Dispose();
+    }
+
+    static void ClearInput()
+    {
         typeof(GreenThrottle).GetField("ButtonStateChange", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         GamepadMonitor.BlockInput = false;
         NGUIControlHandler.NotifyControlsClose();
@@ -110,6 +123,27 @@ public class InputTests : EngineTest
     }
 
     [Fact]
+    public void KeyboardSourcesMapTheirKeysAndUpIsAPositiveStickY()
+    {
+        var pc = new GameObject("Casey").AddComponent<Gamepad_PCKeys>();
+        var android = new GameObject("Sphynx").AddComponent<Gamepad_AndroidKeys>();
+        pc.Enabled = android.Enabled = true;
+        foreach (KeyCode key in new[] { KeyCode.UpArrow, KeyCode.Space, KeyCode.Alpha6, KeyCode.C })
+            PlayerLoop.PressKey(key);
+        PlayerLoop.Run(0.05f);
+        Assert.Equal(1f, pc.CurrentState.leftStick.y);
+        Assert.True(pc.CurrentState.jump.held && pc.CurrentState.attack.held);
+        Assert.Equal(1f, android.CurrentState.leftStick.y);
+        Assert.True(android.CurrentState.switchCharacter.held);
+
+        PlayerLoop.ReleaseKey(KeyCode.UpArrow);
+        PlayerLoop.PressKey(KeyCode.S);
+        PlayerLoop.Run(0.05f);
+        Assert.Equal(-1f, android.CurrentState.leftStick.y);
+        Assert.Equal(-1f, pc.CurrentState.rightStick.y);
+    }
+
+    [Fact]
     public void Pc360PadTurnsItsDownwardYAxisUpward()
     {
         var pad = new GameObject("Casey").AddComponent<Gamepad_PC360>();
@@ -196,6 +230,73 @@ public class InputTests : EngineTest
     // ---- Controller discovery and hero assignment ----
 
     [Fact]
+    public void HeroesGetTouchWithoutPadsAndThePadOnceOneConnects()
+    {
+        BuildBoot();
+        PlayerInputManager input = BuildPlayers();
+        Assert.IsType<Gamepad_TouchScreen>(Monitor("Sphynx"));
+        Assert.IsType<Gamepad_TouchScreen>(Monitor("Casey"));
+        Assert.Same(GameObject.Find("Sphynx"), input.ActiveChar);
+        Assert.True(Monitor("Sphynx").Enabled && CameraTarget("Sphynx").Enabled);
+        Assert.False(Monitor("Casey").Enabled || CameraTarget("Casey").Enabled);
+        Assert.True(input.UsingTouchScreen && touchControls.activeSelf);
+
+        Pads(0);
+        PlayerLoop.Run(0.1f);
+        Assert.True(Assert.IsType<Gamepad_GreenThrottle>(Monitor("Sphynx")).Enabled);
+        Assert.False(Monitor("Casey").Enabled);
+        Assert.False(input.UsingTouchScreen || touchControls.activeSelf);
+    }
+
+    [Fact]
+    public void StoredTwoPlayerSettingGivesEachHeroItsOwnPadOnceTwoConnect()
+    {
+        PlayerPrefs.SetInt(PLAYERS_KEY, 2);
+        BuildBoot();
+        PlayerInputManager input = BuildPlayers();
+        Assert.Equal(1, input.NumberOfPlayers);
+
+        Pads(0, 1);
+        PlayerLoop.Run(0.1f);
+        var sphynx = Assert.IsType<Gamepad_GreenThrottle>(Monitor("Sphynx"));
+        var casey = Assert.IsType<Gamepad_GreenThrottle>(Monitor("Casey"));
+        Assert.Equal(2, input.NumberOfPlayers);
+        Assert.Equal(0, sphynx.GamepadID);
+        Assert.Equal(1, casey.GamepadID);
+        Assert.True(sphynx.Enabled && casey.Enabled && CameraTarget("Casey").Enabled);
+        Assert.False(touchControls.activeSelf);
+        // The list is kept while the same pads stay connected.
+        PlayerLoop.Run(0.1f);
+        Assert.Same(sphynx, Monitor("Sphynx"));
+    }
+
+    [Fact]
+    public void LonePadInALaterSlotDrivesTheActiveHero()
+    {
+        BuildBoot();
+        PlayerInputManager input = BuildPlayers();
+        Pads(3);
+        gt.SetButton(0, 3, true);
+        PlayerLoop.Run(0.1f);
+        GamepadMonitor sphynx = Monitor("Sphynx");
+        Assert.True(input.GetActiveGamepadState().jump.held);
+        PlayerLoop.Run(0.1f);
+        Assert.Same(sphynx, Monitor("Sphynx"));
+    }
+
+    [Fact]
+    public void TwoPlayersAreRefusedWithOnlyOneController()
+    {
+        BuildBoot();
+        PlayerInputManager input = BuildPlayers();
+        GamepadMonitor sphynx = Monitor("Sphynx");
+        input.SetControlMode(PlayerInputManager.MULTIPLAYER, input.Gamepads);
+        PlayerLoop.Step();
+        Assert.Equal(1, input.NumberOfPlayers);
+        Assert.Same(sphynx, Monitor("Sphynx"));
+    }
+
+    [Fact]
     public void EngineJoystickDrivesTheHeroAndAnOuyaPadInvertsTheMenuJoystick()
     {
         BuildBoot();
@@ -207,6 +308,23 @@ public class InputTests : EngineTest
         Assert.True(input.GetActiveGamepadState().jump.held);
         Assert.True(uiCamera.invertJoystick1);
         Assert.False(touchControls.activeSelf);
+    }
+
+    [Fact]
+    public void SwitchButtonSwapsTheActiveHeroInOnePlayerMode()
+    {
+        BuildBoot();
+        PlayerInputManager input = BuildPlayers();
+        Pads(0);
+        PlayerLoop.Run(0.1f);
+        int swaps = 0;
+        input.OnCharacterSwap += (sender, args) => swaps++;
+        Tap(8, 0);
+        PlayerLoop.Run(0.1f);
+        Assert.Equal(1, swaps);
+        Assert.Same(GameObject.Find("Casey"), input.ActiveChar);
+        Assert.True(Monitor("Casey").Enabled && CameraTarget("Casey").Enabled);
+        Assert.False(Monitor("Sphynx").Enabled || CameraTarget("Sphynx").Enabled);
     }
 
     [Fact]
@@ -267,7 +385,83 @@ public class InputTests : EngineTest
         Assert.False(GamepadMonitor.BlockInput);
     }
 
+    [Fact]
+    public void CodeOnTheCreditsOpensTheLinkFromTheKeysAndFromAPad()
+    {
+        BuildBoot();
+        panels.OpenSceneRootPanel(SceneType.MainMenu);
+        panels.currentPanelController = panels.creditsPanelController;
+        PlayerLoop.Step();
+        KeyCode[] code = { KeyCode.UpArrow, KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.LeftArrow,
+            KeyCode.RightArrow, KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.B, KeyCode.A };
+        Assert.Contains("OpenURL http", Logged(() => { foreach (KeyCode key in code) PlayerLoop.TapKey(key); }));
+
+        // A pad's keys reach the listener through the broadcaster beside it; its B closes the
+        // credits before the last key.
+        Pads(0);
+        string log = Logged(() => { foreach (int button in new[] { 5, 5, 4, 4, 6, 7, 6, 7, 1, 0 }) Tap(button, 0); });
+        Assert.Same(panels.mainMenuPanelController, panels.currentPanelController);
+        Assert.Contains("OpenURL http", log);
+    }
+
     // ---- Green Throttle menus and the menus' input helpers ----
+
+    [Fact]
+    public void PadNavigatesClicksAndBacksOutFromTheFirstConnectedPadOnly()
+    {
+        BuildBoot();
+        var play = Child(mainMenu, "Play", typeof(BoxCollider), typeof(UIDraggingKeys)).GetComponent<UIDraggingKeys>();
+        var credits = Child(mainMenu, "Credits", typeof(BoxCollider), typeof(UIDraggingKeys), typeof(UIOpenPanel)).GetComponent<UIDraggingKeys>();
+        credits.GetComponent<UIOpenPanel>().panelController = panels.creditsPanelController;
+        play.selectOnRight = credits;
+        credits.selectOnLeft = play;
+        panels.mainMenuPanelController.defaultActive = play.gameObject;
+        panels.OpenSceneRootPanel(SceneType.MainMenu);
+        Pads(0, 1);
+        PlayerLoop.Step();
+
+        Tap(7, 0);
+        Assert.Same(credits.gameObject, UICamera.selectedObject);
+        Tap(0, 1);
+        Assert.Same(panels.mainMenuPanelController, panels.currentPanelController);
+        Tap(0, 0);
+        Assert.Same(panels.creditsPanelController, panels.currentPanelController);
+        Tap(1, 0);
+        Assert.Same(panels.mainMenuPanelController, panels.currentPanelController);
+        Assert.Same(play.gameObject, UICamera.selectedObject);
+
+        // B on the main menu leaves the game; the first press after coming back is dropped.
+        Assert.Contains("moveTaskToBack", Logged(() => Tap(1, 0)));
+        Tap(7, 0);
+        Assert.Same(play.gameObject, UICamera.selectedObject);
+        PlayerLoop.Run(0.2f);
+        Tap(7, 0);
+        Assert.Same(credits.gameObject, UICamera.selectedObject);
+    }
+
+    [Fact]
+    public void LosingAPadOpensTheNoticeWhichAOrATapCloses()
+    {
+        BuildBoot();
+        GreenThrottleDisconnectPanelController notice = panels.greenThrottleDisconnectPanelController;
+        GameObject tap = Child(Page("GreenThrottleDisconnect"), "Tap", typeof(BoxCollider), typeof(GreenThrottleDisconnectPanelTapHandler));
+        panels.OpenSceneRootPanel(SceneType.MainMenu);
+        Pads(0, 1);
+        PlayerLoop.Step();
+        gt.connectedState[1] = false;
+        PlayerLoop.Step();
+        Assert.Same(notice, panels.currentPanelController);
+        gt.SetButton(0, 0, true);
+        PlayerLoop.Step();
+        Assert.Same(panels.mainMenuPanelController, panels.currentPanelController);
+
+        gt.SetButton(0, 0, false);
+        gt.connectedState[0] = false;
+        PlayerLoop.Run(0.05f);
+        Assert.Same(notice, panels.currentPanelController);
+        UICamera.Click(tap);
+        Assert.Same(panels.mainMenuPanelController, panels.currentPanelController);
+    }
 
     [Fact]
     public void GetAPadButtonStaysWithoutAPadAndOpensTheStore()
@@ -337,6 +531,7 @@ public class InputTests : EngineTest
         panels.panelParent = uiRoot.transform;
 
         panels.mainMenuPanelController = Controller<PanelController>("MainMenu");
+        mainMenu = Page("MainMenu");
         panels.hudPanelController = Controller<HUDPanelController>("HUD");
         var hud = Page("HUD").AddComponent<HUDPanel>();
         hud.spriteLives = Child(hud.gameObject, "Lives", typeof(UISprite)).GetComponent<UISprite>();
