@@ -178,11 +178,10 @@ public class AdManager : Singleton<AdManager>
 		presentingInterstitial = false;
 	}
 	
-	private void OnPause(bool paused)
+	private void OnApplicationPause(bool paused)
 	{
-		// Unity sends OnApplicationPause, not OnPause, so this only runs when something calls it
-		// by that name.
-		presentingInterstitial = !paused;
+		// A pause releases an ad still presenting; resuming leaves the flag as it is.
+		presentingInterstitial &= !paused;
 	}
 	
 	public void DisableAds()

@@ -273,6 +273,37 @@ public class ServicesTests : EngineTest
         Assert.Empty(PlayerLoop.exceptions);
     }
 
+    [Fact]
+    public void InterstitialsAreSkippedThenTriedInTheSettingsOrderAndAPauseReleasesThem()
+    {
+        AdManager ads = Ads("{\"interstitialProviders\": [\"adcolony\", \"flurry\"]}");
+        for (int i = 0; i < 3; i++) ads.RunInterstital();
+        Assert.Equal(3, PlayerPrefs.GetInt(AdManager.SKIPPED_KEY));
+        Assert.False(ads.presentingInterstitial);
+
+        string log = Capture(() => ads.RunInterstital());     // AdColony has no video: Flurry shows one
+        Assert.True(log.IndexOf("provider: adcolony") < log.IndexOf("provider: flurry"));
+        Assert.True(ads.presentingInterstitial);
+        Assert.Equal(AdStatus.Presenting, ads.lastAdStatus);
+        ads.SendMessage("ReceiveFlurryAdProviderResponse", AdProvider.SUCCESSFUL_RESPONSE);
+        PlayerLoop.Step();
+        Assert.Equal(AdStatus.Successful, ads.lastAdStatus);
+        Assert.False(ads.presentingInterstitial);
+
+        ads.RunInterstital();                                  // this time the answer never comes
+        PlayerLoop.SendToAll("OnApplicationPause", true);
+        Assert.False(ads.presentingInterstitial);
+        PlayerLoop.SendToAll("OnApplicationPause", false);
+        Assert.False(ads.presentingInterstitial);
+
+        ads.DisableAds();
+        PlayerPrefs.Save();
+        RestartEngine();
+        ads = Ads("{\"interstitialProviders\": [\"flurry\"]}");
+        ads.RunInterstital();
+        Assert.False(ads.presentingInterstitial);
+    }
+
     // ---- helpers ----
 
     /// <summary>The start's boot scene and main menu, as Program.Main builds them.</summary>
@@ -354,6 +385,26 @@ public class ServicesTests : EngineTest
     private static string FirstProvider(object settings)
     {
         return (string)((object[])((Dictionary<string, object>)settings)["interstitialProviders"])[0];
+    }
+
+    /// <summary>
+    /// An AdManager as the start wires it, with the AdColony and Flurry providers, whose remote
+    /// settings were cached by an earlier launch of this revision.
+    /// </summary>
+    private static AdManager Ads(string cachedSettings)
+    {
+        PlayerPrefs.SetString("Revisioning.REVISION_KEY", HALUtils.REVISION_NO);
+        Directory.CreateDirectory(Application.persistentDataPath);
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, "1.0-ads.json"), cachedSettings);
+        NewManager<Revisioning>();
+        var ads = NewManager<AdManager>();
+        var settings = ads.GetComponent<CloudSettings>();
+        settings.fileName = "ads.json";
+        settings.defaultSettings = (TextAsset)Resources.Load("settings.json", typeof(TextAsset));
+        ads.gameObject.AddComponent<AdColonyAdProvider>().providerName = "adcolony";
+        ads.gameObject.AddComponent<FlurryAdProvider>().providerName = "flurry";
+        PlayerLoop.Step();
+        return ads;
     }
 
     private static T NewManager<T>() where T : Component
