@@ -304,6 +304,44 @@ public class ServicesTests : EngineTest
         Assert.False(ads.presentingInterstitial);
     }
 
+    [Fact]
+    public void StorePricesReachTheShopItemsPurchasesAnswerTheirCallerAndRestoreGrants()
+    {
+        ShopCurrencyItem gems = ShopPrefab<ShopCurrencyItem>("gems_500");
+        gems.gemValue = 500;
+        ShopLevelItem pack = ShopPrefab<ShopLevelItem>("level_pack");
+        try
+        {
+            IAP.testProducts.Add(new IAPProduct { productId = "gems_500", price = "$1.99" });
+            IAP.testProducts.Add(new IAPProduct { productId = "level_pack", price = "$2.99" });
+            Boot();
+            InventoryManager inventory = InventoryManager.GetInstance;
+            Assert.Equal("$1.99", gems.GetPrice());
+            Assert.Equal("$2.99", pack.GetPrice());
+            Assert.Equal(2, InappManager.GetInstance.GetProductList().Length);
+
+            bool? paid = null;
+            InappManager.GetInstance.BeginPurchase("gems_500", () => paid = true, () => paid = false);
+            Assert.False(paid);                                  // the store answers unpaid
+            gems.BeginPurchase();
+            Assert.Equal(0, inventory.GetCount(InventoryCode.Gems));
+
+            IAP.testPurchaseAnswer = true;
+            gems.BeginPurchase();
+            Assert.Equal(500, inventory.GetCount(InventoryCode.Gems));
+
+            IAP.testRestoredProductIds.Add("level_pack");
+            InappManager.GetInstance.RestorePurchases();
+            Assert.True(SceneLoadManager.GetInstance.IsLevelAvailable(LevelName.Level4));
+        }
+        finally
+        {
+            IAP.testProducts.Clear();
+            IAP.testPurchaseAnswer = false;
+            IAP.testRestoredProductIds.Clear();
+        }
+    }
+
     // ---- helpers ----
 
     /// <summary>The start's boot scene and main menu, as Program.Main builds them.</summary>
@@ -405,6 +443,18 @@ public class ServicesTests : EngineTest
         ads.gameObject.AddComponent<FlurryAdProvider>().providerName = "flurry";
         PlayerLoop.Step();
         return ads;
+    }
+
+    /// <summary>A shop item prefab in Resources/UI/Shop, where InappManager loads them from.</summary>
+    private static T ShopPrefab<T>(string productId) where T : ShopCurrencyItem
+    {
+        var prefab = new GameObject(productId);
+        prefab.SetActive(false);
+        UnityEngine.Object.DontDestroyOnLoad(prefab);
+        T item = prefab.AddComponent<T>();
+        item.ProductId = productId;
+        PlayerLoop.AddResource("UI/Shop/" + productId, item);
+        return item;
     }
 
     private static T NewManager<T>() where T : Component
