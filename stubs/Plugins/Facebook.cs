@@ -1,4 +1,5 @@
-// Stand-in for the Prime31 Facebook plug-in: always signed out, so every graph request and image fetch fails.
+// Stand-in for the Prime31 Facebook plug-in: always signed out, so every graph request (printed) and image fetch
+// fails, unless a test sets Facebook.testGraphAnswer, which answers a request's path with its parsed result.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -14,6 +15,8 @@ namespace Prime31
 
         public string accessToken { get { return null; } }
 
+        public static Func<string, object> testGraphAnswer;
+
         public void graphRequest(string graphPath, Action<string, object> completionHandler)
         {
             graphRequest(graphPath, HTTPVerb.GET, null, completionHandler);
@@ -26,7 +29,9 @@ namespace Prime31
 
         public void graphRequest(string graphPath, HTTPVerb verb, Dictionary<string, object> parameters, Action<string, object> completionHandler)
         {
-            if (completionHandler != null) completionHandler("not signed in to Facebook", null);
+            Debug.Log("Facebook graph " + verb + " " + graphPath);
+            object answer = testGraphAnswer != null ? testGraphAnswer(graphPath) : null;
+            if (completionHandler != null) completionHandler(answer == null ? "not signed in to Facebook" : null, answer);
         }
 
         // No network and no session: the handler gets no texture.
