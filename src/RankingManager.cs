@@ -86,7 +86,7 @@ public class RankingManager : Singleton<RankingManager>
         {
             // The random Guid makes each request URL unique so that no cached response is
             // returned.
-            Facebook.instance.graphRequest( friendKey + "/caseyandsphynx:complete?fields=data&fbrefresh=" + new Guid(), 
+            Facebook.instance.graphRequest( friendKey + "/caseyandsphynx:complete?fields=data&fbrefresh=" + Guid.NewGuid(), 
                 HTTPVerb.GET, ( string error, object result ) => 
             {
                 Dictionary<string, object> root = result as Dictionary<string, object>;
@@ -147,7 +147,7 @@ public class RankingManager : Singleton<RankingManager>
     {
         foreach( string friendKey in facebookFriends.Keys )
         {
-            Facebook.instance.graphRequest( friendKey + "/caseyandsphynx:solve?fields=data&fbrefresh=" + new Guid(), 
+            Facebook.instance.graphRequest( friendKey + "/caseyandsphynx:solve?fields=data&fbrefresh=" + Guid.NewGuid(), 
                 HTTPVerb.GET, ( string error, object result ) => 
             {
                 Dictionary<string, object> root = result as Dictionary<string, object>;
@@ -207,7 +207,7 @@ public class RankingManager : Singleton<RankingManager>
     /// </summary>
     void PullFBFriendData()
     {
-        Facebook.instance.graphRequest( facebookKey + "/scores?fields=user&fbrefresh=" + new Guid(), ( string err, object res ) =>
+        Facebook.instance.graphRequest( facebookKey + "/scores?fields=user&fbrefresh=" + Guid.NewGuid(), ( string err, object res ) =>
         {
             Dictionary<string, object> root = res as Dictionary<string, object>;
             if( root == null ) return;

@@ -342,6 +342,59 @@ public class ServicesTests : EngineTest
         }
     }
 
+    [Fact]
+    public void PuzzleTweetWaitsForTheTwitterLoginAndUsesTheSettingsMessage()
+    {
+        Boot();
+        RankingManager ranking = RankingManager.GetInstance;
+        DialogPanelController dialog = PanelManager.GetInstance.dialogPanelController;
+        try
+        {
+            string log = Capture(() => ranking.ReportPuzzleTwitter(PuzzleIdentifier.TwoA, "gold", 812345));
+            Assert.DoesNotContain("Twitter post", log);           // signed out: the login dialog fails
+
+            Prime31.TwitterCombo.testLoginAnswer = "casey_fan";
+            log = Capture(() => ranking.LoginTwitter());
+            Assert.Contains("Twitter post: I scored 812345 on puzzle Two A and earned a gold medal!", log);
+            Assert.Equal("casey_fan", PlayerPrefs.GetString(RankingManager.TWITTER_KEY));
+            Assert.Same(dialog, PanelManager.GetInstance.currentPanelController);
+            Assert.Equal("Success", dialog.localizeTitle.key);
+
+            ranking.LoginTwitter();
+            Assert.Equal("Login", dialog.localizeTitle.key);       // "Connect again?"
+        }
+        finally
+        {
+            Prime31.TwitterCombo.testLoginAnswer = null;
+            Prime31.TwitterCombo.testSignedInUser = null;
+        }
+    }
+
+    [Fact]
+    public void FacebookFriendsAreSortedByLevelAndByPuzzleFromFreshGraphData()
+    {
+        Boot();
+        RankingManager ranking = RankingManager.GetInstance;
+        string log = Capture(() => ranking.SendMessage("PullFBFriendData"));   // signed out: no friends
+        Assert.Empty(ranking.SortByLevel(LevelName.Level2));
+        try
+        {
+            Prime31.Facebook.testGraphAnswer = path =>
+                path.Contains("/scores") ? Graph(Entry("user", Node("id", "ann", "name", "Ann")), Entry("user", Node("id", "bob", "name", "Bob")))
+                : path.Contains(":complete") ? Graph(Entry("data", Node("best_score", path.StartsWith("ann") ? 500L : 800L, "level", Node("id", "LEVEL2_FB_GRAPH_ID"))))
+                : path.Contains(":solve") ? Graph(Entry("data", Node("best_score", path.StartsWith("ann") ? 900L : 100L, "medal_count", 1L, "puzzle", Node("id", "FB_GRAPH_ID_TWO_A"))))
+                : null;
+            log += Capture(() => ranking.SendMessage("PullFBFriendData"));
+        }
+        finally { Prime31.Facebook.testGraphAnswer = null; }
+
+        Assert.Equal(new[] { "bob", "ann" }, ranking.SortByLevel(LevelName.Level2).ConvertAll(f => f.id));
+        Assert.Equal(new[] { "ann", "bob" }, ranking.SortByPuzzle(PuzzleIdentifier.TwoA).ConvertAll(f => f.id));
+        var refresh = System.Text.RegularExpressions.Regex.Matches(log, "fbrefresh=([0-9a-f-]+)");
+        Assert.NotEqual(refresh[0].Groups[1].Value, refresh[1].Groups[1].Value);   // each pull asks afresh
+        Assert.DoesNotContain("fbrefresh=" + Guid.Empty, log);
+    }
+
     // ---- helpers ----
 
     /// <summary>The start's boot scene and main menu, as Program.Main builds them.</summary>
@@ -455,6 +508,24 @@ public class ServicesTests : EngineTest
         item.ProductId = productId;
         PlayerLoop.AddResource("UI/Shop/" + productId, item);
         return item;
+    }
+
+    /// <summary>A Facebook graph answer as the plug-in parses it: {"data": [entries]}.</summary>
+    private static Dictionary<string, object> Graph(params object[] entries)
+    {
+        return Node("data", new List<object>(entries));
+    }
+
+    private static Dictionary<string, object> Entry(string key, object value)
+    {
+        return Node("id", key + Guid.NewGuid().ToString("N"), key, value);
+    }
+
+    private static Dictionary<string, object> Node(params object[] keysAndValues)
+    {
+        var node = new Dictionary<string, object>();
+        for (int i = 0; i < keysAndValues.Length; i += 2) node[(string)keysAndValues[i]] = keysAndValues[i + 1];
+        return node;
     }
 
     private static T NewManager<T>() where T : Component
