@@ -395,6 +395,34 @@ public class ServicesTests : EngineTest
         Assert.DoesNotContain("fbrefresh=" + Guid.Empty, log);
     }
 
+    [Fact]
+    public void CheckpointAndLevelFinishReportsGoOutWithTheirBucketsAndTheQueuedEvents()
+    {
+        BootIntoLevel();
+        ProgressManager progress = ProgressManager.GetInstance;
+        progress.startTimestamp -= 47 * 60000;                    // 47 minutes into the level
+        ActorCasey.currInstance.Lives = 4;
+        TriggerCheckpoint checkpoint = Add<BoxCollider>(SceneLoadManager.GetInstance.CurrLevelRoot.gameObject, "Checkpoint", Vector3.zero).gameObject.AddComponent<TriggerCheckpoint>();
+        checkpoint.checkpointID = 3;
+        checkpoint.reportThis = true;
+        checkpoint.RestoreLives = false;
+        AchievementsManager.GetInstance.AddProgress(new AchievementCategory { Name = "Tutorial", Details = new List<AchievementDetail> { new AchievementDetail { FieldName = "ViewTutorials", Value = 1 } } });
+
+        string log = Capture(() => checkpoint.SendMessage("OnTriggerEnter", ActorCasey.currInstance.collider));
+        Assert.Contains("{\"eventId\":\"Achievement \",\"parameters\":{\"achievementId\":\"Student\",\"minutes in\":\"40\"}}", log);
+        Assert.Contains("\"eventId\":\"Checkpoint Level1.3\"", log);
+        Assert.Contains("\"casey lives\":\"4\"", log);
+        Assert.Equal(3, progress.GetCheckpointID());
+
+        progress.AddProgressValue(ProgressCode.Gems, 42);
+        progress.AddProgressValue(ProgressCode.Deaths, 2);
+        log = Capture(() => ReportingManager.GetInstance.ReportFinishLevel());
+        Assert.Contains("\"eventId\":\"Finish Level Level1\"", log);
+        Assert.Contains("\"gems collected\":\"30\"", log);
+        Assert.Contains("\"casey deaths\":\"2\"", log);
+        Assert.DoesNotContain("Checkpoint", log);                 // a flush sends each event once
+    }
+
     // ---- helpers ----
 
     /// <summary>The start's boot scene and main menu, as Program.Main builds them.</summary>
