@@ -55,7 +55,10 @@ public static class Program
         Add<InappManager>(root);
         Add<SceneLoadManager>(root);
         var sound = Add<SoundSystem>(root);
-        sound.SoundSource = sound.audio ?? sound.gameObject.AddComponent<AudioSource>();
+        // The sound source is an object of its own: each looping sound is a copy of it.
+        var soundSource = new GameObject("SoundSource", typeof(AudioSource));
+        soundSource.transform.parent = sound.transform;
+        sound.SoundSource = soundSource.GetComponent<AudioSource>();
         Add<MusicSystem>(root).Tracks = new System.Collections.Generic.List<MusicSystem.MusicTrack>();
 
         var ads = Add<AdManager>(root);
