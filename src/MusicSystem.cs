@@ -108,6 +108,7 @@ public class MusicSystem : Singleton<MusicSystem>
 	public void Stop()
 	{
 		audio.Stop();
+		_curPlayingResource = string.Empty;
 	}
 	
 	#endregion

@@ -175,9 +175,8 @@ public class SoundSystem : Singleton<SoundSystem>
 		newSource.volume = _muted ? 0 : toPlay.volume * globalVolume;
         newSource.Play();
         
-        // originalVolume takes the volume already scaled by globalVolume, or 0 when muted, so
-        // later volume changes scale it a second time.
-        _loopingSounds.Add(name, new LoopingSound { source = newSource, originalVolume = newSource.volume });        
+        // originalVolume is the resource's own volume; globalVolume and muting are applied on top.
+        _loopingSounds.Add(name, new LoopingSound { source = newSource, originalVolume = toPlay.volume });        
     }
     
     public void StopLoop(string name)

@@ -423,6 +423,55 @@ public class ServicesTests : EngineTest
         Assert.DoesNotContain("Checkpoint", log);                 // a flush sends each event once
     }
 
+    [Fact]
+    public void SoundsPlayByNameFromTheSoundListLoopAndMute()
+    {
+        AudioClip flare = BlankClip("Files/FlareIgnite");
+        AudioClip dig = BlankClip("Files/CatDig");
+        Boot();
+        SoundSystem sound = SoundSystem.GetInstance;
+
+        sound.Play("FlareIgnite");
+        Assert.Same(flare, sound.SoundSource.lastOneShotClip);
+        Assert.Equal(0.75f, sound.SoundSource.lastOneShotVolume);   // the list's volume 1 x the default 0.75
+
+        sound.PlayLoop("CatDig");
+        PlayerLoop.Step();
+        AudioSource loop = Array.Find(UnityEngine.Object.FindObjectsOfType<AudioSource>(), a => a.clip == dig);
+        Assert.True(loop.isPlaying && loop.loop);
+        sound.Mute(true);
+        sound.Play("FlareIgnite");
+        Assert.Equal(1, sound.SoundSource.oneShotCount);
+        Assert.Equal(0f, loop.volume);
+        sound.Mute(false);
+        Assert.Equal(0.75f, loop.volume, 4);                         // unmuting restores the loop's volume
+        sound.StopLoop("CatDig");
+        PlayerLoop.Step();
+        Assert.True(loop == null);
+    }
+
+    [Fact]
+    public void MusicPlaysALevelsTrackAtItsStoredVolumeAndStops()
+    {
+        BlankClip("Files/Music/Level1");
+        var music = NewManager<MusicSystem>();
+        music.Tracks = new List<MusicSystem.MusicTrack> { new MusicSystem.MusicTrack { Name = "Level1", Path = "Music/Level1", Volume = 0.8f } };
+        music.globalVolume = 0.5f;
+        RestartEngine();
+        BlankClip("Files/Music/Level1");
+        music = NewManager<MusicSystem>();
+        music.Tracks = new List<MusicSystem.MusicTrack> { new MusicSystem.MusicTrack { Name = "Level1", Path = "Music/Level1", Volume = 0.8f } };
+
+        music.Play(LevelName.Level1.ToString());
+        Assert.Equal("Level1", music.currTrackName);
+        Assert.True(music.audio.isPlaying && music.audio.loop);
+        Assert.Equal(0.4f, music.audio.volume, 4);
+        music.Stop();
+        Assert.False(music.audio.isPlaying);
+        music.Play("Level1");
+        Assert.True(music.audio.isPlaying);
+    }
+
     // ---- helpers ----
 
     /// <summary>The start's boot scene and main menu, as Program.Main builds them.</summary>
@@ -554,6 +603,14 @@ public class ServicesTests : EngineTest
         var node = new Dictionary<string, object>();
         for (int i = 0; i < keysAndValues.Length; i += 2) node[(string)keysAndValues[i]] = keysAndValues[i + 1];
         return node;
+    }
+
+    /// <summary>A blank placeholder clip in Resources, where the sound and music systems load them.</summary>
+    private static AudioClip BlankClip(string path)
+    {
+        var clip = new AudioClip { name = Path.GetFileName(path) };
+        PlayerLoop.AddResource(path, clip);
+        return clip;
     }
 
     private static T NewManager<T>() where T : Component
