@@ -472,6 +472,53 @@ public class ServicesTests : EngineTest
         Assert.True(music.audio.isPlaying);
     }
 
+    [Fact]
+    public void DebugMenuOptionIsChosenWithThePadAndQuitsToTheMenu()
+    {
+        BootIntoLevel();
+        GameObject.Find("Sphynx").AddComponent<Gamepad_PCKeys>().Enabled = true;
+        ProgressManager.GetInstance.SetCheckpointID(1);
+        GUIScreen.ShowScreen<DebugMenu>(false);
+        DebugMenu menu = UnityEngine.Object.FindObjectOfType<DebugMenu>();
+
+        MenuKey(menu, KeyCode.DownArrow);        // the keys' stick points up: from Resume up to the last option
+        MenuKey(menu, KeyCode.DownArrow);        // and up again: "Quit to Menu"
+        MenuKey(menu, KeyCode.Space);
+        PlayerLoop.Run(1f);
+
+        Assert.False(GUIScreen.Active);
+        Assert.Equal("MainMenu", Application.loadedLevelName);
+        Assert.Equal(1, PlayerPrefs.GetInt("SlotSerializer.LevelCHECKPOINT_KEY.0", -1));   // leaving the level saved it
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
+    public void DebugKeysKillTheCreaturesLineUpTheMixologyItemsAndTakeAScreenshot()
+    {
+        NewManager<AchievementsManager>();
+        NewManager<ProgressManager>();
+        var debug = new GameObject("Debug", typeof(MarkDebug), typeof(Screencap), typeof(DebugInfo));
+        var skin = ScriptableObject.CreateInstance<GUISkin>();
+        skin.customStyles = new[] { new GUIStyle { name = "DebugText" } };
+        PlayerLoop.AddResource("MainGUISkin", skin);
+        var mummy = new GameObject("Mummy").AddComponent<ActorMummy>();
+        mummy.enabled = false;
+        var ghost = new GameObject("Ghost").AddComponent<Ghost>();
+        ghost.enabled = false;
+        new GameObject("Cauldron").transform.position = new Vector3(10f, 0f, 5f);
+        var hairball = new GameObject("Hairball");
+        PlayerLoop.Run(0.6f);
+        debug.SendMessage("OnGUI");
+
+        PlayerLoop.TapKey(KeyCode.K);
+        Assert.True(mummy == null && ghost == null);
+        Assert.Equal(1, ProgressManager.GetInstance.GetLevelProgressValue(ProgressCode.IlluminatedGhosts));
+        PlayerLoop.TapKey(KeyCode.Semicolon);
+        Assert.Equal(new Vector3(13f, 2f, 0f), hairball.transform.position);   // third in line beside the cauldron
+        Assert.Contains("CaptureScreenshot screencap.png x2", Capture(() => PlayerLoop.TapKey(KeyCode.P)));
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
     // ---- helpers ----
 
     /// <summary>The start's boot scene and main menu, as Program.Main builds them.</summary>
@@ -611,6 +658,18 @@ public class ServicesTests : EngineTest
         var clip = new AudioClip { name = Path.GetFileName(path) };
         PlayerLoop.AddResource(path, clip);
         return clip;
+    }
+
+    /// <summary>A key held for a few frames and let go, with the immediate GUI drawn each frame.</summary>
+    private static void MenuKey(GUIScreen screen, KeyCode key)
+    {
+        PlayerLoop.PressKey(key);
+        for (int i = 0; i < 6; i++)
+        {
+            if (i == 3) PlayerLoop.ReleaseKey(key);
+            PlayerLoop.Step();
+            if (screen != null) screen.SendMessage("OnGUI");
+        }
     }
 
     private static T NewManager<T>() where T : Component
