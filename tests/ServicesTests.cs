@@ -273,6 +273,252 @@ public class ServicesTests : EngineTest
         Assert.Empty(PlayerLoop.exceptions);
     }
 
+    [Fact]
+    public void InterstitialsAreSkippedThenTriedInTheSettingsOrderAndAPauseReleasesThem()
+    {
+        AdManager ads = Ads("{\"interstitialProviders\": [\"adcolony\", \"flurry\"]}");
+        for (int i = 0; i < 3; i++) ads.RunInterstital();
+        Assert.Equal(3, PlayerPrefs.GetInt(AdManager.SKIPPED_KEY));
+        Assert.False(ads.presentingInterstitial);
+
+        string log = Capture(() => ads.RunInterstital());     // AdColony has no video: Flurry shows one
+        Assert.True(log.IndexOf("provider: adcolony") < log.IndexOf("provider: flurry"));
+        Assert.True(ads.presentingInterstitial);
+        Assert.Equal(AdStatus.Presenting, ads.lastAdStatus);
+        ads.SendMessage("ReceiveFlurryAdProviderResponse", AdProvider.SUCCESSFUL_RESPONSE);
+        PlayerLoop.Step();
+        Assert.Equal(AdStatus.Successful, ads.lastAdStatus);
+        Assert.False(ads.presentingInterstitial);
+
+        ads.RunInterstital();                                  // this time the answer never comes
+        PlayerLoop.SendToAll("OnApplicationPause", true);
+        Assert.False(ads.presentingInterstitial);
+        PlayerLoop.SendToAll("OnApplicationPause", false);
+        Assert.False(ads.presentingInterstitial);
+
+        ads.DisableAds();
+        PlayerPrefs.Save();
+        RestartEngine();
+        ads = Ads("{\"interstitialProviders\": [\"flurry\"]}");
+        ads.RunInterstital();
+        Assert.False(ads.presentingInterstitial);
+    }
+
+    [Fact]
+    public void StorePricesReachTheShopItemsPurchasesAnswerTheirCallerAndRestoreGrants()
+    {
+        ShopCurrencyItem gems = ShopPrefab<ShopCurrencyItem>("gems_500");
+        gems.gemValue = 500;
+        ShopLevelItem pack = ShopPrefab<ShopLevelItem>("level_pack");
+        try
+        {
+            IAP.testProducts.Add(new IAPProduct { productId = "gems_500", price = "$1.99" });
+            IAP.testProducts.Add(new IAPProduct { productId = "level_pack", price = "$2.99" });
+            Boot();
+            InventoryManager inventory = InventoryManager.GetInstance;
+            Assert.Equal("$1.99", gems.GetPrice());
+            Assert.Equal("$2.99", pack.GetPrice());
+            Assert.Equal(2, InappManager.GetInstance.GetProductList().Length);
+
+            bool? paid = null;
+            InappManager.GetInstance.BeginPurchase("gems_500", () => paid = true, () => paid = false);
+            Assert.False(paid);                                  // the store answers unpaid
+            gems.BeginPurchase();
+            Assert.Equal(0, inventory.GetCount(InventoryCode.Gems));
+
+            IAP.testPurchaseAnswer = true;
+            gems.BeginPurchase();
+            Assert.Equal(500, inventory.GetCount(InventoryCode.Gems));
+
+            IAP.testRestoredProductIds.Add("level_pack");
+            InappManager.GetInstance.RestorePurchases();
+            Assert.True(SceneLoadManager.GetInstance.IsLevelAvailable(LevelName.Level4));
+        }
+        finally
+        {
+            IAP.testProducts.Clear();
+            IAP.testPurchaseAnswer = false;
+            IAP.testRestoredProductIds.Clear();
+        }
+    }
+
+    [Fact]
+    public void PuzzleTweetWaitsForTheTwitterLoginAndUsesTheSettingsMessage()
+    {
+        Boot();
+        RankingManager ranking = RankingManager.GetInstance;
+        DialogPanelController dialog = PanelManager.GetInstance.dialogPanelController;
+        try
+        {
+            string log = Capture(() => ranking.ReportPuzzleTwitter(PuzzleIdentifier.TwoA, "gold", 812345));
+            Assert.DoesNotContain("Twitter post", log);           // signed out: the login dialog fails
+
+            Prime31.TwitterCombo.testLoginAnswer = "casey_fan";
+            log = Capture(() => ranking.LoginTwitter());
+            Assert.Contains("Twitter post: I scored 812345 on puzzle Two A and earned a gold medal!", log);
+            Assert.Equal("casey_fan", PlayerPrefs.GetString(RankingManager.TWITTER_KEY));
+            Assert.Same(dialog, PanelManager.GetInstance.currentPanelController);
+            Assert.Equal("Success", dialog.localizeTitle.key);
+
+            ranking.LoginTwitter();
+            Assert.Equal("Login", dialog.localizeTitle.key);       // "Connect again?"
+        }
+        finally
+        {
+            Prime31.TwitterCombo.testLoginAnswer = null;
+            Prime31.TwitterCombo.testSignedInUser = null;
+        }
+    }
+
+    [Fact]
+    public void FacebookFriendsAreSortedByLevelAndByPuzzleFromFreshGraphData()
+    {
+        Boot();
+        RankingManager ranking = RankingManager.GetInstance;
+        string log = Capture(() => ranking.SendMessage("PullFBFriendData"));   // signed out: no friends
+        Assert.Empty(ranking.SortByLevel(LevelName.Level2));
+        try
+        {
+            Prime31.Facebook.testGraphAnswer = path =>
+                path.Contains("/scores") ? Graph(Entry("user", Node("id", "ann", "name", "Ann")), Entry("user", Node("id", "bob", "name", "Bob")))
+                : path.Contains(":complete") ? Graph(Entry("data", Node("best_score", path.StartsWith("ann") ? 500L : 800L, "level", Node("id", "LEVEL2_FB_GRAPH_ID"))))
+                : path.Contains(":solve") ? Graph(Entry("data", Node("best_score", path.StartsWith("ann") ? 900L : 100L, "medal_count", 1L, "puzzle", Node("id", "FB_GRAPH_ID_TWO_A"))))
+                : null;
+            log += Capture(() => ranking.SendMessage("PullFBFriendData"));
+        }
+        finally { Prime31.Facebook.testGraphAnswer = null; }
+
+        Assert.Equal(new[] { "bob", "ann" }, ranking.SortByLevel(LevelName.Level2).ConvertAll(f => f.id));
+        Assert.Equal(new[] { "ann", "bob" }, ranking.SortByPuzzle(PuzzleIdentifier.TwoA).ConvertAll(f => f.id));
+        var refresh = System.Text.RegularExpressions.Regex.Matches(log, "fbrefresh=([0-9a-f-]+)");
+        Assert.NotEqual(refresh[0].Groups[1].Value, refresh[1].Groups[1].Value);   // each pull asks afresh
+        Assert.DoesNotContain("fbrefresh=" + Guid.Empty, log);
+    }
+
+    [Fact]
+    public void CheckpointAndLevelFinishReportsGoOutWithTheirBucketsAndTheQueuedEvents()
+    {
+        BootIntoLevel();
+        ProgressManager progress = ProgressManager.GetInstance;
+        progress.startTimestamp -= 47 * 60000;                    // 47 minutes into the level
+        ActorCasey.currInstance.Lives = 4;
+        TriggerCheckpoint checkpoint = Add<BoxCollider>(SceneLoadManager.GetInstance.CurrLevelRoot.gameObject, "Checkpoint", Vector3.zero).gameObject.AddComponent<TriggerCheckpoint>();
+        checkpoint.checkpointID = 3;
+        checkpoint.reportThis = true;
+        checkpoint.RestoreLives = false;
+        AchievementsManager.GetInstance.AddProgress(new AchievementCategory { Name = "Tutorial", Details = new List<AchievementDetail> { new AchievementDetail { FieldName = "ViewTutorials", Value = 1 } } });
+
+        string log = Capture(() => checkpoint.SendMessage("OnTriggerEnter", ActorCasey.currInstance.collider));
+        Assert.Contains("{\"eventId\":\"Achievement \",\"parameters\":{\"achievementId\":\"Student\",\"minutes in\":\"40\"}}", log);
+        Assert.Contains("\"eventId\":\"Checkpoint Level1.3\"", log);
+        Assert.Contains("\"casey lives\":\"4\"", log);
+        Assert.Equal(3, progress.GetCheckpointID());
+
+        progress.AddProgressValue(ProgressCode.Gems, 42);
+        progress.AddProgressValue(ProgressCode.Deaths, 2);
+        log = Capture(() => ReportingManager.GetInstance.ReportFinishLevel());
+        Assert.Contains("\"eventId\":\"Finish Level Level1\"", log);
+        Assert.Contains("\"gems collected\":\"30\"", log);
+        Assert.Contains("\"casey deaths\":\"2\"", log);
+        Assert.DoesNotContain("Checkpoint", log);                 // a flush sends each event once
+    }
+
+    [Fact]
+    public void SoundsPlayByNameFromTheSoundListLoopAndMute()
+    {
+        AudioClip flare = BlankClip("Files/FlareIgnite");
+        AudioClip dig = BlankClip("Files/CatDig");
+        Boot();
+        SoundSystem sound = SoundSystem.GetInstance;
+
+        sound.Play("FlareIgnite");
+        Assert.Same(flare, sound.SoundSource.lastOneShotClip);
+        Assert.Equal(0.75f, sound.SoundSource.lastOneShotVolume);   // the list's volume 1 x the default 0.75
+
+        sound.PlayLoop("CatDig");
+        PlayerLoop.Step();
+        AudioSource loop = Array.Find(UnityEngine.Object.FindObjectsOfType<AudioSource>(), a => a.clip == dig);
+        Assert.True(loop.isPlaying && loop.loop);
+        sound.Mute(true);
+        sound.Play("FlareIgnite");
+        Assert.Equal(1, sound.SoundSource.oneShotCount);
+        Assert.Equal(0f, loop.volume);
+        sound.Mute(false);
+        Assert.Equal(0.75f, loop.volume, 4);                         // unmuting restores the loop's volume
+        sound.StopLoop("CatDig");
+        PlayerLoop.Step();
+        Assert.True(loop == null);
+    }
+
+    [Fact]
+    public void MusicPlaysALevelsTrackAtItsStoredVolumeAndStops()
+    {
+        BlankClip("Files/Music/Level1");
+        var music = NewManager<MusicSystem>();
+        music.Tracks = new List<MusicSystem.MusicTrack> { new MusicSystem.MusicTrack { Name = "Level1", Path = "Music/Level1", Volume = 0.8f } };
+        music.globalVolume = 0.5f;
+        RestartEngine();
+        BlankClip("Files/Music/Level1");
+        music = NewManager<MusicSystem>();
+        music.Tracks = new List<MusicSystem.MusicTrack> { new MusicSystem.MusicTrack { Name = "Level1", Path = "Music/Level1", Volume = 0.8f } };
+
+        music.Play(LevelName.Level1.ToString());
+        Assert.Equal("Level1", music.currTrackName);
+        Assert.True(music.audio.isPlaying && music.audio.loop);
+        Assert.Equal(0.4f, music.audio.volume, 4);
+        music.Stop();
+        Assert.False(music.audio.isPlaying);
+        music.Play("Level1");
+        Assert.True(music.audio.isPlaying);
+    }
+
+    [Fact]
+    public void DebugMenuOptionIsChosenWithThePadAndQuitsToTheMenu()
+    {
+        BootIntoLevel();
+        GameObject.Find("Sphynx").AddComponent<Gamepad_PCKeys>().Enabled = true;
+        ProgressManager.GetInstance.SetCheckpointID(1);
+        GUIScreen.ShowScreen<DebugMenu>(false);
+        DebugMenu menu = UnityEngine.Object.FindObjectOfType<DebugMenu>();
+
+        MenuKey(menu, KeyCode.DownArrow);        // the keys' stick points up: from Resume up to the last option
+        MenuKey(menu, KeyCode.DownArrow);        // and up again: "Quit to Menu"
+        MenuKey(menu, KeyCode.Space);
+        PlayerLoop.Run(1f);
+
+        Assert.False(GUIScreen.Active);
+        Assert.Equal("MainMenu", Application.loadedLevelName);
+        Assert.Equal(1, PlayerPrefs.GetInt("SlotSerializer.LevelCHECKPOINT_KEY.0", -1));   // leaving the level saved it
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
+    public void DebugKeysKillTheCreaturesLineUpTheMixologyItemsAndTakeAScreenshot()
+    {
+        NewManager<AchievementsManager>();
+        NewManager<ProgressManager>();
+        var debug = new GameObject("Debug", typeof(MarkDebug), typeof(Screencap), typeof(DebugInfo));
+        var skin = ScriptableObject.CreateInstance<GUISkin>();
+        skin.customStyles = new[] { new GUIStyle { name = "DebugText" } };
+        PlayerLoop.AddResource("MainGUISkin", skin);
+        var mummy = new GameObject("Mummy").AddComponent<ActorMummy>();
+        mummy.enabled = false;
+        var ghost = new GameObject("Ghost").AddComponent<Ghost>();
+        ghost.enabled = false;
+        new GameObject("Cauldron").transform.position = new Vector3(10f, 0f, 5f);
+        var hairball = new GameObject("Hairball");
+        PlayerLoop.Run(0.6f);
+        debug.SendMessage("OnGUI");
+
+        PlayerLoop.TapKey(KeyCode.K);
+        Assert.True(mummy == null && ghost == null);
+        Assert.Equal(1, ProgressManager.GetInstance.GetLevelProgressValue(ProgressCode.IlluminatedGhosts));
+        PlayerLoop.TapKey(KeyCode.Semicolon);
+        Assert.Equal(new Vector3(13f, 2f, 0f), hairball.transform.position);   // third in line beside the cauldron
+        Assert.Contains("CaptureScreenshot screencap.png x2", Capture(() => PlayerLoop.TapKey(KeyCode.P)));
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
     // ---- helpers ----
 
     /// <summary>The start's boot scene and main menu, as Program.Main builds them.</summary>
@@ -354,6 +600,76 @@ public class ServicesTests : EngineTest
     private static string FirstProvider(object settings)
     {
         return (string)((object[])((Dictionary<string, object>)settings)["interstitialProviders"])[0];
+    }
+
+    /// <summary>
+    /// An AdManager as the start wires it, with the AdColony and Flurry providers, whose remote
+    /// settings were cached by an earlier launch of this revision.
+    /// </summary>
+    private static AdManager Ads(string cachedSettings)
+    {
+        PlayerPrefs.SetString("Revisioning.REVISION_KEY", HALUtils.REVISION_NO);
+        Directory.CreateDirectory(Application.persistentDataPath);
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, "1.0-ads.json"), cachedSettings);
+        NewManager<Revisioning>();
+        var ads = NewManager<AdManager>();
+        var settings = ads.GetComponent<CloudSettings>();
+        settings.fileName = "ads.json";
+        settings.defaultSettings = (TextAsset)Resources.Load("settings.json", typeof(TextAsset));
+        ads.gameObject.AddComponent<AdColonyAdProvider>().providerName = "adcolony";
+        ads.gameObject.AddComponent<FlurryAdProvider>().providerName = "flurry";
+        PlayerLoop.Step();
+        return ads;
+    }
+
+    /// <summary>A shop item prefab in Resources/UI/Shop, where InappManager loads them from.</summary>
+    private static T ShopPrefab<T>(string productId) where T : ShopCurrencyItem
+    {
+        var prefab = new GameObject(productId);
+        prefab.SetActive(false);
+        UnityEngine.Object.DontDestroyOnLoad(prefab);
+        T item = prefab.AddComponent<T>();
+        item.ProductId = productId;
+        PlayerLoop.AddResource("UI/Shop/" + productId, item);
+        return item;
+    }
+
+    /// <summary>A Facebook graph answer as the plug-in parses it: {"data": [entries]}.</summary>
+    private static Dictionary<string, object> Graph(params object[] entries)
+    {
+        return Node("data", new List<object>(entries));
+    }
+
+    private static Dictionary<string, object> Entry(string key, object value)
+    {
+        return Node("id", key + Guid.NewGuid().ToString("N"), key, value);
+    }
+
+    private static Dictionary<string, object> Node(params object[] keysAndValues)
+    {
+        var node = new Dictionary<string, object>();
+        for (int i = 0; i < keysAndValues.Length; i += 2) node[(string)keysAndValues[i]] = keysAndValues[i + 1];
+        return node;
+    }
+
+    /// <summary>A blank placeholder clip in Resources, where the sound and music systems load them.</summary>
+    private static AudioClip BlankClip(string path)
+    {
+        var clip = new AudioClip { name = Path.GetFileName(path) };
+        PlayerLoop.AddResource(path, clip);
+        return clip;
+    }
+
+    /// <summary>A key held for a few frames and let go, with the immediate GUI drawn each frame.</summary>
+    private static void MenuKey(GUIScreen screen, KeyCode key)
+    {
+        PlayerLoop.PressKey(key);
+        for (int i = 0; i < 6; i++)
+        {
+            if (i == 3) PlayerLoop.ReleaseKey(key);
+            PlayerLoop.Step();
+            if (screen != null) screen.SendMessage("OnGUI");
+        }
     }
 
     private static T NewManager<T>() where T : Component
