@@ -36,8 +36,7 @@ internal class SwitchableRotate : Switchable
 
 	protected override void onSwitchedStateChange()
 	{
-		// Once the lock is set by auto switch-off it is never cleared, so later switches are
-		// ignored.
+		// While an auto switch-off is pending, switches are ignored.
 		if (this._asoLock)
 		{
 			return;
@@ -57,6 +56,7 @@ internal class SwitchableRotate : Switchable
 		// Starts the return animation; SwitchedOn itself is left unchanged.
 		this._animTime = 1f;
 		this._animInc = false;
+		this._asoLock = false;
 		yield break;
 	}
 

@@ -32,6 +32,13 @@ public class LevelTests : EngineTest
         return go.GetComponent<T>() ?? go.AddComponent<T>();
     }
 
+    // The boot scene's sound system, for the props tested without a whole level.
+    static void Sound()
+    {
+        var sound = Make<SoundSystem>("SoundSystem");
+        sound.SoundSource = sound.gameObject.AddComponent<AudioSource>();
+    }
+
     // A hero as the level holds it, its own scripts kept still (their job is another part's): the
     // body, the camera target and the empty hand that finds use-button targets.
     static T Hero<T>(string name, float x = 0f, float y = 0f) where T : ActorPlayerChar
@@ -47,12 +54,8 @@ public class LevelTests : EngineTest
         return hero;
     }
 
-    // The hero stands at the target and presses the use button.
-    static void UseButton(ActorPlayerChar hero, Component target)
-    {
-        Enter(hero.unequippedItem, target);
-        hero.unequippedItem.TryInteractUseButtonTarget();
-    }
+    // The hero with empty hands presses the use button near what its hand has found.
+    static void UseButton(ActorPlayerChar hero) { hero.unequippedItem.TryInteractUseButtonTarget(); }
 
     static Room MakeRoom(string name, float x, float width)
     {
@@ -66,12 +69,7 @@ public class LevelTests : EngineTest
     static void Exit(Component region, Component who) { region.gameObject.SendMessage("OnTriggerExit", Body(who)); }
     static void Stay(Component region, Component who) { region.gameObject.SendMessage("OnTriggerStay", Body(who)); }
 
-    static GameObject Prefab(string name)
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        return go;
-    }
+    static GameObject Prefab(string name) { return new GameObject(name); }
 
     static int Count(string name) { return UnityEngine.Object.FindObjectsOfType(typeof(Transform)).Count(t => t.name.StartsWith(name)); }
 
@@ -374,6 +372,244 @@ public class LevelTests : EngineTest
         PlayerLoop.Run(1.1f);
         Assert.True(fog == null);
         Assert.True(trigger == null);
+    }
+
+    // ---- The switch network
+
+    static void Set(object o, string field, object value) { o.GetType().GetField(field).SetValue(o, value); }
+
+    [Fact]
+    public void RegionsProxiesAndSwitchboardsCarryTheStateOnAndStartStatesApply()
+    {
+        var pool = Make<Water>("Drained pool");
+        pool.gameObject.AddComponent<MeshRenderer>();
+        pool.InitiallyOn = true;
+        var lampA = Make<Switchable>("Lamp A");
+        var lampB = Make<Switchable>("Lamp B");
+        var lever = Make<Switchable>("Lever");
+        var gate = Make<Switchable>("Gate");
+        var proxy = Make<SwitchProxy>("Proxy");
+        proxy.Targets = new[] { lampA, lampB };
+        var crate = Make<BoxCollider>("Crate");
+        var plate = Make<SwitchRegion>("Pressure plate");
+        plate.Targets = new Switchable[] { proxy };
+        plate.LimitSources = new[] { crate.gameObject };
+        var board = Make<SwitchSetMultiState>("Switchboard");
+        board.StateConditions = new[] { new SwitchSetMultiState.StateCondition {
+            SourceStates = new[] { new SwitchSetMultiState.SwitchState { Switch = lampA, On = true }, new SwitchSetMultiState.SwitchState { Switch = lever, On = false } },
+            TargetStates = new[] { new SwitchSetMultiState.SwitchState { Switch = gate, On = true } } } };
+        PlayerLoop.Step();
+        Assert.False(pool.renderer.enabled);
+
+        Enter(plate, Make<BoxCollider>("Rock"));
+        PlayerLoop.Step();
+        Assert.False(lampA.SwitchedOn || gate.SwitchedOn);
+        Enter(plate, crate);
+        PlayerLoop.Step();
+        Assert.True(lampA.SwitchedOn && lampB.SwitchedOn && gate.SwitchedOn);
+        lever.Switch(null, true);
+        PlayerLoop.Step();
+        Assert.False(gate.SwitchedOn);
+        lever.Switch(null, false);
+        Exit(plate, crate);
+        PlayerLoop.Step();
+        Assert.False(lampA.SwitchedOn || lampB.SwitchedOn || gate.SwitchedOn);
+    }
+
+    [Fact]
+    public void OscillatorFlipsItsTargetsEachPeriodWhileOn()
+    {
+        var spout = Make<Switchable>("Spout");
+        var clock = Make<SwitchOscillator>("Clock");
+        clock.Targets = new[] { spout };
+        clock.Period = 1f;
+        PlayerLoop.Step();
+        clock.Switch(null, true);
+        Assert.True(spout.SwitchedOn);
+        PlayerLoop.Run(1.05f);
+        Assert.False(spout.SwitchedOn);
+        PlayerLoop.Run(1f);
+        Assert.True(spout.SwitchedOn);
+        clock.Switch(null, false);
+        Assert.False(spout.SwitchedOn);
+        PlayerLoop.Run(2f);
+        Assert.False(spout.SwitchedOn);
+    }
+
+    [Fact]
+    public void RegionForTheSphynxIgnoresCasey()
+    {
+        Sound();
+        var casey = Hero<ActorCasey>("Casey");
+        var sphynx = Hero<ActorSphynx>("Sphynx");
+        var door = Make<Switchable>("Cat flap");
+        var plate = Make<SwitchRegion>("Paw plate");
+        plate.Targets = new[] { door };
+        plate.SimpleCaseyOrSphynx = plate.SphynxCanUse = true;
+        PlayerLoop.Step();
+        Enter(plate, casey);
+        Assert.False(door.SwitchedOn);
+        Enter(plate, sphynx);
+        Assert.True(door.SwitchedOn && plate.On);
+        Exit(plate, casey);
+        Assert.True(door.SwitchedOn);
+        Exit(plate, sphynx);
+        Assert.False(door.SwitchedOn);
+    }
+
+    [Fact]
+    public void StickyRegionStaysOnUntilSwitchedFromOutside()
+    {
+        var bridge = Make<Switchable>("Bridge");
+        var plate = Make<SwitchRegion>("Sticky plate");
+        plate.Targets = new[] { bridge };
+        plate.Sticky = true;
+        var crate = Make<BoxCollider>("Crate");
+        PlayerLoop.Step();
+        Enter(plate, crate);
+        Exit(plate, crate);
+        Assert.True(bridge.SwitchedOn);
+        plate.Switch(null, true);
+        Assert.False(bridge.SwitchedOn);
+        Enter(plate, crate);
+        Assert.True(bridge.SwitchedOn);
+    }
+
+    [Fact]
+    public void SpawnerSpawnsOnEachSwitchOnUpToItsMaximum()
+    {
+        SwitchBasedSpawner dropper = null, lucky = null;
+        var root = PlayLevel(r =>
+        {
+            dropper = Make<SwitchBasedSpawner>("Dropper", 3f);
+            dropper.PrefabToSpawn = Prefab("Crate");
+            dropper.MaxSpawn = 2;
+            lucky = Make<SwitchBasedSpawner>("Lucky dropper");
+            lucky.PrefabToSpawn = Prefab("Crate");
+            lucky.RandomlyChosen = new[] { Prefab("Gem") };
+        });
+        PlayerLoop.Step();
+        foreach (bool on in new[] { true, false, true, true })
+            dropper.Switch(null, on);
+        lucky.Switch(null, true);
+        var spawned = root.GetComponentsInChildren<Transform>().Where(t => t.parent == root.transform).Select(t => t.name).ToArray();
+        Assert.Equal(2, spawned.Count(n => n.StartsWith("Crate")));
+        Assert.Equal(1, spawned.Count(n => n.StartsWith("Gem")));
+    }
+
+    [Fact]
+    public void FanPushesBodiesSliderSlidesAndRotatorSwingsBackEachTime()
+    {
+        Sound();
+        var fan = Make<SwitchableFan>("Fan");
+        fan.Force = 5;
+        var leaf = Make<Rigidbody>("Leaf");
+        leaf.useGravity = false;
+        var slab = Make<SwitchableSlider>("Slab");
+        slab.rigidbody.useGravity = false;
+        slab.TargetPosition = Make<Transform>("Slab up", 0f, 3f);
+        var arm = (Switchable)new GameObject("Arm").AddComponent(typeof(Switchable).Assembly.GetType("SwitchableRotate"));
+        Set(arm, "AutoSwitchOff", true);
+        Set(arm, "ASODelay", 0.5f);
+        Set(arm, "rotationWhenOn", new Vector3(0f, 0f, 90f));
+        PlayerLoop.Step();
+
+        fan.Switch(null, true);
+        slab.Switch(null, true);
+        for (int i = 0; i < 50; i++) { Stay(fan, leaf); PlayerLoop.Step(0.02f); }
+        Assert.True(leaf.velocity.x < -4f);
+        Assert.Equal(new Vector3(0f, 3f, 0f), slab.transform.position, new VectorNear());
+        slab.Switch(null, false);
+        PlayerLoop.Run(1f);
+        Assert.InRange(slab.transform.position.y, 0f, 0.11f);   // it stops within one step's travel
+
+        for (int swing = 0; swing < 2; swing++)
+        {
+            arm.Switch(null, true);
+            PlayerLoop.Run(0.3f);
+            Assert.Equal(90f, arm.transform.rotation.eulerAngles.z, 1);
+            PlayerLoop.Run(0.6f);
+            Assert.Equal(0f, arm.transform.rotation.eulerAngles.z, 1);
+        }
+    }
+
+    [Fact]
+    public void WaterSpoutRisesWhileOnAndSinksWhileOff()
+    {
+        var spout = Make<WaterSpoutPlatform>("Spout");
+        var column = Make<BoxCollider>("Column", 0f, 0.5f, spout);
+        column.gameObject.AddComponent<MeshRenderer>();
+        spout.TopPlatform = Make<Rigidbody>("Top");
+        spout.TopPlatform.useGravity = false;
+        spout.ParticleEffectParent = Make<Transform>("Spray").gameObject;
+        var spray = Make<ParticleSystem>("Drops", 0f, 0f, spout.ParticleEffectParent.transform);
+        PlayerLoop.Step();
+        Assert.Null(column.GetComponent<MeshRenderer>());
+
+        spout.Switch(null, true);
+        PlayerLoop.Run(3f);
+        Assert.Equal(1f, spout.transform.localScale.y, 1);
+        Assert.Equal(1f, spout.TopPlatform.position.y, 1);
+        Assert.True(spray.enableEmission);
+        spout.Switch(null, false);
+        PlayerLoop.Run(1f);
+        Assert.True(spout.transform.localScale.y < 0.01f);
+        Assert.False(spray.enableEmission);
+    }
+
+    [Fact]
+    public void WaterFloatsBodiesCarriesThemAlongInjuresTheSphynxInPoisonAndDrains()
+    {
+        Sound();
+        var river = Make<Water>("River");
+        river.GetComponent<BoxCollider>().size = new Vector3(40f, 4f, 4f);
+        river.RightwardsCurrentSpeed = 2f;
+        river.gameObject.AddComponent<MeshRenderer>();
+        var barrel = Make<Rigidbody>("Barrel", 0f, -1f);
+        var anchor = Make<WaterSinker>("Anchor", 0f, -1f);
+        Body(barrel);
+        Body(anchor);
+        PlayerLoop.Step();
+        Enter(river, barrel);
+        Enter(river, anchor);
+        PlayerLoop.Run(4f);
+        Assert.InRange(barrel.position.y, 1.5f, 3f);
+        Assert.InRange(barrel.velocity.x, 1.5f, 2f);
+        Assert.True(anchor.transform.position.y < -20f);
+
+        river.Switch(null, true);
+        PlayerLoop.Run(1f);
+        Assert.False(river.renderer.enabled);
+        Assert.True(barrel.position.y < 0f);
+
+        var poison = Make<Water>("Poison pool", 50f);
+        poison.DeadlyDeadlyPoisonWater = true;
+        var sphynx = Hero<ActorSphynx>("Sphynx", 50f, -1f);
+        int injuries = 0;
+        sphynx.OnInjure += (s, e) => injuries++;
+        PlayerLoop.Step();
+        Enter(poison, sphynx);
+        PlayerLoop.Step(0.02f);
+        Assert.True(injuries > 0);
+    }
+
+    [Fact]
+    public void LeverUsedWithTheUseButtonFlipsItsTargets()
+    {
+        Sound();
+        var sphynx = Hero<ActorSphynx>("Sphynx");
+        var gate = Make<Switchable>("Gate");
+        var lever = Make<SwitchToggle>("Lever");
+        lever.Targets = new[] { gate };
+        PlayerLoop.Step();
+        Enter(sphynx.unequippedItem, lever);
+        UseButton(sphynx);
+        Assert.True(gate.SwitchedOn && lever.On);
+        UseButton(sphynx);
+        Assert.False(gate.SwitchedOn);
+        lever.Enabled = false;
+        UseButton(sphynx);
+        Assert.False(gate.SwitchedOn);
     }
 }
 
