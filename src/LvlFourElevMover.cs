@@ -23,6 +23,7 @@ public class LvlFourElevMover : SwitchableMover
 	{
 		if(bSetOne == true)
 		{
+			SwitchSetOne();
 		}
 		else 
 		{

@@ -611,6 +611,183 @@ public class LevelTests : EngineTest
         UseButton(sphynx);
         Assert.False(gate.SwitchedOn);
     }
+
+    // ---- Elevators and movers
+
+    [Fact]
+    public void ElevatorCalledBySwitchAndButtonsTravelsWithItsLightsShowingTheWay()
+    {
+        Sound();
+        var sphynx = Hero<ActorSphynx>("Sphynx");
+        var bottom = Make<Transform>("Bottom stop");
+        var top = Make<Transform>("Top stop", 0f, 10f);
+        var car = Make<NewElevator>("Car");
+        car.Stops = new[] { bottom, top };
+        car.Speed = 5f;
+        car.Disabled = true;
+        var inCar = Make<NewElevatorButton>("Car button");
+        inCar.ElevatorToCall = car;
+        inCar.IsMainButton = true;
+        inCar.UpLight = Make<Transform>("Up light").gameObject;
+        inCar.DownLight = Make<Transform>("Down light").gameObject;
+        var callDown = Make<NewElevatorButton>("Call button");
+        callDown.ElevatorToCall = car;
+        callDown.TargetPoint = bottom;
+        var power = Make<SwitchableElevatorCall>("Power switch");
+        power.ElevatorToCall = car;
+        power.TargetPoint = top;
+        PlayerLoop.Step();
+
+        Enter(sphynx.unequippedItem, inCar);
+        UseButton(sphynx);
+        PlayerLoop.Run(0.5f);
+        Assert.Equal(Vector3.zero, car.transform.position);
+        Assert.False(inCar.UpLight.activeSelf || inCar.DownLight.activeSelf);
+
+        power.Switch(null, true);
+        PlayerLoop.Run(0.5f);
+        Assert.True(inCar.UpLight.activeSelf && !inCar.DownLight.activeSelf);
+        PlayerLoop.Run(2f);
+        Assert.Equal(top.position, car.transform.position);
+        Assert.False(inCar.UpLight.activeSelf);
+
+        Exit(sphynx.unequippedItem, inCar);
+        Enter(sphynx.unequippedItem, callDown);
+        UseButton(sphynx);
+        PlayerLoop.Run(0.5f);
+        Assert.True(inCar.DownLight.activeSelf);
+        PlayerLoop.Run(2f);
+        Assert.Equal(bottom.position, car.transform.position);
+        Exit(sphynx.unequippedItem, callDown);
+        Enter(sphynx.unequippedItem, inCar);
+        UseButton(sphynx);
+        PlayerLoop.Run(2.5f);
+        Assert.Equal(top.position, car.transform.position);
+    }
+
+    [Fact]
+    public void MoverTakesOneTripPerSwitchAndCallButtonsChooseItsNextStop()
+    {
+        Sound();
+        var casey = Hero<ActorCasey>("Casey");
+        var points = new[] { Make<Transform>("P0"), Make<Transform>("P1", 5f), Make<Transform>("P2", 10f) };
+        var lift = Make<SwitchableMover>("Lift");
+        lift.Points = points;
+        lift.Speed = 5f;
+        var call = Make<ElevatorCallButton>("Call to P0");
+        call.Targets = new Switchable[] { lift };
+        call.elevatorNextTarget = points[0];
+        PlayerLoop.Step();
+
+        lift.Switch(null, true);
+        PlayerLoop.Run(1.5f);
+        Assert.Equal(points[1].position, lift.transform.position);
+        lift.Switch(null, false);
+        PlayerLoop.Run(1.5f);
+        Assert.Equal(points[2].position, lift.transform.position);
+        Assert.Same(points[0], lift.NextTarget);
+
+        lift.NextTarget = points[1];
+        Enter(casey.unequippedItem, call);
+        UseButton(casey);
+        PlayerLoop.Run(2.5f);
+        Assert.Equal(points[0].position, lift.transform.position);
+        Assert.True(call.On);
+    }
+
+    [Fact]
+    public void LockElevatorRidesOnceBothHeroesAreInsideAndItIsUnlocked()
+    {
+        Sound();
+        var casey = Hero<ActorCasey>("Casey");
+        var sphynx = Hero<ActorSphynx>("Sphynx");
+        var lights = Make<Switchable>("Shaft lights");
+        var lift = Make<LockElevator>("Lock elevator");
+        lift.Locked = true;
+        lift.Platform = Make<Rigidbody>("Platform");
+        lift.Platform.useGravity = false;
+        lift.JailObject = Make<Transform>("Bars").gameObject;
+        lift.TargetPosition = Make<Transform>("Top", 0f, 10f);
+        lift.Speed = 5f;
+        lift.TargetSwitchables = new[] { lights };
+        lift.LoopMovingSound = "elevator_loop";
+        lift.DingSound = "ding";
+        PlayerLoop.Step();
+        Assert.False(lift.JailObject.activeSelf);
+
+        Enter(lift, casey);
+        Exit(lift, casey);
+        Enter(lift, sphynx);
+        lift.Switch(null, true);
+        PlayerLoop.Run(0.5f);
+        Assert.False(lights.SwitchedOn);
+        Enter(lift, casey);
+        PlayerLoop.Run(1f);
+        Assert.True(lights.SwitchedOn && lift.JailObject.activeSelf);
+        Assert.InRange(lift.Platform.position.y, 3f, 7f);
+        GameObject bars = lift.JailObject;
+        PlayerLoop.Run(2f);
+        Assert.Equal(new Vector3(0f, 10f, 0f), lift.Platform.position, new VectorNear());
+        Assert.False(bars.activeSelf);
+        Assert.True(lift == null);
+    }
+
+    [Fact]
+    public void LevelFourElevatorSwitchesBetweenItsSetsAtTheSwitchPoint()
+    {
+        Sound();
+        var casey = Hero<ActorCasey>("Casey");
+        var baseNode = Make<Transform>("Base");
+        var switchPoint = Make<Transform>("Switch point", 0f, 5f);
+        var setOne = Make<Transform>("Set one", 5f, 10f);
+        var setTwo = Make<Transform>("Set two", -5f, 10f);
+        var lift = Make<LvlFourElevMover>("Lift");
+        lift.Points = new[] { baseNode, setOne };
+        lift.SetOneNode = setOne;
+        lift.SetTwoNode = setTwo;
+        lift.SetBaseNode = baseNode;
+        lift.SwitchPoint = switchPoint;
+        lift.Speed = 10f;
+        lift.TrapDoor = Make<Transform>("Trap door").gameObject;
+        var up = Make<LvlFourElevatorUpTrig>("Up trigger");
+        up.ElevatorButton = Make<Transform>("Lift button").gameObject;
+        up.ElevatorButton.SetActive(false);
+        up.TargetNode = switchPoint.gameObject;
+        up.ElevatorPlatform = lift;
+        up.TrapDoor = lift.TrapDoor;
+        PlayerLoop.Step();
+
+        Enter(up, casey);
+        Assert.False(up.TrapDoor.activeSelf);
+        Assert.True(up.ElevatorButton.activeSelf);
+        PlayerLoop.Run(1f);
+        Assert.Equal(switchPoint.position, lift.transform.position);
+        Assert.Same(setOne, lift.NextTarget);
+
+        lift.NextTarget = switchPoint;
+        lift.Switch(null, true);
+        PlayerLoop.Run(0.5f);
+        Assert.Same(setTwo, lift.NextTarget);
+        Assert.True(lift.TrapDoor.activeSelf);
+        Assert.Equal(new[] { setTwo, setTwo }, lift.Points);
+        PlayerLoop.Run(6f);
+        Assert.Equal(new[] { baseNode, setOne }, lift.Points);
+    }
+
+    [Fact]
+    public void ElectricDoorsOpenWhenAHeroFirstPassesTheTrigger()
+    {
+        var doors = new[] { Make<LvlTwoElecDoorListen>("Door A"), Make<LvlTwoElecDoorListen>("Door B") };
+        var trigger = Make<LvlTwoElecDoorTrig>("Door trigger");
+        PlayerLoop.Step();
+        Enter(trigger, Make<BoxCollider>("Rat"));
+        Assert.True(doors.All(d => d.gameObject.activeSelf));
+        Enter(trigger, Make<BoxCollider>("Sphynx"));
+        Assert.True(doors.All(d => !d.gameObject.activeSelf));
+        doors[0].gameObject.SetActive(true);
+        Enter(trigger, Make<BoxCollider>("Casey"));
+        Assert.True(doors[0].gameObject.activeSelf);
+    }
 }
 
 class VectorNear : IEqualityComparer<Vector3>
