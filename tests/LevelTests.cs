@@ -57,6 +57,16 @@ public class LevelTests : EngineTest
     // The hero with empty hands presses the use button near what its hand has found.
     static void UseButton(ActorPlayerChar hero) { hero.unequippedItem.TryInteractUseButtonTarget(); }
 
+    // The quip page of the interface, as it is loaded beside a level.
+    static DeathQuipPanel QuipPage()
+    {
+        var quips = Make<DeathQuipPanel>("Quip");
+        quips.quipSprite = Make<UISprite>("Face", 0f, 0f, quips);
+        quips.quipLocalizer = Make<UILocalize>("Text", 0f, 0f, quips);
+        quips.spriteNames = new[] { "casey", "sphynx" };
+        return quips;
+    }
+
     static Room MakeRoom(string name, float x, float width)
     {
         var room = Make<Room>(name, x);
@@ -224,10 +234,7 @@ public class LevelTests : EngineTest
         DeathQuipPanel quips = null;
         var root = PlayLevel(r =>
         {
-            quips = Make<DeathQuipPanel>("Quip");
-            quips.quipSprite = Make<UISprite>("Face", 0f, 0f, quips);
-            quips.quipLocalizer = Make<UILocalize>("Text", 0f, 0f, quips);
-            quips.spriteNames = new[] { "casey", "sphynx" };
+            quips = QuipPage();
             quips.deathQuips = new[]
             {
                 new DeathQuip { textKey = "spiked", deathFor = QuipActor.Casey, saidBy = QuipActor.Sphynx },
@@ -787,6 +794,294 @@ public class LevelTests : EngineTest
         doors[0].gameObject.SetActive(true);
         Enter(trigger, Make<BoxCollider>("Casey"));
         Assert.True(doors[0].gameObject.activeSelf);
+    }
+
+    // ---- Puzzles
+
+    // Stands a stone on each plate whose pattern entry is 1 and takes it off the others.
+    static void Press(SwitchRegion[] plates, params int[] pattern)
+    {
+        for (int i = 0; i < plates.Length; i++)
+        {
+            if (pattern[i] != 0) Enter(plates[i], plates[i]);
+            else Exit(plates[i], plates[i]);
+        }
+        PlayerLoop.Run(0.3f);
+    }
+
+    static SwitchRegion[] Plates(int n)
+    {
+        return Enumerable.Range(0, n).Select(i =>
+        {
+            var plate = Make<SwitchRegion>("Plate " + i, i * 3f);
+            plate.Targets = new Switchable[0];
+            return plate;
+        }).ToArray();
+    }
+
+    static Switchable[] Lamps(string name, int n) { return Enumerable.Range(0, n).Select(i => Make<Switchable>(name + " " + i)).ToArray(); }
+    static int[] States(Switchable[] s) { return s.Select(x => x.SwitchedOn ? 1 : 0).ToArray(); }
+
+    static WaterPuzzleCrateBreaker Breaker(WaterPuzzle puzzle)
+    {
+        var breaker = Make<WaterPuzzleCrateBreaker>("Spikes", 0f, -10f);
+        breaker.PuzzleHandler = puzzle;
+        breaker.ItemToReveal = Prefab("Gem");
+        return breaker;
+    }
+
+    static WaterPuzzleCrate Crate()
+    {
+        var crate = Make<WaterPuzzleCrate>("Crate");
+        crate.DestructionPrefab = Prefab("Splinters");
+        return crate;
+    }
+
+    [Fact]
+    public void WaterfallPuzzleAdvancesOnItsPatternsFailsOnAWrongOneAndResetsWhenTheCrateBreaks()
+    {
+        Level3Puzzle1 puzzle = null;
+        SwitchBasedSpawner dropper = null;
+        PlayLevel(r =>
+        {
+            puzzle = Make<Level3Puzzle1>("Waterfall puzzle");
+            puzzle.Switches = Plates(5);
+            puzzle.TargetProxies = Lamps("Waterfall", 6);
+            puzzle.BoxDropper = dropper = Make<SwitchBasedSpawner>("Box dropper");
+            dropper.PrefabToSpawn = Crate().gameObject;
+        });
+        PlayerLoop.Run(0.3f);
+        SwitchRegion[] plates = puzzle.Switches;
+        Press(plates, 0, 1, 0, 1, 0);
+        Assert.Equal(1, Count("Crate(Clone)"));
+        Press(plates, 1, 0, 0, 1, 0);
+        Assert.Equal(new[] { 0, 1, 0, 0, 0, 0 }, States(puzzle.TargetProxies));
+        Press(plates, 1, 1, 0, 1, 0);
+        Assert.Equal(new[] { 0, 1, 1, 0, 0, 0 }, States(puzzle.TargetProxies));
+
+        var dropped = GameObject.Find("Crate(Clone)");
+        Enter(Breaker(puzzle), dropped.transform);
+        PlayerLoop.Step();
+        Assert.Equal(new[] { 0, 0, 0, 0, 0, 0 }, States(puzzle.TargetProxies));
+        Assert.True(dropped == null);
+        Assert.Equal(1, Count("Gem(Clone)"));
+        Assert.Equal(1, Count("Splinters(Clone)"));
+
+        Press(plates, 0, 1, 0, 1, 0);
+        Assert.Equal(1, Count("Crate(Clone)"));
+        Press(plates, 1, 0, 0, 1, 0);
+        Press(plates, 1, 0, 0, 0, 1);
+        Press(plates, 0, 0, 1, 0, 1);
+        Assert.Equal(new[] { 0, 1, 0, 1, 1, 0 }, States(puzzle.TargetProxies));
+        Press(plates, 1, 1, 1, 1, 1);
+        Assert.Equal(new[] { 0, 1, 0, 1, 1, 0 }, States(puzzle.TargetProxies));
+    }
+
+    [Fact]
+    public void RoutingPuzzleRunsOneCrateAtATimeAndResetsWhenItLandsOrBreaks()
+    {
+        Level3Puzzle3 puzzle = null;
+        ActorSphynx sphynx = null;
+        WaterPuzzleCrateStackRegion goal = null;
+        PlayLevel(r =>
+        {
+            sphynx = Hero<ActorSphynx>("Sphynx");
+            puzzle = Make<Level3Puzzle3>("Routing puzzle");
+            puzzle.SwitchSpawner1 = Make<SwitchToggle>("Lever 1");
+            puzzle.SwitchSpawner2 = Make<SwitchToggle>("Lever 2", 3f);
+            var spawners = new[] { Make<SwitchBasedSpawner>("Spawner 1"), Make<SwitchBasedSpawner>("Spawner 2") };
+            spawners[0].PrefabToSpawn = Prefab("Crate one");
+            spawners[1].PrefabToSpawn = Prefab("Crate two");
+            puzzle.Spawner1 = spawners[0];
+            puzzle.Spawner2 = spawners[1];
+            puzzle.Door1 = Make<Switchable>("Door 1");
+            puzzle.Door2 = Make<Switchable>("Door 2");
+            puzzle.Switches = Plates(4);
+            puzzle.EffectProxies = Lamps("Chute", 6);
+            goal = Make<WaterPuzzleCrateStackRegion>("Stack");
+            goal.CratesNeeded = 2;
+            goal.ControllersToReset = new WaterPuzzle[] { puzzle };
+            goal.PuzzleCompleteTargets = new[] { Make<Switchable>("Exit") };
+        });
+        PlayerLoop.Step();
+        SwitchRegion[] plates = puzzle.Switches;
+
+        Enter(sphynx.unequippedItem, puzzle.SwitchSpawner1);
+        UseButton(sphynx);
+        PlayerLoop.Step();
+        Assert.Equal(1, Count("Crate one(Clone)"));
+        Assert.True(puzzle.Door1.SwitchedOn);
+        Assert.False(puzzle.SwitchSpawner1.Enabled || puzzle.SwitchSpawner2.Enabled);
+        Press(plates, 1, 0, 0, 1);
+        Press(plates, 0, 1, 0, 1);
+        Assert.Equal(new[] { 0, 0, 1, 0, 0, 1 }, States(puzzle.EffectProxies));
+        Enter(goal, Crate());
+        Assert.Equal(new[] { 0, 0, 0, 0, 0, 0 }, States(puzzle.EffectProxies));
+        Assert.False(puzzle.Door1.SwitchedOn);
+        Assert.True(puzzle.SwitchSpawner1.On && !puzzle.SwitchSpawner1.Enabled && puzzle.SwitchSpawner2.Enabled);
+
+        Exit(sphynx.unequippedItem, puzzle.SwitchSpawner1);
+        Enter(sphynx.unequippedItem, puzzle.SwitchSpawner2);
+        UseButton(sphynx);
+        PlayerLoop.Step();
+        Assert.Equal(1, Count("Crate two(Clone)"));
+        Press(plates, 0, 1, 1, 0);
+        Press(plates, 1, 0, 1, 0);
+        Assert.Equal(new[] { 0, 0, 0, 1, 1, 0 }, States(puzzle.EffectProxies));
+        Enter(Breaker(puzzle), Crate());
+        Assert.True(!puzzle.SwitchSpawner2.On && puzzle.SwitchSpawner2.Enabled);
+        Assert.False(goal.PuzzleCompleteTargets[0].SwitchedOn);
+        Enter(goal, Crate());
+        Assert.True(goal.PuzzleCompleteTargets[0].SwitchedOn);
+    }
+
+    [Fact]
+    public void CauldronTakesItsFourIngredientsThenTheHairballDropsTheShard()
+    {
+        PuzMixologyCauldron cauldron = null;
+        ActorCasey casey = null;
+        DeathQuipPanel quips = null;
+        PlayLevel(r =>
+        {
+            quips = QuipPage();
+            casey = Hero<ActorCasey>("Casey");
+            Hero<ActorSphynx>("Sphynx", -8f);
+            cauldron = Make<PuzMixologyCauldron>("Cauldron");
+            cauldron.targetTypes = new[] { TargetType.Door };
+            cauldron.switchable = new Switchable[0];
+            cauldron.UnlockOnce = false;
+            cauldron.vfxSplash = Make<ParticleSystem>("Splash", 0f, 0f, cauldron);
+            cauldron.goSphynxWarp = Make<Transform>("Warp", 4f, 2f).gameObject;
+            cauldron.goHairball = Make<Transform>("Hairball spot").gameObject;
+            cauldron.goHairball.SetActive(false);
+            cauldron.BanterHairball = Make<TriggerBanter>("Hairball banter");
+            cauldron.BanterHairball.triggeredBy = new[] { QuipActor.Casey };
+            cauldron.BanterHairball.banter = new List<Quip> { new Quip { textKey = "hack_hack", saidBy = QuipActor.Sphynx } };
+            cauldron.goShard = Make<SwitchableMover>("Shard", 0f, 10f);
+            cauldron.goShard.Points = new[] { cauldron.goShard.transform, Make<Transform>("Shard ledge", 0f, 6f) };
+        });
+        PlayerLoop.Step();
+        foreach (string name in new[] { "Crushed Scarab Juice", "Mummified Princess Head", "Ounce of Slime", "Drowned Rat", "Hairball" })
+        {
+            var item = Make<PuzMixologyItem>(name);
+            item.gameObject.AddComponent<Rigidbody>();
+            item.gameObject.AddComponent<BoxCollider>();
+            item.targetTypes = new[] { TargetType.Door };
+            item.Cauldron = cauldron;
+            PlayerLoop.Step();
+            casey.currentlyUsing = item;
+            item.Equip(casey);
+            Enter(item, cauldron);
+            Assert.True(item.Use());
+            PlayerLoop.Step();
+            Assert.True(item == null);
+            Assert.Same(casey.unequippedItem, casey.currentlyUsing);
+            if (name == "Drowned Rat")
+            {
+                Assert.Equal(new Vector3(4f, 2f, 0f), ActorSphynx.currInstance.transform.position);
+                Assert.True(cauldron.goHairball.activeSelf);
+                Assert.Equal("hack_hack", quips.quipLocalizer.key);
+            }
+        }
+        Assert.True(cauldron.EventShardDrop);
+        PlayerLoop.Run(2f);
+        Assert.Equal(new Vector3(0f, 6f, 0f), cauldron.goShard.transform.position);
+    }
+
+    [Fact]
+    public void KeyOpensItsDoorOnceAndIsUsedUp()
+    {
+        Sound();
+        var casey = Hero<ActorCasey>("Casey");
+        var gate = Make<Switchable>("Gate");
+        var door = Make<DoorTarget>("Tomb door");
+        var other = Make<DoorTarget>("Other door");
+        door.targetTypes = other.targetTypes = new[] { TargetType.Door };
+        door.switchable = new[] { gate };
+        other.switchable = new Switchable[0];
+        Func<string, DoorTarget[], KeyItem> key = (name, doors) =>
+        {
+            var k = Make<KeyItem>(name);
+            k.gameObject.AddComponent<Rigidbody>();
+            k.gameObject.AddComponent<BoxCollider>();
+            k.targetTypes = new[] { TargetType.Door };
+            k.doors = doors;
+            return k;
+        };
+        var wrongKey = key("Other key", new[] { other });
+        var tombKey = key("Tomb key", new[] { door });
+        var skeletonKey = key("Skeleton key", new DoorTarget[0]);
+        PlayerLoop.Step();
+        foreach (var k in new[] { wrongKey, tombKey, skeletonKey })
+        {
+            casey.currentlyUsing = k;
+            k.Equip(casey);
+            Enter(k, door);
+            k.Use();
+        }
+        PlayerLoop.Step();
+        Assert.True(gate.SwitchedOn);
+        Assert.True(tombKey == null);
+        Assert.False(wrongKey == null);
+        Assert.False(skeletonKey == null);
+    }
+
+    [Fact]
+    public void CheckpointSelectsItsCatIdolAndTurnsTheOthersOff()
+    {
+        Sound();
+        var casey = Hero<ActorCasey>("Casey");
+        var idols = new[] { Make<CatIdol>("Idol 1"), Make<CatIdol>("Idol 2") };
+        var checkpoints = idols.Select((idol, i) =>
+        {
+            idol.ThingToToggle = Make<Switchable>("Idol light " + i);
+            var cp = Make<TriggerCheckpoint>("Checkpoint " + i, i * 20f);
+            cp.CatIdol = idol;
+            cp.RestoreLives = false;
+            return cp;
+        }).ToArray();
+        PlayerLoop.Step();
+        Enter(checkpoints[0], casey);
+        Assert.True(idols[0].ThingToToggle.SwitchedOn);
+        Enter(checkpoints[1], casey);
+        Assert.False(idols[0].ThingToToggle.SwitchedOn);
+        Assert.True(idols[1].ThingToToggle.SwitchedOn);
+    }
+
+    [Fact]
+    public void CatDoorLetsOnlyTheSphynxThrough()
+    {
+        Sound();
+        var casey = Hero<ActorCasey>("Casey", -3f);
+        var sphynx = Hero<ActorSphynx>("Sphynx", -3f);
+        var door = Make<CatDoor>("Cat door");
+        door.TopCollider = Make<BoxCollider>("Top", 0f, 2f, door).gameObject;
+        door.DoorCollider = Make<BoxCollider>("Door", 0f, 0f, door).gameObject;
+        door.BottomCollider = Make<BoxCollider>("Bottom", 0f, -1f, door).gameObject;
+        door.AnimationTrigger = Make<BoxCollider>("Swing", 0f, 0f, door).gameObject;
+        door.ProgArtBlockToFlip = Make<Transform>("Flap", 0f, 0f, door).gameObject;
+        int level = LayerMask.NameToLayer("Level"), open = LayerMask.NameToLayer("LevelMinusSphynx");
+        door.DoorCollider.layer = level;
+        PlayerLoop.Step();
+
+        Enter(door.BottomCollider.transform, casey);
+        Enter(door.AnimationTrigger.transform, casey);
+        Enter(casey.unequippedItem, door.TopCollider.transform);
+        UseButton(casey);
+        Assert.Equal(level, door.DoorCollider.layer);
+        Assert.Equal(Quaternion.identity, door.ProgArtBlockToFlip.transform.localRotation);
+
+        Enter(door.BottomCollider.transform, sphynx);
+        Enter(door.AnimationTrigger.transform, sphynx);
+        Assert.Equal(open, door.DoorCollider.layer);
+        Assert.Equal(90f, door.ProgArtBlockToFlip.transform.localRotation.eulerAngles.z, 1);
+        Exit(door.BottomCollider.transform, sphynx);
+        Exit(door.AnimationTrigger.transform, sphynx);
+        Assert.Equal(level, door.DoorCollider.layer);
+        Assert.Equal(Quaternion.identity, door.ProgArtBlockToFlip.transform.localRotation);
+        Enter(sphynx.unequippedItem, door.TopCollider.transform);
+        UseButton(sphynx);
+        Assert.Equal(open, door.DoorCollider.layer);
     }
 }
 
