@@ -46,6 +46,7 @@ public class LevelTests : EngineTest
         var go = new GameObject(name, typeof(Rigidbody), typeof(CapsuleCollider), typeof(GameCameraTarget));
         go.transform.position = new Vector3(x, y, 0f);
         go.GetComponent<Rigidbody>().useGravity = false;   // standing on the floor
+        if (SoundSystem.GetInstance == null) Sound();
         T hero = go.AddComponent<T>();
         hero.enabled = false;
         hero.unequippedItem = Make<Unequipped>("Hand", x, y, hero);
@@ -1082,6 +1083,222 @@ public class LevelTests : EngineTest
         Enter(sphynx.unequippedItem, door.TopCollider.transform);
         UseButton(sphynx);
         Assert.Equal(open, door.DoorCollider.layer);
+    }
+
+    // ---- Props
+
+    static void Hit(Component target, DeathType how = DeathType.Impaled)
+    {
+        target.GetComponent<Attackable>().Attack(new Attackable.AttackInfo { Damage = 1, DeathTypeFromAttack = how });
+    }
+
+    static Combustable Burnable(string name, float x = 0f, Component parent = null)
+    {
+        var c = Make<Combustable>(name, x, 0f, parent);
+        c.GetComponent<Target>().targetTypes = new[] { TargetType.Combustable };
+        c.targetTypes = new[] { TargetType.Combustable };
+        return c;
+    }
+
+    [Fact]
+    public void BarrelsBreakIntoTheirPrefabOrAWeightedItemAndCountAsSmashed()
+    {
+        Barrel barrel = null;
+        RandomSpawningBarrel urn = null;
+        var root = PlayLevel(r =>
+        {
+            barrel = Make<Barrel>("Barrel", 2f);
+            barrel.PrefabToSpawn = Prefab("Coin");
+            urn = Make<RandomSpawningBarrel>("Urn", 4f);
+            urn.DestroyFXPrefab = Prefab("Shards");
+            urn.ItemLookupTable = ScriptableObject.CreateInstance<LookupTable>();
+            urn.ItemLookupTable.Table = new List<LookupTable.GameObjectWeightPair>
+            {
+                new LookupTable.GameObjectWeightPair { GameObject = Prefab("Scarab"), RelativeWeight = 0 },
+                new LookupTable.GameObjectWeightPair { GameObject = Prefab("Ankh"), RelativeWeight = 2 },
+            };
+        });
+        PlayerLoop.Step();
+        int smashed = ProgressManager.GetInstance.GetLevelProgressValue(ProgressCode.SmashedSmashables);
+        Hit(barrel);
+        Hit(urn);
+        PlayerLoop.Step();
+        Assert.True(barrel == null && urn == null);
+        Assert.Equal(new Vector3(2f, 0f, 0f), root.transform.Find("Coin(Clone)").position);
+        Assert.NotNull(root.transform.Find("Ankh(Clone)"));
+        Assert.Equal(0, Count("Scarab(Clone)"));
+        Assert.Equal(1, Count("Shards(Clone)"));
+        Assert.Equal(smashed + 2, ProgressManager.GetInstance.GetLevelProgressValue(ProgressCode.SmashedSmashables));
+    }
+
+    [Fact]
+    public void IncendiaryBarrelSetsFireAroundItAndLightsWhatItDrops()
+    {
+        IncendiaryBarrel barrel = null;
+        Combustable hay = null;
+        var root = PlayLevel(r =>
+        {
+            barrel = Make<IncendiaryBarrel>("Oil barrel");
+            Burnable("Oil barrel").targetTypes = new[] { TargetType.Combustable };
+            barrel.GetComponent<Combustable>().targetTypes = new[] { TargetType.Combustable };
+            var torch = Prefab("Torch");
+            Burnable("Flame", 0f, torch.transform);
+            barrel.PrefabToSpawn = torch;
+            hay = Burnable("Hay", 1f);
+        });
+        PlayerLoop.Step();
+        Enter(barrel, hay);
+        Hit(barrel, DeathType.Incinerated);
+        PlayerLoop.Step();
+        Assert.True(barrel == null);
+        Assert.True(hay.isBurning);
+        Assert.True(root.transform.Find("Torch(Clone)").GetComponentInChildren<Combustable>().isBurning);
+    }
+
+    [Fact]
+    public void MetalCrateShrugsOffHitsAndGreasesOnce()
+    {
+        var crate = Make<MetalCrate>("Metal crate");
+        crate.rigidbody.isKinematic = true;
+        PlayerLoop.Step();
+        Hit(crate);
+        PlayerLoop.Run(0.5f);
+        Assert.Equal(Vector3.zero, crate.transform.position);
+        Assert.True(crate.Grease());
+        Assert.False(crate.Grease());
+        PlayerLoop.Run(0.5f);
+        Assert.True(crate.transform.position.y < -0.5f);
+    }
+
+    [Fact]
+    public void HitSteamPipeStopsLeakingForFiveSecondsAndSteamHurtsTheSphynxAndPutsOutFire()
+    {
+        Sound();
+        var sphynx = Hero<ActorSphynx>("Sphynx");
+        int injuries = 0;
+        sphynx.OnInjure += (s, e) => injuries++;
+        var pipe = Make<SteamPipe>("Pipe");
+        pipe.gameObject.AddComponent<AudioSource>();
+        var steam = Make<Steam>("Steam", 0f, -1f, pipe);
+        pipe.SteamLeak = steam.gameObject;
+        var torch = Burnable("Torch");
+        PlayerLoop.Step();
+        torch.Ignite(false);
+        Enter(steam, torch);
+        Enter(steam, sphynx);
+        Assert.False(torch.isBurning);
+        Assert.Equal(1, injuries);
+
+        Hit(pipe);
+        Assert.False(steam.gameObject.activeSelf);
+        PlayerLoop.Run(4.8f);
+        Assert.False(steam.gameObject.activeSelf);
+        PlayerLoop.Run(0.4f);
+        Assert.True(steam.gameObject.activeSelf);
+        pipe.Switch(null, true);
+        PlayerLoop.Run(6f);
+        Assert.False(steam.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void PlatformsLetHeroesUpFromBelowRideASineAndCollapseAfterAStep()
+    {
+        var casey = Hero<ActorCasey>("Casey", 0f, -2f);
+        var ledge = Make<OneWayPlatform>("Ledge");
+        ledge.AffectedActors = new Actor[] { casey };
+        var lift = Make<Platform_Sine>("Sine lift", 5f);
+        lift.rigidbody.useGravity = false;
+        lift.DeltaHeight = 2f;
+        lift.PeriodSeconds = 4f;
+        lift.Offset = 0f;
+        var shaky = Make<ShakyPlatform>("Shaky");
+        shaky.animation.clip = new AnimationClip { name = "Collapse" };
+        shaky.StableForXSeconds = 1f;
+        shaky.RespawnAfterXSeconds = 2f;
+        PlayerLoop.Step();
+        Assert.True(Physics.GetIgnoreCollision(casey.collider, ledge.collider));
+        casey.transform.position = new Vector3(0f, 1f, 0f);
+        PlayerLoop.Step(0.02f);
+        Assert.False(Physics.GetIgnoreCollision(casey.collider, ledge.collider));
+
+        shaky.SendMessage("OnCollisionEnter", new Collision(casey.collider, Vector3.down));
+        PlayerLoop.Run(0.9f);
+        Assert.False(shaky.animation.isPlaying);
+        PlayerLoop.Run(0.2f);
+        Assert.True(shaky.animation.IsPlaying("Collapse"));
+        Assert.InRange(lift.transform.position.y, 0.5f, 4f);   // it trails the curve: each step closes 1/50 of the gap
+        PlayerLoop.Run(2f);
+        Assert.False(shaky.animation.isPlaying);
+    }
+
+    [Fact]
+    public void ZonesBlowSlideAndLiftTheHeroes()
+    {
+        var casey = Hero<ActorCasey>("Casey");
+        var wind = Make<ForceZone>("Wind");
+        wind.Force = 20f;
+        wind.DirectionTarget = Make<Transform>("Downwind", 10f);
+        var slide = Make<WaterslideRegion>("Slide");
+        var step = Make<RaisedFloor>("Step", 0f, -0.5f);
+        var torch = Burnable("Torch", 0f, casey);
+        PlayerLoop.Step();
+        torch.Ignite(false);
+
+        Enter(wind, casey);
+        Stay(wind, casey);
+        Assert.Equal(new Vector3(2f, 0f, 0f), casey.rigidbody.velocity, new VectorNear());
+        Assert.True(casey.ThrowMode);
+        Assert.False(torch.isBurning);
+
+        Enter(slide, casey);
+        Assert.True(casey.WaterslideMode);
+        Exit(slide, casey);
+        Assert.False(casey.WaterslideMode);
+
+        Stay(step, casey);
+        Assert.Equal(new Vector3(0f, 0f, 0f), casey.RenderOffset);
+        casey.transform.position = new Vector3(0f, -0.5f, 0f);
+        Stay(step, casey);
+        Assert.Equal(new Vector3(0f, 0.5f, 0f), casey.RenderOffset, new VectorNear());
+        Exit(step, casey);
+        Assert.Equal(Vector3.zero, casey.RenderOffset);
+    }
+
+    [Fact]
+    public void SconceShowsFlamesWhileItsTorchBurnsAndEffectsPlayOutAndGo()
+    {
+        var sconce = Make<Sconce>("Sconce");
+        sconce.particles = Make<Transform>("Flames", 0f, 0f, sconce).gameObject;
+        var torch = Burnable("Torch", 0f, sconce);
+        var camera = Make<Camera>("Main Camera", 0f, 0f);
+        camera.tag = "MainCamera";
+        camera.transform.position = new Vector3(0f, 0f, -10f);
+        var sparks = new GameObject("Sparks", typeof(MeshRenderer));
+        sparks.renderer.sharedMaterial = new Material((Shader)null);
+        sparks.SetActive(false);
+        var anim = sparks.AddComponent(typeof(Sconce).Assembly.GetType("AnimateTiledTexture"));
+        Set(anim, "columns", 2);
+        Set(anim, "rows", 2);
+        Set(anim, "framesPerSecond", 10f);
+        Set(anim, "bOnceThenDestroy", true);
+        sparks.SetActive(true);
+        var smoke = Make<AutoDestruct>("Smoke");
+        smoke.TimeToLive = 1f;
+        PlayerLoop.Step();
+        Assert.False(sconce.particles.activeSelf);
+        torch.Ignite(false);
+        Assert.True(sconce.particles.activeSelf);
+        torch.Extinguish();
+        Assert.False(sconce.particles.activeSelf);
+
+        Material tiles = sparks.renderer.sharedMaterial;
+        Assert.Equal(new Vector2(0.5f, 0.5f), tiles.GetTextureScale("_MainTex"));
+        Assert.Equal(new Vector2(0.5f, 0f), tiles.GetTextureOffset("_MainTex"));
+        PlayerLoop.Run(0.25f);
+        Assert.Equal(new Vector2(0.5f, 0.5f), tiles.GetTextureOffset("_MainTex"));
+        PlayerLoop.Run(0.8f);
+        Assert.True(sparks == null);
+        Assert.True(smoke == null);
     }
 }
 
