@@ -676,4 +676,59 @@ public class UiTests : EngineTest
         Assert.Equal("Level1", Application.loadedLevelName);
         Assert.Empty(PlayerLoop.exceptions);
     }
+
+    // ---- 6. achievements ----
+
+    [Fact]
+    public void ReportedProgressUnlocksAnAchievementThePopupShowsItAndTheListMarksIt()
+    {
+        Manager<ProgressManager>();
+        Manager<SoundSystem>();
+        AchievementsManager achievements = Manager<AchievementsManager>();
+        PanelManager panels = UiRoot();
+        GameObject tutorialPage, popupPage, listPage;
+        panels.tutorialPanelController = Page<TutorialPanelController>(panels, "Tutorial", out tutorialPage);
+        var popup = panels.achievementUnlockedPanelController = Page<AchievementUnlockedPanelController>(panels, "AchievementUnlocked", out popupPage);
+        popup.isOverlay = popup.earlyCycle = true;
+        popup.secondsToDisplay = 2f;
+        var unlocked = popupPage.AddComponent<AchievementUnlockedPanel>();
+        unlocked.Title = Add<UILabel>(popupPage, "Title");
+        unlocked.Icon = Add<UISprite>(popupPage, "Icon");
+        var list = Page<AchievementsPanelController>(panels, "Achievements", out listPage);
+        var scroll = Add<UIPanel>(listPage, "Scroll").gameObject;
+        list.achievementsRoot = scroll.AddComponent<UIDraggablePanel>();
+        list.achievmentGrid = Add<UIGrid>(scroll, "Grid");
+        list.achievmentGrid.gameObject.AddComponent<BoxCollider>();
+        list.backButton = Add<UIDraggingKeys>(listPage, "Back");
+        GameObject button = Prefab("AchievementButton");
+        var achievementButton = button.AddComponent<AchievementButton>();
+        achievementButton.tileLabel = Add<UILabel>(button, "Title");
+        achievementButton.requirementLabel = Add<UILabel>(button, "Requirement");
+        achievementButton.unlockedSprite = Add<UISprite>(button, "Icon");
+        button.AddComponent<UIDraggingKeys>();
+        button.AddComponent<UIPanel>();
+        list.achievementButtonPrefab = button;
+        ActorCasey casey = Hero<ActorCasey>("Casey", Vector3.zero);
+        new GameObject("Tutorial zone", typeof(BoxCollider)).AddComponent<TriggerTutorial>().SendMessage("OnTriggerEnter", casey.collider);
+        Frames();
+
+        PlayerLoop.Run(0.2f);
+        Assert.True(Shown(tutorialPage) && Shown(popupPage));
+        Assert.Equal("Student", unlocked.Title.text);
+        Assert.Equal("icon_achievement_ViewTutorials", unlocked.Icon.spriteName);
+        Assert.True(casey.IsCelebrating);
+        PlayerLoop.Run(2f);
+        Assert.False(Shown(popupPage));
+        Assert.True(Shown(tutorialPage));
+
+        panels.currentPanelController = list;
+        Frames();
+        int count = achievements.AchievementsTable.Achievements.Count;
+        Assert.Equal(count, list.achievmentGrid.transform.childCount);
+        AchievementButton[] buttons = list.achievmentGrid.GetComponentsInChildren<AchievementButton>();
+        Assert.Equal(count, buttons.Length);
+        Assert.Equal(new[] { "Student" }, Array.ConvertAll(Array.FindAll(buttons, b => b.unlockedSprite.enabled), b => b.tileLabel.text));
+        Assert.Equal("View a tutorial", buttons[0].requirementLabel.text);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
 }
