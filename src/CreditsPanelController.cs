@@ -13,6 +13,12 @@ public class CreditsPanelController : PanelController {
 			PlayCredits();
 		return isPanelOpen;
 	}
+	public override void DisablePanel ()
+	{
+		// The back button hidden for the end-game credits returns for the next opening.
+		NGUITools.SetActive(backButton.gameObject, true);
+		base.DisablePanel();
+	}
 	void PlayCredits()
 	{
 		panel.GetComponent<CreditsPanel>().StartPlaying();

@@ -731,4 +731,61 @@ public class UiTests : EngineTest
         Assert.Equal("View a tutorial", buttons[0].requirementLabel.text);
         Assert.Empty(PlayerLoop.exceptions);
     }
+
+    // ---- 7. credits ----
+
+    static CreditsPanelController Credits(PanelManager panels, out GameObject page)
+    {
+        var credits = panels.creditsPanelController = Page<CreditsPanelController>(panels, "Credits", out page);
+        credits.backButton = Add<BackButton>(page, "Back");
+        var roll = page.AddComponent<CreditsPanel>();
+        roll.creditSource = (TextAsset)Resources.Load("credits.json", typeof(TextAsset));
+        roll.window = page.GetComponent<UIPanel>();
+        roll.window.clipRange = new Vector4(0f, 0f, 800f, 600f);
+        roll.scrollRoot = Add<UIGrid>(page, "Lines");
+        roll.scrollRoot.arrangement = UIGrid.Arrangement.Vertical;
+        GameObject line = Prefab("Line");
+        Component credit = line.AddComponent(Type.GetType("CredistLine, Game"));
+        credit.GetType().GetField("label").SetValue(credit, Add<UILabel>(line, "Label"));
+        roll.linePrefab = line;
+        return credits;
+    }
+
+    [Fact]
+    public void CreditsRollFromTheirFileAfterTheFinalCutsceneAndFromOptionsWithABackButton()
+    {
+        Manager<SoundSystem>();
+        PanelManager panels = UiRoot();
+        GameObject page, optionsPage;
+        CreditsPanelController credits = Credits(panels, out page);
+        var options = Page<PanelController>(panels, "Options", out optionsPage);
+        Add<UIOpenPanel>(optionsPage, "Credits").panelController = credits;
+        new GameObject("Main Camera", typeof(Camera));
+        var sequence = new GameObject("Cutscene").AddComponent<CutsceneSequence>();
+        sequence.cutsceneCamera = Add<Camera>(sequence.gameObject, "Cutscene Camera");
+        var roll = Add<RollCredits>(sequence.gameObject, "Roll");
+        roll.secondsDuration = 30f;
+        sequence.cutsceneElements = new CutsceneElement[] { roll };
+        Frames();
+
+        Assert.Same(credits, panels.currentPanelController);
+        Assert.True(Shown(page));
+        Assert.False(Shown(credits.backButton.gameObject));
+        UILabel[] lines = page.transform.Find("Lines").GetComponentsInChildren<UILabel>();
+        Assert.Equal(new[] { "Credits", "Casey & Sphynx", "Made with Unity and NGUI", "Thanks for playing!" }, Array.ConvertAll(lines, l => l.text));
+        Assert.Equal(47f, lines[0].transform.localScale.x);
+        Assert.Equal(27f, lines[2].transform.localScale.x);
+        float y = page.transform.Find("Lines").localPosition.y;
+        PlayerLoop.Run(1f);
+        Assert.Equal(y + 70f, page.transform.Find("Lines").localPosition.y, 0);
+
+        panels.currentPanelController = options;
+        Frames();
+        UICamera.Click(optionsPage.transform.Find("Credits").gameObject);
+        Frames();
+        Assert.True(Shown(page));
+        Assert.InRange(page.transform.Find("Lines").localPosition.y, -300f, -295f);
+        Assert.True(Shown(credits.backButton.gameObject));
+        Assert.Empty(PlayerLoop.exceptions);
+    }
 }
