@@ -78,12 +78,16 @@ public class SceneLoadManager : Singleton<SceneLoadManager>
     }
 
     /// <summary>
-    /// Records the finished level's score and time, reports it, and loads the level after it.
+    /// Records the finished level's score and time and reports it (a played level only, not a
+    /// cutscene), and loads the level after it.
     /// </summary>
     public void NextLevel()
     {
-        Singleton<ProgressManager>.GetInstance.FinishLevel();
-        Singleton<ReportingManager>.GetInstance.ReportFinishLevel();
+        if (CurrLevelRoot.sceneType == SceneType.Normal)
+        {
+            Singleton<ProgressManager>.GetInstance.FinishLevel();
+            Singleton<ReportingManager>.GetInstance.ReportFinishLevel();
+        }
         LoadLevel(CurrLevelRoot.nextLevelName);
     }
 
