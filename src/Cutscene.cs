@@ -37,7 +37,8 @@ public class CutsceneSequence : VALVAVELBehaviour
 		// start it
 		element.StartElement();
 		
-		// get ready for the next element
+		// get ready for the next element (only one may be pending, also when skipping through)
+		CancelInvoke("NextElement");
 		Invoke("NextElement", element.secondsDuration);
 	}
 	
@@ -90,8 +91,8 @@ public class CutsceneSequence : VALVAVELBehaviour
 			NextElement();
 		}
 		
-		// if we skipped to the end, just finish the sequence
-		if(cutsceneIndex == cutsceneElements.Length)
+		// if we skipped to the end, just finish the sequence (unless an EndCutscene already did)
+		if(cutsceneIndex == cutsceneElements.Length && currentCustsceneSequence == this)
 			NotifyEndOfSequence();
 	}
 }

@@ -9,13 +9,12 @@ public class CutscenePanel : VALVAVELBehaviour {
 	}
 	
 	void OnClick() {
-		// A click skips. OnCancel instead ends the sequence and loads the next level.
+		// A click skips. OnCancel instead ends the sequence, which loads the next level.
 		CutsceneSequence.currentCustsceneSequence.NotifySkip();
 	}
 
     void OnCancel()
     {
         CutsceneSequence.currentCustsceneSequence.NotifyEndOfSequence();
-        Singleton<SceneLoadManager>.GetInstance.NextLevel();
     }
 }

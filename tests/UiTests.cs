@@ -788,4 +788,108 @@ public class UiTests : EngineTest
         Assert.True(Shown(credits.backButton.gameObject));
         Assert.Empty(PlayerLoop.exceptions);
     }
+
+    // ---- 8. cutscene player ----
+
+    /// <summary>
+    /// Cutscene1 as its scene holds it: the main camera, a cutscene camera and the sequence
+    /// A (freeze), A to B (move), C (freeze), a label shown while reached, the end; and the
+    /// cutscene page whose tap skips. Boot managers too; returns the loader.
+    /// </summary>
+    static SceneLoadManager CutsceneScene(out GameObject page, params float[] durations)
+    {
+        Manager<ProgressManager>();
+        Manager<ReportingManager>();
+        Manager<SoundSystem>();
+        Manager<GameCamera>();
+        Music("Level1");
+        SceneLoadManager loader = Manager<SceneLoadManager>();
+        PanelManager panels = UiRoot();
+        GameObject loadingPage;
+        Loading(panels, out loadingPage);
+        panels.cutscenePanelController = Page<CutscenePanelController>(panels, "Cutscene", out page);
+        page.AddComponent<BoxCollider>();
+        page.AddComponent<CutscenePanel>().cancelButton = Add<UIButton>(page, "Cancel").gameObject;
+        Level(LevelName.Level1, SceneType.Normal, LevelName.Tutorial, Input);
+        Level(LevelName.Cutscene1, SceneType.Cutscene, LevelName.Level1, () =>
+        {
+            new GameObject("Main Camera", typeof(Camera));
+            var sequence = new GameObject("Sequence").AddComponent<CutsceneSequence>();
+            sequence.cutsceneCamera = Add<Camera>(sequence.gameObject, "Cutscene Camera");
+            sequence.cutsceneCamera.gameObject.SetActive(false);
+            Transform a = Add<Transform>(sequence.gameObject, "A"), b = Add<Transform>(sequence.gameObject, "B"), c = Add<Transform>(sequence.gameObject, "C");
+            b.position = new Vector3(10f, 0f, 0f);
+            c.position = new Vector3(0f, 5f, 0f);
+            var atA = Add<FreezeCamera>(sequence.gameObject, "At A");
+            atA.atTransform = a;
+            var move = Add<MoveCamera>(sequence.gameObject, "A to B");
+            move.startTransform = a;
+            move.endTransform = b;
+            var atC = Add<FreezeCamera>(sequence.gameObject, "At C");
+            atC.atTransform = c;
+            var show = Add<ShowOrHideThings>(sequence.gameObject, "Title");
+            show.showLabel = Add<UILabel>(show.gameObject, "Label");
+            show.setToVisibleImmediately = true;
+            sequence.cutsceneElements = new CutsceneElement[] { atA, move, atC, show, Add<EndCutscene>(sequence.gameObject, "End") };
+            for (int i = 0; i < durations.Length; i++) sequence.cutsceneElements[i].secondsDuration = durations[i];
+        });
+        Frames();
+        loader.LoadLevel(LevelName.Cutscene1);
+        while (CutsceneSequence.currentCustsceneSequence == null) PlayerLoop.Step();
+        return loader;
+    }
+
+    static Vector3 CutsceneCamera() { return GameObject.Find("Cutscene Camera").transform.position; }
+    static bool TitleShown() { return GameObject.Find("Label") != null; }
+
+    [Fact]
+    public void CutsceneRunsItsElementsInOrderForTheirDurationsAndThenLoadsTheNextLevelOnce()
+    {
+        GameObject page;
+        CutsceneScene(out page, 1f, 2f, 1f, 1f, 1f);
+        PlayerLoop.Run(0.5f);
+        Assert.True(Shown(page));
+        Assert.Equal("Level1", MusicSystem.GetInstance.currTrackName);
+        Assert.Null(GameObject.Find("Main Camera"));
+        Assert.Equal(Vector3.zero, CutsceneCamera());
+        Assert.False(TitleShown());
+        PlayerLoop.Run(1.5f);
+        Assert.InRange(CutsceneCamera().x, 7f, 8f);
+        PlayerLoop.Run(1.5f);
+        Assert.Equal(new Vector3(0f, 5f, 0f), CutsceneCamera());
+        Assert.False(TitleShown());
+        PlayerLoop.Run(1f);
+        Assert.True(TitleShown());
+        PlayerLoop.Run(1f);
+        Assert.False(TitleShown());
+        Assert.Equal("Cutscene1", Application.loadedLevelName);
+        PlayerLoop.Run(1.5f);
+        Assert.Equal("Level1", Application.loadedLevelName);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
+    public void SkippingPastAMoveKeepsLaterDurationsAndSkippingTheEndOrCancellingLoadsOnce()
+    {
+        GameObject page;
+        SceneLoadManager loader = CutsceneScene(out page, 1f, 2f, 1f, 3f, 5f);
+        PlayerLoop.Run(0.5f);
+        UICamera.Click(page);
+        Assert.Equal(new Vector3(0f, 5f, 0f), CutsceneCamera());
+        PlayerLoop.Run(2.5f);
+        Assert.True(TitleShown());
+
+        UICamera.Click(page);
+        UICamera.Click(page);
+        PlayerLoop.Run(0.5f);
+        Assert.Equal("Level1", Application.loadedLevelName);
+        Assert.Empty(PlayerLoop.exceptions);
+
+        loader.LoadLevel(LevelName.Cutscene1);
+        PlayerLoop.Run(1f);
+        page.SendMessage("OnCancel");
+        PlayerLoop.Run(0.5f);
+        Assert.Equal("Level1", Application.loadedLevelName);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
 }
