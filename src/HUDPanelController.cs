@@ -20,7 +20,10 @@ public class HUDPanelController : PanelController
 
     public void SetTouchControls(bool on)
     {
-        // Touch controls are toggled through NGUI so the whole child hierarchy follows.
+        // Touch controls are toggled through NGUI so the whole child hierarchy follows. The input
+        // manager sets them as a level starts, before the HUD has opened: the panel is looked up
+        // as opening does.
+        CheckPanel();
         GameObject touchControls = panel.GetComponent<HUDPanel>().touchControls.gameObject;
         NGUITools.SetActive(touchControls, on);
     }

@@ -34,9 +34,10 @@ class ToolTipMount : VALVAVELBehaviour
 		}
 		else
 		{
+			// Through SetUseIcon, so the bubble shows or hides with the icon.
 			if (toolTipContainer.UseIcon.spriteName != useIcon)
 			{
-				toolTipContainer.UseIcon.spriteName = useIcon;
+				toolTipContainer.SetUseIcon(useIcon);
 			}
 			
 			// Cancelling before rescheduling keeps exactly one pending EndToolTip, so the tooltip

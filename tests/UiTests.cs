@@ -56,6 +56,14 @@ public class UiTests : EngineTest
         return boot;
     }
 
+    /// <summary>Adds a component of the game's that is not public and sets one of its fields, as the inspector does.</summary>
+    static Component Internal(GameObject go, string type, string field, object value)
+    {
+        Component c = go.AddComponent(Type.GetType(type + ", Game"));
+        c.GetType().GetField(field).SetValue(c, value);
+        return c;
+    }
+
     static T Manager<T>() where T : Component { return Add<T>(Boot(), typeof(T).Name); }
 
     /// <summary>A prefab: an object under an inactive holder, so that it is not live but its copies are.</summary>
@@ -745,8 +753,7 @@ public class UiTests : EngineTest
         roll.scrollRoot = Add<UIGrid>(page, "Lines");
         roll.scrollRoot.arrangement = UIGrid.Arrangement.Vertical;
         GameObject line = Prefab("Line");
-        Component credit = line.AddComponent(Type.GetType("CredistLine, Game"));
-        credit.GetType().GetField("label").SetValue(credit, Add<UILabel>(line, "Label"));
+        Internal(line, "CredistLine", "label", Add<UILabel>(line, "Label"));
         roll.linePrefab = line;
         return credits;
     }
@@ -891,5 +898,133 @@ public class UiTests : EngineTest
         PlayerLoop.Run(0.5f);
         Assert.Equal("Level1", Application.loadedLevelName);
         Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    // ---- 9. HUD ----
+
+    /// <summary>
+    /// The HUD page (face, lives, level gem label, touch controls, tooltip mount and prefab) and
+    /// Level1, holding the two heroes under their input manager (Casey with a tooltip activator
+    /// under Sphynx), a lever with a tooltip and a gem of 30. Loads Level1.
+    /// </summary>
+    static HUDPanel HudScene(out GameObject page)
+    {
+        Manager<ProgressManager>();
+        Manager<InventoryManager>();
+        Manager<SoundSystem>();
+        Manager<GameCamera>();
+        Music("Level1");
+        SceneLoadManager loader = Manager<SceneLoadManager>();
+        PanelManager panels = UiRoot();
+        panels.hudPanelController = Page<HUDPanelController>(panels, "HUD", out page);
+        var hud = page.AddComponent<HUDPanel>();
+        hud.spriteLives = Add<UISprite>(page, "Face");
+        hud.labelLives = Add<UILabel>(page, "Lives");
+        Add<UIGemUpdate>(page, "Gems");
+        hud.touchControls = Add<HUDTouchControlsPanel>(page, "Touch");
+        hud.toolTipMount = Add<UIAnchor>(page, "ToolTips");
+        GameObject tip = Prefab("ToolTip");
+        var container = tip.AddComponent<ToolTipContainer>();
+        container.UseIcon = Add<UISprite>(tip, "Icon");
+        container.ThoughtBubble = Add<UISprite>(tip, "Bubble");
+        typeof(ToolTipContainer).GetField("localizer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .SetValue(container, Add<UILabel>(tip, "Text").gameObject.AddComponent<UILocalize>());
+        hud.toolTipPrefab = container;
+        Level(LevelName.Level1, SceneType.Normal, LevelName.Tutorial, () =>
+        {
+            var players = new GameObject("Players");
+            players.SetActive(false);
+            ActorCasey casey = Hero<ActorCasey>("Casey", Vector3.zero);
+            ActorSphynx sphynx = Hero<ActorSphynx>("Sphynx", Vector3.zero);
+            foreach (ActorPlayerChar hero in new ActorPlayerChar[] { casey, sphynx })
+            {
+                hero.transform.parent = players.transform;
+                hero.gameObject.AddComponent<GameCameraTarget>();
+            }
+            sphynx.Head = Add<Transform>(sphynx.gameObject, "Head");
+            sphynx.Head.localPosition = new Vector3(0f, 1f, 0f);
+            Add<ToolTipActivator>(Add<Transform>(sphynx.gameObject, "Detector").gameObject, "Activator").targetTypes = new[] { TargetType.ToolTip };
+            players.AddComponent<PlayerInputManager>();
+            players.SetActive(true);
+            var lever = new GameObject("Lever", typeof(BoxCollider)).AddComponent<Target>();
+            lever.targetTypes = new[] { TargetType.SphynxHandles, TargetType.ToolTip };
+            Internal(lever.gameObject, "ToolTipMount", "toolTipKey", "lever_tip");
+            new GameObject("Gem", typeof(BoxCollider)).AddComponent<ItemGem>().Value = 30;
+        });
+        Frames();
+        loader.LoadLevel(LevelName.Level1);
+        PlayerLoop.Run(0.5f);
+        return hud;
+    }
+
+    [Fact]
+    public void HudShowsLivesFaceGemsTooltipsAndTouchControls()
+    {
+        GameObject page;
+        HUDPanel hud = HudScene(out page);
+        ActorCasey casey = ActorCasey.currInstance;
+        Assert.True(Shown(page));
+        Assert.Equal("x 9", hud.labelLives.text);
+        Assert.Equal("SphynxFace", hud.spriteLives.spriteName);
+        Assert.True(Shown(hud.touchControls.gameObject));
+
+        casey.SetLives(0);
+        Assert.Equal("x 0", hud.labelLives.text);
+        Assert.Equal("CaseyFaceDead", hud.spriteLives.spriteName);
+
+        UILabel gems = page.transform.Find("Gems").GetComponent<UILabel>();
+        Assert.Equal("$^ x 0", gems.text);
+        GameObject.Find("Gem").SendMessage("OnTriggerEnter", casey.collider);
+        PlayerLoop.Run(0.3f);
+        int shown = int.Parse(gems.text.Substring(5));
+        Assert.InRange(shown, 1, 29);
+        PlayerLoop.Run(1f);
+        Assert.Equal("$^ x 30", gems.text);
+
+        GameObject lever = GameObject.Find("Lever");
+        ActorSphynx sphynx = ActorSphynx.currInstance;
+        ToolTipActivator activator = sphynx.GetComponentInChildren<ToolTipActivator>();
+        activator.SendMessage("OnTriggerEnter", lever.collider);
+        Frames();
+        ToolTipContainer tip = hud.toolTipMount.GetComponentInChildren<ToolTipContainer>();
+        Assert.Equal("hud_use", tip.UseIcon.spriteName);
+        Assert.True(tip.ThoughtBubble.enabled);
+        Assert.Equal("lever_tip", tip.GetComponentInChildren<UILocalize>().key);
+        float y = tip.transform.position.y;
+        sphynx.transform.position += Vector3.up;
+        Frames();
+        Assert.True(tip.transform.position.y > y);
+        PlayerLoop.Run(1f);
+        Assert.NotNull(hud.toolTipMount.GetComponentInChildren<ToolTipContainer>());
+
+        activator.SendMessage("OnTriggerExit", lever.collider);
+        PlayerLoop.Run(0.3f);
+        Assert.Null(hud.toolTipMount.GetComponentInChildren<ToolTipContainer>());
+
+        PanelManager.GetInstance.hudPanelController.SetTouchControls(false);
+        Assert.False(Shown(hud.touchControls.gameObject));
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
+    public void TooltipShowsItsBubbleWhenAnIconArrivesAndHidesItWhenItGoes()
+    {
+        GameObject page;
+        HUDPanel hud = HudScene(out page);
+        Target lever = GameObject.Find("Lever").GetComponent<Target>();
+        lever.targetTypes = new[] { TargetType.ToolTip };
+        ActorSphynx.currInstance.GetComponentInChildren<ToolTipActivator>().SendMessage("OnTriggerEnter", lever.collider);
+        Frames();
+        ToolTipContainer tip = hud.toolTipMount.GetComponentInChildren<ToolTipContainer>();
+        Assert.False(tip.ThoughtBubble.enabled || tip.UseIcon.enabled);
+
+        lever.targetTypes = new[] { TargetType.SphynxHandles, TargetType.ToolTip };
+        Frames();
+        Assert.True(tip.ThoughtBubble.enabled && tip.UseIcon.enabled);
+        Assert.Equal("hud_use", tip.UseIcon.spriteName);
+
+        lever.targetTypes = new[] { TargetType.ToolTip };
+        Frames();
+        Assert.False(tip.ThoughtBubble.enabled || tip.UseIcon.enabled);
     }
 }
