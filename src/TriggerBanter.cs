@@ -47,8 +47,9 @@ public class TriggerBanter : VALVAVELBehaviour
 	{
 		if (triggered)
 		{
-			Singleton<PanelManager>.GetInstance.currentPanelController = Singleton<PanelManager>.GetInstance.quipPanelController;
+			// The banter marks the quip panel as pausing before it opens, so opening it pauses.
 			Singleton<DeathQuipPanel>.GetInstance.StartBanter(banter);
+			Singleton<PanelManager>.GetInstance.currentPanelController = Singleton<PanelManager>.GetInstance.quipPanelController;
 			
 			Destroy(this.gameObject);
 		}

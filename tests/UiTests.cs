@@ -1027,4 +1027,101 @@ public class UiTests : EngineTest
         Frames();
         Assert.False(tip.ThoughtBubble.enabled || tip.UseIcon.enabled);
     }
+
+    // ---- 10. death and banter quips ----
+
+    static DeathQuip Quip(string key, DeathType type, int weighting = 50, bool onGameOver = false)
+    {
+        return new DeathQuip { textKey = key, saidBy = QuipActor.Sphynx, deathFor = QuipActor.Casey, deathType = type, weighting = weighting, onGameOver = onGameOver };
+    }
+
+    static DeathQuipPanel QuipScene(out GameObject page)
+    {
+        Manager<ProgressManager>();
+        Manager<SoundSystem>();
+        Manager<GameCamera>();
+        SceneLoadManager loader = Manager<SceneLoadManager>();
+        PanelManager panels = UiRoot();
+        var quips = panels.quipPanelController = Page<PanelController>(panels, "Quip", out page);
+        quips.isOverlay = quips.earlyCycle = true;
+        var panel = page.AddComponent<DeathQuipPanel>();
+        panel.quipLocalizer = Add<UILabel>(page, "Text").gameObject.AddComponent<UILocalize>();
+        panel.quipSprite = Add<UISprite>(page, "Speaker");
+        panel.spriteNames = new[] { "CaseyQuip", "SphynxQuip" };
+        panel.nextBanterButton = Button(page, "Next", panel, "ContinueBanter").GetComponent<UIButton>();
+        panel.deathQuips = new[]
+        {
+            Quip("drowned", DeathType.Drowning), Quip("any_death", DeathType.Generic), Quip("impaled", DeathType.Impaled),
+            Quip("game_over", DeathType.Generic, 50, true), Quip("in_sphynx_at_casey1", DeathType.Falling, 1000), Quip("in_sphynx_at_casey2", DeathType.Crushed, 0),
+        };
+        Level(LevelName.Level1, SceneType.Normal, LevelName.Tutorial, () => Hero<ActorCasey>("Casey", Vector3.zero));
+        Frames();
+        loader.LoadLevel(LevelName.Level1);
+        PlayerLoop.Run(0.5f);
+        return panel;
+    }
+
+    [Fact]
+    public void DeathQuipIsPickedByWeightForTheDeathAndClosesByItself()
+    {
+        GameObject page;
+        DeathQuipPanel quips = QuipScene(out page);
+        UILabel text = quips.quipLocalizer.GetComponent<UILabel>();
+
+        SceneLevelRoot.Instance.MinorDeath(DeathType.Drowning);
+        Frames();
+        Assert.True(Shown(page));
+        Assert.Contains(text.text, new[] { "drowned", "any_death" });
+        Assert.Equal("SphynxQuip", quips.quipSprite.spriteName);
+        Assert.False(Shown(quips.nextBanterButton.gameObject));
+        PlayerLoop.Run(2.1f);
+        Assert.False(Shown(page));
+
+        var picked = new HashSet<string>();
+        for (int i = 0; i < 40; i++)
+        {
+            quips.PickDeathQuip(QuipActor.Casey, DeathType.Drowning, true);
+            picked.Add(text.text);
+        }
+        Assert.Equal(new HashSet<string> { "drowned", "any_death" }, picked);
+        quips.PickDeathQuip(QuipActor.Casey, DeathType.Falling, true);
+        Assert.Equal("in_sphynx_at_casey1", text.text);
+        quips.PickDeathQuip(QuipActor.Casey, DeathType.Drowning, true);
+        Assert.Equal("in_sphynx_at_casey2", text.text);
+        quips.PickDeathQuip(QuipActor.Casey, DeathType.Impaled, false);
+        Assert.Equal("game_over", text.text);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
+    public void BanterShowsEachQuipWithNextPausesAndEnds()
+    {
+        GameObject page;
+        DeathQuipPanel quips = QuipScene(out page);
+        var trigger = new GameObject("Banter", typeof(BoxCollider)).AddComponent<TriggerBanter>();
+        trigger.triggeredBy = new[] { QuipActor.Casey };
+        trigger.banter = new List<Quip> { new Quip { textKey = "hello", saidBy = QuipActor.Casey }, new Quip { textKey = "meow", saidBy = QuipActor.Sphynx } };
+        UILabel text = quips.quipLocalizer.GetComponent<UILabel>();
+
+        trigger.SendMessage("OnTriggerEnter", ActorCasey.currInstance.collider);
+        Frames();
+        Assert.True(Shown(page));
+        Assert.Equal("hello", text.text);
+        Assert.Equal("CaseyQuip", quips.quipSprite.spriteName);
+        Assert.Same(quips.nextBanterButton.gameObject, UICamera.selectedObject);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.True(trigger == null);
+
+        UICamera.Click(quips.nextBanterButton.gameObject);
+        Assert.Equal("meow", text.text);
+        Assert.Equal("SphynxQuip", quips.quipSprite.spriteName);
+        PlayerLoop.Run(3f);
+        Assert.True(Shown(page));
+
+        UICamera.Click(quips.nextBanterButton.gameObject);
+        Frames();
+        Assert.False(Shown(page));
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
 }
