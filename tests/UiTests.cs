@@ -1124,4 +1124,119 @@ public class UiTests : EngineTest
         Assert.Equal(1f, Time.timeScale);
         Assert.Empty(PlayerLoop.exceptions);
     }
+
+    // ---- 11. radial item menu ----
+
+    static ItemButton ItemButtonOn(GameObject go)
+    {
+        var button = go.AddComponent<ItemButton>();
+        button.localize = Add<UILabel>(go, "Name").gameObject.AddComponent<UILocalize>();
+        button.sprite = Add<UISprite>(go, "Sprite");
+        button.quantityLabel = Add<UILabel>(go, "Quantity");
+        go.AddComponent<BoxCollider>();
+        go.AddComponent<UIButton>();
+        go.AddComponent<UIDraggingKeys>();
+        return button;
+    }
+
+    static InventoryItem Item(InventoryCode code, QuipActor usedBy, bool passive = false, bool onlyCounted = false, int maxCount = 9)
+    {
+        var item = Prefab(code.ToString()).AddComponent<InventoryItem>();
+        item.code = code;
+        item.usedBy = usedBy;
+        item.isPassive = passive;
+        item.isOnlyCounted = onlyCounted;
+        item.maxCount = maxCount;
+        item.textKey = "item_" + code;
+        item.spriteName = "icon_" + code;
+        PlayerLoop.AddResource("Items/" + code, item);
+        return item;
+    }
+
+    static ShopPanelController Shop(PanelManager panels, out GameObject page)
+    {
+        var shop = panels.shopPanelController = Page<ShopPanelController>(panels, "Shop", out page);
+        shop.tabPages = new GameObject[4];
+        foreach (ShopTab tab in Enum.GetValues(typeof(ShopTab)))
+            shop.tabPages[(int)tab] = Add<Transform>(page, tab.ToString()).gameObject;
+        return shop;
+    }
+
+    [Fact]
+    public void RadialMenuListsTheHerosItemsEquipsAnOwnedOneOrSendsToTheShop()
+    {
+        Item(InventoryCode.Digging, QuipActor.Sphynx);
+        Item(InventoryCode.Hanging, QuipActor.Sphynx);
+        Item(InventoryCode.Taser, QuipActor.Sphynx, true);
+        Item(InventoryCode.Flare, QuipActor.Casey);
+        Item(InventoryCode.Gems, QuipActor.Sphynx, false, true);
+        Manager<ProgressManager>();
+        InventoryManager inventory = Manager<InventoryManager>();
+        inventory.SetCount(InventoryCode.Digging, 2);
+        inventory.SetCount(InventoryCode.Taser, 1);
+        Manager<SoundSystem>();
+        Manager<GameCamera>();
+        SceneLoadManager loader = Manager<SceneLoadManager>();
+        PanelManager panels = UiRoot();
+        GameObject page, shopPage;
+        ShopPanelController shop = Shop(panels, out shopPage);
+        var radial = panels.radialMenuPanelController = Page<RadialMenuPanelController>(panels, "RadialMenu", out page);
+        radial.isOverlay = true;
+        var menu = page.AddComponent<RadialMenuPanel>();
+        menu.buttonParent = Add<UIGrid>(page, "Items");
+        menu.deselectInventory = ItemButtonOn(Add<Transform>(page, "Unequip").gameObject);
+        menu.RadialButtonPrefab = Prefab("ItemButton");
+        ItemButtonOn(menu.RadialButtonPrefab);
+        Level(LevelName.Level1, SceneType.Normal, LevelName.Tutorial, () =>
+        {
+            var players = new GameObject("Players");
+            players.SetActive(false);
+            Hero<ActorCasey>("Casey", Vector3.zero).transform.parent = players.transform;
+            ActorSphynx sphynx = Hero<ActorSphynx>("Sphynx", Vector3.zero);
+            sphynx.transform.parent = players.transform;
+            sphynx.quipActor = QuipActor.Sphynx;
+            sphynx.itemMount = Add<Transform>(sphynx.gameObject, "Mouth");
+            sphynx.currentlyUsing = sphynx.unequippedItem = Add<Unequipped>(sphynx.gameObject, "Paws");
+            sphynx.unequippedItem.textKey = "unequip";
+            players.AddComponent<PlayerInputManager>().enabled = false;
+            players.SetActive(true);
+        });
+        Frames();
+        loader.LoadLevel(LevelName.Level1);
+        PlayerLoop.Run(0.5f);
+        ActorSphynx hero = ActorSphynx.currInstance;
+
+        PlayerLoop.TapKey(KeyCode.Menu);
+        Assert.True(Shown(page));
+        Assert.True(GamepadMonitor.BlockInput);
+        Assert.Same(hero, radial.openedBy);
+        Assert.Equal("unequip", menu.deselectInventory.localize.GetComponent<UILabel>().text);
+        ItemButton[] buttons = menu.buttonParent.GetComponentsInChildren<ItemButton>();
+        Assert.Equal(new[] { "item_Taser", "item_Digging", "item_Hanging" }, Array.ConvertAll(buttons, b => b.localize.GetComponent<UILabel>().text));
+        Assert.Equal(new[] { "1", "2", "0" }, Array.ConvertAll(buttons, b => b.quantityLabel.text));
+        Assert.Equal("icon_Digging", buttons[1].sprite.spriteName);
+        Assert.Equal(new[] { false, true, true }, Array.ConvertAll(buttons, b => b.GetComponent<UIButton>().isEnabled));
+
+        UICamera.Click(buttons[1].gameObject);
+        PlayerLoop.Run(0.2f);
+        Assert.False(Shown(page));
+        Assert.False(GamepadMonitor.BlockInput);
+        InventoryItem held = hero.currentlyUsing as InventoryItem;
+        Assert.Equal(InventoryCode.Digging, held.code);
+        Assert.Same(hero.itemMount, held.transform.parent);
+        Assert.Empty(menu.buttonParent.GetComponentsInChildren<ItemButton>());
+
+        PlayerLoop.TapKey(KeyCode.Menu);
+        buttons = menu.buttonParent.GetComponentsInChildren<ItemButton>();
+        UICamera.Click(buttons[2].gameObject);
+        PlayerLoop.Run(0.2f);
+        Assert.Same(shop, panels.currentPanelController);
+        Assert.True(Shown(shopPage));
+        Assert.True(Shown(shop.tabPages[(int)ShopTab.Inventory]));
+        Assert.False(Shown(shop.tabPages[(int)ShopTab.Currency]));
+        Assert.False(Shown(page));
+        Assert.False(GamepadMonitor.BlockInput);
+        Assert.Same(held, hero.currentlyUsing);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
 }
