@@ -10,7 +10,8 @@ public class UIShopButton : VALVAVELBehaviour
     public UILabel priceLabel;
     public UILabel quantityLabel;
 
-    protected ShopItem item;
+    // Set in the inspector for a plain item button; the subclasses set theirs in Start.
+    public ShopItem item;
 
     public void SetItem(ShopItem shopItem)
     {

@@ -597,6 +597,7 @@ public class UiTests : EngineTest
         hero.transform.position = at;
         T actor = hero.AddComponent<T>();
         actor.enabled = false;
+        actor.CostumeMaterials = new List<CostumeMaterial>();
         return actor;
     }
 
@@ -1237,6 +1238,97 @@ public class UiTests : EngineTest
         Assert.False(Shown(page));
         Assert.False(GamepadMonitor.BlockInput);
         Assert.Same(held, hero.currentlyUsing);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    // ---- 12. shop ----
+
+    /// <summary>A shop button on a tab page, selling the item it holds.</summary>
+    static T ShopButton<T, TItem>(GameObject tab, string name, out TItem item) where T : UIShopButton where TItem : ShopItem
+    {
+        var button = Add<T>(tab, name);
+        button.gameObject.AddComponent<BoxCollider>();
+        button.priceLabel = Add<UILabel>(button.gameObject, "Price");
+        button.quantityLabel = Add<UILabel>(button.gameObject, "Quantity");
+        item = button.gameObject.AddComponent<TItem>();
+        button.item = item;
+        return button;
+    }
+
+    [Fact]
+    public void ShopSellsInventoryTheBatonAndCostumesForGemsOrTurnsToTheCurrencyTab()
+    {
+        InventoryItem flare = Item(InventoryCode.Flare, QuipActor.Casey, false, false, 2);
+        InventoryItem baton = Item(InventoryCode.UpgradedBaton, QuipActor.Casey);
+        Manager<ProgressManager>();
+        InventoryManager inventory = Manager<InventoryManager>();
+        inventory.SetCount(InventoryCode.Gems, 130);
+        Manager<SoundSystem>();
+        PanelManager panels = UiRoot();
+        GameObject page;
+        ShopPanelController shop = Shop(panels, out page);
+        GameObject items = shop.tabPages[(int)ShopTab.Inventory], costumes = shop.tabPages[(int)ShopTab.CaseyCostumes];
+        ShopInventoryItem flareItem;
+        ShopBatonItem batonItem;
+        ShopCostumeItem costumeItem;
+        UIShopButton flareButton = ShopButton<UIShopButton, ShopInventoryItem>(items, "Flare", out flareItem);
+        flareItem.inventoryItem = flare;
+        flareItem.gemValue = 30;
+        UIShopButton batonButton = ShopButton<UIShopButton, ShopBatonItem>(items, "Baton", out batonItem);
+        batonItem.inventoryItem = baton;
+        batonItem.gemValue = 50;
+        UIShopCostumeButton costumeButton = ShopButton<UIShopCostumeButton, ShopCostumeItem>(costumes, "Egyptian", out costumeItem);
+        costumeButton.costumeItem = costumeItem;
+        costumeItem.Actor = QuipActor.Casey;
+        costumeItem.CostumeCode = Costume.EgyptianCasey;
+        costumeItem.gemValue = 40;
+        ActorCasey casey = Hero<ActorCasey>("Casey", Vector3.zero);
+        casey.currentWeapon = Add<WeaponItem>(casey.gameObject, "Baton");
+        casey.currentWeapon.deathType = DeathType.CaseyBaton;
+        Add<MeshRenderer>(casey.gameObject, "Casey_mesh_baton");
+        Add<MeshRenderer>(casey.gameObject, "GoldBaton").enabled = false;
+        Frames();
+
+        shop.currentShopTab = ShopTab.Inventory;
+        panels.currentPanelController = shop;
+        Frames();
+        Assert.True(Shown(items));
+        Assert.False(Shown(costumes));
+        Assert.Equal("$^ 30", flareButton.priceLabel.text);
+        Assert.Equal("0", flareButton.quantityLabel.text);
+
+        UICamera.Click(batonButton.gameObject);
+        Assert.Equal(80, inventory.GetCount(InventoryCode.Gems));
+        Assert.Equal(DeathType.CaseyUpgradedBaton, casey.currentWeapon.deathType);
+        Assert.True(GameObject.Find("GoldBaton").renderer.enabled);
+        Assert.False(GameObject.Find("Casey_mesh_baton").renderer.enabled);
+
+        UICamera.Click(flareButton.gameObject);
+        UICamera.Click(flareButton.gameObject);
+        UICamera.Click(flareButton.gameObject);
+        Frames();
+        Assert.Equal(2, inventory.GetCount(InventoryCode.Flare));
+        Assert.Equal(20, inventory.GetCount(InventoryCode.Gems));
+        Assert.Equal("2", flareButton.quantityLabel.text);
+
+        shop.currentShopTab = ShopTab.CaseyCostumes;
+        Frames();
+        Assert.True(Shown(costumes));
+        UICamera.Click(costumeButton.gameObject);
+        Frames();
+        Assert.True(Shown(shop.tabPages[(int)ShopTab.Currency]));
+        Assert.False(Shown(costumes));
+        Assert.Equal(20, inventory.GetCount(InventoryCode.Gems));
+        Assert.Equal(Costume.StandardCasey, ActorCasey.GetActiveCostume());
+
+        inventory.AddCount(InventoryCode.Gems, 100);
+        shop.currentShopTab = ShopTab.CaseyCostumes;
+        Frames();
+        UICamera.Click(costumeButton.gameObject);
+        UICamera.Click(costumeButton.gameObject);
+        Assert.Equal(80, inventory.GetCount(InventoryCode.Gems));
+        Assert.Equal(1, PlayerPrefs.GetInt("Costume.EgyptianCasey.unlocked"));
+        Assert.Equal(Costume.EgyptianCasey, ActorCasey.GetActiveCostume());
         Assert.Empty(PlayerLoop.exceptions);
     }
 }
