@@ -80,6 +80,12 @@ public class HUDPanel : Singleton<HUDPanel>
 			spriteLives.spriteName = "CaseyFaceDead";
             numLives = 0;
         }
+        else if (spriteLives.spriteName == "CaseyFaceDead")
+        {
+            // Back to life (a bronze ankh): the live face of the active hero again.
+            spriteLives.spriteName = "CaseyFace";
+            ShowCurrPlayerIndicator();
+        }
 
         labelLives.text = "x " + numLives;
 

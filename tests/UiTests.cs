@@ -1331,4 +1331,64 @@ public class UiTests : EngineTest
         Assert.Equal(Costume.EgyptianCasey, ActorCasey.GetActiveCostume());
         Assert.Empty(PlayerLoop.exceptions);
     }
+
+    [Fact]
+    public void BronzeAnkhRevivesCaseyWhenAffordedElseOffersTheCurrencyTab()
+    {
+        InventoryItem ankh = Item(InventoryCode.BronzeAnkh, QuipActor.Casey);
+        Manager<ProgressManager>();
+        InventoryManager inventory = Manager<InventoryManager>();
+        inventory.SetCount(InventoryCode.Gems, 10);
+        Manager<SoundSystem>();
+        Manager<GameCamera>();
+        Music("Level1");
+        SceneLoadManager loader = Manager<SceneLoadManager>();
+        PanelManager panels = UiRoot();
+        GameObject shopPage, deathPage, hudPage, dialogPage;
+        ShopPanelController shop = Shop(panels, out shopPage);
+        DialogPanelController dialog = Dialog(panels, out dialogPage);
+        panels.hudPanelController = Page<HUDPanelController>(panels, "HUD", out hudPage);
+        var hud = hudPage.AddComponent<HUDPanel>();
+        hud.spriteLives = Add<UISprite>(hudPage, "Face");
+        hud.labelLives = Add<UILabel>(hudPage, "Lives");
+        panels.deathPanelController = Page<PanelController>(panels, "Death", out deathPage);
+        ShopInventoryItem ankhItem;
+        UIBronzeAnkhButton button = ShopButton<UIBronzeAnkhButton, ShopInventoryItem>(deathPage, "Ankh", out ankhItem);
+        button.shopBronzeAnkh = ankhItem;
+        ankhItem.inventoryItem = ankh;
+        ankhItem.gemValue = 20;
+        Level(LevelName.Level1, SceneType.Normal, LevelName.Tutorial, () => Hero<ActorCasey>("Casey", Vector3.zero));
+        Frames();
+        loader.LoadLevel(LevelName.Level1);
+        PlayerLoop.Run(0.5f);
+        ActorCasey casey = ActorCasey.currInstance;
+        casey.SetLives(0);
+        Assert.Equal("CaseyFaceDead", hud.spriteLives.spriteName);
+
+        panels.currentPanelController = panels.deathPanelController;
+        Frames();
+        UICamera.Click(button.gameObject);
+        Frames();
+        Assert.Same(dialog, panels.currentPanelController);
+        Assert.True(Shown(dialog.yesButton) && Shown(dialog.noButton));
+        UICamera.Click(dialog.yesButton);
+        Frames();
+        Assert.Same(shop, panels.currentPanelController);
+        Assert.True(Shown(shop.tabPages[(int)ShopTab.Currency]));
+        Assert.Equal(10, inventory.GetCount(InventoryCode.Gems));
+
+        inventory.AddCount(InventoryCode.Gems, 50);
+        panels.currentPanelController = panels.deathPanelController;
+        Frames();
+        UICamera.Click(button.gameObject);
+        Frames();
+        Assert.Same(panels.hudPanelController, panels.currentPanelController);
+        Assert.False(Shown(deathPage));
+        Assert.Equal(1, casey.Lives);
+        Assert.Equal("x 1", hud.labelLives.text);
+        Assert.NotEqual("CaseyFaceDead", hud.spriteLives.spriteName);
+        Assert.Equal(40, inventory.GetCount(InventoryCode.Gems));
+        Assert.Equal(0, inventory.GetCount(InventoryCode.BronzeAnkh));
+        Assert.Empty(PlayerLoop.exceptions);
+    }
 }
