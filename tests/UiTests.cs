@@ -1391,4 +1391,112 @@ public class UiTests : EngineTest
         Assert.Equal(0, inventory.GetCount(InventoryCode.BronzeAnkh));
         Assert.Empty(PlayerLoop.exceptions);
     }
+
+    /// <summary>
+    /// The store's products (Resources "UI/Shop": a 500-gem pack and the level pack), the boot
+    /// managers with InappManager, and the shop's currency tab holding their buttons and restore.
+    /// </summary>
+    static ShopPanelController Store(out UIShopButton gems, out UIShopLevelButton levels, out GameObject restore)
+    {
+        IAP.testProducts.Add(new IAPProduct { productId = "gems500", price = "$0.99" });
+        IAP.testProducts.Add(new IAPProduct { productId = "levels", price = "$2.99" });
+        var gemPack = Prefab("Gems500").AddComponent<ShopCurrencyItem>();
+        gemPack.ProductId = "gems500";
+        gemPack.gemValue = 500;
+        var levelPack = Prefab("LevelPack").AddComponent<ShopLevelItem>();
+        levelPack.ProductId = "levels";
+        PlayerLoop.AddResource("UI/Shop/Gems500", gemPack);
+        PlayerLoop.AddResource("UI/Shop/LevelPack", levelPack);
+        Manager<ProgressManager>();
+        Manager<InventoryManager>();
+        Manager<SceneLoadManager>();
+        Manager<InappManager>();
+        PanelManager panels = UiRoot();
+        GameObject page, dialogPage;
+        Dialog(panels, out dialogPage);
+        ShopPanelController shop = Shop(panels, out page);
+        GameObject tab = shop.tabPages[(int)ShopTab.Currency];
+        ShopCurrencyItem unused;
+        gems = ShopButton<UIShopButton, ShopCurrencyItem>(tab, "Gems", out unused);
+        gems.item = gemPack;
+        ShopLevelItem unusedLevels;
+        levels = ShopButton<UIShopLevelButton, ShopLevelItem>(tab, "Levels", out unusedLevels);
+        levels.levelItem = levelPack;
+        restore = Add<UIRestoreIAP>(tab, "Restore").gameObject;
+        panels.mainMenuPanelController = Page<PanelController>(panels, "MainMenu", out page);
+        Frames();
+        panels.currentPanelController = panels.mainMenuPanelController;
+        panels.currentPanelController = shop;
+        Frames();
+        return shop;
+    }
+
+    static void ClearStoreAnswers()
+    {
+        IAP.testPurchaseAnswer = false;
+        IAP.testProducts.Clear();
+        IAP.testRestoredProductIds.Clear();
+    }
+
+    [Fact]
+    public void GemAndLevelPacksFailUnpaidAndDeliverOncePaid()
+    {
+        try
+        {
+            UIShopButton gems;
+            UIShopLevelButton levels;
+            GameObject restore;
+            ShopPanelController shop = Store(out gems, out levels, out restore);
+            PanelManager panels = PanelManager.GetInstance;
+            InventoryManager inventory = InventoryManager.GetInstance;
+            Assert.Equal("$0.99", gems.priceLabel.text);
+            Assert.Equal("$2.99", levels.priceLabel.text);
+
+            UICamera.Click(gems.gameObject);
+            UICamera.Click(levels.gameObject);
+            Frames();
+            Assert.Equal(0, inventory.GetCount(InventoryCode.Gems));
+            Assert.False(SceneLoadManager.GetInstance.IsLevelAvailable(LevelName.Level2));
+            DialogPanelController dialog = panels.dialogPanelController;
+            Assert.Same(dialog, panels.currentPanelController);
+            Assert.True(Shown(dialog.okButton));
+            UICamera.Click(dialog.okButton);
+            Frames();
+            Assert.Same(shop, panels.currentPanelController);
+
+            IAP.testPurchaseAnswer = true;
+            UICamera.Click(gems.gameObject);
+            Assert.Equal(500, inventory.GetCount(InventoryCode.Gems));
+            UICamera.Click(levels.gameObject);
+            Frames();
+            for (LevelName level = LevelName.Cutscene2; level <= LevelName.CutsceneFinal; level++)
+                Assert.True(SceneLoadManager.GetInstance.IsLevelAvailable(level));
+            Assert.Same(panels.mainMenuPanelController, panels.currentPanelController);
+
+            RestartEngine();
+            Assert.Equal(500, PlayerPrefs.GetInt("InventoryManager.Gems.count`"));
+            Assert.Empty(PlayerLoop.exceptions);
+        }
+        finally { ClearStoreAnswers(); }
+    }
+
+    [Fact]
+    public void RestoreFindsTheLevelPackButNoGems()
+    {
+        try
+        {
+            IAP.testRestoredProductIds.AddRange(new[] { "gems500", "levels" });
+            UIShopButton gems;
+            UIShopLevelButton levels;
+            GameObject restore;
+            Store(out gems, out levels, out restore);
+
+            UICamera.Click(restore);
+            Assert.True(SceneLoadManager.GetInstance.IsLevelAvailable(LevelName.CutsceneFinal));
+            Assert.Equal(0, InventoryManager.GetInstance.GetCount(InventoryCode.Gems));
+            Assert.False(levels.levelItem.MayPurchase());
+            Assert.Empty(PlayerLoop.exceptions);
+        }
+        finally { ClearStoreAnswers(); }
+    }
 }
