@@ -1499,4 +1499,42 @@ public class UiTests : EngineTest
         }
         finally { ClearStoreAnswers(); }
     }
+
+    /// <summary>The main menu, holding the promotion, loaded from boot; returns the gems then owned.</summary>
+    static int StartWithPromotion(out GameObject dialogPage)
+    {
+        Manager<ProgressManager>();
+        InventoryManager inventory = Manager<InventoryManager>();
+        Manager<SoundSystem>();
+        Manager<GameCamera>();
+        Ads();
+        SceneLoadManager loader = Manager<SceneLoadManager>();
+        PanelManager panels = UiRoot();
+        GameObject page;
+        Loading(panels, out page);
+        Dialog(panels, out dialogPage);
+        panels.mainMenuPanelController = Page<PanelController>(panels, "MainMenu", out page);
+        Level(LevelName.MainMenu, SceneType.MainMenu, LevelName.MainMenu, () => new GameObject("Promotion").AddComponent<Promotion>());
+        Frames();
+        loader.LoadLevel(LevelName.MainMenu);
+        PlayerLoop.Run(1f);
+        return inventory.GetCount(InventoryCode.Gems);
+    }
+
+    [Fact]
+    public void PromotionGivesGemsLevelsAndNoAdsOncePerInstall()
+    {
+        GameObject dialog;
+        Assert.Equal(3000, StartWithPromotion(out dialog));
+        Assert.True(Shown(dialog));
+        Assert.Equal("You now have 3000 Gems and Level Pack, thanks to App of the Day", dialog.transform.Find("Message").GetComponent<UILabel>().text);
+        Assert.True(SceneLoadManager.GetInstance.IsLevelAvailable(LevelName.Level4));
+        Assert.True(VALVAVELStore.GetBool(AdManager.DISABLE_ADS_KEY, false));
+        Assert.Null(UnityEngine.Object.FindObjectOfType(typeof(Promotion)));
+
+        RestartEngine();
+        Assert.Equal(3000, StartWithPromotion(out dialog));
+        Assert.False(Shown(dialog));
+        Assert.Empty(PlayerLoop.exceptions);
+    }
 }
