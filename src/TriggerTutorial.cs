@@ -14,10 +14,10 @@ public class TriggerTutorial : VALVAVELBehaviour
 		
 		Actor act = col.GetComponent<Actor>();
 		
-		// Only do one time per zone
-		used = true;
+		// Only do one time per zone, for an actor
 		if (null != act)
 		{
+			used = true;
 			StartCoroutine(DelayedShowTutorial());
 		}
 	}

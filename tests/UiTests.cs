@@ -1537,4 +1537,112 @@ public class UiTests : EngineTest
         Assert.False(Shown(dialog));
         Assert.Empty(PlayerLoop.exceptions);
     }
+
+    // ---- 13. menu buttons and tutorial triggers ----
+
+    [Fact]
+    public void RestartHelpLeaderboardAndRevisionButtons()
+    {
+        ProgressManager progress = Manager<ProgressManager>();
+        Manager<SoundSystem>();
+        Manager<GameCamera>();
+        Settings(Manager<RankingManager>());
+        Ads();
+        SceneLoadManager loader = Manager<SceneLoadManager>();
+        PanelManager panels = UiRoot();
+        GameObject loadingPage, dialogPage, pausePage, tutorialPage, shopTutorialPage;
+        Loading(panels, out loadingPage);
+        DialogPanelController dialog = Dialog(panels, out dialogPage);
+        var pause = panels.pausePanelController = Page<ActorLockedPanelController>(panels, "Pause", out pausePage);
+        panels.shopTutorialPanelController = Page<PanelController>(panels, "ShopTutorial", out shopTutorialPage);
+        var tutorial = panels.tutorialPanelController = Page<TutorialPanelController>(panels, "Tutorial", out tutorialPage);
+        tutorial.atlasPage = Add<Transform>(tutorialPage, "Atlas").gameObject;
+        tutorial.touchPage = Add<Transform>(tutorialPage, "Touch").gameObject;
+        GameObject restart = Add<UIRestartLevel>(pausePage, "Restart").gameObject;
+        GameObject help = Add<UIHelpButton>(pausePage, "Help").gameObject;
+        GameObject leaderboard = Add<UIOpenLeaderboard>(pausePage, "Leaderboard").gameObject;
+        UILabel revision = Add<UIRevision>(pausePage, "Revision").GetComponent<UILabel>();
+        Level(LevelName.Level1);
+        Frames();
+        loader.LoadLevel(LevelName.Level1);
+        PlayerLoop.Run(0.5f);
+        progress.SetPermanentProgressValue(ProgressCode.AtlasSeen, 1);
+        progress.SetPermanentProgressValue(ProgressCode.TouchSeen, 1);
+
+        panels.currentPanelController = pause;
+        Frames();
+        Assert.Equal("1.0.16", revision.text);
+        UICamera.Click(leaderboard);
+        Frames();
+        Assert.Same(pause, panels.currentPanelController);
+
+        UICamera.Click(help);
+        Frames();
+        Assert.Same(tutorial, panels.currentPanelController);
+        Assert.True(Shown(tutorialPage) && Shown(tutorial.atlasPage));
+        Assert.False(Shown(tutorial.touchPage));
+        Assert.Equal(1, progress.GetPermanentProgressValue(ProgressCode.AtlasSeen));
+        Assert.Equal(0, progress.GetPermanentProgressValue(ProgressCode.TouchSeen));
+
+        panels.currentPanelController = pause;
+        Frames();
+        UICamera.Click(restart);
+        Frames();
+        Assert.Same(dialog, panels.currentPanelController);
+        UICamera.Click(dialog.noButton);
+        Frames();
+        Assert.Same(pause, panels.currentPanelController);
+        UICamera.Click(restart);
+        Frames();
+        UICamera.Click(dialog.yesButton);
+        PlayerLoop.Run(0.5f);
+        Assert.Equal("Level1", Application.loadedLevelName);
+        Assert.Equal(1, VALVAVELStore.GetInt(AdManager.SKIPPED_KEY, 0));
+        Assert.False(Shown(pausePage));
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
+    public void TutorialTriggerWaitsForAnActorAndShopTutorialShowsOnceForSphynxWithoutHanging()
+    {
+        Manager<ProgressManager>();
+        InventoryManager inventory = Manager<InventoryManager>();
+        Manager<AchievementsManager>();
+        PanelManager panels = UiRoot();
+        GameObject tutorialPage, shopPage, shopTutorialPage;
+        var tutorial = panels.tutorialPanelController = Page<TutorialPanelController>(panels, "Tutorial", out tutorialPage);
+        ShopPanelController shop = Shop(panels, out shopPage);
+        var shopTutorial = panels.shopTutorialPanelController = Page<PanelController>(panels, "ShopTutorial", out shopTutorialPage);
+        shopTutorial.isOverlay = true;
+        ActorCasey casey = Hero<ActorCasey>("Casey", Vector3.zero);
+        ActorSphynx sphynx = Hero<ActorSphynx>("Sphynx", Vector3.zero);
+        var zone = new GameObject("Tutorial zone", typeof(BoxCollider)).AddComponent<TriggerTutorial>();
+        var shopZone = new GameObject("Shop zone", typeof(BoxCollider)).AddComponent<TriggerShopTutorial>();
+        Frames();
+
+        zone.SendMessage("OnTriggerEnter", new GameObject("Crate", typeof(BoxCollider)).collider);
+        PlayerLoop.Run(0.2f);
+        Assert.Null(panels.currentPanelController);
+        zone.SendMessage("OnTriggerEnter", casey.collider);
+        PlayerLoop.Run(0.2f);
+        Assert.Same(tutorial, panels.currentPanelController);
+        Assert.True(Shown(tutorialPage));
+        panels.ClosePanel();
+
+        shopZone.SendMessage("OnTriggerEnter", casey.collider);
+        Frames();
+        Assert.Null(panels.currentPanelController);
+        shopZone.SendMessage("OnTriggerEnter", sphynx.collider);
+        Frames();
+        Assert.Same(shopTutorial, panels.currentPanelController);
+        Assert.True(Shown(shopPage) && Shown(shopTutorialPage));
+        panels.ClosePanel();
+        panels.ClosePanel();
+        Frames();
+        shopZone.SendMessage("OnTriggerEnter", sphynx.collider);
+        Frames();
+        Assert.Null(panels.currentPanelController);
+        Assert.False(Shown(shopPage));
+        Assert.Empty(PlayerLoop.exceptions);
+    }
 }
