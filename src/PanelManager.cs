@@ -70,6 +70,10 @@ public class PanelManager : Singleton<PanelManager>
             HideVisiblePanels();
         openPanels.Add(controller);
         ShowPanel(controller);
+        // A page that declines to open (a tutorial already seen, a missing page) gives the
+        // screen back to the pages beneath.
+        if (!controller.isPanelOpen)
+            ClosePanel(true);
     }
 
     private void ShowPanel(PanelController controller)
