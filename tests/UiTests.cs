@@ -1645,4 +1645,29 @@ public class UiTests : EngineTest
         Assert.False(Shown(shopPage));
         Assert.Empty(PlayerLoop.exceptions);
     }
+
+    [Fact]
+    public void ATutorialAlreadySeenLeavesTheHudUp()
+    {
+        ProgressManager progress = Manager<ProgressManager>();
+        progress.SetPermanentProgressValue(ProgressCode.AtlasSeen, 1);
+        PanelManager panels = UiRoot();
+        GameObject hudPage, tutorialPage;
+        var hud = panels.hudPanelController = Page<HUDPanelController>(panels, "HUD", out hudPage);
+        hudPage.AddComponent<HUDPanel>();
+        Manager<SceneLoadManager>();
+        Music();
+        panels.tutorialPanelController = Page<TutorialPanelController>(panels, "Tutorial", out tutorialPage);
+        var zone = new GameObject("Tutorial zone", typeof(BoxCollider)).AddComponent<TriggerTutorial>();
+        Manager<AchievementsManager>();
+        Frames();
+        panels.currentPanelController = hud;
+        Frames();
+
+        zone.SendMessage("OnTriggerEnter", Hero<ActorCasey>("Casey", Vector3.zero).collider);
+        PlayerLoop.Run(0.2f);
+        Assert.Same(hud, panels.currentPanelController);
+        Assert.True(Shown(hudPage));
+        Assert.False(Shown(tutorialPage));
+    }
 }
