@@ -35,10 +35,7 @@ class ToolTipMount : VALVAVELBehaviour
 		else
 		{
 			// Through SetUseIcon, so the bubble shows or hides with the icon.
-			if (toolTipContainer.UseIcon.spriteName != useIcon)
-			{
-				toolTipContainer.SetUseIcon(useIcon);
-			}
+			toolTipContainer.SetUseIcon(useIcon);
 			
 			// Cancelling before rescheduling keeps exactly one pending EndToolTip, so the tooltip
 			// lives 0.2 s after the last call.

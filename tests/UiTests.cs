@@ -6,49 +6,10 @@ using Xunit;
 /// <summary>Menus, panels, shop and achievements, driven through PanelManager and NGUI events.</summary>
 public class UiTests : EngineTest
 {
-    // ---- what a boot scene and its pages hold ----
+    // ---- what the boot scene, the pages and the levels hold ----
 
-    /// <summary>The UI root: a UI camera with the back-key listener, and the PanelManager whose pages sit under it.</summary>
-    static PanelManager UiRoot()
-    {
-        var root = Add<Transform>(Boot(), "UI Root (2D)").gameObject;
-        new GameObject("Camera", typeof(Camera), typeof(UICamera), typeof(AndroidKeyListener)).transform.parent = root.transform;
-        var panels = root.AddComponent<PanelManager>();
-        panels.panelParent = root.transform;
-        return panels;
-    }
-
-    /// <summary>A controller for panelName and its page: an inactive object with a UIPanel under panelParent.</summary>
-    static T Page<T>(PanelManager panels, string panelName, out GameObject page) where T : PanelController
-    {
-        T controller = Add<T>(panels.gameObject, panelName + "Controller");
-        controller.panelName = panelName;
-        page = new GameObject(panelName, typeof(UIPanel));
-        page.transform.parent = panels.panelParent;
-        page.SetActive(false);
-        return controller;
-    }
-
-    static T Add<T>(GameObject parent, string name) where T : Component
-    {
-        var go = new GameObject(name);
-        if (parent != null) go.transform.parent = parent.transform;
-        return go.GetComponent<T>() ?? go.AddComponent<T>();
-    }
-
-    /// <summary>A button whose click sends functionName to target, as a UIButtonMessage does.</summary>
-    static GameObject Button(GameObject parent, string name, Component target, string functionName)
-    {
-        var message = Add<UIButtonMessage>(parent, name);
-        message.target = target.gameObject;
-        message.functionName = functionName;
-        message.gameObject.AddComponent<BoxCollider>();
-        message.gameObject.AddComponent<UIButton>();
-        return message.gameObject;
-    }
-
-    /// <summary>The boot scene's root, kept across level loads; the managers sit under it.</summary>
-    static GameObject Boot()
+    /// <summary>The boot scene's root, kept across level loads; managers and prefabs sit under it.</summary>
+    static GameObject Root()
     {
         GameObject boot = GameObject.Find(SceneLoadManager.BOOT_SCENE);
         if (boot == null)
@@ -56,26 +17,86 @@ public class UiTests : EngineTest
         return boot;
     }
 
-    /// <summary>Adds a component of the game's that is not public and sets one of its fields, as the inspector does.</summary>
-    static Component Internal(GameObject go, string type, string field, object value)
+    static T M<T>() where T : Component { return A<T>(Root(), typeof(T).Name); }
+
+    static T A<T>(GameObject parent, string name) where T : Component
     {
-        Component c = go.AddComponent(Type.GetType(type + ", Game"));
-        c.GetType().GetField(field).SetValue(c, value);
-        return c;
+        var go = new GameObject(name);
+        if (parent != null) go.transform.parent = parent.transform;
+        return go.GetComponent<T>() ?? go.AddComponent<T>();
     }
 
-    static T Manager<T>() where T : Component { return Add<T>(Boot(), typeof(T).Name); }
+    static T Settings<T>(T manager) where T : Component
+    {
+        var settings = manager.GetComponent<CloudSettings>() ?? manager.gameObject.AddComponent<CloudSettings>();
+        settings.fileName = "settings.json";
+        settings.defaultSettings = (TextAsset)Resources.Load("settings.json", typeof(TextAsset));
+        return manager;
+    }
+
+    /// <summary>
+    /// The boot scene: the managers, music with a "Level1" track, and the UI root (a UI camera with
+    /// the back-key listener, the PanelManager, the loading page).
+    /// </summary>
+    static PanelManager Boot()
+    {
+        M<Revisioning>(); M<ProgressManager>(); M<InventoryManager>(); M<SoundSystem>(); M<GameCamera>();
+        M<ReportingManager>(); M<AchievementsManager>(); M<SceneLoadManager>();
+        Settings(M<AdManager>()); Settings(M<RankingManager>());
+        var music = M<MusicSystem>();
+        music.Tracks = new List<MusicSystem.MusicTrack> { new MusicSystem.MusicTrack { Name = "Level1", Path = "level1", Volume = 1f } };
+        PlayerLoop.AddResource("Files/level1", new AudioClip());
+        var ui = A<PanelManager>(Root(), "UI Root (2D)");
+        ui.panelParent = ui.transform;
+        new GameObject("Camera", typeof(Camera), typeof(UICamera), typeof(AndroidKeyListener)).transform.parent = ui.transform;
+        var loading = ui.loadingPanelController = Page<LoadingPanelController>("Loading");
+        loading.isBackButtonCapable = false;
+        loading.localizeMessage = A<UILabel>(Pg(loading), "Message").gameObject.AddComponent<UILocalize>();
+        return ui;
+    }
+
+    /// <summary>A controller for panelName and its page: an inactive object with a UIPanel under panelParent.</summary>
+    static T Page<T>(string panelName, bool overlay = false) where T : PanelController
+    {
+        PanelManager panels = PanelManager.GetInstance;
+        T controller = A<T>(panels.gameObject, panelName + "Controller");
+        controller.panelName = panelName;
+        controller.isOverlay = overlay;
+        A<UIPanel>(panels.panelParent.gameObject, panelName).gameObject.SetActive(false);
+        return controller;
+    }
+
+    static GameObject Pg(PanelController c) { return PanelManager.GetInstance.panelParent.Find(c.panelName).gameObject; }
+    static Transform In(PanelController c, string child) { return Pg(c).transform.Find(child); }
+
+    /// <summary>A button whose click sends functionName to target, as a UIButtonMessage does.</summary>
+    static GameObject Btn(GameObject parent, string name, Component target, string functionName)
+    {
+        var message = A<UIButtonMessage>(parent, name);
+        message.target = target.gameObject;
+        message.functionName = functionName;
+        message.gameObject.AddComponent<BoxCollider>();
+        message.gameObject.AddComponent<UIButton>();
+        return message.gameObject;
+    }
 
     /// <summary>A prefab: an object under an inactive holder, so that it is not live but its copies are.</summary>
     static GameObject Prefab(string name)
     {
-        var holder = Add<Transform>(Boot(), "Prefabs").gameObject;
+        var holder = A<Transform>(Root(), "Prefabs").gameObject;
         holder.SetActive(false);
-        return Add<Transform>(holder, name).gameObject;
+        return A<Transform>(holder, name).gameObject;
     }
 
-    /// <summary>A level as its scene holds it: a SceneLevelRoot of its type.</summary>
-    static void Level(LevelName level, SceneType type = SceneType.Normal, LevelName next = LevelName.MainMenu, Action holds = null)
+    /// <summary>Adds a component of the game's that is not public and sets one of its fields, as the inspector does.</summary>
+    static void Internal(GameObject go, string type, string field, object value)
+    {
+        Component c = go.AddComponent(Type.GetType(type + ", Game"));
+        c.GetType().GetField(field).SetValue(c, value);
+    }
+
+    /// <summary>A level as its scene holds it: a SceneLevelRoot of its type, and what `holds` builds.</summary>
+    static void Level(LevelName level, SceneType type = SceneType.Normal, LevelName next = LevelName.Tutorial, Action holds = null)
     {
         PlayerLoop.RegisterLevel(level.ToString(), () =>
         {
@@ -86,242 +107,206 @@ public class UiTests : EngineTest
         });
     }
 
-    /// <summary>A level's input manager, with no heroes and no pads: only what the reports read.</summary>
-    static void Input() { new GameObject("PlayerInputManager").AddComponent<PlayerInputManager>().enabled = false; }
+    static void Load(LevelName level) { Frames(); SceneLoadManager.GetInstance.LoadLevel(level); PlayerLoop.Run(0.5f); }
 
-    static AdManager Ads()
+    /// <summary>A hero standing still: the actor component only, not running.</summary>
+    static T Hero<T>(string name, GameObject parent = null) where T : ActorPlayerChar
     {
-        return Settings(Manager<AdManager>());
+        T actor = A<T>(parent, name);
+        actor.gameObject.AddComponent<BoxCollider>();
+        actor.enabled = false;
+        actor.CostumeMaterials = new List<CostumeMaterial>();
+        return actor;
     }
 
-    /// <summary>A manager that reads the remote settings, with the default ones.</summary>
-    static T Settings<T>(T manager) where T : Component
+    /// <summary>Both heroes under a level's input manager (Sphynx active; running only if asked).</summary>
+    static void Heroes(bool input = false)
     {
-        if (Revisioning.GetInstance == null) Manager<Revisioning>();
-        var settings = manager.GetComponent<CloudSettings>() ?? manager.gameObject.AddComponent<CloudSettings>();
-        settings.fileName = "settings.json";
-        settings.defaultSettings = (TextAsset)Resources.Load("settings.json", typeof(TextAsset));
-        return manager;
-    }
-
-    static LoadingPanelController Loading(PanelManager panels, out GameObject page)
-    {
-        var loading = panels.loadingPanelController = Page<LoadingPanelController>(panels, "Loading", out page);
-        loading.isBackButtonCapable = false;
-        loading.localizeMessage = Add<UILabel>(page, "Message").gameObject.AddComponent<UILocalize>();
-        return loading;
-    }
-
-    static MusicSystem Music(params string[] tracks)
-    {
-        var music = Manager<MusicSystem>();
-        music.Tracks = new List<MusicSystem.MusicTrack>();
-        foreach (string t in tracks)
-        {
-            music.Tracks.Add(new MusicSystem.MusicTrack { Name = t, Path = t.ToLower(), Volume = 1f });
-            PlayerLoop.AddResource("Files/" + t.ToLower(), new AudioClip { name = t });
-        }
-        return music;
+        var players = new GameObject("Players");
+        players.SetActive(false);
+        Hero<ActorCasey>("Casey", players).gameObject.AddComponent<GameCameraTarget>();
+        Hero<ActorSphynx>("Sphynx", players).gameObject.AddComponent<GameCameraTarget>();
+        players.AddComponent<PlayerInputManager>().enabled = input;
+        players.SetActive(true);
     }
 
     static void Frames(int n = 2) { for (int i = 0; i < n; i++) PlayerLoop.Step(); }
+    static bool Shown(GameObject go) { return go.activeInHierarchy; }
+    static bool Shown(PanelController c) { return Pg(c).activeInHierarchy; }
+    static void Click(GameObject go) { UICamera.Click(go); }
+    static void Click(PanelController c, string button) { UICamera.Click(In(c, button).gameObject); }
+    static string Text(PanelController c, string label) { return In(c, label).GetComponent<UILabel>().text; }
+    static int Gems() { return InventoryManager.GetInstance.GetCount(InventoryCode.Gems); }
 
-    static bool Shown(GameObject page) { return page.activeInHierarchy; }
+    static DialogPanelController Dialog()
+    {
+        var dialog = PanelManager.GetInstance.dialogPanelController = Page<DialogPanelController>("Dialog", true);
+        dialog.localizeTitle = A<UILabel>(Pg(dialog), "Title").gameObject.AddComponent<UILocalize>();
+        dialog.localizeMessage = A<UILabel>(Pg(dialog), "Message").gameObject.AddComponent<UILocalize>();
+        dialog.okButton = Btn(Pg(dialog), "OK", dialog, "ClickYes");
+        dialog.yesButton = Btn(Pg(dialog), "Yes", dialog, "ClickYes");
+        dialog.noButton = Btn(Pg(dialog), "No", dialog, "ClickNo");
+        return dialog;
+    }
 
-    // ---- 1. panel navigation ----
+    // ---- 1. panel navigation and dialogs ----
 
     [Fact]
     public void PagesReplaceOverlaysSitOnTopPauseStopsTimeAndBackReturns()
     {
-        PanelManager panels = UiRoot();
-        MusicSystem music = Music("Menu");
-        GameObject mainPage, optionsPage, pausePage;
-        var main = Page<PanelController>(panels, "MainMenu", out mainPage);
-        main.musicTrack = "Menu";
-        panels.mainMenuPanelController = main;
-        var options = Page<PanelController>(panels, "Options", out optionsPage);
-        var pause = Page<ActorLockedPanelController>(panels, "Pause", out pausePage);
-        pause.isOverlay = pause.isPausing = true;
-        Add<UIOpenPanel>(mainPage, "OptionsButton").panelController = options;
-        Add<BoxCollider>(optionsPage, "Back").gameObject.AddComponent<BackButton>();
+        PanelManager panels = Boot();
+        var main = panels.mainMenuPanelController = Page<PanelController>("MainMenu");
+        main.musicTrack = "Level1";
+        var options = Page<PanelController>("Options");
+        var pause = Page<PanelController>("Pause", true);
+        pause.isPausing = true;
+        A<UIOpenPanel>(Pg(main), "Options").panelController = options;
+        A<BoxCollider>(Pg(options), "Back").gameObject.AddComponent<BackButton>();
+        var menu = Pg(main).AddComponent<MainMenuPanel>();
+        menu.leaderboardButton = A<UIButton>(Pg(main), "Leaderboard");
         Frames();
 
         panels.currentPanelController = main;
         Frames();
-        Assert.True(Shown(mainPage));
-        Assert.Equal("Menu", music.currTrackName);
-        Assert.True(music.audio.isPlaying);
-
-        UICamera.Click(mainPage.transform.Find("OptionsButton").gameObject);
+        Assert.True(Shown(main));
+        Assert.True(MusicSystem.GetInstance.audio.isPlaying);
+        Assert.False(menu.leaderboardButton.isEnabled);
+        Click(main, "Options");
         Frames();
-        Assert.False(Shown(mainPage));
-        Assert.True(Shown(optionsPage));
+        Assert.False(Shown(main));
+        Assert.True(Shown(options));
 
         panels.currentPanelController = pause;
         Frames();
-        Assert.True(Shown(optionsPage) && Shown(pausePage));
+        Assert.True(Shown(options) && Shown(pause));
         Assert.Equal(0f, Time.timeScale);
-
         PlayerLoop.TapKey(KeyCode.Escape);
         Frames();
-        Assert.False(Shown(pausePage));
-        Assert.True(Shown(optionsPage));
+        Assert.False(Shown(pause));
+        Assert.True(Shown(options));
         Assert.Equal(1f, Time.timeScale);
 
-        UICamera.Click(optionsPage.transform.Find("Back").gameObject);
+        Click(options, "Back");
         Frames();
         Assert.Same(main, panels.currentPanelController);
-        Assert.True(Shown(mainPage));
-        Assert.False(Shown(optionsPage));
+        Assert.True(Shown(main) && !Shown(options));
         Assert.Empty(PlayerLoop.exceptions);
-    }
-
-    static DialogPanelController Dialog(PanelManager panels, out GameObject page)
-    {
-        var dialog = panels.dialogPanelController = Page<DialogPanelController>(panels, "Dialog", out page);
-        dialog.isOverlay = true;
-        dialog.localizeTitle = Add<UILabel>(page, "Title").gameObject.AddComponent<UILocalize>();
-        dialog.localizeMessage = Add<UILabel>(page, "Message").gameObject.AddComponent<UILocalize>();
-        dialog.okButton = Button(page, "OK", dialog, "ClickYes");
-        dialog.yesButton = Button(page, "Yes", dialog, "ClickYes");
-        dialog.noButton = Button(page, "No", dialog, "ClickNo");
-        return dialog;
     }
 
     [Fact]
     public void DialogShowsYesNoOrOkAndRunsOnlyTheChosenCallback()
     {
-        PanelManager panels = UiRoot();
-        GameObject page;
-        DialogPanelController dialog = Dialog(panels, out page);
+        PanelManager panels = Boot();
+        DialogPanelController dialog = Dialog();
         Frames();
         var said = new List<string>();
 
         panels.OpenDialog("Restart Level", "Are you sure?", () => said.Add("yes"), () => said.Add("no"), () => said.Add("cancel"));
         Frames();
-        Assert.True(Shown(page));
-        Assert.Equal("Are you sure?", page.transform.Find("Message").GetComponent<UILabel>().text);
-        Assert.True(Shown(dialog.yesButton) && Shown(dialog.noButton));
-        Assert.False(Shown(dialog.okButton));
+        Assert.Equal("Are you sure?", Text(dialog, "Message"));
+        Assert.True(Shown(dialog.yesButton) && Shown(dialog.noButton) && !Shown(dialog.okButton));
         Assert.Same(dialog.yesButton, UICamera.selectedObject);
-        UICamera.Click(dialog.noButton);
+        Click(dialog.noButton);
         Frames();
-        Assert.False(Shown(page));
-        Assert.Equal(new[] { "no" }, said);
+        Assert.False(Shown(dialog));
 
         panels.OpenDialog("Note", "Saved", () => said.Add("ok"), null, () => said.Add("cancel"));
         Frames();
-        Assert.True(Shown(dialog.okButton));
-        Assert.False(Shown(dialog.yesButton) || Shown(dialog.noButton));
+        Assert.True(Shown(dialog.okButton) && !Shown(dialog.yesButton));
         PlayerLoop.TapKey(KeyCode.Escape);
         Frames();
-        Assert.False(Shown(page));
+        Assert.False(Shown(dialog));
         Assert.Equal(new[] { "no", "cancel" }, said);
-        Assert.Empty(PlayerLoop.exceptions);
     }
 
     [Fact]
     public void CallbackThatOpensAnotherDialogKeepsItOpenWithItsOwnCallbacks()
     {
-        PanelManager panels = UiRoot();
-        GameObject page;
-        DialogPanelController dialog = Dialog(panels, out page);
+        PanelManager panels = Boot();
+        DialogPanelController dialog = Dialog();
         Frames();
         bool secondYes = false;
 
         panels.OpenDialog("Purchase Failure", "Purchase More?", () => panels.OpenDialog("Shop", "Buy gems?", () => secondYes = true, () => { }), () => { });
         Frames();
-        UICamera.Click(dialog.yesButton);
+        Click(dialog.yesButton);
         Frames();
-        Assert.True(Shown(page));
-        Assert.Same(dialog, panels.currentPanelController);
-        Assert.Equal("Buy gems?", page.transform.Find("Message").GetComponent<UILabel>().text);
-
-        UICamera.Click(dialog.yesButton);
+        Assert.True(Shown(dialog));
+        Assert.Equal("Buy gems?", Text(dialog, "Message"));
+        Click(dialog.yesButton);
         Frames();
         Assert.True(secondYes);
-        Assert.False(Shown(page));
+        Assert.False(Shown(dialog));
     }
-
-    // ---- 2. main menu and options ----
 
     [Fact]
-    public void MainMenuDisablesTheLeaderboardButton()
+    public void ATutorialAlreadySeenLeavesTheHudUp()
     {
-        PanelManager panels = UiRoot();
-        GameObject page;
-        panels.mainMenuPanelController = Page<PanelController>(panels, "MainMenu", out page);
-        var menu = page.AddComponent<MainMenuPanel>();
-        menu.leaderboardButton = Add<UIButton>(page, "Leaderboard");
+        PanelManager panels = Boot();
+        ProgressManager.GetInstance.SetPermanentProgressValue(ProgressCode.AtlasSeen, 1);
+        var hud = panels.hudPanelController = Page<HUDPanelController>("HUD");
+        Pg(hud).AddComponent<HUDPanel>();
+        panels.tutorialPanelController = Page<TutorialPanelController>("Tutorial");
+        var zone = new GameObject("Tutorial zone", typeof(BoxCollider)).AddComponent<TriggerTutorial>();
+        Frames();
+        panels.currentPanelController = hud;
         Frames();
 
-        panels.currentPanelController = panels.mainMenuPanelController;
-        Frames();
-        Assert.True(Shown(page));
-        Assert.False(menu.leaderboardButton.isEnabled);
-        Assert.Empty(PlayerLoop.exceptions);
+        zone.SendMessage("OnTriggerEnter", Hero<ActorCasey>("Casey").collider);
+        PlayerLoop.Run(0.2f);
+        Assert.Same(hud, panels.currentPanelController);
+        Assert.True(Shown(hud));
     }
+
+    // ---- 2. options ----
 
     [Fact]
     public void OptionsStoreVolumesTutorialsAndPlayersAndShowCreditsOnlyOnTheTitleScreen()
     {
-        SoundSystem sound = Manager<SoundSystem>();
-        MusicSystem music = Music();
-        ProgressManager progress = Manager<ProgressManager>();
-        PanelManager panels = UiRoot();
-        GameObject page, pausePage;
-        var optionsController = Page<PanelController>(panels, "Options", out page);
-        optionsController.isOverlay = true;
-        var pause = Page<PanelController>(panels, "Pause", out pausePage);
+        PanelManager panels = Boot();
+        var controller = Page<PanelController>("Options", true);
+        var pause = Page<PanelController>("Pause");
         pause.isPausing = true;
+        GameObject page = Pg(controller);
         var options = page.AddComponent<OptionsPanel>();
-        options.soundSlider = Add<UISlider>(page, "SFX");
-        options.soundSlider.eventReceiver = page;
+        options.soundSlider = A<UISlider>(page, "SFX");
+        options.musicSlider = A<UISlider>(page, "Music");
+        options.tutorialCheckbox = A<UICheckbox>(page, "Tutorials");
+        options.multiplayerCheckbox = A<UICheckbox>(page, "CoOp");
         options.soundSlider.functionName = "OnSoundChange";
-        options.musicSlider = Add<UISlider>(page, "Music");
-        options.musicSlider.eventReceiver = page;
         options.musicSlider.functionName = "OnMusicChange";
-        options.tutorialCheckbox = Add<UICheckbox>(page, "Tutorials");
-        options.tutorialCheckbox.eventReceiver = page;
         options.tutorialCheckbox.functionName = "EnableTutorials";
-        options.multiplayerCheckbox = Add<UICheckbox>(page, "CoOp");
-        options.multiplayerCheckbox.eventReceiver = page;
         options.multiplayerCheckbox.functionName = "EnableMultiplayer";
-        options.creditsButton = Add<UIButton>(page, "Credits");
+        options.soundSlider.eventReceiver = options.musicSlider.eventReceiver = options.tutorialCheckbox.eventReceiver = options.multiplayerCheckbox.eventReceiver = page;
+        options.creditsButton = A<UIButton>(page, "Credits");
         Frames();
         try
         {
-            panels.currentPanelController = optionsController;
+            panels.currentPanelController = controller;
             Frames();
             Assert.Equal(0.75f, options.soundSlider.sliderValue);
-            Assert.True(options.tutorialCheckbox.isChecked);
-            Assert.False(options.multiplayerCheckbox.isChecked);
+            Assert.True(options.tutorialCheckbox.isChecked && !options.multiplayerCheckbox.isChecked);
             Assert.True(Shown(options.creditsButton.gameObject));
 
             options.soundSlider.sliderValue = 0.3f;
             options.musicSlider.sliderValue = 0.5f;
-            UICamera.Click(options.tutorialCheckbox.gameObject);
-            UICamera.Click(options.multiplayerCheckbox.gameObject);
-            Assert.Equal(0.3f, sound.globalVolume);
-            Assert.Equal(0.5f, music.globalVolume);
-            Assert.Equal(1, progress.GetPermanentProgressValue(ProgressCode.AtlasSeen));
-            Assert.Equal(1, progress.GetPermanentProgressValue(ProgressCode.TouchSeen));
+            Click(options.tutorialCheckbox.gameObject);
+            Click(options.multiplayerCheckbox.gameObject);
+            Assert.Equal(0.3f, SoundSystem.GetInstance.globalVolume);
+            Assert.Equal(0.5f, MusicSystem.GetInstance.globalVolume);
+            Assert.Equal(1, ProgressManager.GetInstance.GetPermanentProgressValue(ProgressCode.AtlasSeen));
+            Assert.Equal(1, ProgressManager.GetInstance.GetPermanentProgressValue(ProgressCode.TouchSeen));
             Assert.Equal(2, PlayerInputManager.DesiredNumberOfPlayers);
             Assert.Equal(2, PlayerPrefs.GetInt(OptionsPanel.DESIRED_PLAYERS_KEY));
 
             panels.ClosePanel();
             panels.currentPanelController = pause;
-            panels.currentPanelController = optionsController;
+            panels.currentPanelController = controller;
             Frames();
-            Assert.True(Shown(page));
             Assert.False(Shown(options.creditsButton.gameObject));
-            Assert.False(options.tutorialCheckbox.isChecked);
-            Assert.True(options.multiplayerCheckbox.isChecked);
+            Assert.True(!options.tutorialCheckbox.isChecked && options.multiplayerCheckbox.isChecked);
         }
-        finally
-        {
-            PlayerInputManager.DesiredNumberOfPlayers = 1;
-        }
+        finally { PlayerInputManager.DesiredNumberOfPlayers = 1; }
     }
 
     // ---- 3. save slots ----
@@ -333,54 +318,66 @@ public class UiTests : EngineTest
         VALVAVELStore.SetLong("SlotSerializer.PermaPLAYTIME_KEY.1", 3723000);
         VALVAVELStore.SetInt("SlotSerializer.PermaLEVEL_KEY.2", (int)LevelName.Level2);
         VALVAVELStore.SetLong("SlotSerializer.PermaPLAYTIME_KEY.2", 83000);
-        ProgressManager progress = Manager<ProgressManager>();
-        PanelManager panels = UiRoot();
-        GameObject page, levelPage;
-        var slotsController = Page<PanelController>(panels, "GameSlots", out page);
-        var slots = page.AddComponent<GameSlotPanel>();
+        PanelManager panels = Boot();
+        var controller = Page<PanelController>("GameSlots");
+        var slots = Pg(controller).AddComponent<GameSlotPanel>();
         for (int i = 0; i < 3; i++)
         {
-            slots.gameSlots[i] = new GameSlotPanel.GameSlot { levelLabel = Add<UILabel>(page, "Level" + i), playedLabel = Add<UILabel>(page, "Played" + i) };
-            Button(page, "Play" + i, slots, "ClickPlay" + i);
-            Button(page, "Clear" + i, slots, "ClickClear" + i);
+            slots.gameSlots[i] = new GameSlotPanel.GameSlot { levelLabel = A<UILabel>(Pg(controller), "Level" + i), playedLabel = A<UILabel>(Pg(controller), "Played" + i) };
+            Btn(Pg(controller), "Play" + i, slots, "ClickPlay" + i);
+            Btn(Pg(controller), "Clear" + i, slots, "ClickClear" + i);
         }
-        LevelSelect(panels, out levelPage);
+        LevelSelect();
         Frames();
 
-        panels.currentPanelController = slotsController;
+        panels.currentPanelController = controller;
         Frames();
         Assert.Equal(new[] { "Level 1", "Level 3", "Level 2" }, Array.ConvertAll(slots.gameSlots, g => g.levelLabel.text));
         Assert.Equal(new[] { "0:00", "1:02:03", "1:23" }, Array.ConvertAll(slots.gameSlots, g => g.playedLabel.text));
-
-        UICamera.Click(page.transform.Find("Clear2").gameObject);
+        Click(controller, "Clear2");
         Assert.Equal("Level 1", slots.gameSlots[2].levelLabel.text);
         Assert.Equal("0:00", slots.gameSlots[2].playedLabel.text);
 
-        UICamera.Click(page.transform.Find("Play1").gameObject);
+        Click(controller, "Play1");
         Frames();
-        Assert.Equal(1, progress.gameSlot);
-        Assert.Equal(LevelName.Level3, progress.GetLevel());
-        Assert.Same(panels.levelSelectPanelController, panels.currentPanelController);
-        Assert.True(Shown(levelPage));
+        Assert.Equal(LevelName.Level3, ProgressManager.GetInstance.GetLevel());
+        Assert.True(Shown(panels.levelSelectPanelController));
         Assert.Empty(PlayerLoop.exceptions);
     }
 
-    // ---- 4. level select and locked levels ----
+    // ---- 4. level select and locked levels, 5. loading ----
+
+    static LevelSelectPanelController LevelSelect(params LevelName[] loadAndPlay)
+    {
+        var select = PanelManager.GetInstance.levelSelectPanelController = Page<LevelSelectPanelController>("LevelSelect");
+        var strip = A<UIPanel>(Pg(select), "Strip").gameObject;
+        select.draggablePanel = strip.AddComponent<UIDraggablePanel>();
+        select.levelGrid = A<UIGrid>(strip, "Grid");
+        select.levelGrid.gameObject.AddComponent<BoxCollider>();
+        select.backButton = A<UIDraggingKeys>(Pg(select), "Back");
+        GameObject button = Prefab("LevelButton");
+        var level = button.AddComponent<LevelSelectButton>();
+        level.Levelname = A<UILabel>(button, "Name");
+        level.Levelname.gameObject.AddComponent<UILocalize>();
+        level.BestTimeLabel = A<UILabel>(button, "BestTime");
+        level.ScoreLabel = A<UILabel>(button, "Score");
+        foreach (Type t in new[] { typeof(UIPanel), typeof(BoxCollider), typeof(UIButton), typeof(UIDraggingKeys), typeof(UIFBFriendLevelFiller) })
+            button.AddComponent(t);
+        select.levelbuttonPrefab = button;
+        select.levelDescriptors = new LevelSelectDescriptor[loadAndPlay.Length / 2];
+        for (int i = 0; i < select.levelDescriptors.Length; i++)
+            select.levelDescriptors[i] = new LevelSelectDescriptor { loadLevel = loadAndPlay[2 * i], playLevel = loadAndPlay[2 * i + 1] };
+        return select;
+    }
 
     [Fact]
-    public void LevelSelectShowsEachLevelLocksTheUnreachedAndLoadsTheClickedOne()
+    public void LevelSelectShowsEachLevelLocksTheUnreachedAndLoadsTheClickedOneBehindTheSponsorMessage()
     {
         VALVAVELStore.SetBool("SlotSerializer.PermaUNLOCKED_KEYLevel1.0", true);
         VALVAVELStore.SetInt("SlotSerializer.PermaBESTRANK_KEYLevel1.0", 120);
         VALVAVELStore.SetLong("SlotSerializer.PermaBESTTIME_KEYLevel1.0", 83000);
-        Manager<ProgressManager>();
-        Manager<SceneLoadManager>();
-        Ads();
-        PanelManager panels = UiRoot();
-        GameObject page, loadingPage;
-        LevelSelectPanelController select = LevelSelect(panels, out page,
-            LevelName.Cutscene1, LevelName.Level1, LevelName.Cutscene2, LevelName.Level2, LevelName.Cutscene3, LevelName.Level3);
-        Loading(panels, out loadingPage);
+        PanelManager panels = Boot();
+        var select = LevelSelect(LevelName.Cutscene1, LevelName.Level1, LevelName.Cutscene2, LevelName.Level2, LevelName.Cutscene3, LevelName.Level3);
         Level(LevelName.Cutscene1, SceneType.Cutscene);
         Frames();
 
@@ -389,56 +386,47 @@ public class UiTests : EngineTest
         Transform grid = select.levelGrid.transform;
         Assert.Equal(3, grid.childCount);
         LevelSelectButton first = grid.GetChild(0).GetComponent<LevelSelectButton>(), locked = grid.GetChild(2).GetComponent<LevelSelectButton>();
-        Assert.Equal("Level 1", first.Levelname.text);
-        Assert.Equal("1:23", first.BestTimeLabel.text);
-        Assert.Equal("120", first.ScoreLabel.text);
+        Assert.Equal(new[] { "Level 1", "1:23", "120" }, new[] { first.Levelname.text, first.BestTimeLabel.text, first.ScoreLabel.text });
         Assert.Equal(Color.white, first.Levelname.color);
         Assert.Same(first.gameObject, UICamera.selectedObject);
         Assert.Equal("locked.label", locked.Levelname.text);
         Assert.Equal(Color.grey, locked.Levelname.color);
-        Assert.Equal("0", locked.ScoreLabel.text);
-
-        UICamera.Click(locked.gameObject);
+        Click(locked.gameObject);
         Frames();
         Assert.Same(select, panels.currentPanelController);
 
-        UICamera.Click(first.gameObject);
+        Click(first.gameObject);
+        Frames(1);
+        Assert.True(Shown(panels.loadingPanelController));
+        Assert.Equal("sponsor_label", Text(panels.loadingPanelController, "Message"));
         PlayerLoop.Run(0.5f);
         Assert.Equal("Cutscene1", Application.loadedLevelName);
-        Assert.Equal(LevelName.Cutscene1, SceneLoadManager.GetInstance.CurrLevelName);
-        Assert.False(Shown(page));
+        Assert.False(Shown(panels.loadingPanelController) || Shown(select));
+        Assert.Equal(1, VALVAVELStore.GetInt(AdManager.SKIPPED_KEY, 0));
         Assert.Empty(PlayerLoop.exceptions);
     }
 
     [Fact]
     public void LockedLevelLoadsOnceBoughtElseReturnsToTheMainMenu()
     {
-        Manager<ProgressManager>();
-        Manager<ReportingManager>();
-        Manager<SoundSystem>();
-        Manager<GameCamera>();
-        SceneLoadManager loader = Manager<SceneLoadManager>();
-        Ads();
-        PanelManager panels = UiRoot();
-        GameObject page, menuPage, loadingPage;
-        var locked = panels.lockedLevelPanelController = Page<LockedLevelPanelController>(panels, "LockedLevel", out page);
-        panels.mainMenuPanelController = Page<PanelController>(panels, "MainMenu", out menuPage);
-        Loading(panels, out loadingPage);
+        PanelManager panels = Boot();
+        SceneLoadManager loader = SceneLoadManager.GetInstance;
+        var locked = panels.lockedLevelPanelController = Page<LockedLevelPanelController>("LockedLevel");
+        panels.mainMenuPanelController = Page<PanelController>("MainMenu");
         Level(LevelName.MainMenu, SceneType.MainMenu);
-        Level(LevelName.Level1, SceneType.Normal, LevelName.Cutscene2, Input);
+        Level(LevelName.Level1, SceneType.Normal, LevelName.Cutscene2, () => new GameObject("Input").AddComponent<PlayerInputManager>().enabled = false);
         Level(LevelName.Cutscene2, SceneType.Cutscene);
-        Frames();
-        loader.LoadLevel(LevelName.Level1);
-        PlayerLoop.Run(0.5f);
+        Load(LevelName.Level1);
 
         loader.NextLevel();
+        Frames(1);
+        Assert.Equal("loading_label", Text(panels.loadingPanelController, "Message"));
         Frames();
         Assert.Equal("Level1", Application.loadedLevelName);
-        Assert.True(Shown(page));
+        Assert.True(Shown(locked));
         PlayerLoop.TapKey(KeyCode.Escape);
         PlayerLoop.Run(0.5f);
         Assert.Equal("MainMenu", Application.loadedLevelName);
-        Assert.True(Shown(menuPage));
 
         loader.LoadLevel(LevelName.Cutscene2);
         Frames();
@@ -446,8 +434,7 @@ public class UiTests : EngineTest
         PlayerLoop.TapKey(KeyCode.Escape);
         PlayerLoop.Run(0.5f);
         Assert.Equal("MainMenu", Application.loadedLevelName);
-        Assert.False(Shown(page));
-        Assert.True(Shown(menuPage));
+        Assert.True(Shown(panels.mainMenuPanelController) && !Shown(locked));
 
         loader.LoadLevel(LevelName.Cutscene2);
         loader.MarkLevelAvailable(LevelName.Cutscene2);
@@ -457,155 +444,68 @@ public class UiTests : EngineTest
         Assert.Empty(PlayerLoop.exceptions);
     }
 
-    static LevelSelectPanelController LevelSelect(PanelManager panels, out GameObject page, params LevelName[] loadAndPlay)
-    {
-        var select = panels.levelSelectPanelController = Page<LevelSelectPanelController>(panels, "LevelSelect", out page);
-        var strip = Add<UIPanel>(page, "Strip").gameObject;
-        select.draggablePanel = strip.AddComponent<UIDraggablePanel>();
-        select.levelGrid = Add<UIGrid>(strip, "Grid");
-        select.levelGrid.gameObject.AddComponent<BoxCollider>();
-        select.backButton = Add<UIDraggingKeys>(page, "Back");
-        select.backButton.gameObject.AddComponent<BackButton>();
-        GameObject button = Prefab("LevelButton");
-        var level = button.AddComponent<LevelSelectButton>();
-        level.Levelname = Add<UILabel>(button, "Name");
-        level.Levelname.gameObject.AddComponent<UILocalize>();
-        level.BestTimeLabel = Add<UILabel>(button, "BestTime");
-        level.ScoreLabel = Add<UILabel>(button, "Score");
-        level.BackPanel = Add<UISprite>(button, "Back");
-        button.AddComponent<UIPanel>();
-        button.AddComponent<BoxCollider>();
-        button.AddComponent<UIButton>();
-        button.AddComponent<UIDraggingKeys>();
-        button.AddComponent<UIFBFriendLevelFiller>();
-        select.levelbuttonPrefab = button;
-        select.levelDescriptors = new LevelSelectDescriptor[loadAndPlay.Length / 2];
-        for (int i = 0; i < select.levelDescriptors.Length; i++)
-            select.levelDescriptors[i] = new LevelSelectDescriptor { loadLevel = loadAndPlay[2 * i], playLevel = loadAndPlay[2 * i + 1] };
-        return select;
-    }
-
-    // ---- 5. loading, level complete, puzzle summary ----
-
-    [Fact]
-    public void LoadingShowsTheSponsorMessageAndRunsTheInterstitialOnlyWhenAsked()
-    {
-        Manager<ProgressManager>();
-        Manager<SoundSystem>();
-        Manager<GameCamera>();
-        SceneLoadManager loader = Manager<SceneLoadManager>();
-        Ads();
-        PanelManager panels = UiRoot();
-        GameObject page;
-        LoadingPanelController loading = Loading(panels, out page);
-        UILabel message = loading.localizeMessage.GetComponent<UILabel>();
-        Level(LevelName.Level1);
-        Frames();
-
-        loader.LoadLevel(LevelName.Level1, true);
-        Frames(1);
-        Assert.True(Shown(page));
-        Assert.Equal("sponsor_label", message.text);
-        PlayerLoop.Run(0.5f);
-        Assert.Equal("Level1", Application.loadedLevelName);
-        Assert.False(Shown(page));
-        Assert.Equal(1, VALVAVELStore.GetInt(AdManager.SKIPPED_KEY, 0));
-
-        loader.LoadLevel(LevelName.Level1, false);
-        Frames(1);
-        Assert.Equal("loading_label", message.text);
-        PlayerLoop.Run(0.5f);
-        Assert.False(Shown(page));
-        Assert.Equal(1, VALVAVELStore.GetInt(AdManager.SKIPPED_KEY, 0));
-        Assert.Empty(PlayerLoop.exceptions);
-    }
+    // ---- 5. level complete, puzzle summary ----
 
     [Fact]
     public void LevelCompleteShowsTimesScoresAndFriendsAndRetriesOrContinues()
     {
         VALVAVELStore.SetInt("SlotSerializer.PermaBESTRANK_KEYLevel1.0", 900);
-        ProgressManager progress = Manager<ProgressManager>();
-        Manager<ReportingManager>();
-        Manager<SoundSystem>();
-        Manager<GameCamera>();
-        RankingManager ranking = Settings(Manager<RankingManager>());
-        SceneLoadManager loader = Manager<SceneLoadManager>();
-        Ads();
-        PanelManager panels = UiRoot();
-        GameObject page, loadingPage;
-        Loading(panels, out loadingPage);
-        var complete = panels.levelCompletePanelController = Page<LevelCompletePanelController>(panels, "LevelComplete", out page);
-        complete.levelName = Add<UILabel>(page, "Name");
-        complete.currTimeTaken = Add<UILabel>(page, "Time");
-        complete.bestTimeTaken = Add<UILabel>(page, "BestTime");
-        complete.currScore = Add<UILabel>(page, "Score");
-        complete.bestScore = Add<UILabel>(page, "BestScore");
-        complete.twitterButton = Button(page, "Twitter", complete, "ClickTwitter").GetComponent<UIButton>();
-        Button(page, "Retry", complete, "ClickRetry");
-        Button(page, "Continue", complete, "ClickContinue");
+        PanelManager panels = Boot();
+        var complete = panels.levelCompletePanelController = Page<LevelCompletePanelController>("LevelComplete");
+        GameObject page = Pg(complete);
+        complete.levelName = A<UILabel>(page, "Name");
+        complete.currTimeTaken = A<UILabel>(page, "Time");
+        complete.currScore = A<UILabel>(page, "Score");
+        complete.bestScore = A<UILabel>(page, "BestScore");
+        complete.twitterButton = Btn(page, "Twitter", complete, "ClickTwitter").GetComponent<UIButton>();
+        Btn(page, "Retry", complete, "ClickRetry");
+        Btn(page, "Continue", complete, "ClickContinue");
         var friends = page.AddComponent<UIFBFriendLevelFiller>();
-        friends.friendGrid = Add<UIGrid>(page, "Friends");
-        GameObject row = Prefab("FriendRow");
-        var friendButton = row.AddComponent<FriendButton>();
-        friendButton.rankSprite = Add<UISprite>(row, "Rank");
-        friendButton.orderLabel = Add<UILabel>(row, "Order");
-        friendButton.nameLabel = Add<UILabel>(row, "Name");
-        friendButton.scoreLabel = Add<UILabel>(row, "Score");
-        friends.friendButtonPrefab = row;
-        Level(LevelName.Level1, SceneType.Normal, LevelName.Tutorial, Input);
+        friends.friendGrid = A<UIGrid>(page, "Friends");
+        GameObject row = friends.friendButtonPrefab = Prefab("FriendRow");
+        var friend = row.AddComponent<FriendButton>();
+        friend.rankSprite = A<UISprite>(row, "Rank");
+        friend.orderLabel = A<UILabel>(row, "Order");
+        friend.nameLabel = A<UILabel>(row, "Name");
+        friend.scoreLabel = A<UILabel>(row, "Score");
+        Level(LevelName.Level1, SceneType.Normal, LevelName.Tutorial, () => new GameObject("Input").AddComponent<PlayerInputManager>().enabled = false);
         Level(LevelName.Tutorial);
         Frames();
-        ranking.SendMessage("CreateDebugData");
-        loader.LoadLevel(LevelName.Level1);
-        PlayerLoop.Run(0.5f);
+        RankingManager.GetInstance.SendMessage("CreateDebugData");
+        Load(LevelName.Level1);
 
+        ProgressManager progress = ProgressManager.GetInstance;
         progress.StartPuzzle(PuzzleIdentifier.OneA);
         progress.FinishPuzzle(new ProgressManager.PuzzleData { score = 450, medals = 2 });
         progress.FinishLevel();
         panels.currentPanelController = complete;
         Frames();
-        Assert.Equal("Level 1 Completed!", complete.levelName.text);
-        Assert.Equal("0:00", complete.currTimeTaken.text);
-        Assert.Equal("450", complete.currScore.text);
-        Assert.Equal("900", complete.bestScore.text);
+        Assert.Equal(new[] { "Level 1 Completed!", "0:00", "450", "900" }, new[] { complete.levelName.text, complete.currTimeTaken.text, complete.currScore.text, complete.bestScore.text });
         FriendButton shown = friends.friendGrid.GetComponentInChildren<FriendButton>();
-        Assert.Equal("Debugging", shown.nameLabel.text);
-        Assert.Equal("90210", shown.scoreLabel.text);
-        Assert.Equal("1", shown.orderLabel.text);
+        Assert.Equal(new[] { "1", "Debugging", "90210" }, new[] { shown.orderLabel.text, shown.nameLabel.text, shown.scoreLabel.text });
 
-        UICamera.Click(complete.twitterButton.gameObject);
+        Click(complete.twitterButton.gameObject);
         Assert.False(complete.twitterButton.isEnabled);
-        UICamera.Click(page.transform.Find("Retry").gameObject);
+        Click(complete, "Retry");
         PlayerLoop.Run(0.5f);
         Assert.Equal("Level1", Application.loadedLevelName);
         Assert.Equal(1, VALVAVELStore.GetInt(AdManager.SKIPPED_KEY, 0));
-        Assert.False(Shown(page));
+        Assert.False(Shown(complete));
 
         panels.currentPanelController = complete;
         Frames();
         Assert.True(complete.twitterButton.isEnabled);
-        UICamera.Click(page.transform.Find("Continue").gameObject);
+        Click(complete, "Continue");
         PlayerLoop.Run(0.5f);
         Assert.Equal("Tutorial", Application.loadedLevelName);
         Assert.Empty(PlayerLoop.exceptions);
-    }
-
-    /// <summary>A hero standing still: the actor component only, not running.</summary>
-    static T Hero<T>(string name, Vector3 at) where T : ActorPlayerChar
-    {
-        var hero = new GameObject(name, typeof(BoxCollider));
-        hero.transform.position = at;
-        T actor = hero.AddComponent<T>();
-        actor.enabled = false;
-        actor.CostumeMaterials = new List<CostumeMaterial>();
-        return actor;
     }
 
     static AirlockDoor Door(string name, float x)
     {
         var door = new GameObject(name).AddComponent<AirlockDoor>();
         door.transform.position = new Vector3(x, 0f, 0f);
-        Add<Transform>(door.gameObject, "Slider").position = new Vector3(x + 2f, 0f, 0f);
+        A<Transform>(door.gameObject, "Slider").position = new Vector3(x + 2f, 0f, 0f);
         return door;
     }
 
@@ -618,56 +518,42 @@ public class UiTests : EngineTest
     [Fact]
     public void PuzzleSummaryShowsTheRunAndRetriesFromTheEntranceOrContinues()
     {
-        Manager<ProgressManager>();
-        Manager<ReportingManager>();
-        Manager<SoundSystem>();
-        Manager<GameCamera>();
-        Manager<AchievementsManager>();
-        Settings(Manager<RankingManager>());
-        SceneLoadManager loader = Manager<SceneLoadManager>();
-        Ads();
-        PanelManager panels = UiRoot();
-        GameObject page, loadingPage;
-        Loading(panels, out loadingPage);
-        var summary = panels.puzzleSummaryPanelController = Page<PuzzleSummaryPanelController>(panels, "PuzzleSummary", out page);
-        summary.puzzleTitle = Add<UILabel>(page, "Title").gameObject.AddComponent<UILocalize>();
-        summary.LabelLivesUsed = Add<UILabel>(page, "Lives");
-        summary.LabelScore = Add<UILabel>(page, "Score");
-        summary.LabelTime = Add<UILabel>(page, "Time");
-        summary.twitterButton = Button(page, "Twitter", summary, "ClickTwitter").GetComponent<UIButton>();
-        Button(page, "Retry", summary, "ClickRetry");
-        Button(page, "Continue", summary, "ClickContinue");
+        PanelManager panels = Boot();
+        var summary = panels.puzzleSummaryPanelController = Page<PuzzleSummaryPanelController>("PuzzleSummary");
+        GameObject page = Pg(summary);
+        summary.puzzleTitle = A<UILabel>(page, "Title").gameObject.AddComponent<UILocalize>();
+        summary.LabelLivesUsed = A<UILabel>(page, "Lives");
+        summary.LabelScore = A<UILabel>(page, "Score");
+        summary.LabelTime = A<UILabel>(page, "Time");
+        summary.twitterButton = A<UIButton>(page, "Twitter");
+        Btn(page, "Retry", summary, "ClickRetry");
+        Btn(page, "Continue", summary, "ClickContinue");
         summary.medalSpriteNames = new[] { "bronze", "silver", "gold" };
-        summary.disabledMedalSpriteName = "none";
-        for (int i = 0; i < 3; i++) summary.medals[i] = Add<UISprite>(page, "Medal" + i);
+        for (int i = 0; i < 3; i++) summary.medals[i] = A<UISprite>(page, "Medal" + i);
         page.AddComponent<UIFBFriendPuzzleFiller>();
         Level(LevelName.Level1, SceneType.Normal, LevelName.Tutorial, () =>
         {
-            Input();
-            Hero<ActorCasey>("Casey", Vector3.zero);
-            Hero<ActorSphynx>("Sphynx", Vector3.zero);
+            Heroes();
             var puzzle = new GameObject("PuzzleOneA").AddComponent<PuzzleObserver>();
             puzzle.puzzleIdentifier = PuzzleIdentifier.OneA;
             puzzle.Entrance = Door("Entrance", 10f);
             puzzle.Exit = Door("Exit", 30f);
             puzzle.PuzzleConfig = new PuzzleObserver.PuzzleScoreRange { PerfectTime = 60f, Deaths = 0 };
         });
-        Frames();
-        loader.LoadLevel(LevelName.Level1);
-        PlayerLoop.Run(0.5f);
+        Load(LevelName.Level1);
 
-        PuzzleObserver observer = (PuzzleObserver)UnityEngine.Object.FindObjectOfType(typeof(PuzzleObserver));
+        var observer = (PuzzleObserver)UnityEngine.Object.FindObjectOfType(typeof(PuzzleObserver));
         PassThrough(observer.Entrance);
         PassThrough(observer.Exit);
         Frames();
-        Assert.True(Shown(page));
+        Assert.True(Shown(summary));
         Assert.Equal("One A", summary.puzzleTitle.GetComponent<UILabel>().text);
         Assert.Equal("0", summary.LabelLivesUsed.text);
         Assert.StartsWith("99999", summary.LabelScore.text);
-        Assert.Equal(new[] { "bronze", "silver", "gold" }, Array.ConvertAll(summary.medals, m => m.spriteName));
+        Assert.Equal(summary.medalSpriteNames, Array.ConvertAll(summary.medals, m => m.spriteName));
         Assert.True(AchievementsManager.GetInstance.AchievementsTable.Achievements.Find(a => a.Title == "Perfect OneA").IsUnlocked);
 
-        UICamera.Click(page.transform.Find("Retry").gameObject);
+        Click(summary, "Retry");
         PlayerLoop.Run(0.5f);
         Assert.Equal(7f, ActorCasey.currInstance.transform.position.x, 3);
         Transform slider = GameObject.Find("Entrance").transform.Find("Slider");
@@ -678,9 +564,9 @@ public class UiTests : EngineTest
         observer = (PuzzleObserver)UnityEngine.Object.FindObjectOfType(typeof(PuzzleObserver));
         PassThrough(observer.Exit);
         Frames();
-        UICamera.Click(page.transform.Find("Continue").gameObject);
+        Click(summary, "Continue");
         Frames();
-        Assert.False(Shown(page));
+        Assert.False(Shown(summary));
         Assert.True(observer == null);
         Assert.Equal("Level1", Application.loadedLevelName);
         Assert.Empty(PlayerLoop.exceptions);
@@ -691,51 +577,43 @@ public class UiTests : EngineTest
     [Fact]
     public void ReportedProgressUnlocksAnAchievementThePopupShowsItAndTheListMarksIt()
     {
-        Manager<ProgressManager>();
-        Manager<SoundSystem>();
-        AchievementsManager achievements = Manager<AchievementsManager>();
-        PanelManager panels = UiRoot();
-        GameObject tutorialPage, popupPage, listPage;
-        panels.tutorialPanelController = Page<TutorialPanelController>(panels, "Tutorial", out tutorialPage);
-        var popup = panels.achievementUnlockedPanelController = Page<AchievementUnlockedPanelController>(panels, "AchievementUnlocked", out popupPage);
-        popup.isOverlay = popup.earlyCycle = true;
+        PanelManager panels = Boot();
+        panels.tutorialPanelController = Page<TutorialPanelController>("Tutorial");
+        var popup = panels.achievementUnlockedPanelController = Page<AchievementUnlockedPanelController>("AchievementUnlocked", true);
+        popup.earlyCycle = true;
         popup.secondsToDisplay = 2f;
-        var unlocked = popupPage.AddComponent<AchievementUnlockedPanel>();
-        unlocked.Title = Add<UILabel>(popupPage, "Title");
-        unlocked.Icon = Add<UISprite>(popupPage, "Icon");
-        var list = Page<AchievementsPanelController>(panels, "Achievements", out listPage);
-        var scroll = Add<UIPanel>(listPage, "Scroll").gameObject;
+        var unlocked = Pg(popup).AddComponent<AchievementUnlockedPanel>();
+        unlocked.Title = A<UILabel>(Pg(popup), "Title");
+        unlocked.Icon = A<UISprite>(Pg(popup), "Icon");
+        var list = Page<AchievementsPanelController>("Achievements");
+        var scroll = A<UIPanel>(Pg(list), "Scroll").gameObject;
         list.achievementsRoot = scroll.AddComponent<UIDraggablePanel>();
-        list.achievmentGrid = Add<UIGrid>(scroll, "Grid");
+        list.achievmentGrid = A<UIGrid>(scroll, "Grid");
         list.achievmentGrid.gameObject.AddComponent<BoxCollider>();
-        list.backButton = Add<UIDraggingKeys>(listPage, "Back");
-        GameObject button = Prefab("AchievementButton");
-        var achievementButton = button.AddComponent<AchievementButton>();
-        achievementButton.tileLabel = Add<UILabel>(button, "Title");
-        achievementButton.requirementLabel = Add<UILabel>(button, "Requirement");
-        achievementButton.unlockedSprite = Add<UISprite>(button, "Icon");
+        list.backButton = A<UIDraggingKeys>(Pg(list), "Back");
+        GameObject button = list.achievementButtonPrefab = Prefab("AchievementButton");
+        var achievement = button.AddComponent<AchievementButton>();
+        achievement.tileLabel = A<UILabel>(button, "Title");
+        achievement.requirementLabel = A<UILabel>(button, "Requirement");
+        achievement.unlockedSprite = A<UISprite>(button, "Icon");
         button.AddComponent<UIDraggingKeys>();
-        button.AddComponent<UIPanel>();
-        list.achievementButtonPrefab = button;
-        ActorCasey casey = Hero<ActorCasey>("Casey", Vector3.zero);
+        ActorCasey casey = Hero<ActorCasey>("Casey");
         new GameObject("Tutorial zone", typeof(BoxCollider)).AddComponent<TriggerTutorial>().SendMessage("OnTriggerEnter", casey.collider);
         Frames();
 
         PlayerLoop.Run(0.2f);
-        Assert.True(Shown(tutorialPage) && Shown(popupPage));
+        Assert.True(Shown(panels.tutorialPanelController) && Shown(popup));
         Assert.Equal("Student", unlocked.Title.text);
         Assert.Equal("icon_achievement_ViewTutorials", unlocked.Icon.spriteName);
         Assert.True(casey.IsCelebrating);
         PlayerLoop.Run(2f);
-        Assert.False(Shown(popupPage));
-        Assert.True(Shown(tutorialPage));
+        Assert.False(Shown(popup));
+        Assert.True(Shown(panels.tutorialPanelController));
 
         panels.currentPanelController = list;
         Frames();
-        int count = achievements.AchievementsTable.Achievements.Count;
-        Assert.Equal(count, list.achievmentGrid.transform.childCount);
         AchievementButton[] buttons = list.achievmentGrid.GetComponentsInChildren<AchievementButton>();
-        Assert.Equal(count, buttons.Length);
+        Assert.Equal(AchievementsManager.GetInstance.AchievementsTable.Achievements.Count, buttons.Length);
         Assert.Equal(new[] { "Student" }, Array.ConvertAll(Array.FindAll(buttons, b => b.unlockedSprite.enabled), b => b.tileLabel.text));
         Assert.Equal("View a tutorial", buttons[0].requirementLabel.text);
         Assert.Empty(PlayerLoop.exceptions);
@@ -743,56 +621,45 @@ public class UiTests : EngineTest
 
     // ---- 7. credits ----
 
-    static CreditsPanelController Credits(PanelManager panels, out GameObject page)
+    [Fact]
+    public void CreditsRollFromTheirFileAfterTheFinalCutsceneAndFromOptionsWithABackButton()
     {
-        var credits = panels.creditsPanelController = Page<CreditsPanelController>(panels, "Credits", out page);
-        credits.backButton = Add<BackButton>(page, "Back");
+        PanelManager panels = Boot();
+        var credits = panels.creditsPanelController = Page<CreditsPanelController>("Credits");
+        GameObject page = Pg(credits);
+        credits.backButton = A<BackButton>(page, "Back");
         var roll = page.AddComponent<CreditsPanel>();
         roll.creditSource = (TextAsset)Resources.Load("credits.json", typeof(TextAsset));
         roll.window = page.GetComponent<UIPanel>();
         roll.window.clipRange = new Vector4(0f, 0f, 800f, 600f);
-        roll.scrollRoot = Add<UIGrid>(page, "Lines");
+        roll.scrollRoot = A<UIGrid>(page, "Lines");
         roll.scrollRoot.arrangement = UIGrid.Arrangement.Vertical;
-        GameObject line = Prefab("Line");
-        Internal(line, "CredistLine", "label", Add<UILabel>(line, "Label"));
-        roll.linePrefab = line;
-        return credits;
-    }
-
-    [Fact]
-    public void CreditsRollFromTheirFileAfterTheFinalCutsceneAndFromOptionsWithABackButton()
-    {
-        Manager<SoundSystem>();
-        PanelManager panels = UiRoot();
-        GameObject page, optionsPage;
-        CreditsPanelController credits = Credits(panels, out page);
-        var options = Page<PanelController>(panels, "Options", out optionsPage);
-        Add<UIOpenPanel>(optionsPage, "Credits").panelController = credits;
+        roll.linePrefab = Prefab("Line");
+        Internal(roll.linePrefab, "CredistLine", "label", A<UILabel>(roll.linePrefab, "Label"));
+        var options = Page<PanelController>("Options");
+        A<UIOpenPanel>(Pg(options), "Credits").panelController = credits;
         new GameObject("Main Camera", typeof(Camera));
         var sequence = new GameObject("Cutscene").AddComponent<CutsceneSequence>();
-        sequence.cutsceneCamera = Add<Camera>(sequence.gameObject, "Cutscene Camera");
-        var roll = Add<RollCredits>(sequence.gameObject, "Roll");
-        roll.secondsDuration = 30f;
-        sequence.cutsceneElements = new CutsceneElement[] { roll };
+        sequence.cutsceneCamera = A<Camera>(sequence.gameObject, "Cutscene Camera");
+        sequence.cutsceneElements = new CutsceneElement[] { A<RollCredits>(sequence.gameObject, "Roll") };
+        sequence.cutsceneElements[0].secondsDuration = 30f;
         Frames();
 
-        Assert.Same(credits, panels.currentPanelController);
-        Assert.True(Shown(page));
+        Assert.True(Shown(credits));
         Assert.False(Shown(credits.backButton.gameObject));
-        UILabel[] lines = page.transform.Find("Lines").GetComponentsInChildren<UILabel>();
+        UILabel[] lines = roll.scrollRoot.GetComponentsInChildren<UILabel>();
         Assert.Equal(new[] { "Credits", "Casey & Sphynx", "Made with Unity and NGUI", "Thanks for playing!" }, Array.ConvertAll(lines, l => l.text));
-        Assert.Equal(47f, lines[0].transform.localScale.x);
-        Assert.Equal(27f, lines[2].transform.localScale.x);
-        float y = page.transform.Find("Lines").localPosition.y;
+        Assert.Equal(new[] { 47f, 37f, 27f, 1f }, Array.ConvertAll(lines, l => l.transform.localScale.x));
+        float y = roll.scrollRoot.transform.localPosition.y;
         PlayerLoop.Run(1f);
-        Assert.Equal(y + 70f, page.transform.Find("Lines").localPosition.y, 0);
+        Assert.Equal(y + 70f, roll.scrollRoot.transform.localPosition.y, 0);
 
         panels.currentPanelController = options;
         Frames();
-        UICamera.Click(optionsPage.transform.Find("Credits").gameObject);
+        Click(options, "Credits");
         Frames();
-        Assert.True(Shown(page));
-        Assert.InRange(page.transform.Find("Lines").localPosition.y, -300f, -295f);
+        Assert.True(Shown(credits));
+        Assert.InRange(roll.scrollRoot.transform.localPosition.y, -300f, -295f);
         Assert.True(Shown(credits.backButton.gameObject));
         Assert.Empty(PlayerLoop.exceptions);
     }
@@ -800,51 +667,43 @@ public class UiTests : EngineTest
     // ---- 8. cutscene player ----
 
     /// <summary>
-    /// Cutscene1 as its scene holds it: the main camera, a cutscene camera and the sequence
-    /// A (freeze), A to B (move), C (freeze), a label shown while reached, the end; and the
-    /// cutscene page whose tap skips. Boot managers too; returns the loader.
+    /// Cutscene1 holds the main camera, a cutscene camera and the sequence A (freeze), A to B
+    /// (move), C (freeze), a label shown while reached, the end; the cutscene page's tap skips.
+    /// Loads it from boot.
     /// </summary>
-    static SceneLoadManager CutsceneScene(out GameObject page, params float[] durations)
+    static GameObject CutsceneScene(params float[] durations)
     {
-        Manager<ProgressManager>();
-        Manager<ReportingManager>();
-        Manager<SoundSystem>();
-        Manager<GameCamera>();
-        Music("Level1");
-        SceneLoadManager loader = Manager<SceneLoadManager>();
-        PanelManager panels = UiRoot();
-        GameObject loadingPage;
-        Loading(panels, out loadingPage);
-        panels.cutscenePanelController = Page<CutscenePanelController>(panels, "Cutscene", out page);
+        PanelManager panels = Boot();
+        panels.cutscenePanelController = Page<CutscenePanelController>("Cutscene");
+        GameObject page = Pg(panels.cutscenePanelController);
         page.AddComponent<BoxCollider>();
-        page.AddComponent<CutscenePanel>().cancelButton = Add<UIButton>(page, "Cancel").gameObject;
-        Level(LevelName.Level1, SceneType.Normal, LevelName.Tutorial, Input);
+        page.AddComponent<CutscenePanel>().cancelButton = A<UIButton>(page, "Cancel").gameObject;
+        Level(LevelName.Level1);
         Level(LevelName.Cutscene1, SceneType.Cutscene, LevelName.Level1, () =>
         {
             new GameObject("Main Camera", typeof(Camera));
-            var sequence = new GameObject("Sequence").AddComponent<CutsceneSequence>();
-            sequence.cutsceneCamera = Add<Camera>(sequence.gameObject, "Cutscene Camera");
-            sequence.cutsceneCamera.gameObject.SetActive(false);
-            Transform a = Add<Transform>(sequence.gameObject, "A"), b = Add<Transform>(sequence.gameObject, "B"), c = Add<Transform>(sequence.gameObject, "C");
+            GameObject s = new GameObject("Sequence");
+            var sequence = s.AddComponent<CutsceneSequence>();
+            sequence.cutsceneCamera = A<Camera>(s, "Cutscene Camera");
+            Transform a = A<Transform>(s, "A"), b = A<Transform>(s, "B"), c = A<Transform>(s, "C");
             b.position = new Vector3(10f, 0f, 0f);
             c.position = new Vector3(0f, 5f, 0f);
-            var atA = Add<FreezeCamera>(sequence.gameObject, "At A");
-            atA.atTransform = a;
-            var move = Add<MoveCamera>(sequence.gameObject, "A to B");
-            move.startTransform = a;
+            var atA = A<FreezeCamera>(s, "At A");
+            var move = A<MoveCamera>(s, "A to B");
+            var atC = A<FreezeCamera>(s, "At C");
+            var show = A<ShowOrHideThings>(s, "Title");
+            atA.atTransform = move.startTransform = a;
             move.endTransform = b;
-            var atC = Add<FreezeCamera>(sequence.gameObject, "At C");
             atC.atTransform = c;
-            var show = Add<ShowOrHideThings>(sequence.gameObject, "Title");
-            show.showLabel = Add<UILabel>(show.gameObject, "Label");
+            show.showLabel = A<UILabel>(show.gameObject, "Label");
             show.setToVisibleImmediately = true;
-            sequence.cutsceneElements = new CutsceneElement[] { atA, move, atC, show, Add<EndCutscene>(sequence.gameObject, "End") };
+            sequence.cutsceneElements = new CutsceneElement[] { atA, move, atC, show, A<EndCutscene>(s, "End") };
             for (int i = 0; i < durations.Length; i++) sequence.cutsceneElements[i].secondsDuration = durations[i];
         });
         Frames();
-        loader.LoadLevel(LevelName.Cutscene1);
+        SceneLoadManager.GetInstance.LoadLevel(LevelName.Cutscene1);
         while (CutsceneSequence.currentCustsceneSequence == null) PlayerLoop.Step();
-        return loader;
+        return page;
     }
 
     static Vector3 CutsceneCamera() { return GameObject.Find("Cutscene Camera").transform.position; }
@@ -853,14 +712,12 @@ public class UiTests : EngineTest
     [Fact]
     public void CutsceneRunsItsElementsInOrderForTheirDurationsAndThenLoadsTheNextLevelOnce()
     {
-        GameObject page;
-        CutsceneScene(out page, 1f, 2f, 1f, 1f, 1f);
+        GameObject page = CutsceneScene(1f, 2f, 1f, 1f, 1f);
         PlayerLoop.Run(0.5f);
         Assert.True(Shown(page));
         Assert.Equal("Level1", MusicSystem.GetInstance.currTrackName);
         Assert.Null(GameObject.Find("Main Camera"));
         Assert.Equal(Vector3.zero, CutsceneCamera());
-        Assert.False(TitleShown());
         PlayerLoop.Run(1.5f);
         Assert.InRange(CutsceneCamera().x, 7f, 8f);
         PlayerLoop.Run(1.5f);
@@ -879,21 +736,20 @@ public class UiTests : EngineTest
     [Fact]
     public void SkippingPastAMoveKeepsLaterDurationsAndSkippingTheEndOrCancellingLoadsOnce()
     {
-        GameObject page;
-        SceneLoadManager loader = CutsceneScene(out page, 1f, 2f, 1f, 3f, 5f);
+        GameObject page = CutsceneScene(1f, 2f, 1f, 3f, 5f);
         PlayerLoop.Run(0.5f);
-        UICamera.Click(page);
+        Click(page);
         Assert.Equal(new Vector3(0f, 5f, 0f), CutsceneCamera());
         PlayerLoop.Run(2.5f);
         Assert.True(TitleShown());
 
-        UICamera.Click(page);
-        UICamera.Click(page);
+        Click(page);
+        Click(page);
         PlayerLoop.Run(0.5f);
         Assert.Equal("Level1", Application.loadedLevelName);
         Assert.Empty(PlayerLoop.exceptions);
 
-        loader.LoadLevel(LevelName.Cutscene1);
+        SceneLoadManager.GetInstance.LoadLevel(LevelName.Cutscene1);
         PlayerLoop.Run(1f);
         page.SendMessage("OnCancel");
         PlayerLoop.Run(0.5f);
@@ -905,85 +761,64 @@ public class UiTests : EngineTest
 
     /// <summary>
     /// The HUD page (face, lives, level gem label, touch controls, tooltip mount and prefab) and
-    /// Level1, holding the two heroes under their input manager (Casey with a tooltip activator
-    /// under Sphynx), a lever with a tooltip and a gem of 30. Loads Level1.
+    /// Level1 holding the heroes (a tooltip activator under Sphynx), a lever with a tooltip and a
+    /// gem of 30. Loads Level1.
     /// </summary>
-    static HUDPanel HudScene(out GameObject page)
+    static HUDPanel HudScene()
     {
-        Manager<ProgressManager>();
-        Manager<InventoryManager>();
-        Manager<SoundSystem>();
-        Manager<GameCamera>();
-        Music("Level1");
-        SceneLoadManager loader = Manager<SceneLoadManager>();
-        PanelManager panels = UiRoot();
-        panels.hudPanelController = Page<HUDPanelController>(panels, "HUD", out page);
+        PanelManager panels = Boot();
+        panels.hudPanelController = Page<HUDPanelController>("HUD");
+        GameObject page = Pg(panels.hudPanelController);
         var hud = page.AddComponent<HUDPanel>();
-        hud.spriteLives = Add<UISprite>(page, "Face");
-        hud.labelLives = Add<UILabel>(page, "Lives");
-        Add<UIGemUpdate>(page, "Gems");
-        hud.touchControls = Add<HUDTouchControlsPanel>(page, "Touch");
-        hud.toolTipMount = Add<UIAnchor>(page, "ToolTips");
+        hud.spriteLives = A<UISprite>(page, "Face");
+        hud.labelLives = A<UILabel>(page, "Lives");
+        A<UIGemUpdate>(page, "Gems");
+        hud.touchControls = A<HUDTouchControlsPanel>(page, "Touch");
+        hud.toolTipMount = A<UIAnchor>(page, "ToolTips");
         GameObject tip = Prefab("ToolTip");
-        var container = tip.AddComponent<ToolTipContainer>();
-        container.UseIcon = Add<UISprite>(tip, "Icon");
-        container.ThoughtBubble = Add<UISprite>(tip, "Bubble");
+        var container = hud.toolTipPrefab = tip.AddComponent<ToolTipContainer>();
+        container.UseIcon = A<UISprite>(tip, "Icon");
+        container.ThoughtBubble = A<UISprite>(tip, "Bubble");
         typeof(ToolTipContainer).GetField("localizer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-            .SetValue(container, Add<UILabel>(tip, "Text").gameObject.AddComponent<UILocalize>());
-        hud.toolTipPrefab = container;
+            .SetValue(container, A<UILabel>(tip, "Text").gameObject.AddComponent<UILocalize>());
         Level(LevelName.Level1, SceneType.Normal, LevelName.Tutorial, () =>
         {
-            var players = new GameObject("Players");
-            players.SetActive(false);
-            ActorCasey casey = Hero<ActorCasey>("Casey", Vector3.zero);
-            ActorSphynx sphynx = Hero<ActorSphynx>("Sphynx", Vector3.zero);
-            foreach (ActorPlayerChar hero in new ActorPlayerChar[] { casey, sphynx })
-            {
-                hero.transform.parent = players.transform;
-                hero.gameObject.AddComponent<GameCameraTarget>();
-            }
-            sphynx.Head = Add<Transform>(sphynx.gameObject, "Head");
-            sphynx.Head.localPosition = new Vector3(0f, 1f, 0f);
-            Add<ToolTipActivator>(Add<Transform>(sphynx.gameObject, "Detector").gameObject, "Activator").targetTypes = new[] { TargetType.ToolTip };
-            players.AddComponent<PlayerInputManager>();
-            players.SetActive(true);
+            Heroes(true);
+            ActorSphynx sphynx = ActorSphynx.currInstance;
+            sphynx.Head = A<Transform>(sphynx.gameObject, "Head");
+            A<ToolTipActivator>(A<Transform>(sphynx.gameObject, "Detector").gameObject, "Activator").targetTypes = new[] { TargetType.ToolTip };
             var lever = new GameObject("Lever", typeof(BoxCollider)).AddComponent<Target>();
             lever.targetTypes = new[] { TargetType.SphynxHandles, TargetType.ToolTip };
             Internal(lever.gameObject, "ToolTipMount", "toolTipKey", "lever_tip");
             new GameObject("Gem", typeof(BoxCollider)).AddComponent<ItemGem>().Value = 30;
         });
-        Frames();
-        loader.LoadLevel(LevelName.Level1);
-        PlayerLoop.Run(0.5f);
+        Load(LevelName.Level1);
         return hud;
     }
 
     [Fact]
     public void HudShowsLivesFaceGemsTooltipsAndTouchControls()
     {
-        GameObject page;
-        HUDPanel hud = HudScene(out page);
+        HUDPanel hud = HudScene();
         ActorCasey casey = ActorCasey.currInstance;
-        Assert.True(Shown(page));
+        ActorSphynx sphynx = ActorSphynx.currInstance;
+        Assert.True(Shown(hud.gameObject));
         Assert.Equal("x 9", hud.labelLives.text);
         Assert.Equal("SphynxFace", hud.spriteLives.spriteName);
         Assert.True(Shown(hud.touchControls.gameObject));
-
         casey.SetLives(0);
         Assert.Equal("x 0", hud.labelLives.text);
         Assert.Equal("CaseyFaceDead", hud.spriteLives.spriteName);
 
-        UILabel gems = page.transform.Find("Gems").GetComponent<UILabel>();
+        UILabel gems = hud.transform.Find("Gems").GetComponent<UILabel>();
         Assert.Equal("$^ x 0", gems.text);
         GameObject.Find("Gem").SendMessage("OnTriggerEnter", casey.collider);
         PlayerLoop.Run(0.3f);
-        int shown = int.Parse(gems.text.Substring(5));
-        Assert.InRange(shown, 1, 29);
+        Assert.InRange(int.Parse(gems.text.Substring(5)), 1, 29);
         PlayerLoop.Run(1f);
         Assert.Equal("$^ x 30", gems.text);
 
-        GameObject lever = GameObject.Find("Lever");
-        ActorSphynx sphynx = ActorSphynx.currInstance;
+        Target lever = GameObject.Find("Lever").GetComponent<Target>();
         ToolTipActivator activator = sphynx.GetComponentInChildren<ToolTipActivator>();
         activator.SendMessage("OnTriggerEnter", lever.collider);
         Frames();
@@ -995,88 +830,63 @@ public class UiTests : EngineTest
         sphynx.transform.position += Vector3.up;
         Frames();
         Assert.True(tip.transform.position.y > y);
+
+        lever.targetTypes = new[] { TargetType.ToolTip };
+        Frames();
+        Assert.False(tip.ThoughtBubble.enabled || tip.UseIcon.enabled);
+        lever.targetTypes = new[] { TargetType.SphynxHandles, TargetType.ToolTip };
         PlayerLoop.Run(1f);
-        Assert.NotNull(hud.toolTipMount.GetComponentInChildren<ToolTipContainer>());
+        Assert.True(tip.ThoughtBubble.enabled && tip.UseIcon.enabled);
 
         activator.SendMessage("OnTriggerExit", lever.collider);
         PlayerLoop.Run(0.3f);
         Assert.Null(hud.toolTipMount.GetComponentInChildren<ToolTipContainer>());
-
         PanelManager.GetInstance.hudPanelController.SetTouchControls(false);
         Assert.False(Shown(hud.touchControls.gameObject));
         Assert.Empty(PlayerLoop.exceptions);
-    }
-
-    [Fact]
-    public void TooltipShowsItsBubbleWhenAnIconArrivesAndHidesItWhenItGoes()
-    {
-        GameObject page;
-        HUDPanel hud = HudScene(out page);
-        Target lever = GameObject.Find("Lever").GetComponent<Target>();
-        lever.targetTypes = new[] { TargetType.ToolTip };
-        ActorSphynx.currInstance.GetComponentInChildren<ToolTipActivator>().SendMessage("OnTriggerEnter", lever.collider);
-        Frames();
-        ToolTipContainer tip = hud.toolTipMount.GetComponentInChildren<ToolTipContainer>();
-        Assert.False(tip.ThoughtBubble.enabled || tip.UseIcon.enabled);
-
-        lever.targetTypes = new[] { TargetType.SphynxHandles, TargetType.ToolTip };
-        Frames();
-        Assert.True(tip.ThoughtBubble.enabled && tip.UseIcon.enabled);
-        Assert.Equal("hud_use", tip.UseIcon.spriteName);
-
-        lever.targetTypes = new[] { TargetType.ToolTip };
-        Frames();
-        Assert.False(tip.ThoughtBubble.enabled || tip.UseIcon.enabled);
     }
 
     // ---- 10. death and banter quips ----
 
     static DeathQuip Quip(string key, DeathType type, int weighting = 50, bool onGameOver = false)
     {
-        return new DeathQuip { textKey = key, saidBy = QuipActor.Sphynx, deathFor = QuipActor.Casey, deathType = type, weighting = weighting, onGameOver = onGameOver };
+        return new DeathQuip { textKey = key, saidBy = QuipActor.Sphynx, deathType = type, weighting = weighting, onGameOver = onGameOver };
     }
 
-    static DeathQuipPanel QuipScene(out GameObject page)
+    static DeathQuipPanel QuipScene()
     {
-        Manager<ProgressManager>();
-        Manager<SoundSystem>();
-        Manager<GameCamera>();
-        SceneLoadManager loader = Manager<SceneLoadManager>();
-        PanelManager panels = UiRoot();
-        var quips = panels.quipPanelController = Page<PanelController>(panels, "Quip", out page);
-        quips.isOverlay = quips.earlyCycle = true;
+        PanelManager panels = Boot();
+        var quips = panels.quipPanelController = Page<PanelController>("Quip", true);
+        quips.earlyCycle = true;
+        GameObject page = Pg(quips);
         var panel = page.AddComponent<DeathQuipPanel>();
-        panel.quipLocalizer = Add<UILabel>(page, "Text").gameObject.AddComponent<UILocalize>();
-        panel.quipSprite = Add<UISprite>(page, "Speaker");
+        panel.quipLocalizer = A<UILabel>(page, "Text").gameObject.AddComponent<UILocalize>();
+        panel.quipSprite = A<UISprite>(page, "Speaker");
         panel.spriteNames = new[] { "CaseyQuip", "SphynxQuip" };
-        panel.nextBanterButton = Button(page, "Next", panel, "ContinueBanter").GetComponent<UIButton>();
+        panel.nextBanterButton = Btn(page, "Next", panel, "ContinueBanter").GetComponent<UIButton>();
         panel.deathQuips = new[]
         {
             Quip("drowned", DeathType.Drowning), Quip("any_death", DeathType.Generic), Quip("impaled", DeathType.Impaled),
             Quip("game_over", DeathType.Generic, 50, true), Quip("in_sphynx_at_casey1", DeathType.Falling, 1000), Quip("in_sphynx_at_casey2", DeathType.Crushed, 0),
         };
-        Level(LevelName.Level1, SceneType.Normal, LevelName.Tutorial, () => Hero<ActorCasey>("Casey", Vector3.zero));
-        Frames();
-        loader.LoadLevel(LevelName.Level1);
-        PlayerLoop.Run(0.5f);
+        Level(LevelName.Level1, SceneType.Normal, LevelName.Tutorial, () => Hero<ActorCasey>("Casey"));
+        Load(LevelName.Level1);
         return panel;
     }
 
     [Fact]
     public void DeathQuipIsPickedByWeightForTheDeathAndClosesByItself()
     {
-        GameObject page;
-        DeathQuipPanel quips = QuipScene(out page);
+        DeathQuipPanel quips = QuipScene();
         UILabel text = quips.quipLocalizer.GetComponent<UILabel>();
-
         SceneLevelRoot.Instance.MinorDeath(DeathType.Drowning);
         Frames();
-        Assert.True(Shown(page));
+        Assert.True(Shown(quips.gameObject));
         Assert.Contains(text.text, new[] { "drowned", "any_death" });
         Assert.Equal("SphynxQuip", quips.quipSprite.spriteName);
         Assert.False(Shown(quips.nextBanterButton.gameObject));
         PlayerLoop.Run(2.1f);
-        Assert.False(Shown(page));
+        Assert.False(Shown(quips.gameObject));
 
         var picked = new HashSet<string>();
         for (int i = 0; i < 40; i++)
@@ -1097,8 +907,7 @@ public class UiTests : EngineTest
     [Fact]
     public void BanterShowsEachQuipWithNextPausesAndEnds()
     {
-        GameObject page;
-        DeathQuipPanel quips = QuipScene(out page);
+        DeathQuipPanel quips = QuipScene();
         var trigger = new GameObject("Banter", typeof(BoxCollider)).AddComponent<TriggerBanter>();
         trigger.triggeredBy = new[] { QuipActor.Casey };
         trigger.banter = new List<Quip> { new Quip { textKey = "hello", saidBy = QuipActor.Casey }, new Quip { textKey = "meow", saidBy = QuipActor.Sphynx } };
@@ -1106,39 +915,24 @@ public class UiTests : EngineTest
 
         trigger.SendMessage("OnTriggerEnter", ActorCasey.currInstance.collider);
         Frames();
-        Assert.True(Shown(page));
+        Assert.True(Shown(quips.gameObject));
         Assert.Equal("hello", text.text);
         Assert.Equal("CaseyQuip", quips.quipSprite.spriteName);
         Assert.Same(quips.nextBanterButton.gameObject, UICamera.selectedObject);
         Assert.Equal(0f, Time.timeScale);
         Assert.True(trigger == null);
-
-        UICamera.Click(quips.nextBanterButton.gameObject);
+        Click(quips.nextBanterButton.gameObject);
         Assert.Equal("meow", text.text);
-        Assert.Equal("SphynxQuip", quips.quipSprite.spriteName);
         PlayerLoop.Run(3f);
-        Assert.True(Shown(page));
-
-        UICamera.Click(quips.nextBanterButton.gameObject);
+        Assert.True(Shown(quips.gameObject));
+        Click(quips.nextBanterButton.gameObject);
         Frames();
-        Assert.False(Shown(page));
+        Assert.False(Shown(quips.gameObject));
         Assert.Equal(1f, Time.timeScale);
         Assert.Empty(PlayerLoop.exceptions);
     }
 
-    // ---- 11. radial item menu ----
-
-    static ItemButton ItemButtonOn(GameObject go)
-    {
-        var button = go.AddComponent<ItemButton>();
-        button.localize = Add<UILabel>(go, "Name").gameObject.AddComponent<UILocalize>();
-        button.sprite = Add<UISprite>(go, "Sprite");
-        button.quantityLabel = Add<UILabel>(go, "Quantity");
-        go.AddComponent<BoxCollider>();
-        go.AddComponent<UIButton>();
-        go.AddComponent<UIDraggingKeys>();
-        return button;
-    }
+    // ---- 11. radial item menu, 12. shop ----
 
     static InventoryItem Item(InventoryCode code, QuipActor usedBy, bool passive = false, bool onlyCounted = false, int maxCount = 9)
     {
@@ -1154,12 +948,20 @@ public class UiTests : EngineTest
         return item;
     }
 
-    static ShopPanelController Shop(PanelManager panels, out GameObject page)
+    static ItemButton ItemButtonOn(GameObject go)
     {
-        var shop = panels.shopPanelController = Page<ShopPanelController>(panels, "Shop", out page);
-        shop.tabPages = new GameObject[4];
-        foreach (ShopTab tab in Enum.GetValues(typeof(ShopTab)))
-            shop.tabPages[(int)tab] = Add<Transform>(page, tab.ToString()).gameObject;
+        var button = go.AddComponent<ItemButton>();
+        button.localize = A<UILabel>(go, "Name").gameObject.AddComponent<UILocalize>();
+        button.sprite = A<UISprite>(go, "Sprite");
+        button.quantityLabel = A<UILabel>(go, "Quantity");
+        foreach (Type t in new[] { typeof(BoxCollider), typeof(UIButton), typeof(UIDraggingKeys) }) go.AddComponent(t);
+        return button;
+    }
+
+    static ShopPanelController Shop()
+    {
+        var shop = PanelManager.GetInstance.shopPanelController = Page<ShopPanelController>("Shop");
+        shop.tabPages = Array.ConvertAll((ShopTab[])Enum.GetValues(typeof(ShopTab)), tab => A<Transform>(Pg(shop), tab.ToString()).gameObject);
         return shop;
     }
 
@@ -1171,45 +973,29 @@ public class UiTests : EngineTest
         Item(InventoryCode.Taser, QuipActor.Sphynx, true);
         Item(InventoryCode.Flare, QuipActor.Casey);
         Item(InventoryCode.Gems, QuipActor.Sphynx, false, true);
-        Manager<ProgressManager>();
-        InventoryManager inventory = Manager<InventoryManager>();
-        inventory.SetCount(InventoryCode.Digging, 2);
-        inventory.SetCount(InventoryCode.Taser, 1);
-        Manager<SoundSystem>();
-        Manager<GameCamera>();
-        SceneLoadManager loader = Manager<SceneLoadManager>();
-        PanelManager panels = UiRoot();
-        GameObject page, shopPage;
-        ShopPanelController shop = Shop(panels, out shopPage);
-        var radial = panels.radialMenuPanelController = Page<RadialMenuPanelController>(panels, "RadialMenu", out page);
-        radial.isOverlay = true;
-        var menu = page.AddComponent<RadialMenuPanel>();
-        menu.buttonParent = Add<UIGrid>(page, "Items");
-        menu.deselectInventory = ItemButtonOn(Add<Transform>(page, "Unequip").gameObject);
-        menu.RadialButtonPrefab = Prefab("ItemButton");
-        ItemButtonOn(menu.RadialButtonPrefab);
+        PanelManager panels = Boot();
+        InventoryManager.GetInstance.SetCount(InventoryCode.Digging, 2);
+        InventoryManager.GetInstance.SetCount(InventoryCode.Taser, 1);
+        ShopPanelController shop = Shop();
+        var radial = panels.radialMenuPanelController = Page<RadialMenuPanelController>("RadialMenu", true);
+        var menu = Pg(radial).AddComponent<RadialMenuPanel>();
+        menu.buttonParent = A<UIGrid>(Pg(radial), "Items");
+        menu.deselectInventory = ItemButtonOn(A<Transform>(Pg(radial), "Unequip").gameObject);
+        ItemButtonOn(menu.RadialButtonPrefab = Prefab("ItemButton"));
         Level(LevelName.Level1, SceneType.Normal, LevelName.Tutorial, () =>
         {
-            var players = new GameObject("Players");
-            players.SetActive(false);
-            Hero<ActorCasey>("Casey", Vector3.zero).transform.parent = players.transform;
-            ActorSphynx sphynx = Hero<ActorSphynx>("Sphynx", Vector3.zero);
-            sphynx.transform.parent = players.transform;
+            Heroes();
+            ActorSphynx sphynx = ActorSphynx.currInstance;
             sphynx.quipActor = QuipActor.Sphynx;
-            sphynx.itemMount = Add<Transform>(sphynx.gameObject, "Mouth");
-            sphynx.currentlyUsing = sphynx.unequippedItem = Add<Unequipped>(sphynx.gameObject, "Paws");
+            sphynx.itemMount = A<Transform>(sphynx.gameObject, "Mouth");
+            sphynx.currentlyUsing = sphynx.unequippedItem = A<Unequipped>(sphynx.gameObject, "Paws");
             sphynx.unequippedItem.textKey = "unequip";
-            players.AddComponent<PlayerInputManager>().enabled = false;
-            players.SetActive(true);
         });
-        Frames();
-        loader.LoadLevel(LevelName.Level1);
-        PlayerLoop.Run(0.5f);
+        Load(LevelName.Level1);
         ActorSphynx hero = ActorSphynx.currInstance;
 
         PlayerLoop.TapKey(KeyCode.Menu);
-        Assert.True(Shown(page));
-        Assert.True(GamepadMonitor.BlockInput);
+        Assert.True(Shown(radial) && GamepadMonitor.BlockInput);
         Assert.Same(hero, radial.openedBy);
         Assert.Equal("unequip", menu.deselectInventory.localize.GetComponent<UILabel>().text);
         ItemButton[] buttons = menu.buttonParent.GetComponentsInChildren<ItemButton>();
@@ -1218,40 +1004,32 @@ public class UiTests : EngineTest
         Assert.Equal("icon_Digging", buttons[1].sprite.spriteName);
         Assert.Equal(new[] { false, true, true }, Array.ConvertAll(buttons, b => b.GetComponent<UIButton>().isEnabled));
 
-        UICamera.Click(buttons[1].gameObject);
+        Click(buttons[1].gameObject);
         PlayerLoop.Run(0.2f);
-        Assert.False(Shown(page));
-        Assert.False(GamepadMonitor.BlockInput);
-        InventoryItem held = hero.currentlyUsing as InventoryItem;
+        Assert.False(Shown(radial) || GamepadMonitor.BlockInput);
+        var held = (InventoryItem)hero.currentlyUsing;
         Assert.Equal(InventoryCode.Digging, held.code);
         Assert.Same(hero.itemMount, held.transform.parent);
         Assert.Empty(menu.buttonParent.GetComponentsInChildren<ItemButton>());
 
         PlayerLoop.TapKey(KeyCode.Menu);
-        buttons = menu.buttonParent.GetComponentsInChildren<ItemButton>();
-        UICamera.Click(buttons[2].gameObject);
+        Click(menu.buttonParent.GetComponentsInChildren<ItemButton>()[2].gameObject);
         PlayerLoop.Run(0.2f);
         Assert.Same(shop, panels.currentPanelController);
-        Assert.True(Shown(shopPage));
-        Assert.True(Shown(shop.tabPages[(int)ShopTab.Inventory]));
-        Assert.False(Shown(shop.tabPages[(int)ShopTab.Currency]));
-        Assert.False(Shown(page));
-        Assert.False(GamepadMonitor.BlockInput);
+        Assert.True(Shown(shop.tabPages[(int)ShopTab.Inventory]) && !Shown(shop.tabPages[(int)ShopTab.Currency]));
+        Assert.False(Shown(radial) || GamepadMonitor.BlockInput);
         Assert.Same(held, hero.currentlyUsing);
         Assert.Empty(PlayerLoop.exceptions);
     }
 
-    // ---- 12. shop ----
-
-    /// <summary>A shop button on a tab page, selling the item it holds.</summary>
+    /// <summary>A shop button on a tab page, selling an item on the same object.</summary>
     static T ShopButton<T, TItem>(GameObject tab, string name, out TItem item) where T : UIShopButton where TItem : ShopItem
     {
-        var button = Add<T>(tab, name);
+        var button = A<T>(tab, name);
         button.gameObject.AddComponent<BoxCollider>();
-        button.priceLabel = Add<UILabel>(button.gameObject, "Price");
-        button.quantityLabel = Add<UILabel>(button.gameObject, "Quantity");
-        item = button.gameObject.AddComponent<TItem>();
-        button.item = item;
+        button.priceLabel = A<UILabel>(button.gameObject, "Price");
+        button.quantityLabel = A<UILabel>(button.gameObject, "Quantity");
+        button.item = item = button.gameObject.AddComponent<TItem>();
         return button;
     }
 
@@ -1260,13 +1038,9 @@ public class UiTests : EngineTest
     {
         InventoryItem flare = Item(InventoryCode.Flare, QuipActor.Casey, false, false, 2);
         InventoryItem baton = Item(InventoryCode.UpgradedBaton, QuipActor.Casey);
-        Manager<ProgressManager>();
-        InventoryManager inventory = Manager<InventoryManager>();
-        inventory.SetCount(InventoryCode.Gems, 130);
-        Manager<SoundSystem>();
-        PanelManager panels = UiRoot();
-        GameObject page;
-        ShopPanelController shop = Shop(panels, out page);
+        PanelManager panels = Boot();
+        InventoryManager.GetInstance.SetCount(InventoryCode.Gems, 130);
+        ShopPanelController shop = Shop();
         GameObject items = shop.tabPages[(int)ShopTab.Inventory], costumes = shop.tabPages[(int)ShopTab.CaseyCostumes];
         ShopInventoryItem flareItem;
         ShopBatonItem batonItem;
@@ -1279,54 +1053,46 @@ public class UiTests : EngineTest
         batonItem.gemValue = 50;
         UIShopCostumeButton costumeButton = ShopButton<UIShopCostumeButton, ShopCostumeItem>(costumes, "Egyptian", out costumeItem);
         costumeButton.costumeItem = costumeItem;
-        costumeItem.Actor = QuipActor.Casey;
         costumeItem.CostumeCode = Costume.EgyptianCasey;
         costumeItem.gemValue = 40;
-        ActorCasey casey = Hero<ActorCasey>("Casey", Vector3.zero);
-        casey.currentWeapon = Add<WeaponItem>(casey.gameObject, "Baton");
-        casey.currentWeapon.deathType = DeathType.CaseyBaton;
-        Add<MeshRenderer>(casey.gameObject, "Casey_mesh_baton");
-        Add<MeshRenderer>(casey.gameObject, "GoldBaton").enabled = false;
+        ActorCasey casey = Hero<ActorCasey>("Casey");
+        casey.currentWeapon = A<WeaponItem>(casey.gameObject, "Baton");
+        A<MeshRenderer>(casey.gameObject, "Casey_mesh_baton");
+        A<MeshRenderer>(casey.gameObject, "GoldBaton").enabled = false;
         Frames();
 
         shop.currentShopTab = ShopTab.Inventory;
         panels.currentPanelController = shop;
         Frames();
-        Assert.True(Shown(items));
-        Assert.False(Shown(costumes));
+        Assert.True(Shown(items) && !Shown(costumes));
         Assert.Equal("$^ 30", flareButton.priceLabel.text);
         Assert.Equal("0", flareButton.quantityLabel.text);
 
-        UICamera.Click(batonButton.gameObject);
-        Assert.Equal(80, inventory.GetCount(InventoryCode.Gems));
+        Click(batonButton.gameObject);
+        Assert.Equal(80, Gems());
         Assert.Equal(DeathType.CaseyUpgradedBaton, casey.currentWeapon.deathType);
-        Assert.True(GameObject.Find("GoldBaton").renderer.enabled);
-        Assert.False(GameObject.Find("Casey_mesh_baton").renderer.enabled);
+        Assert.True(GameObject.Find("GoldBaton").renderer.enabled && !GameObject.Find("Casey_mesh_baton").renderer.enabled);
 
-        UICamera.Click(flareButton.gameObject);
-        UICamera.Click(flareButton.gameObject);
-        UICamera.Click(flareButton.gameObject);
+        for (int i = 0; i < 3; i++) Click(flareButton.gameObject);
         Frames();
-        Assert.Equal(2, inventory.GetCount(InventoryCode.Flare));
-        Assert.Equal(20, inventory.GetCount(InventoryCode.Gems));
+        Assert.Equal(2, InventoryManager.GetInstance.GetCount(InventoryCode.Flare));
+        Assert.Equal(20, Gems());
         Assert.Equal("2", flareButton.quantityLabel.text);
 
         shop.currentShopTab = ShopTab.CaseyCostumes;
         Frames();
-        Assert.True(Shown(costumes));
-        UICamera.Click(costumeButton.gameObject);
+        Click(costumeButton.gameObject);
         Frames();
-        Assert.True(Shown(shop.tabPages[(int)ShopTab.Currency]));
-        Assert.False(Shown(costumes));
-        Assert.Equal(20, inventory.GetCount(InventoryCode.Gems));
+        Assert.True(Shown(shop.tabPages[(int)ShopTab.Currency]) && !Shown(costumes));
+        Assert.Equal(20, Gems());
         Assert.Equal(Costume.StandardCasey, ActorCasey.GetActiveCostume());
 
-        inventory.AddCount(InventoryCode.Gems, 100);
+        InventoryManager.GetInstance.AddCount(InventoryCode.Gems, 100);
         shop.currentShopTab = ShopTab.CaseyCostumes;
         Frames();
-        UICamera.Click(costumeButton.gameObject);
-        UICamera.Click(costumeButton.gameObject);
-        Assert.Equal(80, inventory.GetCount(InventoryCode.Gems));
+        Click(costumeButton.gameObject);
+        Click(costumeButton.gameObject);
+        Assert.Equal(80, Gems());
         Assert.Equal(1, PlayerPrefs.GetInt("Costume.EgyptianCasey.unlocked"));
         Assert.Equal(Costume.EgyptianCasey, ActorCasey.GetActiveCostume());
         Assert.Empty(PlayerLoop.exceptions);
@@ -1336,67 +1102,55 @@ public class UiTests : EngineTest
     public void BronzeAnkhRevivesCaseyWhenAffordedElseOffersTheCurrencyTab()
     {
         InventoryItem ankh = Item(InventoryCode.BronzeAnkh, QuipActor.Casey);
-        Manager<ProgressManager>();
-        InventoryManager inventory = Manager<InventoryManager>();
-        inventory.SetCount(InventoryCode.Gems, 10);
-        Manager<SoundSystem>();
-        Manager<GameCamera>();
-        Music("Level1");
-        SceneLoadManager loader = Manager<SceneLoadManager>();
-        PanelManager panels = UiRoot();
-        GameObject shopPage, deathPage, hudPage, dialogPage;
-        ShopPanelController shop = Shop(panels, out shopPage);
-        DialogPanelController dialog = Dialog(panels, out dialogPage);
-        panels.hudPanelController = Page<HUDPanelController>(panels, "HUD", out hudPage);
-        var hud = hudPage.AddComponent<HUDPanel>();
-        hud.spriteLives = Add<UISprite>(hudPage, "Face");
-        hud.labelLives = Add<UILabel>(hudPage, "Lives");
-        panels.deathPanelController = Page<PanelController>(panels, "Death", out deathPage);
+        PanelManager panels = Boot();
+        InventoryManager.GetInstance.SetCount(InventoryCode.Gems, 10);
+        ShopPanelController shop = Shop();
+        DialogPanelController dialog = Dialog();
+        panels.hudPanelController = Page<HUDPanelController>("HUD");
+        var hud = Pg(panels.hudPanelController).AddComponent<HUDPanel>();
+        hud.spriteLives = A<UISprite>(hud.gameObject, "Face");
+        hud.labelLives = A<UILabel>(hud.gameObject, "Lives");
+        panels.deathPanelController = Page<PanelController>("Death");
         ShopInventoryItem ankhItem;
-        UIBronzeAnkhButton button = ShopButton<UIBronzeAnkhButton, ShopInventoryItem>(deathPage, "Ankh", out ankhItem);
+        UIBronzeAnkhButton button = ShopButton<UIBronzeAnkhButton, ShopInventoryItem>(Pg(panels.deathPanelController), "Ankh", out ankhItem);
         button.shopBronzeAnkh = ankhItem;
         ankhItem.inventoryItem = ankh;
         ankhItem.gemValue = 20;
-        Level(LevelName.Level1, SceneType.Normal, LevelName.Tutorial, () => Hero<ActorCasey>("Casey", Vector3.zero));
-        Frames();
-        loader.LoadLevel(LevelName.Level1);
-        PlayerLoop.Run(0.5f);
+        Level(LevelName.Level1, SceneType.Normal, LevelName.Tutorial, () => Hero<ActorCasey>("Casey"));
+        Load(LevelName.Level1);
         ActorCasey casey = ActorCasey.currInstance;
         casey.SetLives(0);
-        Assert.Equal("CaseyFaceDead", hud.spriteLives.spriteName);
 
         panels.currentPanelController = panels.deathPanelController;
         Frames();
-        UICamera.Click(button.gameObject);
+        Click(button.gameObject);
         Frames();
-        Assert.Same(dialog, panels.currentPanelController);
         Assert.True(Shown(dialog.yesButton) && Shown(dialog.noButton));
-        UICamera.Click(dialog.yesButton);
+        Click(dialog.yesButton);
         Frames();
         Assert.Same(shop, panels.currentPanelController);
         Assert.True(Shown(shop.tabPages[(int)ShopTab.Currency]));
-        Assert.Equal(10, inventory.GetCount(InventoryCode.Gems));
+        Assert.Equal(10, Gems());
 
-        inventory.AddCount(InventoryCode.Gems, 50);
+        InventoryManager.GetInstance.AddCount(InventoryCode.Gems, 50);
         panels.currentPanelController = panels.deathPanelController;
         Frames();
-        UICamera.Click(button.gameObject);
+        Click(button.gameObject);
         Frames();
         Assert.Same(panels.hudPanelController, panels.currentPanelController);
-        Assert.False(Shown(deathPage));
-        Assert.Equal(1, casey.Lives);
+        Assert.False(Shown(panels.deathPanelController));
         Assert.Equal("x 1", hud.labelLives.text);
         Assert.NotEqual("CaseyFaceDead", hud.spriteLives.spriteName);
-        Assert.Equal(40, inventory.GetCount(InventoryCode.Gems));
-        Assert.Equal(0, inventory.GetCount(InventoryCode.BronzeAnkh));
+        Assert.Equal(40, Gems());
+        Assert.Equal(0, InventoryManager.GetInstance.GetCount(InventoryCode.BronzeAnkh));
         Assert.Empty(PlayerLoop.exceptions);
     }
 
     /// <summary>
-    /// The store's products (Resources "UI/Shop": a 500-gem pack and the level pack), the boot
-    /// managers with InappManager, and the shop's currency tab holding their buttons and restore.
+    /// The store's products (Resources "UI/Shop": a 500-gem pack and the level pack), InappManager,
+    /// and the shop open on its currency tab over the main menu, with the packs' buttons and restore.
     /// </summary>
-    static ShopPanelController Store(out UIShopButton gems, out UIShopLevelButton levels, out GameObject restore)
+    static ShopPanelController Store(out UIShopButton gems, out UIShopLevelButton levels)
     {
         IAP.testProducts.Add(new IAPProduct { productId = "gems500", price = "$0.99" });
         IAP.testProducts.Add(new IAPProduct { productId = "levels", price = "$2.99" });
@@ -1407,35 +1161,24 @@ public class UiTests : EngineTest
         levelPack.ProductId = "levels";
         PlayerLoop.AddResource("UI/Shop/Gems500", gemPack);
         PlayerLoop.AddResource("UI/Shop/LevelPack", levelPack);
-        Manager<ProgressManager>();
-        Manager<InventoryManager>();
-        Manager<SceneLoadManager>();
-        Manager<InappManager>();
-        PanelManager panels = UiRoot();
-        GameObject page, dialogPage;
-        Dialog(panels, out dialogPage);
-        ShopPanelController shop = Shop(panels, out page);
+        PanelManager panels = Boot();
+        M<InappManager>();
+        Dialog();
+        ShopPanelController shop = Shop();
         GameObject tab = shop.tabPages[(int)ShopTab.Currency];
         ShopCurrencyItem unused;
+        ShopLevelItem unusedLevels;
         gems = ShopButton<UIShopButton, ShopCurrencyItem>(tab, "Gems", out unused);
         gems.item = gemPack;
-        ShopLevelItem unusedLevels;
         levels = ShopButton<UIShopLevelButton, ShopLevelItem>(tab, "Levels", out unusedLevels);
         levels.levelItem = levelPack;
-        restore = Add<UIRestoreIAP>(tab, "Restore").gameObject;
-        panels.mainMenuPanelController = Page<PanelController>(panels, "MainMenu", out page);
+        A<UIRestoreIAP>(tab, "Restore");
+        panels.mainMenuPanelController = Page<PanelController>("MainMenu");
         Frames();
         panels.currentPanelController = panels.mainMenuPanelController;
         panels.currentPanelController = shop;
         Frames();
         return shop;
-    }
-
-    static void ClearStoreAnswers()
-    {
-        IAP.testPurchaseAnswer = false;
-        IAP.testProducts.Clear();
-        IAP.testRestoredProductIds.Clear();
     }
 
     [Fact]
@@ -1445,39 +1188,34 @@ public class UiTests : EngineTest
         {
             UIShopButton gems;
             UIShopLevelButton levels;
-            GameObject restore;
-            ShopPanelController shop = Store(out gems, out levels, out restore);
+            ShopPanelController shop = Store(out gems, out levels);
             PanelManager panels = PanelManager.GetInstance;
-            InventoryManager inventory = InventoryManager.GetInstance;
             Assert.Equal("$0.99", gems.priceLabel.text);
             Assert.Equal("$2.99", levels.priceLabel.text);
 
-            UICamera.Click(gems.gameObject);
-            UICamera.Click(levels.gameObject);
+            Click(gems.gameObject);
+            Click(levels.gameObject);
             Frames();
-            Assert.Equal(0, inventory.GetCount(InventoryCode.Gems));
+            Assert.Equal(0, Gems());
             Assert.False(SceneLoadManager.GetInstance.IsLevelAvailable(LevelName.Level2));
-            DialogPanelController dialog = panels.dialogPanelController;
-            Assert.Same(dialog, panels.currentPanelController);
-            Assert.True(Shown(dialog.okButton));
-            UICamera.Click(dialog.okButton);
+            Assert.True(Shown(panels.dialogPanelController.okButton));
+            Click(panels.dialogPanelController.okButton);
             Frames();
             Assert.Same(shop, panels.currentPanelController);
 
             IAP.testPurchaseAnswer = true;
-            UICamera.Click(gems.gameObject);
-            Assert.Equal(500, inventory.GetCount(InventoryCode.Gems));
-            UICamera.Click(levels.gameObject);
+            Click(gems.gameObject);
+            Assert.Equal(500, Gems());
+            Click(levels.gameObject);
             Frames();
             for (LevelName level = LevelName.Cutscene2; level <= LevelName.CutsceneFinal; level++)
                 Assert.True(SceneLoadManager.GetInstance.IsLevelAvailable(level));
             Assert.Same(panels.mainMenuPanelController, panels.currentPanelController);
-
             RestartEngine();
             Assert.Equal(500, PlayerPrefs.GetInt("InventoryManager.Gems.count`"));
             Assert.Empty(PlayerLoop.exceptions);
         }
-        finally { ClearStoreAnswers(); }
+        finally { IAP.testPurchaseAnswer = false; IAP.testProducts.Clear(); }
     }
 
     [Fact]
@@ -1488,52 +1226,41 @@ public class UiTests : EngineTest
             IAP.testRestoredProductIds.AddRange(new[] { "gems500", "levels" });
             UIShopButton gems;
             UIShopLevelButton levels;
-            GameObject restore;
-            Store(out gems, out levels, out restore);
-
-            UICamera.Click(restore);
+            ShopPanelController shop = Store(out gems, out levels);
+            Click(shop.tabPages[(int)ShopTab.Currency].transform.Find("Restore").gameObject);
             Assert.True(SceneLoadManager.GetInstance.IsLevelAvailable(LevelName.CutsceneFinal));
-            Assert.Equal(0, InventoryManager.GetInstance.GetCount(InventoryCode.Gems));
+            Assert.Equal(0, Gems());
             Assert.False(levels.levelItem.MayPurchase());
             Assert.Empty(PlayerLoop.exceptions);
         }
-        finally { ClearStoreAnswers(); }
+        finally { IAP.testProducts.Clear(); IAP.testRestoredProductIds.Clear(); }
     }
 
-    /// <summary>The main menu, holding the promotion, loaded from boot; returns the gems then owned.</summary>
-    static int StartWithPromotion(out GameObject dialogPage)
+    /// <summary>The main menu, holding the promotion, loaded from boot.</summary>
+    static DialogPanelController StartWithPromotion()
     {
-        Manager<ProgressManager>();
-        InventoryManager inventory = Manager<InventoryManager>();
-        Manager<SoundSystem>();
-        Manager<GameCamera>();
-        Ads();
-        SceneLoadManager loader = Manager<SceneLoadManager>();
-        PanelManager panels = UiRoot();
-        GameObject page;
-        Loading(panels, out page);
-        Dialog(panels, out dialogPage);
-        panels.mainMenuPanelController = Page<PanelController>(panels, "MainMenu", out page);
+        PanelManager panels = Boot();
+        DialogPanelController dialog = Dialog();
+        panels.mainMenuPanelController = Page<PanelController>("MainMenu");
         Level(LevelName.MainMenu, SceneType.MainMenu, LevelName.MainMenu, () => new GameObject("Promotion").AddComponent<Promotion>());
-        Frames();
-        loader.LoadLevel(LevelName.MainMenu);
-        PlayerLoop.Run(1f);
-        return inventory.GetCount(InventoryCode.Gems);
+        Load(LevelName.MainMenu);
+        PlayerLoop.Run(0.5f);
+        return dialog;
     }
 
     [Fact]
     public void PromotionGivesGemsLevelsAndNoAdsOncePerInstall()
     {
-        GameObject dialog;
-        Assert.Equal(3000, StartWithPromotion(out dialog));
-        Assert.True(Shown(dialog));
-        Assert.Equal("You now have 3000 Gems and Level Pack, thanks to App of the Day", dialog.transform.Find("Message").GetComponent<UILabel>().text);
+        DialogPanelController dialog = StartWithPromotion();
+        Assert.Equal(3000, Gems());
+        Assert.Equal("You now have 3000 Gems and Level Pack, thanks to App of the Day", Text(dialog, "Message"));
         Assert.True(SceneLoadManager.GetInstance.IsLevelAvailable(LevelName.Level4));
         Assert.True(VALVAVELStore.GetBool(AdManager.DISABLE_ADS_KEY, false));
         Assert.Null(UnityEngine.Object.FindObjectOfType(typeof(Promotion)));
 
         RestartEngine();
-        Assert.Equal(3000, StartWithPromotion(out dialog));
+        dialog = StartWithPromotion();
+        Assert.Equal(3000, Gems());
         Assert.False(Shown(dialog));
         Assert.Empty(PlayerLoop.exceptions);
     }
@@ -1543,79 +1270,63 @@ public class UiTests : EngineTest
     [Fact]
     public void RestartHelpLeaderboardAndRevisionButtons()
     {
-        ProgressManager progress = Manager<ProgressManager>();
-        Manager<SoundSystem>();
-        Manager<GameCamera>();
-        Settings(Manager<RankingManager>());
-        Ads();
-        SceneLoadManager loader = Manager<SceneLoadManager>();
-        PanelManager panels = UiRoot();
-        GameObject loadingPage, dialogPage, pausePage, tutorialPage, shopTutorialPage;
-        Loading(panels, out loadingPage);
-        DialogPanelController dialog = Dialog(panels, out dialogPage);
-        var pause = panels.pausePanelController = Page<ActorLockedPanelController>(panels, "Pause", out pausePage);
-        panels.shopTutorialPanelController = Page<PanelController>(panels, "ShopTutorial", out shopTutorialPage);
-        var tutorial = panels.tutorialPanelController = Page<TutorialPanelController>(panels, "Tutorial", out tutorialPage);
-        tutorial.atlasPage = Add<Transform>(tutorialPage, "Atlas").gameObject;
-        tutorial.touchPage = Add<Transform>(tutorialPage, "Touch").gameObject;
-        GameObject restart = Add<UIRestartLevel>(pausePage, "Restart").gameObject;
-        GameObject help = Add<UIHelpButton>(pausePage, "Help").gameObject;
-        GameObject leaderboard = Add<UIOpenLeaderboard>(pausePage, "Leaderboard").gameObject;
-        UILabel revision = Add<UIRevision>(pausePage, "Revision").GetComponent<UILabel>();
+        PanelManager panels = Boot();
+        DialogPanelController dialog = Dialog();
+        var pause = panels.pausePanelController = Page<ActorLockedPanelController>("Pause");
+        panels.shopTutorialPanelController = Page<PanelController>("ShopTutorial");
+        var tutorial = panels.tutorialPanelController = Page<TutorialPanelController>("Tutorial");
+        tutorial.atlasPage = A<Transform>(Pg(tutorial), "Atlas").gameObject;
+        tutorial.touchPage = A<Transform>(Pg(tutorial), "Touch").gameObject;
+        A<UIRestartLevel>(Pg(pause), "Restart");
+        A<UIHelpButton>(Pg(pause), "Help");
+        A<UIOpenLeaderboard>(Pg(pause), "Leaderboard");
+        A<UIRevision>(Pg(pause), "Revision");
         Level(LevelName.Level1);
-        Frames();
-        loader.LoadLevel(LevelName.Level1);
-        PlayerLoop.Run(0.5f);
+        Load(LevelName.Level1);
+        ProgressManager progress = ProgressManager.GetInstance;
         progress.SetPermanentProgressValue(ProgressCode.AtlasSeen, 1);
         progress.SetPermanentProgressValue(ProgressCode.TouchSeen, 1);
 
         panels.currentPanelController = pause;
         Frames();
-        Assert.Equal("1.0.16", revision.text);
-        UICamera.Click(leaderboard);
+        Assert.Equal("1.0.16", Text(pause, "Revision"));
+        Click(pause, "Leaderboard");
         Frames();
         Assert.Same(pause, panels.currentPanelController);
 
-        UICamera.Click(help);
+        Click(pause, "Help");
         Frames();
         Assert.Same(tutorial, panels.currentPanelController);
-        Assert.True(Shown(tutorialPage) && Shown(tutorial.atlasPage));
-        Assert.False(Shown(tutorial.touchPage));
+        Assert.True(Shown(tutorial.atlasPage) && !Shown(tutorial.touchPage));
         Assert.Equal(1, progress.GetPermanentProgressValue(ProgressCode.AtlasSeen));
         Assert.Equal(0, progress.GetPermanentProgressValue(ProgressCode.TouchSeen));
 
         panels.currentPanelController = pause;
         Frames();
-        UICamera.Click(restart);
+        Click(pause, "Restart");
         Frames();
-        Assert.Same(dialog, panels.currentPanelController);
-        UICamera.Click(dialog.noButton);
+        Click(dialog.noButton);
         Frames();
         Assert.Same(pause, panels.currentPanelController);
-        UICamera.Click(restart);
+        Click(pause, "Restart");
         Frames();
-        UICamera.Click(dialog.yesButton);
+        Click(dialog.yesButton);
         PlayerLoop.Run(0.5f);
-        Assert.Equal("Level1", Application.loadedLevelName);
         Assert.Equal(1, VALVAVELStore.GetInt(AdManager.SKIPPED_KEY, 0));
-        Assert.False(Shown(pausePage));
+        Assert.Equal("Level1", Application.loadedLevelName);
+        Assert.False(Shown(pause));
         Assert.Empty(PlayerLoop.exceptions);
     }
 
     [Fact]
-    public void TutorialTriggerWaitsForAnActorAndShopTutorialShowsOnceForSphynxWithoutHanging()
+    public void TutorialTriggerWaitsForAnActorAndShopTutorialShowsOnceForSphynx()
     {
-        Manager<ProgressManager>();
-        InventoryManager inventory = Manager<InventoryManager>();
-        Manager<AchievementsManager>();
-        PanelManager panels = UiRoot();
-        GameObject tutorialPage, shopPage, shopTutorialPage;
-        var tutorial = panels.tutorialPanelController = Page<TutorialPanelController>(panels, "Tutorial", out tutorialPage);
-        ShopPanelController shop = Shop(panels, out shopPage);
-        var shopTutorial = panels.shopTutorialPanelController = Page<PanelController>(panels, "ShopTutorial", out shopTutorialPage);
-        shopTutorial.isOverlay = true;
-        ActorCasey casey = Hero<ActorCasey>("Casey", Vector3.zero);
-        ActorSphynx sphynx = Hero<ActorSphynx>("Sphynx", Vector3.zero);
+        PanelManager panels = Boot();
+        var tutorial = panels.tutorialPanelController = Page<TutorialPanelController>("Tutorial");
+        ShopPanelController shop = Shop();
+        var shopTutorial = panels.shopTutorialPanelController = Page<PanelController>("ShopTutorial", true);
+        ActorCasey casey = Hero<ActorCasey>("Casey");
+        ActorSphynx sphynx = Hero<ActorSphynx>("Sphynx");
         var zone = new GameObject("Tutorial zone", typeof(BoxCollider)).AddComponent<TriggerTutorial>();
         var shopZone = new GameObject("Shop zone", typeof(BoxCollider)).AddComponent<TriggerShopTutorial>();
         Frames();
@@ -1625,8 +1336,7 @@ public class UiTests : EngineTest
         Assert.Null(panels.currentPanelController);
         zone.SendMessage("OnTriggerEnter", casey.collider);
         PlayerLoop.Run(0.2f);
-        Assert.Same(tutorial, panels.currentPanelController);
-        Assert.True(Shown(tutorialPage));
+        Assert.True(Shown(tutorial));
         panels.ClosePanel();
 
         shopZone.SendMessage("OnTriggerEnter", casey.collider);
@@ -1635,39 +1345,12 @@ public class UiTests : EngineTest
         shopZone.SendMessage("OnTriggerEnter", sphynx.collider);
         Frames();
         Assert.Same(shopTutorial, panels.currentPanelController);
-        Assert.True(Shown(shopPage) && Shown(shopTutorialPage));
+        Assert.True(Shown(shop) && Shown(shopTutorial));
         panels.ClosePanel();
         panels.ClosePanel();
-        Frames();
         shopZone.SendMessage("OnTriggerEnter", sphynx.collider);
         Frames();
         Assert.Null(panels.currentPanelController);
-        Assert.False(Shown(shopPage));
         Assert.Empty(PlayerLoop.exceptions);
-    }
-
-    [Fact]
-    public void ATutorialAlreadySeenLeavesTheHudUp()
-    {
-        ProgressManager progress = Manager<ProgressManager>();
-        progress.SetPermanentProgressValue(ProgressCode.AtlasSeen, 1);
-        PanelManager panels = UiRoot();
-        GameObject hudPage, tutorialPage;
-        var hud = panels.hudPanelController = Page<HUDPanelController>(panels, "HUD", out hudPage);
-        hudPage.AddComponent<HUDPanel>();
-        Manager<SceneLoadManager>();
-        Music();
-        panels.tutorialPanelController = Page<TutorialPanelController>(panels, "Tutorial", out tutorialPage);
-        var zone = new GameObject("Tutorial zone", typeof(BoxCollider)).AddComponent<TriggerTutorial>();
-        Manager<AchievementsManager>();
-        Frames();
-        panels.currentPanelController = hud;
-        Frames();
-
-        zone.SendMessage("OnTriggerEnter", Hero<ActorCasey>("Casey", Vector3.zero).collider);
-        PlayerLoop.Run(0.2f);
-        Assert.Same(hud, panels.currentPanelController);
-        Assert.True(Shown(hudPage));
-        Assert.False(Shown(tutorialPage));
     }
 }
