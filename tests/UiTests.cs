@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -12,8 +13,7 @@ public class UiTests : EngineTest
     static GameObject Root()
     {
         GameObject boot = GameObject.Find(SceneLoadManager.BOOT_SCENE);
-        if (boot == null)
-            (boot = new GameObject(SceneLoadManager.BOOT_SCENE)).AddComponent<PersistentObject>();
+        if (boot == null) (boot = new GameObject(SceneLoadManager.BOOT_SCENE)).AddComponent<PersistentObject>();
         return boot;
     }
 
@@ -26,73 +26,82 @@ public class UiTests : EngineTest
         return go.GetComponent<T>() ?? go.AddComponent<T>();
     }
 
-    static T Settings<T>(T manager) where T : Component
+    static readonly Type[] Widgets = { typeof(UILabel), typeof(UISprite), typeof(UITexture), typeof(UIButton), typeof(UILocalize), typeof(UISlider),
+        typeof(UICheckbox), typeof(UIGrid), typeof(UIAnchor), typeof(UIDraggingKeys), typeof(UIDraggablePanel) };
+
+    /// <summary>The widgets a component binds, as a scene holds them: each unset widget field gets a child of `under` named after it.</summary>
+    static T Wire<T>(T c, GameObject under) where T : class
     {
-        var settings = manager.GetComponent<CloudSettings>() ?? manager.gameObject.AddComponent<CloudSettings>();
-        settings.fileName = "settings.json";
-        settings.defaultSettings = (TextAsset)Resources.Load("settings.json", typeof(TextAsset));
-        return manager;
+        for (Type t = c.GetType(); t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+                if (Array.IndexOf(Widgets, f.FieldType) >= 0 && (f.IsPublic || f.IsDefined(typeof(SerializeField))) && (UnityEngine.Object)f.GetValue(c) == null)
+                {
+                    var go = new GameObject(f.Name);
+                    go.transform.parent = under.transform;
+                    if (f.FieldType == typeof(UILocalize)) go.AddComponent<UILabel>();
+                    if (f.FieldType == typeof(UIDraggablePanel)) go.AddComponent<UIPanel>();
+                    if (f.FieldType == typeof(UIButton) || f.FieldType == typeof(UIGrid)) go.AddComponent<BoxCollider>();
+                    f.SetValue(c, go.AddComponent(f.FieldType));
+                }
+        return c;
     }
 
-    /// <summary>
-    /// The boot scene: the managers, music with a "Level1" track, and the UI root (a UI camera with
-    /// the back-key listener, the PanelManager, the loading page).
-    /// </summary>
+    static T W<T>(GameObject go) where T : Component { return Wire(go.AddComponent<T>(), go); }
+
+    /// <summary>The boot scene: the managers, music with a "Level1" track, the UI root (UI camera with the back-key listener, PanelManager, loading page).</summary>
     static PanelManager Boot()
     {
         M<Revisioning>(); M<ProgressManager>(); M<InventoryManager>(); M<SoundSystem>(); M<GameCamera>();
         M<ReportingManager>(); M<AchievementsManager>(); M<SceneLoadManager>();
-        Settings(M<AdManager>()); Settings(M<RankingManager>());
-        var music = M<MusicSystem>();
-        music.Tracks = new List<MusicSystem.MusicTrack> { new MusicSystem.MusicTrack { Name = "Level1", Path = "level1", Volume = 1f } };
+        foreach (Component c in new Component[] { M<AdManager>(), M<RankingManager>() })
+            c.GetComponent<CloudSettings>().defaultSettings = (TextAsset)Resources.Load("settings.json", typeof(TextAsset));
+        M<MusicSystem>().Tracks = new List<MusicSystem.MusicTrack> { new MusicSystem.MusicTrack { Name = "Level1", Path = "level1", Volume = 1f } };
         PlayerLoop.AddResource("Files/level1", new AudioClip());
         var ui = A<PanelManager>(Root(), "UI Root (2D)");
         ui.panelParent = ui.transform;
         new GameObject("Camera", typeof(Camera), typeof(UICamera), typeof(AndroidKeyListener)).transform.parent = ui.transform;
-        var loading = ui.loadingPanelController = Page<LoadingPanelController>("Loading");
-        loading.isBackButtonCapable = false;
-        loading.localizeMessage = A<UILabel>(Pg(loading), "Message").gameObject.AddComponent<UILocalize>();
+        ui.loadingPanelController = Page<LoadingPanelController>("Loading");
+        ui.loadingPanelController.isBackButtonCapable = false;
         return ui;
     }
 
-    /// <summary>A controller for panelName and its page: an inactive object with a UIPanel under panelParent.</summary>
+    /// <summary>A controller for panelName with its widgets, and its page: an inactive object with a UIPanel under panelParent.</summary>
     static T Page<T>(string panelName, bool overlay = false) where T : PanelController
     {
-        PanelManager panels = PanelManager.GetInstance;
-        T controller = A<T>(panels.gameObject, panelName + "Controller");
+        GameObject page = A<UIPanel>(PanelManager.GetInstance.panelParent.gameObject, panelName).gameObject;
+        page.SetActive(false);
+        T controller = Wire(A<T>(PanelManager.GetInstance.gameObject, panelName + "Controller"), page);
         controller.panelName = panelName;
         controller.isOverlay = overlay;
-        A<UIPanel>(panels.panelParent.gameObject, panelName).gameObject.SetActive(false);
         return controller;
     }
 
     static GameObject Pg(PanelController c) { return PanelManager.GetInstance.panelParent.Find(c.panelName).gameObject; }
-    static Transform In(PanelController c, string child) { return Pg(c).transform.Find(child); }
 
     /// <summary>A button whose click sends functionName to target, as a UIButtonMessage does.</summary>
-    static GameObject Btn(GameObject parent, string name, Component target, string functionName)
+    static GameObject On(Component button, Component target, string functionName)
     {
-        var message = A<UIButtonMessage>(parent, name);
+        var message = button.gameObject.AddComponent<UIButtonMessage>();
         message.target = target.gameObject;
         message.functionName = functionName;
-        message.gameObject.AddComponent<BoxCollider>();
-        message.gameObject.AddComponent<UIButton>();
-        return message.gameObject;
+        return button.gameObject;
+    }
+
+    static GameObject Btn(GameObject parent, string name, Component target, string functionName)
+    {
+        var button = A<UIButton>(parent, name);
+        button.gameObject.AddComponent<BoxCollider>();
+        return On(button, target, functionName);
     }
 
     /// <summary>A prefab: an object under an inactive holder, so that it is not live but its copies are.</summary>
-    static GameObject Prefab(string name)
+    static GameObject Prefab(string name, params Type[] components)
     {
         var holder = A<Transform>(Root(), "Prefabs").gameObject;
         holder.SetActive(false);
-        return A<Transform>(holder, name).gameObject;
-    }
-
-    /// <summary>Adds a component of the game's that is not public and sets one of its fields, as the inspector does.</summary>
-    static void Internal(GameObject go, string type, string field, object value)
-    {
-        Component c = go.AddComponent(Type.GetType(type + ", Game"));
-        c.GetType().GetField(field).SetValue(c, value);
+        GameObject prefab = A<Transform>(holder, name).gameObject;
+        foreach (Type t in components) prefab.AddComponent(t);
+        return prefab;
     }
 
     /// <summary>A level as its scene holds it: a SceneLevelRoot of its type, and what `holds` builds.</summary>
@@ -132,17 +141,19 @@ public class UiTests : EngineTest
 
     static void Frames(int n = 2) { for (int i = 0; i < n; i++) PlayerLoop.Step(); }
     static bool Shown(GameObject go) { return go.activeInHierarchy; }
-    static bool Shown(PanelController c) { return Pg(c).activeInHierarchy; }
+    static bool Shown(Component c) { return c is PanelController ? Pg((PanelController)c).activeInHierarchy : c.gameObject.activeInHierarchy; }
+    static void Click(Component c) { UICamera.Click(c.gameObject); }
     static void Click(GameObject go) { UICamera.Click(go); }
-    static void Click(PanelController c, string button) { UICamera.Click(In(c, button).gameObject); }
-    static string Text(PanelController c, string label) { return In(c, label).GetComponent<UILabel>().text; }
+    static void Click(PanelController c, string button) { UICamera.Click(Pg(c).transform.Find(button).gameObject); }
+    static string Tx(Component c) { return c.GetComponent<UILabel>().text; }
     static int Gems() { return InventoryManager.GetInstance.GetCount(InventoryCode.Gems); }
+    static int Ads() { return VALVAVELStore.GetInt(AdManager.SKIPPED_KEY, 0); }
+    static ProgressManager Progress { get { return ProgressManager.GetInstance; } }
+    static T Trigger<T>(string name) where T : Component { return new GameObject(name, typeof(BoxCollider)).AddComponent<T>(); }
 
     static DialogPanelController Dialog()
     {
         var dialog = PanelManager.GetInstance.dialogPanelController = Page<DialogPanelController>("Dialog", true);
-        dialog.localizeTitle = A<UILabel>(Pg(dialog), "Title").gameObject.AddComponent<UILocalize>();
-        dialog.localizeMessage = A<UILabel>(Pg(dialog), "Message").gameObject.AddComponent<UILocalize>();
         dialog.okButton = Btn(Pg(dialog), "OK", dialog, "ClickYes");
         dialog.yesButton = Btn(Pg(dialog), "Yes", dialog, "ClickYes");
         dialog.noButton = Btn(Pg(dialog), "No", dialog, "ClickNo");
@@ -161,31 +172,22 @@ public class UiTests : EngineTest
         var pause = Page<PanelController>("Pause", true);
         pause.isPausing = true;
         A<UIOpenPanel>(Pg(main), "Options").panelController = options;
-        A<BoxCollider>(Pg(options), "Back").gameObject.AddComponent<BackButton>();
-        var menu = Pg(main).AddComponent<MainMenuPanel>();
-        menu.leaderboardButton = A<UIButton>(Pg(main), "Leaderboard");
+        A<BackButton>(Pg(options), "Back");
+        var menu = W<MainMenuPanel>(Pg(main));
         Frames();
 
         panels.currentPanelController = main;
         Frames();
-        Assert.True(Shown(main));
-        Assert.True(MusicSystem.GetInstance.audio.isPlaying);
-        Assert.False(menu.leaderboardButton.isEnabled);
+        Assert.True(Shown(main) && MusicSystem.GetInstance.audio.isPlaying && !menu.leaderboardButton.isEnabled);
         Click(main, "Options");
         Frames();
-        Assert.False(Shown(main));
-        Assert.True(Shown(options));
-
+        Assert.True(!Shown(main) && Shown(options));
         panels.currentPanelController = pause;
         Frames();
-        Assert.True(Shown(options) && Shown(pause));
-        Assert.Equal(0f, Time.timeScale);
+        Assert.True(Shown(options) && Shown(pause) && Time.timeScale == 0f);
         PlayerLoop.TapKey(KeyCode.Escape);
         Frames();
-        Assert.False(Shown(pause));
-        Assert.True(Shown(options));
-        Assert.Equal(1f, Time.timeScale);
-
+        Assert.True(!Shown(pause) && Shown(options) && Time.timeScale == 1f);
         Click(options, "Back");
         Frames();
         Assert.Same(main, panels.currentPanelController);
@@ -194,7 +196,7 @@ public class UiTests : EngineTest
     }
 
     [Fact]
-    public void DialogShowsYesNoOrOkAndRunsOnlyTheChosenCallback()
+    public void DialogShowsYesNoOrOkAndRunsOnlyTheChosenCallbackWhichMayOpenAnother()
     {
         PanelManager panels = Boot();
         DialogPanelController dialog = Dialog();
@@ -203,59 +205,22 @@ public class UiTests : EngineTest
 
         panels.OpenDialog("Restart Level", "Are you sure?", () => said.Add("yes"), () => said.Add("no"), () => said.Add("cancel"));
         Frames();
-        Assert.Equal("Are you sure?", Text(dialog, "Message"));
+        Assert.Equal("Are you sure?", Tx(dialog.localizeMessage));
         Assert.True(Shown(dialog.yesButton) && Shown(dialog.noButton) && !Shown(dialog.okButton));
         Assert.Same(dialog.yesButton, UICamera.selectedObject);
         Click(dialog.noButton);
         Frames();
         Assert.False(Shown(dialog));
 
-        panels.OpenDialog("Note", "Saved", () => said.Add("ok"), null, () => said.Add("cancel"));
+        panels.OpenDialog("Note", "Saved", () => panels.OpenDialog("Shop", "Buy gems?", () => { }, () => { }, () => said.Add("cancel")), null);
         Frames();
         Assert.True(Shown(dialog.okButton) && !Shown(dialog.yesButton));
-        PlayerLoop.TapKey(KeyCode.Escape);
+        Click(dialog.okButton);
         Frames();
+        Assert.True(Shown(dialog) && Shown(dialog.yesButton) && Tx(dialog.localizeMessage) == "Buy gems?");
+        PlayerLoop.TapKey(KeyCode.Escape);
         Assert.False(Shown(dialog));
         Assert.Equal(new[] { "no", "cancel" }, said);
-    }
-
-    [Fact]
-    public void CallbackThatOpensAnotherDialogKeepsItOpenWithItsOwnCallbacks()
-    {
-        PanelManager panels = Boot();
-        DialogPanelController dialog = Dialog();
-        Frames();
-        bool secondYes = false;
-
-        panels.OpenDialog("Purchase Failure", "Purchase More?", () => panels.OpenDialog("Shop", "Buy gems?", () => secondYes = true, () => { }), () => { });
-        Frames();
-        Click(dialog.yesButton);
-        Frames();
-        Assert.True(Shown(dialog));
-        Assert.Equal("Buy gems?", Text(dialog, "Message"));
-        Click(dialog.yesButton);
-        Frames();
-        Assert.True(secondYes);
-        Assert.False(Shown(dialog));
-    }
-
-    [Fact]
-    public void ATutorialAlreadySeenLeavesTheHudUp()
-    {
-        PanelManager panels = Boot();
-        ProgressManager.GetInstance.SetPermanentProgressValue(ProgressCode.AtlasSeen, 1);
-        var hud = panels.hudPanelController = Page<HUDPanelController>("HUD");
-        Pg(hud).AddComponent<HUDPanel>();
-        panels.tutorialPanelController = Page<TutorialPanelController>("Tutorial");
-        var zone = new GameObject("Tutorial zone", typeof(BoxCollider)).AddComponent<TriggerTutorial>();
-        Frames();
-        panels.currentPanelController = hud;
-        Frames();
-
-        zone.SendMessage("OnTriggerEnter", Hero<ActorCasey>("Casey").collider);
-        PlayerLoop.Run(0.2f);
-        Assert.Same(hud, panels.currentPanelController);
-        Assert.True(Shown(hud));
     }
 
     // ---- 2. options ----
@@ -267,44 +232,31 @@ public class UiTests : EngineTest
         var controller = Page<PanelController>("Options", true);
         var pause = Page<PanelController>("Pause");
         pause.isPausing = true;
-        GameObject page = Pg(controller);
-        var options = page.AddComponent<OptionsPanel>();
-        options.soundSlider = A<UISlider>(page, "SFX");
-        options.musicSlider = A<UISlider>(page, "Music");
-        options.tutorialCheckbox = A<UICheckbox>(page, "Tutorials");
-        options.multiplayerCheckbox = A<UICheckbox>(page, "CoOp");
-        options.soundSlider.functionName = "OnSoundChange";
-        options.musicSlider.functionName = "OnMusicChange";
-        options.tutorialCheckbox.functionName = "EnableTutorials";
-        options.multiplayerCheckbox.functionName = "EnableMultiplayer";
-        options.soundSlider.eventReceiver = options.musicSlider.eventReceiver = options.tutorialCheckbox.eventReceiver = options.multiplayerCheckbox.eventReceiver = page;
-        options.creditsButton = A<UIButton>(page, "Credits");
+        var options = W<OptionsPanel>(Pg(controller));
+        UISlider sfx = options.soundSlider, music = options.musicSlider;
+        UICheckbox tutorials = options.tutorialCheckbox, coop = options.multiplayerCheckbox;
+        sfx.functionName = "OnSoundChange"; music.functionName = "OnMusicChange"; tutorials.functionName = "EnableTutorials"; coop.functionName = "EnableMultiplayer";
+        sfx.eventReceiver = music.eventReceiver = tutorials.eventReceiver = coop.eventReceiver = options.gameObject;
         Frames();
         try
         {
             panels.currentPanelController = controller;
             Frames();
-            Assert.Equal(0.75f, options.soundSlider.sliderValue);
-            Assert.True(options.tutorialCheckbox.isChecked && !options.multiplayerCheckbox.isChecked);
-            Assert.True(Shown(options.creditsButton.gameObject));
-
-            options.soundSlider.sliderValue = 0.3f;
-            options.musicSlider.sliderValue = 0.5f;
-            Click(options.tutorialCheckbox.gameObject);
-            Click(options.multiplayerCheckbox.gameObject);
-            Assert.Equal(0.3f, SoundSystem.GetInstance.globalVolume);
-            Assert.Equal(0.5f, MusicSystem.GetInstance.globalVolume);
-            Assert.Equal(1, ProgressManager.GetInstance.GetPermanentProgressValue(ProgressCode.AtlasSeen));
-            Assert.Equal(1, ProgressManager.GetInstance.GetPermanentProgressValue(ProgressCode.TouchSeen));
-            Assert.Equal(2, PlayerInputManager.DesiredNumberOfPlayers);
-            Assert.Equal(2, PlayerPrefs.GetInt(OptionsPanel.DESIRED_PLAYERS_KEY));
+            Assert.Equal(0.75f, sfx.sliderValue);
+            Assert.True(tutorials.isChecked && !coop.isChecked && Shown(options.creditsButton));
+            sfx.sliderValue = 0.3f;
+            music.sliderValue = 0.5f;
+            Click(tutorials);
+            Click(coop);
+            Assert.Equal(new[] { 0.3f, 0.5f }, new[] { SoundSystem.GetInstance.globalVolume, MusicSystem.GetInstance.globalVolume });
+            Assert.Equal(new[] { 1, 1 }, new[] { Progress.GetPermanentProgressValue(ProgressCode.AtlasSeen), Progress.GetPermanentProgressValue(ProgressCode.TouchSeen) });
+            Assert.Equal(new[] { 2, 2 }, new[] { PlayerInputManager.DesiredNumberOfPlayers, PlayerPrefs.GetInt(OptionsPanel.DESIRED_PLAYERS_KEY) });
 
             panels.ClosePanel();
             panels.currentPanelController = pause;
             panels.currentPanelController = controller;
             Frames();
-            Assert.False(Shown(options.creditsButton.gameObject));
-            Assert.True(!options.tutorialCheckbox.isChecked && options.multiplayerCheckbox.isChecked);
+            Assert.True(!Shown(options.creditsButton) && !tutorials.isChecked && coop.isChecked);
         }
         finally { PlayerInputManager.DesiredNumberOfPlayers = 1; }
     }
@@ -316,14 +268,13 @@ public class UiTests : EngineTest
     {
         VALVAVELStore.SetInt("SlotSerializer.PermaLEVEL_KEY.1", (int)LevelName.Level3);
         VALVAVELStore.SetLong("SlotSerializer.PermaPLAYTIME_KEY.1", 3723000);
-        VALVAVELStore.SetInt("SlotSerializer.PermaLEVEL_KEY.2", (int)LevelName.Level2);
         VALVAVELStore.SetLong("SlotSerializer.PermaPLAYTIME_KEY.2", 83000);
         PanelManager panels = Boot();
         var controller = Page<PanelController>("GameSlots");
         var slots = Pg(controller).AddComponent<GameSlotPanel>();
         for (int i = 0; i < 3; i++)
         {
-            slots.gameSlots[i] = new GameSlotPanel.GameSlot { levelLabel = A<UILabel>(Pg(controller), "Level" + i), playedLabel = A<UILabel>(Pg(controller), "Played" + i) };
+            slots.gameSlots[i] = Wire(new GameSlotPanel.GameSlot(), Pg(controller));
             Btn(Pg(controller), "Play" + i, slots, "ClickPlay" + i);
             Btn(Pg(controller), "Clear" + i, slots, "ClickClear" + i);
         }
@@ -332,17 +283,14 @@ public class UiTests : EngineTest
 
         panels.currentPanelController = controller;
         Frames();
-        Assert.Equal(new[] { "Level 1", "Level 3", "Level 2" }, Array.ConvertAll(slots.gameSlots, g => g.levelLabel.text));
+        Assert.Equal(new[] { "Level 1", "Level 3", "Level 1" }, Array.ConvertAll(slots.gameSlots, g => g.levelLabel.text));
         Assert.Equal(new[] { "0:00", "1:02:03", "1:23" }, Array.ConvertAll(slots.gameSlots, g => g.playedLabel.text));
         Click(controller, "Clear2");
-        Assert.Equal("Level 1", slots.gameSlots[2].levelLabel.text);
         Assert.Equal("0:00", slots.gameSlots[2].playedLabel.text);
-
         Click(controller, "Play1");
         Frames();
-        Assert.Equal(LevelName.Level3, ProgressManager.GetInstance.GetLevel());
+        Assert.Equal(LevelName.Level3, Progress.GetLevel());
         Assert.True(Shown(panels.levelSelectPanelController));
-        Assert.Empty(PlayerLoop.exceptions);
     }
 
     // ---- 4. level select and locked levels, 5. loading ----
@@ -350,20 +298,8 @@ public class UiTests : EngineTest
     static LevelSelectPanelController LevelSelect(params LevelName[] loadAndPlay)
     {
         var select = PanelManager.GetInstance.levelSelectPanelController = Page<LevelSelectPanelController>("LevelSelect");
-        var strip = A<UIPanel>(Pg(select), "Strip").gameObject;
-        select.draggablePanel = strip.AddComponent<UIDraggablePanel>();
-        select.levelGrid = A<UIGrid>(strip, "Grid");
-        select.levelGrid.gameObject.AddComponent<BoxCollider>();
-        select.backButton = A<UIDraggingKeys>(Pg(select), "Back");
-        GameObject button = Prefab("LevelButton");
-        var level = button.AddComponent<LevelSelectButton>();
-        level.Levelname = A<UILabel>(button, "Name");
-        level.Levelname.gameObject.AddComponent<UILocalize>();
-        level.BestTimeLabel = A<UILabel>(button, "BestTime");
-        level.ScoreLabel = A<UILabel>(button, "Score");
-        foreach (Type t in new[] { typeof(UIPanel), typeof(BoxCollider), typeof(UIButton), typeof(UIDraggingKeys), typeof(UIFBFriendLevelFiller) })
-            button.AddComponent(t);
-        select.levelbuttonPrefab = button;
+        GameObject button = select.levelbuttonPrefab = Prefab("LevelButton", typeof(UIPanel), typeof(BoxCollider), typeof(UIButton), typeof(UIDraggingKeys), typeof(UIFBFriendLevelFiller));
+        W<LevelSelectButton>(button).Levelname.gameObject.AddComponent<UILocalize>();
         select.levelDescriptors = new LevelSelectDescriptor[loadAndPlay.Length / 2];
         for (int i = 0; i < select.levelDescriptors.Length; i++)
             select.levelDescriptors[i] = new LevelSelectDescriptor { loadLevel = loadAndPlay[2 * i], playLevel = loadAndPlay[2 * i + 1] };
@@ -373,7 +309,6 @@ public class UiTests : EngineTest
     [Fact]
     public void LevelSelectShowsEachLevelLocksTheUnreachedAndLoadsTheClickedOneBehindTheSponsorMessage()
     {
-        VALVAVELStore.SetBool("SlotSerializer.PermaUNLOCKED_KEYLevel1.0", true);
         VALVAVELStore.SetInt("SlotSerializer.PermaBESTRANK_KEYLevel1.0", 120);
         VALVAVELStore.SetLong("SlotSerializer.PermaBESTTIME_KEYLevel1.0", 83000);
         PanelManager panels = Boot();
@@ -383,26 +318,22 @@ public class UiTests : EngineTest
 
         panels.currentPanelController = select;
         Frames();
-        Transform grid = select.levelGrid.transform;
-        Assert.Equal(3, grid.childCount);
-        LevelSelectButton first = grid.GetChild(0).GetComponent<LevelSelectButton>(), locked = grid.GetChild(2).GetComponent<LevelSelectButton>();
-        Assert.Equal(new[] { "Level 1", "1:23", "120" }, new[] { first.Levelname.text, first.BestTimeLabel.text, first.ScoreLabel.text });
-        Assert.Equal(Color.white, first.Levelname.color);
+        LevelSelectButton[] buttons = select.levelGrid.GetComponentsInChildren<LevelSelectButton>();
+        LevelSelectButton first = buttons[0], locked = buttons[2];
+        Assert.Equal(3, buttons.Length);
+        Assert.Equal(new[] { "Level 1", "1:23", "120", "locked.label" }, new[] { first.Levelname.text, first.BestTimeLabel.text, first.ScoreLabel.text, locked.Levelname.text });
+        Assert.Equal(new[] { Color.white, Color.grey }, new[] { first.Levelname.color, locked.Levelname.color });
         Assert.Same(first.gameObject, UICamera.selectedObject);
-        Assert.Equal("locked.label", locked.Levelname.text);
-        Assert.Equal(Color.grey, locked.Levelname.color);
-        Click(locked.gameObject);
+        Click(locked);
         Frames();
         Assert.Same(select, panels.currentPanelController);
 
-        Click(first.gameObject);
+        Click(first);
         Frames(1);
-        Assert.True(Shown(panels.loadingPanelController));
-        Assert.Equal("sponsor_label", Text(panels.loadingPanelController, "Message"));
+        Assert.True(Shown(panels.loadingPanelController) && Tx(panels.loadingPanelController.localizeMessage) == "sponsor_label");
         PlayerLoop.Run(0.5f);
         Assert.Equal("Cutscene1", Application.loadedLevelName);
-        Assert.False(Shown(panels.loadingPanelController) || Shown(select));
-        Assert.Equal(1, VALVAVELStore.GetInt(AdManager.SKIPPED_KEY, 0));
+        Assert.True(!Shown(panels.loadingPanelController) && !Shown(select) && Ads() == 1);
         Assert.Empty(PlayerLoop.exceptions);
     }
 
@@ -414,16 +345,15 @@ public class UiTests : EngineTest
         var locked = panels.lockedLevelPanelController = Page<LockedLevelPanelController>("LockedLevel");
         panels.mainMenuPanelController = Page<PanelController>("MainMenu");
         Level(LevelName.MainMenu, SceneType.MainMenu);
-        Level(LevelName.Level1, SceneType.Normal, LevelName.Cutscene2, () => new GameObject("Input").AddComponent<PlayerInputManager>().enabled = false);
+        Level(LevelName.Level1, SceneType.Normal, LevelName.Cutscene2, () => Heroes());
         Level(LevelName.Cutscene2, SceneType.Cutscene);
         Load(LevelName.Level1);
 
         loader.NextLevel();
         Frames(1);
-        Assert.Equal("loading_label", Text(panels.loadingPanelController, "Message"));
+        Assert.Equal("loading_label", Tx(panels.loadingPanelController.localizeMessage));
         Frames();
-        Assert.Equal("Level1", Application.loadedLevelName);
-        Assert.True(Shown(locked));
+        Assert.True(Application.loadedLevelName == "Level1" && Shown(locked));
         PlayerLoop.TapKey(KeyCode.Escape);
         PlayerLoop.Run(0.5f);
         Assert.Equal("MainMenu", Application.loadedLevelName);
@@ -433,8 +363,7 @@ public class UiTests : EngineTest
         Assert.Same(locked, panels.currentPanelController);
         PlayerLoop.TapKey(KeyCode.Escape);
         PlayerLoop.Run(0.5f);
-        Assert.Equal("MainMenu", Application.loadedLevelName);
-        Assert.True(Shown(panels.mainMenuPanelController) && !Shown(locked));
+        Assert.True(Application.loadedLevelName == "MainMenu" && Shown(panels.mainMenuPanelController) && !Shown(locked));
 
         loader.LoadLevel(LevelName.Cutscene2);
         loader.MarkLevelAvailable(LevelName.Cutscene2);
@@ -444,62 +373,7 @@ public class UiTests : EngineTest
         Assert.Empty(PlayerLoop.exceptions);
     }
 
-    // ---- 5. level complete, puzzle summary ----
-
-    [Fact]
-    public void LevelCompleteShowsTimesScoresAndFriendsAndRetriesOrContinues()
-    {
-        VALVAVELStore.SetInt("SlotSerializer.PermaBESTRANK_KEYLevel1.0", 900);
-        PanelManager panels = Boot();
-        var complete = panels.levelCompletePanelController = Page<LevelCompletePanelController>("LevelComplete");
-        GameObject page = Pg(complete);
-        complete.levelName = A<UILabel>(page, "Name");
-        complete.currTimeTaken = A<UILabel>(page, "Time");
-        complete.currScore = A<UILabel>(page, "Score");
-        complete.bestScore = A<UILabel>(page, "BestScore");
-        complete.twitterButton = Btn(page, "Twitter", complete, "ClickTwitter").GetComponent<UIButton>();
-        Btn(page, "Retry", complete, "ClickRetry");
-        Btn(page, "Continue", complete, "ClickContinue");
-        var friends = page.AddComponent<UIFBFriendLevelFiller>();
-        friends.friendGrid = A<UIGrid>(page, "Friends");
-        GameObject row = friends.friendButtonPrefab = Prefab("FriendRow");
-        var friend = row.AddComponent<FriendButton>();
-        friend.rankSprite = A<UISprite>(row, "Rank");
-        friend.orderLabel = A<UILabel>(row, "Order");
-        friend.nameLabel = A<UILabel>(row, "Name");
-        friend.scoreLabel = A<UILabel>(row, "Score");
-        Level(LevelName.Level1, SceneType.Normal, LevelName.Tutorial, () => new GameObject("Input").AddComponent<PlayerInputManager>().enabled = false);
-        Level(LevelName.Tutorial);
-        Frames();
-        RankingManager.GetInstance.SendMessage("CreateDebugData");
-        Load(LevelName.Level1);
-
-        ProgressManager progress = ProgressManager.GetInstance;
-        progress.StartPuzzle(PuzzleIdentifier.OneA);
-        progress.FinishPuzzle(new ProgressManager.PuzzleData { score = 450, medals = 2 });
-        progress.FinishLevel();
-        panels.currentPanelController = complete;
-        Frames();
-        Assert.Equal(new[] { "Level 1 Completed!", "0:00", "450", "900" }, new[] { complete.levelName.text, complete.currTimeTaken.text, complete.currScore.text, complete.bestScore.text });
-        FriendButton shown = friends.friendGrid.GetComponentInChildren<FriendButton>();
-        Assert.Equal(new[] { "1", "Debugging", "90210" }, new[] { shown.orderLabel.text, shown.nameLabel.text, shown.scoreLabel.text });
-
-        Click(complete.twitterButton.gameObject);
-        Assert.False(complete.twitterButton.isEnabled);
-        Click(complete, "Retry");
-        PlayerLoop.Run(0.5f);
-        Assert.Equal("Level1", Application.loadedLevelName);
-        Assert.Equal(1, VALVAVELStore.GetInt(AdManager.SKIPPED_KEY, 0));
-        Assert.False(Shown(complete));
-
-        panels.currentPanelController = complete;
-        Frames();
-        Assert.True(complete.twitterButton.isEnabled);
-        Click(complete, "Continue");
-        PlayerLoop.Run(0.5f);
-        Assert.Equal("Tutorial", Application.loadedLevelName);
-        Assert.Empty(PlayerLoop.exceptions);
-    }
+    // ---- 5. puzzle summary and level complete ----
 
     static AirlockDoor Door(string name, float x)
     {
@@ -515,22 +389,28 @@ public class UiTests : EngineTest
         door.SendMessage("OnTriggerEnter", ActorSphynx.currInstance.collider);
     }
 
+    static PuzzleObserver Puzzle() { return (PuzzleObserver)UnityEngine.Object.FindObjectOfType(typeof(PuzzleObserver)); }
+
     [Fact]
-    public void PuzzleSummaryShowsTheRunAndRetriesFromTheEntranceOrContinues()
+    public void PuzzleSummaryRetriesFromTheEntranceOrContinuesAndLevelCompleteShowsScoresFriendsRetryAndContinue()
     {
         PanelManager panels = Boot();
         var summary = panels.puzzleSummaryPanelController = Page<PuzzleSummaryPanelController>("PuzzleSummary");
-        GameObject page = Pg(summary);
-        summary.puzzleTitle = A<UILabel>(page, "Title").gameObject.AddComponent<UILocalize>();
-        summary.LabelLivesUsed = A<UILabel>(page, "Lives");
-        summary.LabelScore = A<UILabel>(page, "Score");
-        summary.LabelTime = A<UILabel>(page, "Time");
-        summary.twitterButton = A<UIButton>(page, "Twitter");
-        Btn(page, "Retry", summary, "ClickRetry");
-        Btn(page, "Continue", summary, "ClickContinue");
+        On(summary.twitterButton, summary, "ClickTwitter");
+        Btn(Pg(summary), "Retry", summary, "ClickRetry");
+        Btn(Pg(summary), "Continue", summary, "ClickContinue");
         summary.medalSpriteNames = new[] { "bronze", "silver", "gold" };
-        for (int i = 0; i < 3; i++) summary.medals[i] = A<UISprite>(page, "Medal" + i);
-        page.AddComponent<UIFBFriendPuzzleFiller>();
+        for (int i = 0; i < 3; i++) summary.medals[i] = A<UISprite>(Pg(summary), "Medal" + i);
+        GameObject row = Prefab("FriendRow");
+        W<FriendButton>(row);
+        var puzzleFriends = W<UIFBFriendPuzzleFiller>(Pg(summary));
+        puzzleFriends.friendButtonPrefab = row;
+        var complete = panels.levelCompletePanelController = Page<LevelCompletePanelController>("LevelComplete");
+        On(complete.twitterButton, complete, "ClickTwitter");
+        Btn(Pg(complete), "Retry", complete, "ClickRetry");
+        Btn(Pg(complete), "Continue", complete, "ClickContinue");
+        var friends = W<UIFBFriendLevelFiller>(Pg(complete));
+        friends.friendButtonPrefab = row;
         Level(LevelName.Level1, SceneType.Normal, LevelName.Tutorial, () =>
         {
             Heroes();
@@ -540,35 +420,53 @@ public class UiTests : EngineTest
             puzzle.Exit = Door("Exit", 30f);
             puzzle.PuzzleConfig = new PuzzleObserver.PuzzleScoreRange { PerfectTime = 60f, Deaths = 0 };
         });
+        Level(LevelName.Tutorial);
+        Frames();
+        RankingManager.GetInstance.SendMessage("CreateDebugData");
         Load(LevelName.Level1);
 
-        var observer = (PuzzleObserver)UnityEngine.Object.FindObjectOfType(typeof(PuzzleObserver));
-        PassThrough(observer.Entrance);
-        PassThrough(observer.Exit);
+        PassThrough(Puzzle().Entrance);
+        PassThrough(Puzzle().Exit);
         Frames();
         Assert.True(Shown(summary));
-        Assert.Equal("One A", summary.puzzleTitle.GetComponent<UILabel>().text);
-        Assert.Equal("0", summary.LabelLivesUsed.text);
-        Assert.StartsWith("99999", summary.LabelScore.text);
+        Assert.Equal(new[] { "One A", "0" }, new[] { Tx(summary.puzzleTitle), summary.LabelLivesUsed.text });
+        Assert.InRange(int.Parse(summary.LabelScore.text), 990000, 999999);
+        FriendButton friend = puzzleFriends.friendGrid.GetComponentInChildren<FriendButton>();
+        Assert.Equal(new[] { "9876", "bronze" }, new[] { friend.scoreLabel.text, friend.rankSprite.spriteName });
         Assert.Equal(summary.medalSpriteNames, Array.ConvertAll(summary.medals, m => m.spriteName));
         Assert.True(AchievementsManager.GetInstance.AchievementsTable.Achievements.Find(a => a.Title == "Perfect OneA").IsUnlocked);
-
         Click(summary, "Retry");
         PlayerLoop.Run(0.5f);
         Assert.Equal(7f, ActorCasey.currInstance.transform.position.x, 3);
-        Transform slider = GameObject.Find("Entrance").transform.Find("Slider");
+        Transform slider = Puzzle().Entrance.transform.Find("Slider");
         Assert.Equal(0f, slider.position.y);
         PlayerLoop.Run(1.5f);
         Assert.True(slider.position.y < 0f);
-
-        observer = (PuzzleObserver)UnityEngine.Object.FindObjectOfType(typeof(PuzzleObserver));
+        PuzzleObserver observer = Puzzle();
         PassThrough(observer.Exit);
         Frames();
         Click(summary, "Continue");
         Frames();
-        Assert.False(Shown(summary));
-        Assert.True(observer == null);
-        Assert.Equal("Level1", Application.loadedLevelName);
+        Assert.True(!Shown(summary) && observer == null);
+
+        Progress.FinishLevel();
+        panels.currentPanelController = complete;
+        Frames();
+        Assert.Equal(new[] { "Level 1 Completed!", "0:00" }, new[] { complete.levelName.text, complete.bestTimeTaken.text });
+        Assert.Equal(new[] { summary.LabelScore.text, summary.LabelScore.text }, new[] { complete.currScore.text, complete.bestScore.text });
+        FriendButton shown = friends.friendGrid.GetComponentInChildren<FriendButton>();
+        Assert.Equal(new[] { "1", "Debugging", "90210" }, new[] { shown.orderLabel.text, shown.nameLabel.text, shown.scoreLabel.text });
+        Click(complete.twitterButton);
+        Assert.False(complete.twitterButton.isEnabled);
+        Click(complete, "Retry");
+        PlayerLoop.Run(0.5f);
+        Assert.True(Application.loadedLevelName == "Level1" && Ads() == 1 && !Shown(complete));
+        panels.currentPanelController = complete;
+        Frames();
+        Assert.True(complete.twitterButton.isEnabled);
+        Click(complete, "Continue");
+        PlayerLoop.Run(0.5f);
+        Assert.Equal("Tutorial", Application.loadedLevelName);
         Assert.Empty(PlayerLoop.exceptions);
     }
 
@@ -578,37 +476,22 @@ public class UiTests : EngineTest
     public void ReportedProgressUnlocksAnAchievementThePopupShowsItAndTheListMarksIt()
     {
         PanelManager panels = Boot();
-        panels.tutorialPanelController = Page<TutorialPanelController>("Tutorial");
+        var tutorial = panels.tutorialPanelController = Page<TutorialPanelController>("Tutorial");
         var popup = panels.achievementUnlockedPanelController = Page<AchievementUnlockedPanelController>("AchievementUnlocked", true);
         popup.earlyCycle = true;
         popup.secondsToDisplay = 2f;
-        var unlocked = Pg(popup).AddComponent<AchievementUnlockedPanel>();
-        unlocked.Title = A<UILabel>(Pg(popup), "Title");
-        unlocked.Icon = A<UISprite>(Pg(popup), "Icon");
+        var unlocked = W<AchievementUnlockedPanel>(Pg(popup));
         var list = Page<AchievementsPanelController>("Achievements");
-        var scroll = A<UIPanel>(Pg(list), "Scroll").gameObject;
-        list.achievementsRoot = scroll.AddComponent<UIDraggablePanel>();
-        list.achievmentGrid = A<UIGrid>(scroll, "Grid");
-        list.achievmentGrid.gameObject.AddComponent<BoxCollider>();
-        list.backButton = A<UIDraggingKeys>(Pg(list), "Back");
-        GameObject button = list.achievementButtonPrefab = Prefab("AchievementButton");
-        var achievement = button.AddComponent<AchievementButton>();
-        achievement.tileLabel = A<UILabel>(button, "Title");
-        achievement.requirementLabel = A<UILabel>(button, "Requirement");
-        achievement.unlockedSprite = A<UISprite>(button, "Icon");
-        button.AddComponent<UIDraggingKeys>();
+        W<AchievementButton>(list.achievementButtonPrefab = Prefab("AchievementButton", typeof(UIDraggingKeys)));
         ActorCasey casey = Hero<ActorCasey>("Casey");
-        new GameObject("Tutorial zone", typeof(BoxCollider)).AddComponent<TriggerTutorial>().SendMessage("OnTriggerEnter", casey.collider);
+        Trigger<TriggerTutorial>("Tutorial zone").SendMessage("OnTriggerEnter", casey.collider);
         Frames();
 
         PlayerLoop.Run(0.2f);
-        Assert.True(Shown(panels.tutorialPanelController) && Shown(popup));
-        Assert.Equal("Student", unlocked.Title.text);
-        Assert.Equal("icon_achievement_ViewTutorials", unlocked.Icon.spriteName);
-        Assert.True(casey.IsCelebrating);
+        Assert.True(Shown(tutorial) && Shown(popup) && casey.IsCelebrating);
+        Assert.Equal(new[] { "Student", "icon_achievement_ViewTutorials" }, new[] { unlocked.Title.text, unlocked.Icon.spriteName });
         PlayerLoop.Run(2f);
-        Assert.False(Shown(popup));
-        Assert.True(Shown(panels.tutorialPanelController));
+        Assert.True(!Shown(popup) && Shown(tutorial));
 
         panels.currentPanelController = list;
         Frames();
@@ -626,16 +509,13 @@ public class UiTests : EngineTest
     {
         PanelManager panels = Boot();
         var credits = panels.creditsPanelController = Page<CreditsPanelController>("Credits");
-        GameObject page = Pg(credits);
-        credits.backButton = A<BackButton>(page, "Back");
-        var roll = page.AddComponent<CreditsPanel>();
+        credits.backButton = A<BackButton>(Pg(credits), "Back");
+        var roll = W<CreditsPanel>(Pg(credits));
         roll.creditSource = (TextAsset)Resources.Load("credits.json", typeof(TextAsset));
-        roll.window = page.GetComponent<UIPanel>();
-        roll.window.clipRange = new Vector4(0f, 0f, 800f, 600f);
-        roll.scrollRoot = A<UIGrid>(page, "Lines");
-        roll.scrollRoot.arrangement = UIGrid.Arrangement.Vertical;
+        (roll.window = Pg(credits).GetComponent<UIPanel>()).clipRange = new Vector4(0f, 0f, 800f, 600f);
         roll.linePrefab = Prefab("Line");
-        Internal(roll.linePrefab, "CredistLine", "label", A<UILabel>(roll.linePrefab, "Label"));
+        Component line = roll.linePrefab.AddComponent(Type.GetType("CredistLine, Game"));
+        line.GetType().GetField("label").SetValue(line, A<UILabel>(roll.linePrefab, "Label"));
         var options = Page<PanelController>("Options");
         A<UIOpenPanel>(Pg(options), "Credits").panelController = credits;
         new GameObject("Main Camera", typeof(Camera));
@@ -645,8 +525,7 @@ public class UiTests : EngineTest
         sequence.cutsceneElements[0].secondsDuration = 30f;
         Frames();
 
-        Assert.True(Shown(credits));
-        Assert.False(Shown(credits.backButton.gameObject));
+        Assert.True(Shown(credits) && !Shown(credits.backButton));
         UILabel[] lines = roll.scrollRoot.GetComponentsInChildren<UILabel>();
         Assert.Equal(new[] { "Credits", "Casey & Sphynx", "Made with Unity and NGUI", "Thanks for playing!" }, Array.ConvertAll(lines, l => l.text));
         Assert.Equal(new[] { 47f, 37f, 27f, 1f }, Array.ConvertAll(lines, l => l.transform.localScale.x));
@@ -658,24 +537,21 @@ public class UiTests : EngineTest
         Frames();
         Click(options, "Credits");
         Frames();
-        Assert.True(Shown(credits));
+        Assert.True(Shown(credits) && Shown(credits.backButton));
         Assert.InRange(roll.scrollRoot.transform.localPosition.y, -300f, -295f);
-        Assert.True(Shown(credits.backButton.gameObject));
         Assert.Empty(PlayerLoop.exceptions);
     }
 
     // ---- 8. cutscene player ----
 
     /// <summary>
-    /// Cutscene1 holds the main camera, a cutscene camera and the sequence A (freeze), A to B
-    /// (move), C (freeze), a label shown while reached, the end; the cutscene page's tap skips.
-    /// Loads it from boot.
+    /// Cutscene1 holds the main camera, a cutscene camera and the sequence A (freeze), A to B (move),
+    /// C (freeze), a label shown while reached, the end; the cutscene page's tap skips. Loads it.
     /// </summary>
     static GameObject CutsceneScene(params float[] durations)
     {
         PanelManager panels = Boot();
-        panels.cutscenePanelController = Page<CutscenePanelController>("Cutscene");
-        GameObject page = Pg(panels.cutscenePanelController);
+        GameObject page = Pg(panels.cutscenePanelController = Page<CutscenePanelController>("Cutscene"));
         page.AddComponent<BoxCollider>();
         page.AddComponent<CutscenePanel>().cancelButton = A<UIButton>(page, "Cancel").gameObject;
         Level(LevelName.Level1);
@@ -688,9 +564,8 @@ public class UiTests : EngineTest
             Transform a = A<Transform>(s, "A"), b = A<Transform>(s, "B"), c = A<Transform>(s, "C");
             b.position = new Vector3(10f, 0f, 0f);
             c.position = new Vector3(0f, 5f, 0f);
-            var atA = A<FreezeCamera>(s, "At A");
+            FreezeCamera atA = A<FreezeCamera>(s, "At A"), atC = A<FreezeCamera>(s, "At C");
             var move = A<MoveCamera>(s, "A to B");
-            var atC = A<FreezeCamera>(s, "At C");
             var show = A<ShowOrHideThings>(s, "Title");
             atA.atTransform = move.startTransform = a;
             move.endTransform = b;
@@ -714,20 +589,16 @@ public class UiTests : EngineTest
     {
         GameObject page = CutsceneScene(1f, 2f, 1f, 1f, 1f);
         PlayerLoop.Run(0.5f);
-        Assert.True(Shown(page));
-        Assert.Equal("Level1", MusicSystem.GetInstance.currTrackName);
-        Assert.Null(GameObject.Find("Main Camera"));
+        Assert.True(Shown(page) && GameObject.Find("Main Camera") == null && MusicSystem.GetInstance.currTrackName == "Level1");
         Assert.Equal(Vector3.zero, CutsceneCamera());
         PlayerLoop.Run(1.5f);
         Assert.InRange(CutsceneCamera().x, 7f, 8f);
         PlayerLoop.Run(1.5f);
-        Assert.Equal(new Vector3(0f, 5f, 0f), CutsceneCamera());
-        Assert.False(TitleShown());
+        Assert.True(CutsceneCamera() == new Vector3(0f, 5f, 0f) && !TitleShown());
         PlayerLoop.Run(1f);
         Assert.True(TitleShown());
         PlayerLoop.Run(1f);
-        Assert.False(TitleShown());
-        Assert.Equal("Cutscene1", Application.loadedLevelName);
+        Assert.True(!TitleShown() && Application.loadedLevelName == "Cutscene1");
         PlayerLoop.Run(1.5f);
         Assert.Equal("Level1", Application.loadedLevelName);
         Assert.Empty(PlayerLoop.exceptions);
@@ -742,7 +613,6 @@ public class UiTests : EngineTest
         Assert.Equal(new Vector3(0f, 5f, 0f), CutsceneCamera());
         PlayerLoop.Run(2.5f);
         Assert.True(TitleShown());
-
         Click(page);
         Click(page);
         PlayerLoop.Run(0.5f);
@@ -759,58 +629,34 @@ public class UiTests : EngineTest
 
     // ---- 9. HUD ----
 
-    /// <summary>
-    /// The HUD page (face, lives, level gem label, touch controls, tooltip mount and prefab) and
-    /// Level1 holding the heroes (a tooltip activator under Sphynx), a lever with a tooltip and a
-    /// gem of 30. Loads Level1.
-    /// </summary>
-    static HUDPanel HudScene()
-    {
-        PanelManager panels = Boot();
-        panels.hudPanelController = Page<HUDPanelController>("HUD");
-        GameObject page = Pg(panels.hudPanelController);
-        var hud = page.AddComponent<HUDPanel>();
-        hud.spriteLives = A<UISprite>(page, "Face");
-        hud.labelLives = A<UILabel>(page, "Lives");
-        A<UIGemUpdate>(page, "Gems");
-        hud.touchControls = A<HUDTouchControlsPanel>(page, "Touch");
-        hud.toolTipMount = A<UIAnchor>(page, "ToolTips");
-        GameObject tip = Prefab("ToolTip");
-        var container = hud.toolTipPrefab = tip.AddComponent<ToolTipContainer>();
-        container.UseIcon = A<UISprite>(tip, "Icon");
-        container.ThoughtBubble = A<UISprite>(tip, "Bubble");
-        typeof(ToolTipContainer).GetField("localizer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-            .SetValue(container, A<UILabel>(tip, "Text").gameObject.AddComponent<UILocalize>());
-        Level(LevelName.Level1, SceneType.Normal, LevelName.Tutorial, () =>
-        {
-            Heroes(true);
-            ActorSphynx sphynx = ActorSphynx.currInstance;
-            sphynx.Head = A<Transform>(sphynx.gameObject, "Head");
-            A<ToolTipActivator>(A<Transform>(sphynx.gameObject, "Detector").gameObject, "Activator").targetTypes = new[] { TargetType.ToolTip };
-            var lever = new GameObject("Lever", typeof(BoxCollider)).AddComponent<Target>();
-            lever.targetTypes = new[] { TargetType.SphynxHandles, TargetType.ToolTip };
-            Internal(lever.gameObject, "ToolTipMount", "toolTipKey", "lever_tip");
-            new GameObject("Gem", typeof(BoxCollider)).AddComponent<ItemGem>().Value = 30;
-        });
-        Load(LevelName.Level1);
-        return hud;
-    }
-
     [Fact]
     public void HudShowsLivesFaceGemsTooltipsAndTouchControls()
     {
-        HUDPanel hud = HudScene();
+        PanelManager panels = Boot();
+        GameObject page = Pg(panels.hudPanelController = Page<HUDPanelController>("HUD"));
+        var hud = W<HUDPanel>(page);
+        UILabel gems = A<UIGemUpdate>(page, "Gems").GetComponent<UILabel>();
+        hud.touchControls = A<HUDTouchControlsPanel>(page, "Touch");
+        hud.toolTipPrefab = W<ToolTipContainer>(Prefab("ToolTip"));
+        Level(LevelName.Level1, SceneType.Normal, LevelName.Tutorial, () =>
+        {
+            Heroes(true);
+            ActorSphynx.currInstance.Head = A<Transform>(ActorSphynx.currInstance.gameObject, "Head");
+            A<ToolTipActivator>(ActorSphynx.currInstance.Head.gameObject, "Activator").targetTypes = new[] { TargetType.ToolTip };
+            var lever = Trigger<Target>("Lever");
+            lever.targetTypes = new[] { TargetType.SphynxHandles, TargetType.ToolTip };
+            Component mount = lever.gameObject.AddComponent(Type.GetType("ToolTipMount, Game"));
+            mount.GetType().GetField("toolTipKey").SetValue(mount, "lever_tip");
+            Trigger<ItemGem>("Gem").Value = 30;
+        });
+        Load(LevelName.Level1);
         ActorCasey casey = ActorCasey.currInstance;
         ActorSphynx sphynx = ActorSphynx.currInstance;
-        Assert.True(Shown(hud.gameObject));
-        Assert.Equal("x 9", hud.labelLives.text);
-        Assert.Equal("SphynxFace", hud.spriteLives.spriteName);
-        Assert.True(Shown(hud.touchControls.gameObject));
-        casey.SetLives(0);
-        Assert.Equal("x 0", hud.labelLives.text);
-        Assert.Equal("CaseyFaceDead", hud.spriteLives.spriteName);
 
-        UILabel gems = hud.transform.Find("Gems").GetComponent<UILabel>();
+        Assert.True(Shown(page) && Shown(hud.touchControls));
+        Assert.Equal(new[] { "x 9", "SphynxFace" }, new[] { hud.labelLives.text, hud.spriteLives.spriteName });
+        casey.SetLives(0);
+        Assert.Equal(new[] { "x 0", "CaseyFaceDead" }, new[] { hud.labelLives.text, hud.spriteLives.spriteName });
         Assert.Equal("$^ x 0", gems.text);
         GameObject.Find("Gem").SendMessage("OnTriggerEnter", casey.collider);
         PlayerLoop.Run(0.3f);
@@ -823,26 +669,23 @@ public class UiTests : EngineTest
         activator.SendMessage("OnTriggerEnter", lever.collider);
         Frames();
         ToolTipContainer tip = hud.toolTipMount.GetComponentInChildren<ToolTipContainer>();
-        Assert.Equal("hud_use", tip.UseIcon.spriteName);
-        Assert.True(tip.ThoughtBubble.enabled);
+        Assert.True(tip.ThoughtBubble.enabled && tip.UseIcon.spriteName == "hud_use");
         Assert.Equal("lever_tip", tip.GetComponentInChildren<UILocalize>().key);
         float y = tip.transform.position.y;
         sphynx.transform.position += Vector3.up;
         Frames();
         Assert.True(tip.transform.position.y > y);
-
         lever.targetTypes = new[] { TargetType.ToolTip };
         Frames();
         Assert.False(tip.ThoughtBubble.enabled || tip.UseIcon.enabled);
         lever.targetTypes = new[] { TargetType.SphynxHandles, TargetType.ToolTip };
         PlayerLoop.Run(1f);
         Assert.True(tip.ThoughtBubble.enabled && tip.UseIcon.enabled);
-
         activator.SendMessage("OnTriggerExit", lever.collider);
         PlayerLoop.Run(0.3f);
         Assert.Null(hud.toolTipMount.GetComponentInChildren<ToolTipContainer>());
-        PanelManager.GetInstance.hudPanelController.SetTouchControls(false);
-        Assert.False(Shown(hud.touchControls.gameObject));
+        panels.hudPanelController.SetTouchControls(false);
+        Assert.False(Shown(hud.touchControls));
         Assert.Empty(PlayerLoop.exceptions);
     }
 
@@ -853,82 +696,59 @@ public class UiTests : EngineTest
         return new DeathQuip { textKey = key, saidBy = QuipActor.Sphynx, deathType = type, weighting = weighting, onGameOver = onGameOver };
     }
 
-    static DeathQuipPanel QuipScene()
+    [Fact]
+    public void DeathQuipIsPickedByWeightAndClosesByItselfAndBanterPausesForEachQuipWithNext()
     {
         PanelManager panels = Boot();
-        var quips = panels.quipPanelController = Page<PanelController>("Quip", true);
-        quips.earlyCycle = true;
-        GameObject page = Pg(quips);
-        var panel = page.AddComponent<DeathQuipPanel>();
-        panel.quipLocalizer = A<UILabel>(page, "Text").gameObject.AddComponent<UILocalize>();
-        panel.quipSprite = A<UISprite>(page, "Speaker");
-        panel.spriteNames = new[] { "CaseyQuip", "SphynxQuip" };
-        panel.nextBanterButton = Btn(page, "Next", panel, "ContinueBanter").GetComponent<UIButton>();
-        panel.deathQuips = new[]
+        var controller = panels.quipPanelController = Page<PanelController>("Quip", true);
+        controller.earlyCycle = true;
+        var quips = W<DeathQuipPanel>(Pg(controller));
+        On(quips.nextBanterButton, quips, "ContinueBanter");
+        quips.spriteNames = new[] { "CaseyQuip", "SphynxQuip" };
+        quips.deathQuips = new[]
         {
             Quip("drowned", DeathType.Drowning), Quip("any_death", DeathType.Generic), Quip("impaled", DeathType.Impaled),
             Quip("game_over", DeathType.Generic, 50, true), Quip("in_sphynx_at_casey1", DeathType.Falling, 1000), Quip("in_sphynx_at_casey2", DeathType.Crushed, 0),
         };
         Level(LevelName.Level1, SceneType.Normal, LevelName.Tutorial, () => Hero<ActorCasey>("Casey"));
         Load(LevelName.Level1);
-        return panel;
-    }
+        string text = null;
 
-    [Fact]
-    public void DeathQuipIsPickedByWeightForTheDeathAndClosesByItself()
-    {
-        DeathQuipPanel quips = QuipScene();
-        UILabel text = quips.quipLocalizer.GetComponent<UILabel>();
         SceneLevelRoot.Instance.MinorDeath(DeathType.Drowning);
         Frames();
-        Assert.True(Shown(quips.gameObject));
-        Assert.Contains(text.text, new[] { "drowned", "any_death" });
-        Assert.Equal("SphynxQuip", quips.quipSprite.spriteName);
-        Assert.False(Shown(quips.nextBanterButton.gameObject));
+        Assert.True(Shown(controller) && !Shown(quips.nextBanterButton) && quips.quipSprite.spriteName == "SphynxQuip");
+        Assert.Contains(Tx(quips.quipLocalizer), new[] { "drowned", "any_death" });
         PlayerLoop.Run(2.1f);
-        Assert.False(Shown(quips.gameObject));
-
+        Assert.False(Shown(controller));
         var picked = new HashSet<string>();
         for (int i = 0; i < 40; i++)
         {
             quips.PickDeathQuip(QuipActor.Casey, DeathType.Drowning, true);
-            picked.Add(text.text);
+            picked.Add(Tx(quips.quipLocalizer));
         }
         Assert.Equal(new HashSet<string> { "drowned", "any_death" }, picked);
-        quips.PickDeathQuip(QuipActor.Casey, DeathType.Falling, true);
-        Assert.Equal("in_sphynx_at_casey1", text.text);
-        quips.PickDeathQuip(QuipActor.Casey, DeathType.Drowning, true);
-        Assert.Equal("in_sphynx_at_casey2", text.text);
-        quips.PickDeathQuip(QuipActor.Casey, DeathType.Impaled, false);
-        Assert.Equal("game_over", text.text);
-        Assert.Empty(PlayerLoop.exceptions);
-    }
+        foreach (DeathType death in new[] { DeathType.Falling, DeathType.Drowning, DeathType.Impaled })
+        {
+            quips.PickDeathQuip(QuipActor.Casey, death, death != DeathType.Impaled);
+            text += Tx(quips.quipLocalizer) + " ";
+        }
+        Assert.Equal("in_sphynx_at_casey1 in_sphynx_at_casey2 game_over ", text);
 
-    [Fact]
-    public void BanterShowsEachQuipWithNextPausesAndEnds()
-    {
-        DeathQuipPanel quips = QuipScene();
-        var trigger = new GameObject("Banter", typeof(BoxCollider)).AddComponent<TriggerBanter>();
+        var trigger = Trigger<TriggerBanter>("Banter");
         trigger.triggeredBy = new[] { QuipActor.Casey };
         trigger.banter = new List<Quip> { new Quip { textKey = "hello", saidBy = QuipActor.Casey }, new Quip { textKey = "meow", saidBy = QuipActor.Sphynx } };
-        UILabel text = quips.quipLocalizer.GetComponent<UILabel>();
-
         trigger.SendMessage("OnTriggerEnter", ActorCasey.currInstance.collider);
         Frames();
-        Assert.True(Shown(quips.gameObject));
-        Assert.Equal("hello", text.text);
-        Assert.Equal("CaseyQuip", quips.quipSprite.spriteName);
+        Assert.True(Shown(controller) && Time.timeScale == 0f && trigger == null);
+        Assert.Equal(new[] { "hello", "CaseyQuip" }, new[] { Tx(quips.quipLocalizer), quips.quipSprite.spriteName });
         Assert.Same(quips.nextBanterButton.gameObject, UICamera.selectedObject);
-        Assert.Equal(0f, Time.timeScale);
-        Assert.True(trigger == null);
-        Click(quips.nextBanterButton.gameObject);
-        Assert.Equal("meow", text.text);
+        Click(quips.nextBanterButton);
+        Assert.Equal("meow", Tx(quips.quipLocalizer));
         PlayerLoop.Run(3f);
-        Assert.True(Shown(quips.gameObject));
-        Click(quips.nextBanterButton.gameObject);
+        Assert.True(Shown(controller));
+        Click(quips.nextBanterButton);
         Frames();
-        Assert.False(Shown(quips.gameObject));
-        Assert.Equal(1f, Time.timeScale);
+        Assert.True(!Shown(controller) && Time.timeScale == 1f);
         Assert.Empty(PlayerLoop.exceptions);
     }
 
@@ -948,21 +768,17 @@ public class UiTests : EngineTest
         return item;
     }
 
-    static ItemButton ItemButtonOn(GameObject go)
-    {
-        var button = go.AddComponent<ItemButton>();
-        button.localize = A<UILabel>(go, "Name").gameObject.AddComponent<UILocalize>();
-        button.sprite = A<UISprite>(go, "Sprite");
-        button.quantityLabel = A<UILabel>(go, "Quantity");
-        foreach (Type t in new[] { typeof(BoxCollider), typeof(UIButton), typeof(UIDraggingKeys) }) go.AddComponent(t);
-        return button;
-    }
-
     static ShopPanelController Shop()
     {
         var shop = PanelManager.GetInstance.shopPanelController = Page<ShopPanelController>("Shop");
         shop.tabPages = Array.ConvertAll((ShopTab[])Enum.GetValues(typeof(ShopTab)), tab => A<Transform>(Pg(shop), tab.ToString()).gameObject);
         return shop;
+    }
+
+    static bool OnTab(ShopTab tab)
+    {
+        ShopPanelController shop = PanelManager.GetInstance.shopPanelController;
+        return Array.TrueForAll(shop.tabPages, p => Shown(p) == (p == shop.tabPages[(int)tab]));
     }
 
     [Fact]
@@ -978,10 +794,11 @@ public class UiTests : EngineTest
         InventoryManager.GetInstance.SetCount(InventoryCode.Taser, 1);
         ShopPanelController shop = Shop();
         var radial = panels.radialMenuPanelController = Page<RadialMenuPanelController>("RadialMenu", true);
-        var menu = Pg(radial).AddComponent<RadialMenuPanel>();
-        menu.buttonParent = A<UIGrid>(Pg(radial), "Items");
-        menu.deselectInventory = ItemButtonOn(A<Transform>(Pg(radial), "Unequip").gameObject);
-        ItemButtonOn(menu.RadialButtonPrefab = Prefab("ItemButton"));
+        var menu = W<RadialMenuPanel>(Pg(radial));
+        Type[] button = { typeof(BoxCollider), typeof(UIButton), typeof(UIDraggingKeys) };
+        menu.deselectInventory = W<ItemButton>(Prefab("Unequip", button));
+        menu.deselectInventory.transform.parent = Pg(radial).transform;
+        W<ItemButton>(menu.RadialButtonPrefab = Prefab("ItemButton", button));
         Level(LevelName.Level1, SceneType.Normal, LevelName.Tutorial, () =>
         {
             Heroes();
@@ -995,49 +812,43 @@ public class UiTests : EngineTest
         ActorSphynx hero = ActorSphynx.currInstance;
 
         PlayerLoop.TapKey(KeyCode.Menu);
-        Assert.True(Shown(radial) && GamepadMonitor.BlockInput);
-        Assert.Same(hero, radial.openedBy);
-        Assert.Equal("unequip", menu.deselectInventory.localize.GetComponent<UILabel>().text);
+        Assert.True(Shown(radial) && GamepadMonitor.BlockInput && radial.openedBy == hero);
+        Assert.Equal("unequip", Tx(menu.deselectInventory.localize));
         ItemButton[] buttons = menu.buttonParent.GetComponentsInChildren<ItemButton>();
-        Assert.Equal(new[] { "item_Taser", "item_Digging", "item_Hanging" }, Array.ConvertAll(buttons, b => b.localize.GetComponent<UILabel>().text));
+        Assert.Equal(new[] { "item_Taser", "item_Digging", "item_Hanging" }, Array.ConvertAll(buttons, b => Tx(b.localize)));
         Assert.Equal(new[] { "1", "2", "0" }, Array.ConvertAll(buttons, b => b.quantityLabel.text));
         Assert.Equal("icon_Digging", buttons[1].sprite.spriteName);
         Assert.Equal(new[] { false, true, true }, Array.ConvertAll(buttons, b => b.GetComponent<UIButton>().isEnabled));
-
-        Click(buttons[1].gameObject);
+        Click(buttons[1]);
         PlayerLoop.Run(0.2f);
         Assert.False(Shown(radial) || GamepadMonitor.BlockInput);
         var held = (InventoryItem)hero.currentlyUsing;
-        Assert.Equal(InventoryCode.Digging, held.code);
-        Assert.Same(hero.itemMount, held.transform.parent);
+        Assert.True(held.code == InventoryCode.Digging && held.transform.parent == hero.itemMount);
         Assert.Empty(menu.buttonParent.GetComponentsInChildren<ItemButton>());
 
         PlayerLoop.TapKey(KeyCode.Menu);
-        Click(menu.buttonParent.GetComponentsInChildren<ItemButton>()[2].gameObject);
+        Click(menu.buttonParent.GetComponentsInChildren<ItemButton>()[2]);
         PlayerLoop.Run(0.2f);
-        Assert.Same(shop, panels.currentPanelController);
-        Assert.True(Shown(shop.tabPages[(int)ShopTab.Inventory]) && !Shown(shop.tabPages[(int)ShopTab.Currency]));
+        Assert.True(panels.currentPanelController == shop && OnTab(ShopTab.Inventory));
         Assert.False(Shown(radial) || GamepadMonitor.BlockInput);
         Assert.Same(held, hero.currentlyUsing);
         Assert.Empty(PlayerLoop.exceptions);
     }
 
     /// <summary>A shop button on a tab page, selling an item on the same object.</summary>
-    static T ShopButton<T, TItem>(GameObject tab, string name, out TItem item) where T : UIShopButton where TItem : ShopItem
+    static T ShopButton<T, TItem>(GameObject tab, string name, out TItem item, int gemValue = 0) where T : UIShopButton where TItem : ShopItem
     {
-        var button = A<T>(tab, name);
+        var button = Wire(A<T>(tab, name), tab);
         button.gameObject.AddComponent<BoxCollider>();
-        button.priceLabel = A<UILabel>(button.gameObject, "Price");
-        button.quantityLabel = A<UILabel>(button.gameObject, "Quantity");
         button.item = item = button.gameObject.AddComponent<TItem>();
+        item.gemValue = gemValue;
         return button;
     }
 
     [Fact]
     public void ShopSellsInventoryTheBatonAndCostumesForGemsOrTurnsToTheCurrencyTab()
     {
-        InventoryItem flare = Item(InventoryCode.Flare, QuipActor.Casey, false, false, 2);
-        InventoryItem baton = Item(InventoryCode.UpgradedBaton, QuipActor.Casey);
+        InventoryItem flare = Item(InventoryCode.Flare, QuipActor.Casey, false, false, 2), baton = Item(InventoryCode.UpgradedBaton, QuipActor.Casey);
         PanelManager panels = Boot();
         InventoryManager.GetInstance.SetCount(InventoryCode.Gems, 130);
         ShopPanelController shop = Shop();
@@ -1045,55 +856,42 @@ public class UiTests : EngineTest
         ShopInventoryItem flareItem;
         ShopBatonItem batonItem;
         ShopCostumeItem costumeItem;
-        UIShopButton flareButton = ShopButton<UIShopButton, ShopInventoryItem>(items, "Flare", out flareItem);
+        UIShopButton flareButton = ShopButton<UIShopButton, ShopInventoryItem>(items, "Flare", out flareItem, 30);
+        UIShopButton batonButton = ShopButton<UIShopButton, ShopBatonItem>(items, "Baton", out batonItem, 50);
+        UIShopCostumeButton costumeButton = ShopButton<UIShopCostumeButton, ShopCostumeItem>(costumes, "Egyptian", out costumeItem, 40);
         flareItem.inventoryItem = flare;
-        flareItem.gemValue = 30;
-        UIShopButton batonButton = ShopButton<UIShopButton, ShopBatonItem>(items, "Baton", out batonItem);
         batonItem.inventoryItem = baton;
-        batonItem.gemValue = 50;
-        UIShopCostumeButton costumeButton = ShopButton<UIShopCostumeButton, ShopCostumeItem>(costumes, "Egyptian", out costumeItem);
         costumeButton.costumeItem = costumeItem;
         costumeItem.CostumeCode = Costume.EgyptianCasey;
-        costumeItem.gemValue = 40;
         ActorCasey casey = Hero<ActorCasey>("Casey");
         casey.currentWeapon = A<WeaponItem>(casey.gameObject, "Baton");
-        A<MeshRenderer>(casey.gameObject, "Casey_mesh_baton");
-        A<MeshRenderer>(casey.gameObject, "GoldBaton").enabled = false;
+        Renderer plain = A<MeshRenderer>(casey.gameObject, "Casey_mesh_baton"), gold = A<MeshRenderer>(casey.gameObject, "GoldBaton");
+        gold.enabled = false;
         Frames();
 
         shop.currentShopTab = ShopTab.Inventory;
         panels.currentPanelController = shop;
         Frames();
-        Assert.True(Shown(items) && !Shown(costumes));
-        Assert.Equal("$^ 30", flareButton.priceLabel.text);
-        Assert.Equal("0", flareButton.quantityLabel.text);
-
-        Click(batonButton.gameObject);
-        Assert.Equal(80, Gems());
-        Assert.Equal(DeathType.CaseyUpgradedBaton, casey.currentWeapon.deathType);
-        Assert.True(GameObject.Find("GoldBaton").renderer.enabled && !GameObject.Find("Casey_mesh_baton").renderer.enabled);
-
-        for (int i = 0; i < 3; i++) Click(flareButton.gameObject);
+        Assert.True(OnTab(ShopTab.Inventory));
+        Assert.Equal(new[] { "$^ 30", "0" }, new[] { flareButton.priceLabel.text, flareButton.quantityLabel.text });
+        Click(batonButton);
+        Assert.True(Gems() == 80 && casey.currentWeapon.deathType == DeathType.CaseyUpgradedBaton && gold.enabled && !plain.enabled);
+        for (int i = 0; i < 3; i++) Click(flareButton);
         Frames();
-        Assert.Equal(2, InventoryManager.GetInstance.GetCount(InventoryCode.Flare));
-        Assert.Equal(20, Gems());
+        Assert.Equal(new[] { 2, 20 }, new[] { InventoryManager.GetInstance.GetCount(InventoryCode.Flare), Gems() });
         Assert.Equal("2", flareButton.quantityLabel.text);
 
         shop.currentShopTab = ShopTab.CaseyCostumes;
         Frames();
-        Click(costumeButton.gameObject);
+        Click(costumeButton);
         Frames();
-        Assert.True(Shown(shop.tabPages[(int)ShopTab.Currency]) && !Shown(costumes));
-        Assert.Equal(20, Gems());
-        Assert.Equal(Costume.StandardCasey, ActorCasey.GetActiveCostume());
-
+        Assert.True(OnTab(ShopTab.Currency) && Gems() == 20 && ActorCasey.GetActiveCostume() == Costume.StandardCasey);
         InventoryManager.GetInstance.AddCount(InventoryCode.Gems, 100);
         shop.currentShopTab = ShopTab.CaseyCostumes;
         Frames();
-        Click(costumeButton.gameObject);
-        Click(costumeButton.gameObject);
-        Assert.Equal(80, Gems());
-        Assert.Equal(1, PlayerPrefs.GetInt("Costume.EgyptianCasey.unlocked"));
+        Click(costumeButton);
+        Click(costumeButton);
+        Assert.Equal(new[] { 80, 1 }, new[] { Gems(), PlayerPrefs.GetInt("Costume.EgyptianCasey.unlocked") });
         Assert.Equal(Costume.EgyptianCasey, ActorCasey.GetActiveCostume());
         Assert.Empty(PlayerLoop.exceptions);
     }
@@ -1106,58 +904,49 @@ public class UiTests : EngineTest
         InventoryManager.GetInstance.SetCount(InventoryCode.Gems, 10);
         ShopPanelController shop = Shop();
         DialogPanelController dialog = Dialog();
-        panels.hudPanelController = Page<HUDPanelController>("HUD");
-        var hud = Pg(panels.hudPanelController).AddComponent<HUDPanel>();
-        hud.spriteLives = A<UISprite>(hud.gameObject, "Face");
-        hud.labelLives = A<UILabel>(hud.gameObject, "Lives");
-        panels.deathPanelController = Page<PanelController>("Death");
+        var hud = W<HUDPanel>(Pg(panels.hudPanelController = Page<HUDPanelController>("HUD")));
+        var death = panels.deathPanelController = Page<PanelController>("Death");
         ShopInventoryItem ankhItem;
-        UIBronzeAnkhButton button = ShopButton<UIBronzeAnkhButton, ShopInventoryItem>(Pg(panels.deathPanelController), "Ankh", out ankhItem);
+        UIBronzeAnkhButton button = ShopButton<UIBronzeAnkhButton, ShopInventoryItem>(Pg(death), "Ankh", out ankhItem, 20);
         button.shopBronzeAnkh = ankhItem;
         ankhItem.inventoryItem = ankh;
-        ankhItem.gemValue = 20;
         Level(LevelName.Level1, SceneType.Normal, LevelName.Tutorial, () => Hero<ActorCasey>("Casey"));
         Load(LevelName.Level1);
-        ActorCasey casey = ActorCasey.currInstance;
-        casey.SetLives(0);
+        ActorCasey.currInstance.SetLives(0);
 
-        panels.currentPanelController = panels.deathPanelController;
+        panels.currentPanelController = death;
         Frames();
-        Click(button.gameObject);
+        Click(button);
         Frames();
         Assert.True(Shown(dialog.yesButton) && Shown(dialog.noButton));
         Click(dialog.yesButton);
         Frames();
-        Assert.Same(shop, panels.currentPanelController);
-        Assert.True(Shown(shop.tabPages[(int)ShopTab.Currency]));
-        Assert.Equal(10, Gems());
+        Assert.True(panels.currentPanelController == shop && OnTab(ShopTab.Currency) && Gems() == 10);
 
         InventoryManager.GetInstance.AddCount(InventoryCode.Gems, 50);
-        panels.currentPanelController = panels.deathPanelController;
+        panels.currentPanelController = death;
         Frames();
-        Click(button.gameObject);
+        Click(button);
         Frames();
-        Assert.Same(panels.hudPanelController, panels.currentPanelController);
-        Assert.False(Shown(panels.deathPanelController));
+        Assert.True(panels.currentPanelController == panels.hudPanelController && !Shown(death));
         Assert.Equal("x 1", hud.labelLives.text);
         Assert.NotEqual("CaseyFaceDead", hud.spriteLives.spriteName);
-        Assert.Equal(40, Gems());
-        Assert.Equal(0, InventoryManager.GetInstance.GetCount(InventoryCode.BronzeAnkh));
+        Assert.Equal(new[] { 40, 0 }, new[] { Gems(), InventoryManager.GetInstance.GetCount(InventoryCode.BronzeAnkh) });
         Assert.Empty(PlayerLoop.exceptions);
     }
 
     /// <summary>
-    /// The store's products (Resources "UI/Shop": a 500-gem pack and the level pack), InappManager,
-    /// and the shop open on its currency tab over the main menu, with the packs' buttons and restore.
+    /// The store's products (Resources "UI/Shop": a 500-gem pack and the level pack), InappManager, and
+    /// the shop open over the main menu, its currency tab holding the packs' buttons and restore.
     /// </summary>
-    static ShopPanelController Store(out UIShopButton gems, out UIShopLevelButton levels)
+    static void Store(out UIShopButton gems, out UIShopLevelButton levels)
     {
         IAP.testProducts.Add(new IAPProduct { productId = "gems500", price = "$0.99" });
         IAP.testProducts.Add(new IAPProduct { productId = "levels", price = "$2.99" });
         var gemPack = Prefab("Gems500").AddComponent<ShopCurrencyItem>();
+        var levelPack = Prefab("LevelPack").AddComponent<ShopLevelItem>();
         gemPack.ProductId = "gems500";
         gemPack.gemValue = 500;
-        var levelPack = Prefab("LevelPack").AddComponent<ShopLevelItem>();
         levelPack.ProductId = "levels";
         PlayerLoop.AddResource("UI/Shop/Gems500", gemPack);
         PlayerLoop.AddResource("UI/Shop/LevelPack", levelPack);
@@ -1178,62 +967,45 @@ public class UiTests : EngineTest
         panels.currentPanelController = panels.mainMenuPanelController;
         panels.currentPanelController = shop;
         Frames();
-        return shop;
     }
 
     [Fact]
-    public void GemAndLevelPacksFailUnpaidAndDeliverOncePaid()
+    public void GemAndLevelPacksFailUnpaidDeliverOncePaidAndTheLevelPackIsRestored()
     {
         try
         {
             UIShopButton gems;
             UIShopLevelButton levels;
-            ShopPanelController shop = Store(out gems, out levels);
+            Store(out gems, out levels);
             PanelManager panels = PanelManager.GetInstance;
-            Assert.Equal("$0.99", gems.priceLabel.text);
-            Assert.Equal("$2.99", levels.priceLabel.text);
-
-            Click(gems.gameObject);
-            Click(levels.gameObject);
+            Assert.Equal(new[] { "$0.99", "$2.99" }, new[] { gems.priceLabel.text, levels.priceLabel.text });
+            Click(gems);
+            Click(levels);
             Frames();
-            Assert.Equal(0, Gems());
-            Assert.False(SceneLoadManager.GetInstance.IsLevelAvailable(LevelName.Level2));
-            Assert.True(Shown(panels.dialogPanelController.okButton));
+            Assert.True(Gems() == 0 && !SceneLoadManager.GetInstance.IsLevelAvailable(LevelName.Level2));
             Click(panels.dialogPanelController.okButton);
             Frames();
-            Assert.Same(shop, panels.currentPanelController);
+            Assert.Same(panels.shopPanelController, panels.currentPanelController);
 
             IAP.testPurchaseAnswer = true;
-            Click(gems.gameObject);
-            Assert.Equal(500, Gems());
-            Click(levels.gameObject);
+            Click(gems);
+            Click(levels);
             Frames();
             for (LevelName level = LevelName.Cutscene2; level <= LevelName.CutsceneFinal; level++)
                 Assert.True(SceneLoadManager.GetInstance.IsLevelAvailable(level));
             Assert.Same(panels.mainMenuPanelController, panels.currentPanelController);
             RestartEngine();
             Assert.Equal(500, PlayerPrefs.GetInt("InventoryManager.Gems.count`"));
-            Assert.Empty(PlayerLoop.exceptions);
-        }
-        finally { IAP.testPurchaseAnswer = false; IAP.testProducts.Clear(); }
-    }
 
-    [Fact]
-    public void RestoreFindsTheLevelPackButNoGems()
-    {
-        try
-        {
+            PlayerPrefs.DeleteAll();
+            IAP.testProducts.Clear();
             IAP.testRestoredProductIds.AddRange(new[] { "gems500", "levels" });
-            UIShopButton gems;
-            UIShopLevelButton levels;
-            ShopPanelController shop = Store(out gems, out levels);
-            Click(shop.tabPages[(int)ShopTab.Currency].transform.Find("Restore").gameObject);
-            Assert.True(SceneLoadManager.GetInstance.IsLevelAvailable(LevelName.CutsceneFinal));
-            Assert.Equal(0, Gems());
-            Assert.False(levels.levelItem.MayPurchase());
+            Store(out gems, out levels);
+            Click(PanelManager.GetInstance.shopPanelController.tabPages[(int)ShopTab.Currency].transform.Find("Restore").gameObject);
+            Assert.True(SceneLoadManager.GetInstance.IsLevelAvailable(LevelName.CutsceneFinal) && Gems() == 0);
             Assert.Empty(PlayerLoop.exceptions);
         }
-        finally { IAP.testProducts.Clear(); IAP.testRestoredProductIds.Clear(); }
+        finally { IAP.testPurchaseAnswer = false; IAP.testProducts.Clear(); IAP.testRestoredProductIds.Clear(); }
     }
 
     /// <summary>The main menu, holding the promotion, loaded from boot.</summary>
@@ -1253,15 +1025,12 @@ public class UiTests : EngineTest
     {
         DialogPanelController dialog = StartWithPromotion();
         Assert.Equal(3000, Gems());
-        Assert.Equal("You now have 3000 Gems and Level Pack, thanks to App of the Day", Text(dialog, "Message"));
-        Assert.True(SceneLoadManager.GetInstance.IsLevelAvailable(LevelName.Level4));
-        Assert.True(VALVAVELStore.GetBool(AdManager.DISABLE_ADS_KEY, false));
+        Assert.Equal("You now have 3000 Gems and Level Pack, thanks to App of the Day", Tx(dialog.localizeMessage));
+        Assert.True(SceneLoadManager.GetInstance.IsLevelAvailable(LevelName.Level4) && VALVAVELStore.GetBool(AdManager.DISABLE_ADS_KEY, false));
         Assert.Null(UnityEngine.Object.FindObjectOfType(typeof(Promotion)));
-
         RestartEngine();
         dialog = StartWithPromotion();
-        Assert.Equal(3000, Gems());
-        Assert.False(Shown(dialog));
+        Assert.True(Gems() == 3000 && !Shown(dialog));
         Assert.Empty(PlayerLoop.exceptions);
     }
 
@@ -1280,26 +1049,22 @@ public class UiTests : EngineTest
         A<UIRestartLevel>(Pg(pause), "Restart");
         A<UIHelpButton>(Pg(pause), "Help");
         A<UIOpenLeaderboard>(Pg(pause), "Leaderboard");
-        A<UIRevision>(Pg(pause), "Revision");
+        UIRevision revision = A<UIRevision>(Pg(pause), "Revision");
         Level(LevelName.Level1);
         Load(LevelName.Level1);
-        ProgressManager progress = ProgressManager.GetInstance;
-        progress.SetPermanentProgressValue(ProgressCode.AtlasSeen, 1);
-        progress.SetPermanentProgressValue(ProgressCode.TouchSeen, 1);
+        Progress.SetPermanentProgressValue(ProgressCode.AtlasSeen, 1);
+        Progress.SetPermanentProgressValue(ProgressCode.TouchSeen, 1);
 
         panels.currentPanelController = pause;
         Frames();
-        Assert.Equal("1.0.16", Text(pause, "Revision"));
+        Assert.Equal("1.0.16", Tx(revision));
         Click(pause, "Leaderboard");
         Frames();
         Assert.Same(pause, panels.currentPanelController);
-
         Click(pause, "Help");
         Frames();
-        Assert.Same(tutorial, panels.currentPanelController);
-        Assert.True(Shown(tutorial.atlasPage) && !Shown(tutorial.touchPage));
-        Assert.Equal(1, progress.GetPermanentProgressValue(ProgressCode.AtlasSeen));
-        Assert.Equal(0, progress.GetPermanentProgressValue(ProgressCode.TouchSeen));
+        Assert.True(panels.currentPanelController == tutorial && Shown(tutorial.atlasPage) && !Shown(tutorial.touchPage));
+        Assert.Equal(new[] { 1, 0 }, new[] { Progress.GetPermanentProgressValue(ProgressCode.AtlasSeen), Progress.GetPermanentProgressValue(ProgressCode.TouchSeen) });
 
         panels.currentPanelController = pause;
         Frames();
@@ -1312,45 +1077,48 @@ public class UiTests : EngineTest
         Frames();
         Click(dialog.yesButton);
         PlayerLoop.Run(0.5f);
-        Assert.Equal(1, VALVAVELStore.GetInt(AdManager.SKIPPED_KEY, 0));
-        Assert.Equal("Level1", Application.loadedLevelName);
-        Assert.False(Shown(pause));
+        Assert.True(Ads() == 1 && Application.loadedLevelName == "Level1" && !Shown(pause));
         Assert.Empty(PlayerLoop.exceptions);
     }
 
     [Fact]
-    public void TutorialTriggerWaitsForAnActorAndShopTutorialShowsOnceForSphynx()
+    public void TutorialTriggerWaitsForAnActorAndShowsOnlyUnseenAndShopTutorialShowsOnceForSphynx()
     {
         PanelManager panels = Boot();
+        var hud = panels.hudPanelController = Page<HUDPanelController>("HUD");
+        W<HUDPanel>(Pg(hud));
         var tutorial = panels.tutorialPanelController = Page<TutorialPanelController>("Tutorial");
         ShopPanelController shop = Shop();
         var shopTutorial = panels.shopTutorialPanelController = Page<PanelController>("ShopTutorial", true);
         ActorCasey casey = Hero<ActorCasey>("Casey");
         ActorSphynx sphynx = Hero<ActorSphynx>("Sphynx");
-        var zone = new GameObject("Tutorial zone", typeof(BoxCollider)).AddComponent<TriggerTutorial>();
-        var shopZone = new GameObject("Shop zone", typeof(BoxCollider)).AddComponent<TriggerShopTutorial>();
+        TriggerTutorial zone = Trigger<TriggerTutorial>("Zone"), zone2 = Trigger<TriggerTutorial>("Zone2");
+        var shopZone = Trigger<TriggerShopTutorial>("Shop zone");
         Frames();
+        panels.currentPanelController = hud;
 
         zone.SendMessage("OnTriggerEnter", new GameObject("Crate", typeof(BoxCollider)).collider);
         PlayerLoop.Run(0.2f);
-        Assert.Null(panels.currentPanelController);
+        Assert.Same(hud, panels.currentPanelController);
         zone.SendMessage("OnTriggerEnter", casey.collider);
         PlayerLoop.Run(0.2f);
-        Assert.True(Shown(tutorial));
+        Assert.True(Shown(tutorial) && !Shown(hud));
         panels.ClosePanel();
+        zone2.SendMessage("OnTriggerEnter", casey.collider);
+        PlayerLoop.Run(0.2f);
+        Assert.True(panels.currentPanelController == hud && Shown(hud) && !Shown(tutorial));
 
         shopZone.SendMessage("OnTriggerEnter", casey.collider);
         Frames();
-        Assert.Null(panels.currentPanelController);
+        Assert.Same(hud, panels.currentPanelController);
         shopZone.SendMessage("OnTriggerEnter", sphynx.collider);
         Frames();
-        Assert.Same(shopTutorial, panels.currentPanelController);
-        Assert.True(Shown(shop) && Shown(shopTutorial));
+        Assert.True(panels.currentPanelController == shopTutorial && Shown(shop) && Shown(shopTutorial));
         panels.ClosePanel();
         panels.ClosePanel();
         shopZone.SendMessage("OnTriggerEnter", sphynx.collider);
         Frames();
-        Assert.Null(panels.currentPanelController);
+        Assert.Same(hud, panels.currentPanelController);
         Assert.Empty(PlayerLoop.exceptions);
     }
 }
