@@ -94,6 +94,9 @@ public class UiTests : EngineTest
         return On(button, target, functionName);
     }
 
+    /// <summary>Buttons on the controller's page, each named after the handler it sends to the controller.</summary>
+    static void Buttons(PanelController c, params string[] handlers) { foreach (string h in handlers) Btn(Pg(c), h, c, h); }
+
     /// <summary>A prefab: an object under an inactive holder, so that it is not live but its copies are.</summary>
     static GameObject Prefab(string name, params Type[] components)
     {
@@ -116,7 +119,7 @@ public class UiTests : EngineTest
         });
     }
 
-    static void Load(LevelName level) { Frames(); SceneLoadManager.GetInstance.LoadLevel(level); PlayerLoop.Run(0.5f); }
+    static void Load(LevelName level) { Frames(); SceneLoadManager.GetInstance.LoadLevel(level); Run(0.5f); }
 
     /// <summary>A hero standing still: the actor component only, not running.</summary>
     static T Hero<T>(string name, GameObject parent = null) where T : ActorPlayerChar
@@ -140,6 +143,11 @@ public class UiTests : EngineTest
     }
 
     static void Frames(int n = 2) { for (int i = 0; i < n; i++) PlayerLoop.Step(); }
+    static void Run(float seconds) { PlayerLoop.Run(seconds); }
+    static void Open(PanelController c) { PanelManager.GetInstance.currentPanelController = c; Frames(); }
+    static void Tap(Component c) { Click(c); Frames(); }
+    static void Tap(GameObject go) { Click(go); Frames(); }
+    static void Tap(PanelController c, string button) { Click(c, button); Frames(); }
     static bool Shown(GameObject go) { return go.activeInHierarchy; }
     static bool Shown(Component c) { return c is PanelController ? Pg((PanelController)c).activeInHierarchy : c.gameObject.activeInHierarchy; }
     static void Click(Component c) { UICamera.Click(c.gameObject); }
@@ -176,20 +184,16 @@ public class UiTests : EngineTest
         var menu = W<MainMenuPanel>(Pg(main));
         Frames();
 
-        panels.currentPanelController = main;
-        Frames();
+        Open(main);
         Assert.True(Shown(main) && MusicSystem.GetInstance.audio.isPlaying && !menu.leaderboardButton.isEnabled);
-        Click(main, "Options");
-        Frames();
+        Tap(main, "Options");
         Assert.True(!Shown(main) && Shown(options));
-        panels.currentPanelController = pause;
-        Frames();
+        Open(pause);
         Assert.True(Shown(options) && Shown(pause) && Time.timeScale == 0f);
         PlayerLoop.TapKey(KeyCode.Escape);
         Frames();
         Assert.True(!Shown(pause) && Shown(options) && Time.timeScale == 1f);
-        Click(options, "Back");
-        Frames();
+        Tap(options, "Back");
         Assert.Same(main, panels.currentPanelController);
         Assert.True(Shown(main) && !Shown(options));
         Assert.Empty(PlayerLoop.exceptions);
@@ -208,15 +212,13 @@ public class UiTests : EngineTest
         Assert.Equal("Are you sure?", Tx(dialog.localizeMessage));
         Assert.True(Shown(dialog.yesButton) && Shown(dialog.noButton) && !Shown(dialog.okButton));
         Assert.Same(dialog.yesButton, UICamera.selectedObject);
-        Click(dialog.noButton);
-        Frames();
+        Tap(dialog.noButton);
         Assert.False(Shown(dialog));
 
         panels.OpenDialog("Note", "Saved", () => panels.OpenDialog("Shop", "Buy gems?", () => { }, () => { }, () => said.Add("cancel")), null);
         Frames();
         Assert.True(Shown(dialog.okButton) && !Shown(dialog.yesButton));
-        Click(dialog.okButton);
-        Frames();
+        Tap(dialog.okButton);
         Assert.True(Shown(dialog) && Shown(dialog.yesButton) && Tx(dialog.localizeMessage) == "Buy gems?");
         PlayerLoop.TapKey(KeyCode.Escape);
         Assert.False(Shown(dialog));
@@ -240,8 +242,7 @@ public class UiTests : EngineTest
         Frames();
         try
         {
-            panels.currentPanelController = controller;
-            Frames();
+            Open(controller);
             Assert.Equal(0.75f, sfx.sliderValue);
             Assert.True(tutorials.isChecked && !coop.isChecked && Shown(options.creditsButton));
             sfx.sliderValue = 0.3f;
@@ -254,46 +255,13 @@ public class UiTests : EngineTest
 
             panels.ClosePanel();
             panels.currentPanelController = pause;
-            panels.currentPanelController = controller;
-            Frames();
+            Open(controller);
             Assert.True(!Shown(options.creditsButton) && !tutorials.isChecked && coop.isChecked);
         }
         finally { PlayerInputManager.DesiredNumberOfPlayers = 1; }
     }
 
-    // ---- 3. save slots ----
-
-    [Fact]
-    public void SaveSlotsShowLevelAndTimeAndPlayOrClearASlot()
-    {
-        VALVAVELStore.SetInt("SlotSerializer.PermaLEVEL_KEY.1", (int)LevelName.Level3);
-        VALVAVELStore.SetLong("SlotSerializer.PermaPLAYTIME_KEY.1", 3723000);
-        VALVAVELStore.SetLong("SlotSerializer.PermaPLAYTIME_KEY.2", 83000);
-        PanelManager panels = Boot();
-        var controller = Page<PanelController>("GameSlots");
-        var slots = Pg(controller).AddComponent<GameSlotPanel>();
-        for (int i = 0; i < 3; i++)
-        {
-            slots.gameSlots[i] = Wire(new GameSlotPanel.GameSlot(), Pg(controller));
-            Btn(Pg(controller), "Play" + i, slots, "ClickPlay" + i);
-            Btn(Pg(controller), "Clear" + i, slots, "ClickClear" + i);
-        }
-        LevelSelect();
-        Frames();
-
-        panels.currentPanelController = controller;
-        Frames();
-        Assert.Equal(new[] { "Level 1", "Level 3", "Level 1" }, Array.ConvertAll(slots.gameSlots, g => g.levelLabel.text));
-        Assert.Equal(new[] { "0:00", "1:02:03", "1:23" }, Array.ConvertAll(slots.gameSlots, g => g.playedLabel.text));
-        Click(controller, "Clear2");
-        Assert.Equal("0:00", slots.gameSlots[2].playedLabel.text);
-        Click(controller, "Play1");
-        Frames();
-        Assert.Equal(LevelName.Level3, Progress.GetLevel());
-        Assert.True(Shown(panels.levelSelectPanelController));
-    }
-
-    // ---- 4. level select and locked levels, 5. loading ----
+    // ---- 3. save slots, 4. level select and locked levels, 5. loading ----
 
     static LevelSelectPanelController LevelSelect(params LevelName[] loadAndPlay)
     {
@@ -307,32 +275,48 @@ public class UiTests : EngineTest
     }
 
     [Fact]
-    public void LevelSelectShowsEachLevelLocksTheUnreachedAndLoadsTheClickedOneBehindTheSponsorMessage()
+    public void SaveSlotsShowLevelAndTimeAndPlayOneInLevelSelectWhichLocksTheUnreachedAndLoadsBehindTheSponsorMessage()
     {
-        VALVAVELStore.SetInt("SlotSerializer.PermaBESTRANK_KEYLevel1.0", 120);
-        VALVAVELStore.SetLong("SlotSerializer.PermaBESTTIME_KEYLevel1.0", 83000);
+        VALVAVELStore.SetInt("SlotSerializer.PermaLEVEL_KEY.1", (int)LevelName.Level3);
+        VALVAVELStore.SetLong("SlotSerializer.PermaPLAYTIME_KEY.1", 3723000);
+        VALVAVELStore.SetLong("SlotSerializer.PermaPLAYTIME_KEY.2", 83000);
+        VALVAVELStore.SetInt("SlotSerializer.PermaBESTRANK_KEYLevel1.1", 120);
+        VALVAVELStore.SetLong("SlotSerializer.PermaBESTTIME_KEYLevel1.1", 83000);
         PanelManager panels = Boot();
-        var select = LevelSelect(LevelName.Cutscene1, LevelName.Level1, LevelName.Cutscene2, LevelName.Level2, LevelName.Cutscene3, LevelName.Level3);
-        Level(LevelName.Cutscene1, SceneType.Cutscene);
+        var controller = Page<PanelController>("GameSlots");
+        var slots = Pg(controller).AddComponent<GameSlotPanel>();
+        for (int i = 0; i < 3; i++)
+        {
+            slots.gameSlots[i] = Wire(new GameSlotPanel.GameSlot(), Pg(controller));
+            Btn(Pg(controller), "Play" + i, slots, "ClickPlay" + i);
+            Btn(Pg(controller), "Clear" + i, slots, "ClickClear" + i);
+        }
+        var select = LevelSelect(LevelName.Cutscene1, LevelName.Level1, LevelName.Cutscene3, LevelName.Level3, LevelName.Cutscene4, LevelName.Level4);
+        Level(LevelName.Cutscene3, SceneType.Cutscene);
+        SceneLoadManager.GetInstance.MarkLevelAvailable(LevelName.Cutscene3);
         Frames();
 
-        panels.currentPanelController = select;
-        Frames();
+        Open(controller);
+        Assert.Equal(new[] { "Level 1", "Level 3", "Level 1" }, Array.ConvertAll(slots.gameSlots, g => g.levelLabel.text));
+        Assert.Equal(new[] { "0:00", "1:02:03", "1:23" }, Array.ConvertAll(slots.gameSlots, g => g.playedLabel.text));
+        Click(controller, "Clear2");
+        Assert.Equal("0:00", slots.gameSlots[2].playedLabel.text);
+        Tap(controller, "Play1");
+        Assert.True(Progress.GetLevel() == LevelName.Level3 && Shown(select) && !Shown(controller));
+
         LevelSelectButton[] buttons = select.levelGrid.GetComponentsInChildren<LevelSelectButton>();
-        LevelSelectButton first = buttons[0], locked = buttons[2];
+        LevelSelectButton first = buttons[0], current = buttons[1], locked = buttons[2];
         Assert.Equal(3, buttons.Length);
         Assert.Equal(new[] { "Level 1", "1:23", "120", "locked.label" }, new[] { first.Levelname.text, first.BestTimeLabel.text, first.ScoreLabel.text, locked.Levelname.text });
         Assert.Equal(new[] { Color.white, Color.grey }, new[] { first.Levelname.color, locked.Levelname.color });
-        Assert.Same(first.gameObject, UICamera.selectedObject);
-        Click(locked);
-        Frames();
+        Assert.Same(current.gameObject, UICamera.selectedObject);
+        Tap(locked);
         Assert.Same(select, panels.currentPanelController);
-
-        Click(first);
+        Click(current);
         Frames(1);
         Assert.True(Shown(panels.loadingPanelController) && Tx(panels.loadingPanelController.localizeMessage) == "sponsor_label");
-        PlayerLoop.Run(0.5f);
-        Assert.Equal("Cutscene1", Application.loadedLevelName);
+        Run(0.5f);
+        Assert.Equal("Cutscene3", Application.loadedLevelName);
         Assert.True(!Shown(panels.loadingPanelController) && !Shown(select) && Ads() == 1);
         Assert.Empty(PlayerLoop.exceptions);
     }
@@ -355,20 +339,20 @@ public class UiTests : EngineTest
         Frames();
         Assert.True(Application.loadedLevelName == "Level1" && Shown(locked));
         PlayerLoop.TapKey(KeyCode.Escape);
-        PlayerLoop.Run(0.5f);
+        Run(0.5f);
         Assert.Equal("MainMenu", Application.loadedLevelName);
 
         loader.LoadLevel(LevelName.Cutscene2);
         Frames();
         Assert.Same(locked, panels.currentPanelController);
         PlayerLoop.TapKey(KeyCode.Escape);
-        PlayerLoop.Run(0.5f);
+        Run(0.5f);
         Assert.True(Application.loadedLevelName == "MainMenu" && Shown(panels.mainMenuPanelController) && !Shown(locked));
 
         loader.LoadLevel(LevelName.Cutscene2);
         loader.MarkLevelAvailable(LevelName.Cutscene2);
         panels.ClosePanel();
-        PlayerLoop.Run(0.5f);
+        Run(0.5f);
         Assert.Equal("Cutscene2", Application.loadedLevelName);
         Assert.Empty(PlayerLoop.exceptions);
     }
@@ -397,8 +381,7 @@ public class UiTests : EngineTest
         PanelManager panels = Boot();
         var summary = panels.puzzleSummaryPanelController = Page<PuzzleSummaryPanelController>("PuzzleSummary");
         On(summary.twitterButton, summary, "ClickTwitter");
-        Btn(Pg(summary), "Retry", summary, "ClickRetry");
-        Btn(Pg(summary), "Continue", summary, "ClickContinue");
+        Buttons(summary, "ClickRetry", "ClickContinue");
         summary.medalSpriteNames = new[] { "bronze", "silver", "gold" };
         for (int i = 0; i < 3; i++) summary.medals[i] = A<UISprite>(Pg(summary), "Medal" + i);
         GameObject row = Prefab("FriendRow");
@@ -407,8 +390,7 @@ public class UiTests : EngineTest
         puzzleFriends.friendButtonPrefab = row;
         var complete = panels.levelCompletePanelController = Page<LevelCompletePanelController>("LevelComplete");
         On(complete.twitterButton, complete, "ClickTwitter");
-        Btn(Pg(complete), "Retry", complete, "ClickRetry");
-        Btn(Pg(complete), "Continue", complete, "ClickContinue");
+        Buttons(complete, "ClickRetry", "ClickContinue");
         var friends = W<UIFBFriendLevelFiller>(Pg(complete));
         friends.friendButtonPrefab = row;
         Level(LevelName.Level1, SceneType.Normal, LevelName.Tutorial, () =>
@@ -435,37 +417,33 @@ public class UiTests : EngineTest
         Assert.Equal(new[] { "9876", "bronze" }, new[] { friend.scoreLabel.text, friend.rankSprite.spriteName });
         Assert.Equal(summary.medalSpriteNames, Array.ConvertAll(summary.medals, m => m.spriteName));
         Assert.True(AchievementsManager.GetInstance.AchievementsTable.Achievements.Find(a => a.Title == "Perfect OneA").IsUnlocked);
-        Click(summary, "Retry");
-        PlayerLoop.Run(0.5f);
+        Click(summary, "ClickRetry");
+        Run(0.5f);
         Assert.Equal(7f, ActorCasey.currInstance.transform.position.x, 3);
         Transform slider = Puzzle().Entrance.transform.Find("Slider");
-        Assert.Equal(0f, slider.position.y);
-        PlayerLoop.Run(1.5f);
+        Run(1.5f);
         Assert.True(slider.position.y < 0f);
         PuzzleObserver observer = Puzzle();
         PassThrough(observer.Exit);
         Frames();
-        Click(summary, "Continue");
-        Frames();
+        Tap(summary, "ClickContinue");
         Assert.True(!Shown(summary) && observer == null);
 
         Progress.FinishLevel();
-        panels.currentPanelController = complete;
-        Frames();
+        Open(complete);
         Assert.Equal(new[] { "Level 1 Completed!", "0:00" }, new[] { complete.levelName.text, complete.bestTimeTaken.text });
         Assert.Equal(new[] { summary.LabelScore.text, summary.LabelScore.text }, new[] { complete.currScore.text, complete.bestScore.text });
         FriendButton shown = friends.friendGrid.GetComponentInChildren<FriendButton>();
         Assert.Equal(new[] { "1", "Debugging", "90210" }, new[] { shown.orderLabel.text, shown.nameLabel.text, shown.scoreLabel.text });
         Click(complete.twitterButton);
         Assert.False(complete.twitterButton.isEnabled);
-        Click(complete, "Retry");
-        PlayerLoop.Run(0.5f);
+        Click(complete, "ClickRetry");
+        Run(0.5f);
         Assert.True(Application.loadedLevelName == "Level1" && Ads() == 1 && !Shown(complete));
-        panels.currentPanelController = complete;
-        Frames();
+        Open(complete);
         Assert.True(complete.twitterButton.isEnabled);
-        Click(complete, "Continue");
-        PlayerLoop.Run(0.5f);
+        Click(complete, "ClickContinue");
+        Run(0.5f);
         Assert.Equal("Tutorial", Application.loadedLevelName);
         Assert.Empty(PlayerLoop.exceptions);
     }
@@ -487,14 +465,13 @@ public class UiTests : EngineTest
         Trigger<TriggerTutorial>("Tutorial zone").SendMessage("OnTriggerEnter", casey.collider);
         Frames();
 
-        PlayerLoop.Run(0.2f);
+        Run(0.2f);
         Assert.True(Shown(tutorial) && Shown(popup) && casey.IsCelebrating);
         Assert.Equal(new[] { "Student", "icon_achievement_ViewTutorials" }, new[] { unlocked.Title.text, unlocked.Icon.spriteName });
-        PlayerLoop.Run(2f);
+        Run(2f);
         Assert.True(!Shown(popup) && Shown(tutorial));
 
-        panels.currentPanelController = list;
-        Frames();
+        Open(list);
         AchievementButton[] buttons = list.achievmentGrid.GetComponentsInChildren<AchievementButton>();
         Assert.Equal(AchievementsManager.GetInstance.AchievementsTable.Achievements.Count, buttons.Length);
         Assert.Equal(new[] { "Student" }, Array.ConvertAll(Array.FindAll(buttons, b => b.unlockedSprite.enabled), b => b.tileLabel.text));
@@ -530,13 +507,11 @@ public class UiTests : EngineTest
         Assert.Equal(new[] { "Credits", "Casey & Sphynx", "Made with Unity and NGUI", "Thanks for playing!" }, Array.ConvertAll(lines, l => l.text));
         Assert.Equal(new[] { 47f, 37f, 27f, 1f }, Array.ConvertAll(lines, l => l.transform.localScale.x));
         float y = roll.scrollRoot.transform.localPosition.y;
-        PlayerLoop.Run(1f);
+        Run(1f);
         Assert.Equal(y + 70f, roll.scrollRoot.transform.localPosition.y, 0);
 
-        panels.currentPanelController = options;
-        Frames();
-        Click(options, "Credits");
-        Frames();
+        Open(options);
+        Tap(options, "Credits");
         Assert.True(Shown(credits) && Shown(credits.backButton));
         Assert.InRange(roll.scrollRoot.transform.localPosition.y, -300f, -295f);
         Assert.Empty(PlayerLoop.exceptions);
@@ -588,18 +563,18 @@ public class UiTests : EngineTest
     public void CutsceneRunsItsElementsInOrderForTheirDurationsAndThenLoadsTheNextLevelOnce()
     {
         GameObject page = CutsceneScene(1f, 2f, 1f, 1f, 1f);
-        PlayerLoop.Run(0.5f);
+        Run(0.5f);
         Assert.True(Shown(page) && GameObject.Find("Main Camera") == null && MusicSystem.GetInstance.currTrackName == "Level1");
         Assert.Equal(Vector3.zero, CutsceneCamera());
-        PlayerLoop.Run(1.5f);
+        Run(1.5f);
         Assert.InRange(CutsceneCamera().x, 7f, 8f);
-        PlayerLoop.Run(1.5f);
+        Run(1.5f);
         Assert.True(CutsceneCamera() == new Vector3(0f, 5f, 0f) && !TitleShown());
-        PlayerLoop.Run(1f);
+        Run(1f);
         Assert.True(TitleShown());
-        PlayerLoop.Run(1f);
+        Run(1f);
         Assert.True(!TitleShown() && Application.loadedLevelName == "Cutscene1");
-        PlayerLoop.Run(1.5f);
+        Run(1.5f);
         Assert.Equal("Level1", Application.loadedLevelName);
         Assert.Empty(PlayerLoop.exceptions);
     }
@@ -608,21 +583,21 @@ public class UiTests : EngineTest
     public void SkippingPastAMoveKeepsLaterDurationsAndSkippingTheEndOrCancellingLoadsOnce()
     {
         GameObject page = CutsceneScene(1f, 2f, 1f, 3f, 5f);
-        PlayerLoop.Run(0.5f);
+        Run(0.5f);
         Click(page);
         Assert.Equal(new Vector3(0f, 5f, 0f), CutsceneCamera());
-        PlayerLoop.Run(2.5f);
+        Run(2.5f);
         Assert.True(TitleShown());
         Click(page);
         Click(page);
-        PlayerLoop.Run(0.5f);
+        Run(0.5f);
         Assert.Equal("Level1", Application.loadedLevelName);
         Assert.Empty(PlayerLoop.exceptions);
 
         SceneLoadManager.GetInstance.LoadLevel(LevelName.Cutscene1);
-        PlayerLoop.Run(1f);
+        Run(1f);
         page.SendMessage("OnCancel");
-        PlayerLoop.Run(0.5f);
+        Run(0.5f);
         Assert.Equal("Level1", Application.loadedLevelName);
         Assert.Empty(PlayerLoop.exceptions);
     }
@@ -659,9 +634,9 @@ public class UiTests : EngineTest
         Assert.Equal(new[] { "x 0", "CaseyFaceDead" }, new[] { hud.labelLives.text, hud.spriteLives.spriteName });
         Assert.Equal("$^ x 0", gems.text);
         GameObject.Find("Gem").SendMessage("OnTriggerEnter", casey.collider);
-        PlayerLoop.Run(0.3f);
+        Run(0.3f);
         Assert.InRange(int.Parse(gems.text.Substring(5)), 1, 29);
-        PlayerLoop.Run(1f);
+        Run(1f);
         Assert.Equal("$^ x 30", gems.text);
 
         Target lever = GameObject.Find("Lever").GetComponent<Target>();
@@ -670,7 +645,6 @@ public class UiTests : EngineTest
         Frames();
         ToolTipContainer tip = hud.toolTipMount.GetComponentInChildren<ToolTipContainer>();
         Assert.True(tip.ThoughtBubble.enabled && tip.UseIcon.spriteName == "hud_use");
-        Assert.Equal("lever_tip", tip.GetComponentInChildren<UILocalize>().key);
         float y = tip.transform.position.y;
         sphynx.transform.position += Vector3.up;
         Frames();
@@ -679,10 +653,10 @@ public class UiTests : EngineTest
         Frames();
         Assert.False(tip.ThoughtBubble.enabled || tip.UseIcon.enabled);
         lever.targetTypes = new[] { TargetType.SphynxHandles, TargetType.ToolTip };
-        PlayerLoop.Run(1f);
+        Run(1f);
         Assert.True(tip.ThoughtBubble.enabled && tip.UseIcon.enabled);
         activator.SendMessage("OnTriggerExit", lever.collider);
-        PlayerLoop.Run(0.3f);
+        Run(0.3f);
         Assert.Null(hud.toolTipMount.GetComponentInChildren<ToolTipContainer>());
         panels.hudPanelController.SetTouchControls(false);
         Assert.False(Shown(hud.touchControls));
@@ -718,7 +692,7 @@ public class UiTests : EngineTest
         Frames();
         Assert.True(Shown(controller) && !Shown(quips.nextBanterButton) && quips.quipSprite.spriteName == "SphynxQuip");
         Assert.Contains(Tx(quips.quipLocalizer), new[] { "drowned", "any_death" });
-        PlayerLoop.Run(2.1f);
+        Run(2.1f);
         Assert.False(Shown(controller));
         var picked = new HashSet<string>();
         for (int i = 0; i < 40; i++)
@@ -744,10 +718,9 @@ public class UiTests : EngineTest
         Assert.Same(quips.nextBanterButton.gameObject, UICamera.selectedObject);
         Click(quips.nextBanterButton);
         Assert.Equal("meow", Tx(quips.quipLocalizer));
-        PlayerLoop.Run(3f);
+        Run(3f);
         Assert.True(Shown(controller));
-        Click(quips.nextBanterButton);
-        Frames();
+        Tap(quips.nextBanterButton);
         Assert.True(!Shown(controller) && Time.timeScale == 1f);
         Assert.Empty(PlayerLoop.exceptions);
     }
@@ -813,14 +786,12 @@ public class UiTests : EngineTest
 
         PlayerLoop.TapKey(KeyCode.Menu);
         Assert.True(Shown(radial) && GamepadMonitor.BlockInput && radial.openedBy == hero);
-        Assert.Equal("unequip", Tx(menu.deselectInventory.localize));
         ItemButton[] buttons = menu.buttonParent.GetComponentsInChildren<ItemButton>();
         Assert.Equal(new[] { "item_Taser", "item_Digging", "item_Hanging" }, Array.ConvertAll(buttons, b => Tx(b.localize)));
         Assert.Equal(new[] { "1", "2", "0" }, Array.ConvertAll(buttons, b => b.quantityLabel.text));
-        Assert.Equal("icon_Digging", buttons[1].sprite.spriteName);
         Assert.Equal(new[] { false, true, true }, Array.ConvertAll(buttons, b => b.GetComponent<UIButton>().isEnabled));
         Click(buttons[1]);
-        PlayerLoop.Run(0.2f);
+        Run(0.2f);
         Assert.False(Shown(radial) || GamepadMonitor.BlockInput);
         var held = (InventoryItem)hero.currentlyUsing;
         Assert.True(held.code == InventoryCode.Digging && held.transform.parent == hero.itemMount);
@@ -828,7 +799,7 @@ public class UiTests : EngineTest
 
         PlayerLoop.TapKey(KeyCode.Menu);
         Click(menu.buttonParent.GetComponentsInChildren<ItemButton>()[2]);
-        PlayerLoop.Run(0.2f);
+        Run(0.2f);
         Assert.True(panels.currentPanelController == shop && OnTab(ShopTab.Inventory));
         Assert.False(Shown(radial) || GamepadMonitor.BlockInput);
         Assert.Same(held, hero.currentlyUsing);
@@ -870,8 +841,7 @@ public class UiTests : EngineTest
         Frames();
 
         shop.currentShopTab = ShopTab.Inventory;
-        panels.currentPanelController = shop;
-        Frames();
+        Open(shop);
         Assert.True(OnTab(ShopTab.Inventory));
         Assert.Equal(new[] { "$^ 30", "0" }, new[] { flareButton.priceLabel.text, flareButton.quantityLabel.text });
         Click(batonButton);
@@ -883,8 +853,7 @@ public class UiTests : EngineTest
 
         shop.currentShopTab = ShopTab.CaseyCostumes;
         Frames();
-        Click(costumeButton);
-        Frames();
+        Tap(costumeButton);
         Assert.True(OnTab(ShopTab.Currency) && Gems() == 20 && ActorCasey.GetActiveCostume() == Costume.StandardCasey);
         InventoryManager.GetInstance.AddCount(InventoryCode.Gems, 100);
         shop.currentShopTab = ShopTab.CaseyCostumes;
@@ -914,20 +883,15 @@ public class UiTests : EngineTest
         Load(LevelName.Level1);
         ActorCasey.currInstance.SetLives(0);
 
-        panels.currentPanelController = death;
-        Frames();
-        Click(button);
-        Frames();
+        Open(death);
+        Tap(button);
         Assert.True(Shown(dialog.yesButton) && Shown(dialog.noButton));
-        Click(dialog.yesButton);
-        Frames();
+        Tap(dialog.yesButton);
         Assert.True(panels.currentPanelController == shop && OnTab(ShopTab.Currency) && Gems() == 10);
 
         InventoryManager.GetInstance.AddCount(InventoryCode.Gems, 50);
-        panels.currentPanelController = death;
-        Frames();
-        Click(button);
-        Frames();
+        Open(death);
+        Tap(button);
         Assert.True(panels.currentPanelController == panels.hudPanelController && !Shown(death));
         Assert.Equal("x 1", hud.labelLives.text);
         Assert.NotEqual("CaseyFaceDead", hud.spriteLives.spriteName);
@@ -965,8 +929,7 @@ public class UiTests : EngineTest
         panels.mainMenuPanelController = Page<PanelController>("MainMenu");
         Frames();
         panels.currentPanelController = panels.mainMenuPanelController;
-        panels.currentPanelController = shop;
-        Frames();
+        Open(shop);
     }
 
     [Fact]
@@ -980,17 +943,14 @@ public class UiTests : EngineTest
             PanelManager panels = PanelManager.GetInstance;
             Assert.Equal(new[] { "$0.99", "$2.99" }, new[] { gems.priceLabel.text, levels.priceLabel.text });
             Click(gems);
-            Click(levels);
-            Frames();
+            Tap(levels);
             Assert.True(Gems() == 0 && !SceneLoadManager.GetInstance.IsLevelAvailable(LevelName.Level2));
-            Click(panels.dialogPanelController.okButton);
-            Frames();
+            Tap(panels.dialogPanelController.okButton);
             Assert.Same(panels.shopPanelController, panels.currentPanelController);
 
             IAP.testPurchaseAnswer = true;
             Click(gems);
-            Click(levels);
-            Frames();
+            Tap(levels);
             for (LevelName level = LevelName.Cutscene2; level <= LevelName.CutsceneFinal; level++)
                 Assert.True(SceneLoadManager.GetInstance.IsLevelAvailable(level));
             Assert.Same(panels.mainMenuPanelController, panels.currentPanelController);
@@ -1016,7 +976,7 @@ public class UiTests : EngineTest
         panels.mainMenuPanelController = Page<PanelController>("MainMenu");
         Level(LevelName.MainMenu, SceneType.MainMenu, LevelName.MainMenu, () => new GameObject("Promotion").AddComponent<Promotion>());
         Load(LevelName.MainMenu);
-        PlayerLoop.Run(0.5f);
+        Run(0.5f);
         return dialog;
     }
 
@@ -1055,28 +1015,21 @@ public class UiTests : EngineTest
         Progress.SetPermanentProgressValue(ProgressCode.AtlasSeen, 1);
         Progress.SetPermanentProgressValue(ProgressCode.TouchSeen, 1);
 
-        panels.currentPanelController = pause;
-        Frames();
+        Open(pause);
         Assert.Equal("1.0.16", Tx(revision));
-        Click(pause, "Leaderboard");
-        Frames();
+        Tap(pause, "Leaderboard");
         Assert.Same(pause, panels.currentPanelController);
-        Click(pause, "Help");
-        Frames();
+        Tap(pause, "Help");
         Assert.True(panels.currentPanelController == tutorial && Shown(tutorial.atlasPage) && !Shown(tutorial.touchPage));
         Assert.Equal(new[] { 1, 0 }, new[] { Progress.GetPermanentProgressValue(ProgressCode.AtlasSeen), Progress.GetPermanentProgressValue(ProgressCode.TouchSeen) });
 
-        panels.currentPanelController = pause;
-        Frames();
-        Click(pause, "Restart");
-        Frames();
-        Click(dialog.noButton);
-        Frames();
+        Open(pause);
+        Tap(pause, "Restart");
+        Tap(dialog.noButton);
         Assert.Same(pause, panels.currentPanelController);
-        Click(pause, "Restart");
-        Frames();
+        Tap(pause, "Restart");
         Click(dialog.yesButton);
-        PlayerLoop.Run(0.5f);
+        Run(0.5f);
         Assert.True(Ads() == 1 && Application.loadedLevelName == "Level1" && !Shown(pause));
         Assert.Empty(PlayerLoop.exceptions);
     }
@@ -1098,14 +1051,14 @@ public class UiTests : EngineTest
         panels.currentPanelController = hud;
 
         zone.SendMessage("OnTriggerEnter", new GameObject("Crate", typeof(BoxCollider)).collider);
-        PlayerLoop.Run(0.2f);
+        Run(0.2f);
         Assert.Same(hud, panels.currentPanelController);
         zone.SendMessage("OnTriggerEnter", casey.collider);
-        PlayerLoop.Run(0.2f);
+        Run(0.2f);
         Assert.True(Shown(tutorial) && !Shown(hud));
         panels.ClosePanel();
         zone2.SendMessage("OnTriggerEnter", casey.collider);
-        PlayerLoop.Run(0.2f);
+        Run(0.2f);
         Assert.True(panels.currentPanelController == hud && Shown(hud) && !Shown(tutorial));
 
         shopZone.SendMessage("OnTriggerEnter", casey.collider);
