@@ -34,10 +34,8 @@ class ToolTipMount : VALVAVELBehaviour
 		}
 		else
 		{
-			if (toolTipContainer.UseIcon.spriteName != useIcon)
-			{
-				toolTipContainer.UseIcon.spriteName = useIcon;
-			}
+			// Through SetUseIcon, so the bubble shows or hides with the icon.
+			toolTipContainer.SetUseIcon(useIcon);
 			
 			// Cancelling before rescheduling keeps exactly one pending EndToolTip, so the tooltip
 			// lives 0.2 s after the last call.

@@ -62,6 +62,8 @@ namespace UnityEngine
         public static void ReleaseButton(string button) { Input.Release("button:" + button); }
         public static void SetAxis(string axis, float value) { Input.axes[axis] = value; }
         public static void SetTouches(params Touch[] touches) { Input.touchList = touches; }
+        /// <summary>Plugs in engine joysticks by name (what Input.GetJoystickNames reports).</summary>
+        public static void SetJoysticks(params string[] names) { Input.joystickNames = names; }
 
         /// <summary>Presses a key for one frame and releases it.</summary>
         public static void TapKey(KeyCode key)
@@ -156,7 +158,7 @@ namespace UnityEngine
                 try { more = top.MoveNext(); }
                 catch (Exception e) { Debug.LogException(e); more = false; r.stack.Clear(); }
                 if (r.done) return;
-                if (!more) { r.stack.Pop(); continue; }
+                if (!more) { if (r.stack.Count > 0) r.stack.Pop(); continue; }
                 object current = top.Current;
                 if (current is IEnumerator nested) { r.stack.Push(nested); continue; }
                 r.waitingFor = current;
