@@ -14,6 +14,12 @@ public class LevelTests : EngineTest
 	{
 		Console.SetIn(new StringReader(""));
 		Program.Main();
+		var hud = Make<HUDPanel>("HUD", parent: PanelManager.GetInstance.panelParent);
+		hud.gameObject.AddComponent<UIPanel>();
+		hud.spriteLives = Make<UISprite>("Lives", parent: hud);
+		hud.labelLives = Make<UILabel>("Count", parent: hud);
+		hud.gameObject.SetActive(false);
+		Make<UIPanel>("Death", parent: hud.transform.parent).gameObject.SetActive(false);
 		PlayerLoop.RegisterLevel(LevelName.Level1.ToString(), () => build(new GameObject("SceneLevelRoot").AddComponent<SceneLevelRoot>()));
 		SceneLoadManager.GetInstance.LoadLevel(LevelName.Level1);
 		Step();
@@ -201,7 +207,8 @@ public class LevelTests : EngineTest
 			r.sceneType = SceneType.Normal;
 			r.ambientLight = Color.white;
 			r.checkpoints = new[] { first = Make<TriggerCheckpoint>("Gate", 5), null, third = Make<TriggerCheckpoint>("Well", 9) };
-			quips = Make<DeathQuipPanel>("Quip page");
+			quips = Make<DeathQuipPanel>("Quip", parent: PanelManager.GetInstance.panelParent);
+			quips.gameObject.AddComponent<UIPanel>();
 			quips.quipSprite = Make<UISprite>("Face");
 			quips.quipLocalizer = Make<UILocalize>("Text");
 			quips.spriteNames = new[] { "casey", "sphynx" };

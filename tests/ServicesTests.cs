@@ -73,6 +73,7 @@ public class ServicesTests : EngineTest
         PanelManager panels = PanelManager.GetInstance;
         ProgressManager progress = ProgressManager.GetInstance;
         SceneLevelRoot menuRoot = loader.CurrLevelRoot;
+        new GameObject("LockedLevel", typeof(UIPanel)).transform.parent = panels.panelParent;
 
         loader.LoadLevel(LevelName.Level1, false, new Vector3(3f, 2f, 0f));
         Assert.Same(panels.loadingPanelController, panels.currentPanelController);
@@ -481,8 +482,8 @@ public class ServicesTests : EngineTest
         GUIScreen.ShowScreen<DebugMenu>(false);
         DebugMenu menu = UnityEngine.Object.FindObjectOfType<DebugMenu>();
 
-        MenuKey(menu, KeyCode.DownArrow);        // the keys' stick points up: from Resume up to the last option
-        MenuKey(menu, KeyCode.DownArrow);        // and up again: "Quit to Menu"
+        MenuKey(menu, KeyCode.UpArrow);          // from Resume up to the last option
+        MenuKey(menu, KeyCode.UpArrow);          // and up again: "Quit to Menu"
         MenuKey(menu, KeyCode.Space);
         PlayerLoop.Run(1f);
 

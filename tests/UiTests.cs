@@ -51,7 +51,8 @@ public class UiTests : EngineTest
     /// <summary>The boot scene: the managers, music with a "Level1" track, the UI root (UI camera with the back-key listener, PanelManager, loading page).</summary>
     static PanelManager Boot()
     {
-        M<Revisioning>(); M<ProgressManager>(); M<InventoryManager>(); M<SoundSystem>(); M<GameCamera>();
+        M<Revisioning>(); M<ProgressManager>(); M<InventoryManager>(); M<GameCamera>();
+        M<SoundSystem>().SoundSource = A<AudioSource>(Root(), "SoundSource");
         M<ReportingManager>(); M<AchievementsManager>(); M<SceneLoadManager>();
         foreach (Component c in new Component[] { M<AdManager>(), M<RankingManager>() })
             c.GetComponent<CloudSettings>().defaultSettings = (TextAsset)Resources.Load("settings.json", typeof(TextAsset));

@@ -139,11 +139,15 @@ namespace UnityEngine
         public static Object Load(string path, Type type)
         {
             if (PlayerLoop.resources.TryGetValue(path, out Object asset) && type.IsInstanceOfType(asset)) return asset;
-            if (!type.IsAssignableFrom(typeof(TextAsset))) return null;
             string dir = Path.Combine(Folder, Path.GetDirectoryName(path) ?? "");
             if (!Directory.Exists(dir)) return null;
             string file = Directory.GetFiles(dir).FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == Path.GetFileName(path) || Path.GetFileName(f) == Path.GetFileName(path));
-            return file == null ? null : new TextAsset { name = Path.GetFileName(path), text = File.ReadAllText(file), bytes = File.ReadAllBytes(file) };
+            if (file == null) return null;
+            // Audio files are (blank) clips; any other file is a text asset.
+            Object loaded = Path.GetExtension(file) == ".wav"
+                ? new AudioClip { name = Path.GetFileName(path) }
+                : new TextAsset { name = Path.GetFileName(path), text = File.ReadAllText(file), bytes = File.ReadAllBytes(file) };
+            return type.IsInstanceOfType(loaded) ? loaded : null;
         }
         public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
         public static Object[] LoadAll(string path, Type type)
