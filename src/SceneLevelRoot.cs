@@ -143,6 +143,8 @@ public class SceneLevelRoot : VALVAVELBehaviour
                 if( (cp != null) && (cp.externalRespawnPoint != null) )
                 {
                     ActorCasey.currInstance.ResetPosition = cp.externalRespawnPoint.position;
+                    ActorSphynx.currInstance.ResetPosition = cp.externalRespawnPoint.position;
+                    // The Sphynx respawns from her injury reset point.
                     ActorSphynx.currInstance.InjuryResetPosition = cp.externalRespawnPoint.position;
                 }
                 else
