@@ -89,8 +89,10 @@ public class ActorMummy : Actor {
             });
 
         var go = base.DieAndGetCorpse(deathType);
-        // Leaving the chase or attack state gives back its hold on Casey's CombatMode.
-        ChangeState(typeof(MummyDefaultState));
+        // Leaving the chase or attack state gives back its hold on Casey's CombatMode (a mummy
+        // that never started has no state).
+        if (_stateMachine != null)
+            ChangeState(typeof(MummyDefaultState));
         Destroy(gameObject);
         return go;
     }
