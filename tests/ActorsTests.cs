@@ -326,9 +326,12 @@ public class ActorsTests : EngineTest
     public void CaseyDiesFromAHighFallLeavesACorpseAndRespawnsInvulnerable()
     {
         Level();
+        int deaths = 0;
+        casey.OnDie += (o, e) => deaths++;
         Put(casey, 0, 9);
         Run(1.5f);
 
+        Assert.Equal(1, deaths);
         Assert.Equal(8, casey.Lives);
         Assert.Equal("x 8", HUDPanel.GetInstance.labelLives.text);
         Assert.Equal(1, Progress("CaseyDeaths", "Falling"));
