@@ -717,6 +717,24 @@ public class ActorsTests : EngineTest
         Assert.Equal(1, Progress("MonsterDeath", "KillScarabs"));
     }
 
+    /// <summary>A hex doll with its ghost prefab; the ghost senses corpses and repellents.</summary>
+    static HexDoll Doll(Vector3 at)
+    {
+        var ghost = Prefab("Ghost", typeof(Rigidbody), typeof(BoxCollider), typeof(MeshRenderer));
+        ghost.AddComponent<Target>().targetTypes = new[] { TargetType.LightSensitive };
+        var g = ghost.AddComponent<Ghost>();
+        g.ColoredSkin = ghost.renderer;
+        Child(ghost, "Model", typeof(Animation));
+        var senses = Child(ghost, "Senses", typeof(BoxCollider), typeof(Contacts));
+        senses.GetComponent<BoxCollider>().size = V(30, 30, 10);
+        senses.collider.isTrigger = true;
+        (g.corpseDetector = senses.AddComponent<TargetDetector>()).targetTypes = new[] { TargetType.Corpse, TargetType.GhostRepellant };
+        var doll = Box("HexDoll", at, Vector3.one, typeof(Attackable)).AddComponent<HexDoll>();
+        doll.gameObject.AddComponent<Target>().targetTypes = new[] { TargetType.CaseyMonster };
+        doll.PrefabToSpawn = ghost;
+        return doll;
+    }
+
     [Fact]
     public void AHexDollsGhostEatsACorpseIsFrozenByTheFlashlightAndDiesWithTheDoll()
     {
@@ -725,18 +743,7 @@ public class ActorsTests : EngineTest
         Level(more: () =>
         {
             Zone("Dark", V(0, 5), V(100, 20, 10), typeof(TriggerTheDark));
-            var ghost = Prefab("Ghost", typeof(Rigidbody), typeof(BoxCollider), typeof(MeshRenderer));
-            ghost.AddComponent<Target>().targetTypes = new[] { TargetType.LightSensitive };
-            var g = ghost.AddComponent<Ghost>();
-            g.ColoredSkin = ghost.renderer;
-            Child(ghost, "Model", typeof(Animation));
-            var senses = Child(ghost, "Senses", typeof(BoxCollider), typeof(Contacts));
-            senses.GetComponent<BoxCollider>().size = V(30, 30, 10);
-            senses.collider.isTrigger = true;
-            (g.corpseDetector = senses.AddComponent<TargetDetector>()).targetTypes = new[] { TargetType.Corpse };
-            doll = Box("HexDoll", V(12, 1.5f), Vector3.one, typeof(Attackable)).AddComponent<HexDoll>();
-            doll.gameObject.AddComponent<Target>().targetTypes = new[] { TargetType.CaseyMonster };
-            doll.PrefabToSpawn = ghost;
+            doll = Doll(V(12, 1.5f));
             UnityEngine.Object.Instantiate(casey.CorpsePrefab, V(16, 1), Quaternion.identity);
             (light = casey.flashLight).secondsToDrain = 1;
         });
@@ -766,6 +773,40 @@ public class ActorsTests : EngineTest
         Assert.Equal(1, Progress("MonsterDeath", "KillHexDolls"));
         Assert.Equal(1, Saved.GetLevelProgressValue(ProgressCode.SmashedSmashables));
         Assert.Equal(1, Saved.GetLevelProgressValue(ProgressCode.IlluminatedGhosts));
+    }
+
+    [Fact]
+    public void AGhostWandersFleesARepellentHeadsHomeInTheLightAndChargesCasey()
+    {
+        Level(more: () =>
+        {
+            Zone("Dark", V(40, 5), V(40, 20, 10), typeof(TriggerTheDark));
+            var g = Doll(V(22, 3)).PrefabToSpawn.GetComponent<Ghost>();
+            g.MinPaces = 0;
+            g.MaxPaces = 1;
+        });
+        var ghost = Find<Ghost>();
+        Run(1f);
+        Assert.Equal(GhostState.Ambivalent, ghost.ghostState);
+        Assert.Equal("Roam_L/R", Clip(ghost));
+
+        var charm = Box("Charm", V(22, 1), Vector3.one, typeof(Rigidbody));
+        charm.rigidbody.isKinematic = true;
+        charm.AddComponent<Target>().targetTypes = new[] { TargetType.GhostRepellant };
+        Run(0.5f);
+        Assert.Equal(GhostState.Fleeing, ghost.ghostState);
+        UnityEngine.Object.Destroy(charm);
+        Put(casey, 30, 1);
+        Run(2f);
+        Assert.Equal(GhostState.Homesick, ghost.ghostState);
+        Assert.True(At(ghost).x < 20);
+
+        Run(3.5f);
+        Assert.Equal(GhostState.CaseyAggressive, ghost.ghostState);
+        Assert.Equal("Attack", Clip(ghost));
+        Run(2f);
+        Assert.Equal(8, casey.Lives);
+        Assert.Equal(1, Progress("CaseyDeaths", "Haunted"));
     }
 
     [Fact]
