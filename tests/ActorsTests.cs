@@ -354,7 +354,11 @@ public class ActorsTests : EngineTest
     [Fact]
     public void CaseyDrownsAndAfterTheSwimAHighFallStillKills()
     {
-        Level(more: () => Zone("Water", V(12, 2), V(4, 4, 4), typeof(Water)));
+        Level(more: () =>
+        {
+            Zone("Water", V(12, 2), V(4, 4, 4), typeof(Water));
+            Zone("Poison", V(30, 2), V(4, 4, 4), typeof(Water)).GetComponent<Water>().DeadlyDeadlyPoisonWater = true;
+        });
         Put(casey, 12, 2);
         Run(8.5f);
         Assert.Equal(9, casey.Lives);
@@ -369,6 +373,12 @@ public class ActorsTests : EngineTest
         Run(1.5f);
         Assert.Equal(1, Progress("CaseyDeaths", "Falling"));
         Assert.Equal(7, casey.Lives);
+
+        Run(2f);
+        Put(casey, 30, 2);
+        Run(0.2f);
+        Assert.Equal(1, Progress("CaseyDeaths", "ToxicPool"));
+        Assert.Equal(6, casey.Lives);
     }
 
     static GameObject Enemy(string name, Vector3 at, float height, TargetType type)
@@ -415,6 +425,8 @@ public class ActorsTests : EngineTest
     public void CaseysBatonKnocksAMummyBackThenKillsItIntoACorpse()
     {
         ActorMummy mummy = null;
+        var miss = new AudioClip { name = "BatonMiss" };
+        PlayerLoop.AddResource("Files/BatonMiss", miss);
         Level(more: () => mummy = Mummy(V(1.5f, 1), health: 2));
         Saved.SetProgressValue(ProgressCode.CaseyBaton, 1);
         Run(4f);
@@ -424,6 +436,7 @@ public class ActorsTests : EngineTest
         Run(0.1f);
         Assert.Equal("Baton_Single", Clip(casey));
         Assert.Equal("TakeHitDamage", Clip(mummy));
+        Assert.NotSame(miss, SoundSystem.GetInstance.SoundSource.lastOneShotClip);
         Assert.True(mummy.rigidbody.velocity.x > 3f);
 
         Run(2.5f);
@@ -435,6 +448,12 @@ public class ActorsTests : EngineTest
         Assert.Equal(1, Progress("MonsterDeath", "KillMummies"));
         Assert.Equal(0, casey.CombatMode);
         Assert.Equal(9, casey.Lives);
+
+        Run(1f);
+        Tap(KeyCode.Alpha3);
+        Run(0.1f);
+        Assert.Equal("Baton_Single", Clip(casey));
+        Assert.Same(miss, SoundSystem.GetInstance.SoundSource.lastOneShotClip);
     }
 
     [Fact]
