@@ -151,9 +151,7 @@ public class Actor : VALVAVELBehaviour
 		GameObject corpse = null;
 		if (CorpsePrefab != null)
 		{
-			corpse = UnityTool.InstantiateUnderComponent<SceneLevelRoot>(CorpsePrefab, transform.position, transform.rotation);
-			if (corpse == null)
-				corpse = (GameObject)Instantiate(CorpsePrefab, transform.position, transform.rotation);
+			corpse = UnityTool.InstantiateInLevel(CorpsePrefab, transform.position, transform.rotation);
 		}
 
 		if (OnDie != null)

@@ -12,9 +12,7 @@ public class ItemGem : VALVAVELBehaviour
 
 	public static ItemGem SpawnGem(GameObject prefab, Vector3 pos)
 	{
-		GameObject go = UnityTool.InstantiateUnderComponent<SceneLevelRoot>(prefab, pos, Quaternion.identity);
-		if (go == null)
-			go = (GameObject)Instantiate(prefab, pos, Quaternion.identity);
+		GameObject go = UnityTool.InstantiateInLevel(prefab, pos, Quaternion.identity);
 		ItemGem gem = go.GetComponent<ItemGem>();
 		return gem != null ? gem : go.AddComponent<ItemGem>();
 	}

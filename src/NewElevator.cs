@@ -31,13 +31,7 @@ public class NewElevator : VALVAVELBehaviour {
 		if (Disabled || _target != null || Stops == null || Stops.Length == 0) {
 			return;
 		}
-		int nearest = 0;
-		for (int i = 1; i < Stops.Length; i++) {
-			if ((Stops[i].position - transform.position).sqrMagnitude < (Stops[nearest].position - transform.position).sqrMagnitude) {
-				nearest = i;
-			}
-		}
-		_target = Stops[(nearest + 1) % Stops.Length];
+		_target = Stops[(UnityTool.NearestIndex(Stops, transform.position) + 1) % Stops.Length];
 	}
 
 	public void CallToPoint(Transform point) {

@@ -36,9 +36,7 @@ public class Spawner : VALVAVELBehaviour
 			return false;
 		}
 
-		GameObject spawn = UnityTool.InstantiateUnderComponent<SceneLevelRoot>(PrefabToSpawn, transform.position, Quaternion.identity);
-		if (spawn == null)
-			spawn = (GameObject)Instantiate(PrefabToSpawn, transform.position, Quaternion.identity);
+		GameObject spawn = UnityTool.InstantiateInLevel(PrefabToSpawn, transform.position, Quaternion.identity);
 		_alive.Add(spawn);
 		OnSpawn(spawn);
 		return true;

@@ -19,13 +19,7 @@ public class SwitchableMover : Switchable {
 			UnityTool.Fail("SwitchableMover '" + name + "' has no Points!", this);
 		} else if (NextTarget == null) {
 			// The platform starts at one of its points; the first trip goes to the one after it.
-			int nearest = 0;
-			for (int i = 1; i < Points.Length; i++) {
-				if ((Points[i].position - transform.position).sqrMagnitude < (Points[nearest].position - transform.position).sqrMagnitude) {
-					nearest = i;
-				}
-			}
-			NextTarget = Points[(nearest + 1) % Points.Length];
+			NextTarget = Points[(UnityTool.NearestIndex(Points, transform.position) + 1) % Points.Length];
 		}
 		base.Start();
 		_ready = true;

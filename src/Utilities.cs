@@ -35,6 +35,27 @@ public static class UnityTool {
         return InstantiateUnderParent(original, position, rotation, obj.gameObject.transform);
     }
 
+    /// <summary>
+    /// Spawns under the level root, or unparented where no level is loaded.
+    /// </summary>
+    public static GameObject InstantiateInLevel(GameObject original, Vector3 position, Quaternion rotation) {
+        var spawned = InstantiateUnderComponent<SceneLevelRoot>(original, position, rotation);
+        return spawned != null ? spawned : UnityEngine.Object.Instantiate(original, position, rotation) as GameObject;
+    }
+
+    /// <summary>
+    /// The index of the point nearest to position; 0 for a tie with the first.
+    /// </summary>
+    public static int NearestIndex(Transform[] points, Vector3 position) {
+        int nearest = 0;
+        for (int i = 1; i < points.Length; i++) {
+            if ((points[i].position - position).sqrMagnitude < (points[nearest].position - position).sqrMagnitude) {
+                nearest = i;
+            }
+        }
+        return nearest;
+    }
+
     public static GameObject InstantiateUnderParent(GameObject original, Vector3 position, Quaternion rotation, Transform parent) {
         var spawnedObj = UnityEngine.Object.Instantiate(original, position, rotation) as GameObject;
         // Assigning parent keeps the world position passed to Instantiate.
