@@ -16,7 +16,10 @@ public class SceneLoadManager : Singleton<SceneLoadManager>
 
     private const string AVAILABLE_KEY = "SceneLoadManager.available.";
 
-    private static readonly LevelName[] levelPack =
+    /// <summary>
+    /// The paid level pack.
+    /// </summary>
+    public static readonly LevelName[] LEVEL_PACK =
     {
         LevelName.Cutscene2, LevelName.Level2, LevelName.Cutscene3, LevelName.Level3,
         LevelName.Cutscene4, LevelName.Level4, LevelName.CutsceneFinal
@@ -47,7 +50,7 @@ public class SceneLoadManager : Singleton<SceneLoadManager>
 
     public bool IsLevelAvailable(LevelName level)
     {
-        return Array.IndexOf(levelPack, level) < 0 || VALVAVELStore.GetBool(AVAILABLE_KEY + level, false);
+        return Array.IndexOf(LEVEL_PACK, level) < 0 || VALVAVELStore.GetBool(AVAILABLE_KEY + level, false);
     }
 
     public void MarkLevelAvailable(LevelName level)

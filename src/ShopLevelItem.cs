@@ -9,7 +9,7 @@ public class ShopLevelItem : ShopCurrencyItem
     public override bool MayPurchase()
     {
         SceneLoadManager sceneLoadManager = Singleton<SceneLoadManager>.GetInstance;
-        for (LevelName level = LevelName.Cutscene2; level <= LevelName.CutsceneFinal; level++)
+        foreach (LevelName level in SceneLoadManager.LEVEL_PACK)
         {
             if (!sceneLoadManager.IsLevelAvailable(level))
             {
@@ -22,7 +22,7 @@ public class ShopLevelItem : ShopCurrencyItem
     protected override void Grant()
     {
         SceneLoadManager sceneLoadManager = Singleton<SceneLoadManager>.GetInstance;
-        for (LevelName level = LevelName.Cutscene2; level <= LevelName.CutsceneFinal; level++)
+        foreach (LevelName level in SceneLoadManager.LEVEL_PACK)
         {
             sceneLoadManager.MarkLevelAvailable(level);
         }
