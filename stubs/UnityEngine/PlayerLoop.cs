@@ -130,13 +130,13 @@ namespace UnityEngine
         static void Broadcast(string message)
         {
             foreach (MonoBehaviour mb in Live())
-                if (mb.started && !mb.destroyed && mb.enabled && mb.owner.activeInHierarchy) Messages.Invoke(mb, message);
+                if (mb.started) Messages.Invoke(mb, message);
         }
 
         /// <summary>Sends a message to every live behaviour, as the engine does with OnApplicationPause.</summary>
         public static void SendToAll(string message, object value = null)
         {
-            foreach (MonoBehaviour mb in Live()) if (!mb.destroyed) Messages.Invoke(mb, message, value);
+            foreach (MonoBehaviour mb in Live()) Messages.Invoke(mb, message, value);
         }
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
