@@ -115,8 +115,6 @@ namespace UnityEngine
         public void CrossFade(string animation, float fadeLength = 0.3f, PlayMode mode = PlayMode.StopSameLayer) { Play(animation, mode); }
         public void Stop() { foreach (AnimationState s in States) { s.enabled = false; s.time = 0f; } }
         public void Stop(string name) { AnimationState s = States.FirstOrDefault(x => x.name == name); if (s != null) { s.enabled = false; s.time = 0f; } }
-        public void Rewind() { foreach (AnimationState s in States) s.time = 0f; }
-        public void Sample() { }
 
         public void AddClip(AnimationClip clip, string newName)
         {
@@ -124,8 +122,6 @@ namespace UnityEngine
             States.Add(new AnimationState { anim = this, name = newName, clip = clip, wrapMode = clip != null ? clip.wrapMode : WrapMode.Default });
         }
         public void RemoveClip(string clipName) { States.RemoveAll(s => s.name == clipName); }
-        public AnimationClip GetClip(string name) { AnimationState s = States.FirstOrDefault(x => x.name == name); return s != null ? s.clip : null; }
-        public int GetClipCount() { return States.Count; }
         public IEnumerator GetEnumerator() { return States.ToArray().GetEnumerator(); }
     }
 
@@ -133,9 +129,7 @@ namespace UnityEngine
     {
         bool playing;
         public bool isPlaying { get { return playing; } }
-        public bool isStopped { get { return !playing; } }
         public bool enableEmission { get; set; } = true;
-        public float emissionRate { get; set; } = 10f;
         public bool loop { get; set; } = true;
         public int particleCount { get; private set; }   // what Emit asked for, until Clear
 
@@ -152,11 +146,8 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public bool emit { get; set; } = true;
-        public float minEmission { get; set; } = 50f;
-        public float maxEmission { get; set; } = 50f;
         public int particleCount { get; private set; }
         public void Emit(int count) { particleCount += Math.Max(count, 0); }
-        public void ClearParticles() { particleCount = 0; }
     }
 
     public class ParticleRenderer : Renderer { }

@@ -6,16 +6,13 @@ namespace UnityEngine
     {
         public float length { get; set; }   // settable here, for placeholder clips (the engine's is read-only)
         public int frequency { get; set; } = 44100;
-        public bool isReadyToPlay { get { return true; } }
     }
 
     public class AudioSource : Behaviour
     {
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public float time { get; set; }
         // From Play (with a clip) until Stop or Pause: the end of a clip is not timed.
         public bool isPlaying { get; private set; }

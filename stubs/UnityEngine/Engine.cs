@@ -33,11 +33,9 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
     }
 
     public static class Input
@@ -65,13 +63,11 @@ namespace UnityEngine
         public static bool GetButtonDown(string name) { return held.Contains("button:" + name) && !wasHeld.Contains("button:" + name); }
         public static bool GetButtonUp(string name) { return !held.Contains("button:" + name) && wasHeld.Contains("button:" + name); }
         public static float GetAxis(string name) { return axes.TryGetValue(name, out float v) ? v : 0f; }
-        public static bool anyKey { get { return held.Count > 0; } }
         public static bool anyKeyDown { get { return held.Any(k => !wasHeld.Contains(k)); } }
         public static string[] GetJoystickNames() { return (string[])joystickNames.Clone(); }
         public static int touchCount { get { return touchList.Length; } }
         public static Touch[] touches { get { return (Touch[])touchList.Clone(); } }
         public static Touch GetTouch(int index) { return touchList[index]; }
-        public static Vector3 mousePosition { get; set; }
     }
 
     public static class Application
@@ -118,8 +114,6 @@ namespace UnityEngine
         }
         internal static void Reload() { values = null; }
 
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { Values.Remove(key); }
         public static void DeleteAll() { Values.Clear(); }
         public static int GetInt(string key, int defaultValue = 0) { return Values.TryGetValue(key, out JsonElement v) && v.ValueKind == JsonValueKind.Number && v.TryGetInt32(out int i) ? i : defaultValue; }
         public static float GetFloat(string key, float defaultValue = 0f) { return Values.TryGetValue(key, out JsonElement v) && v.ValueKind == JsonValueKind.Number ? v.GetSingle() : defaultValue; }
@@ -191,7 +185,6 @@ namespace UnityEngine
     {
         public string text { get; private set; }
         public string error { get; private set; }
-        public bool isDone { get { return true; } }
 
         public WWW(string url)
         {
@@ -245,7 +238,6 @@ namespace UnityEngine
             names.Add(layerName);
             return names.Count - 1;
         }
-        public static string LayerToName(int layer) { return layer >= 0 && layer < names.Count ? names[layer] : ""; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]

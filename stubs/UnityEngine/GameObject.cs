@@ -46,10 +46,6 @@ namespace UnityEngine
         public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
 
         public void SetActive(bool value) { ChangeActivation(() => activeFlag = value); }
-        public void SetActiveRecursively(bool state)
-        {
-            ChangeActivation(() => { foreach (GameObject go in Subtree()) go.activeFlag = state; });
-        }
 
         internal List<GameObject> Subtree()
         {
@@ -175,7 +171,6 @@ namespace UnityEngine
             return all.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
         public static GameObject FindWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-        public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
         public static GameObject[] FindGameObjectsWithTag(string tag) { return all.Where(g => g.tag == tag && g.activeInHierarchy).ToArray(); }
 
         // Removes this object and its children: OnDisable where active, then OnDestroy.

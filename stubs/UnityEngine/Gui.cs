@@ -48,11 +48,6 @@ namespace UnityEngine
             int perLine = Math.Max(1, (int)(width / (Size * 0.5f)));
             return text.Split('\n').Sum(l => wordWrap ? Math.Max(1, (l.Length + perLine - 1) / perLine) : 1) * lineHeight;
         }
-        public Vector2 CalcSize(GUIContent content)
-        {
-            string[] lines = (content != null ? content.text ?? "" : "").Split('\n');
-            return new Vector2(lines.Max(l => l.Length) * Size * 0.5f, lines.Length * lineHeight);
-        }
     }
 
     public class GUISkin : ScriptableObject
@@ -68,7 +63,6 @@ namespace UnityEngine
             if (s == null) Debug.LogWarning("Unable to find style '" + styleName + "' in skin '" + name + "'");
             return s;
         }
-        public GUIStyle GetStyle(string styleName) { return FindStyle(styleName) ?? GUIStyle.none; }
     }
 
     public static class GUI

@@ -59,7 +59,6 @@ namespace UnityEngine
         public static void PressKey(KeyCode key) { Input.Press(key.ToString()); }
         public static void ReleaseKey(KeyCode key) { Input.Release(key.ToString()); }
         public static void PressButton(string button) { Input.Press("button:" + button); }
-        public static void ReleaseButton(string button) { Input.Release("button:" + button); }
         public static void SetAxis(string axis, float value) { Input.axes[axis] = value; }
         public static void SetTouches(params Touch[] touches) { Input.touchList = touches; }
         /// <summary>Plugs in engine joysticks by name (what Input.GetJoystickNames reports).</summary>

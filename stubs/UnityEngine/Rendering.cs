@@ -43,7 +43,6 @@ namespace UnityEngine
         }
         int Index(int x, int y) { return Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1); }
         public void SetPixel(int x, int y, Color color) { pixels[Index(x, y)] = color; }
-        public Color GetPixel(int x, int y) { return pixels[Index(x, y)]; }
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
     }
 
@@ -73,7 +72,6 @@ namespace UnityEngine
         public void SetFloat(string propertyName, float value) { Set(propertyName, value); }
         public Texture GetTexture(string propertyName) { return Get<Texture>(propertyName, null); }
         public void SetTexture(string propertyName, Texture texture) { Set(propertyName, texture); }
-        public Vector2 GetTextureScale(string propertyName) { return Get(propertyName + "@scale", Vector2.one); }
         public void SetTextureScale(string propertyName, Vector2 scale) { Set(propertyName + "@scale", scale); }
         public Vector2 GetTextureOffset(string propertyName) { return Get(propertyName + "@offset", Vector2.zero); }
         public void SetTextureOffset(string propertyName, Vector2 offset) { Set(propertyName + "@offset", offset); }
@@ -83,8 +81,6 @@ namespace UnityEngine
     {
         Material shared;
         public bool enabled { get; set; } = true;
-        public bool castShadows { get; set; } = true;
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
         public Material sharedMaterial { get { return shared; } set { shared = value; } }
         // The engine's rule: reading 'material' gives this renderer its own copy, "name (Instance)";
         // with no art here, a renderer without a material gets a blank one.
@@ -109,19 +105,15 @@ namespace UnityEngine
     public class MeshRenderer : Renderer { }
     public class SkinnedMeshRenderer : Renderer { }
 
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
 
     public class Camera : Behaviour
     {
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
         public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
         public Color backgroundColor { get; set; } = new Color(0.192f, 0.302f, 0.475f, 0f);
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
         public Rect pixelRect { get { Rect r = rect; return new Rect(r.x * Screen.width, r.y * Screen.height, r.width * Screen.width, r.height * Screen.height); } }
         float setAspect;   // 0: from pixelRect
@@ -130,14 +122,12 @@ namespace UnityEngine
             get { Rect p = pixelRect; return setAspect > 0f ? setAspect : p.height > 0f ? p.width / p.height : 1f; }
             set { setAspect = value; }
         }
-        public void ResetAspect() { setAspect = 0f; }
 
         static IEnumerable<Camera> Enabled() { return ((Camera[])FindObjectsOfType(typeof(Camera))).Where(c => c.enabled); }
         // The first enabled camera tagged MainCamera on an active object.
         public static Camera main { get { return Enabled().FirstOrDefault(c => c.CompareTag("MainCamera")); } }
         [Obsolete("use Camera.main")]
         public static Camera mainCamera { get { return main; } }
-        public static Camera[] allCameras { get { return Enabled().OrderBy(c => c.depth).ToArray(); } }
 
         // Half the view's width and height at a depth along the camera's forward axis.
         void Half(float z, out float hw, out float hh)
@@ -212,7 +202,6 @@ namespace UnityEngine
         public static void DrawRay(Vector3 from, Vector3 direction) { }
         public static void DrawSphere(Vector3 center, float radius) { }
         public static void DrawWireSphere(Vector3 center, float radius) { }
-        public static void DrawCube(Vector3 center, Vector3 size) { }
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
     }
 
