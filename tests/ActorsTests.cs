@@ -614,7 +614,7 @@ public class ActorsTests : EngineTest
         Run(1f);
         Assert.True(sand == null);
         Assert.False(sphynx.IsDigging);
-        Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(ParticleSystem)).Where(p => p.name == "DigDust(Clone)"));
+        Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(ParticleSystem)), p => p.name == "DigDust(Clone)");
     }
 
     static GasCloud GasCloud(Vector3 at)

@@ -17,6 +17,8 @@ public abstract class EngineTest : IDisposable
     {
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
         PlayerLoop.Reset();
+        // The same random numbers in every run, so a test that passes once always passes.
+        UnityEngine.Random.seed = 1;
     }
 
     /// <summary>Restarts the engine: every object is gone and PlayerPrefs are read again from the saved file.</summary>

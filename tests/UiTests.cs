@@ -702,6 +702,7 @@ public class UiTests : EngineTest
             picked.Add(Tx(quips.quipLocalizer));
         }
         Assert.Equal(new HashSet<string> { "drowned", "any_death" }, picked);
+        quips.deathQuips = Array.FindAll(quips.deathQuips, q => q.textKey != "any_death");
         foreach (DeathType death in new[] { DeathType.Falling, DeathType.Drowning, DeathType.Impaled })
         {
             quips.PickDeathQuip(QuipActor.Casey, death, death != DeathType.Impaled);
