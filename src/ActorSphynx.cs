@@ -550,8 +550,9 @@ public sealed class ActorSphynx : ActorPlayerChar
 
             base.stepMotion();
 
-            // Assigns directly rather than through enterSpecialMode, since no mode is active here.
-            if (_specialModeCooldown <= 0f)
+            // Assigns directly rather than through enterSpecialMode, since no mode is active here
+            // unless this step's motion injured her (drowning).
+            if (_specialModeCooldown <= 0f && _specialMode == null)
                 _specialMode = scanForSpecialMode();
         }
     }
@@ -627,5 +628,14 @@ public sealed class ActorSphynx : ActorPlayerChar
     protected override void EnterGas()
     {
         Injure();
+    }
+
+    /// <summary>
+    /// Death zones and drowning injure her as her other deaths do; she leaves no corpse.
+    /// </summary>
+    public override GameObject DieAndGetCorpse(DeathType deathType)
+    {
+        Injure();
+        return null;
     }
 }

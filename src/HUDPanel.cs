@@ -128,13 +128,23 @@ public class HUDPanel : Singleton<HUDPanel>
 
     #region Flashlight
 
+    /// The gauge fills with the power left: white while the light is on, grey while it is off and
+    /// red while it is spent and recharging.
     public void SetFlashlight(bool lightIsOn, bool lightIsSpent, float powerPercentage)
     {
+        flashlightSprite.fillAmount = powerPercentage;
+        flashlightSprite.color = lightIsSpent ? Color.red : lightIsOn ? Color.white : Color.grey;
     }
 
     #endregion Flashlight
 
+    /// The flashlight gauge shows once the equipped flashlight is available.
     public void SetPlayerUsing(UsableItem item, QuipActor actor)
     {
+        Flashlight flashlight = item as Flashlight;
+        if (null != flashlight)
+        {
+            NGUITools.SetActive(flashlightSprite.gameObject, flashlight.isAvailable);
+        }
     }
 }

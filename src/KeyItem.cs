@@ -27,10 +27,6 @@ public class KeyItem : DroppableItem
 	/// </summary>
 	protected bool HandleDoor(DoorTarget door)
 	{
-		// A one-time door that has been unlocked is disabled and takes no more keys.
-		if (!door.enabled)
-		{ return false; }
-
 		bool doorsAllow = false;
 		bool keysAllow = false;
 		bool entriesExist = false;

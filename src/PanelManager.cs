@@ -5,7 +5,7 @@ using UnityEngine;
 /// <summary>
 /// Opens and closes the menu pages. Setting currentPanelController opens a page: a page that is
 /// not an overlay hides the pages beneath it, an overlay sits on them. ClosePanel returns to the
-/// page beneath. While an open page is pausing, time stops.
+/// page beneath. While a pausing page is open, even beneath another, time stops.
 /// </summary>
 public class PanelManager : Singleton<PanelManager>
 {
@@ -117,7 +117,8 @@ public class PanelManager : Singleton<PanelManager>
 
     private void UpdatePause()
     {
-        Time.timeScale = openPanels.Exists(p => p.isPausing && p.isPanelOpen) ? 0f : 1f;
+        // A pausing page keeps time stopped while other pages are opened over it.
+        Time.timeScale = openPanels.Exists(p => p.isPausing) ? 0f : 1f;
     }
 
     /// <summary>
@@ -144,6 +145,9 @@ public class PanelManager : Singleton<PanelManager>
 
     public void OpenDialog(string title, string message, Action onYes, Action onNo, Action onCancel = null)
     {
+        // A dialog already open is closed first, so that closing it spends its own answers.
+        if (openPanels.Remove(dialogPanelController))
+            dialogPanelController.DisablePanel();
         dialogPanelController.SetData(title, message, onYes, onNo, onCancel);
         currentPanelController = dialogPanelController;
     }

@@ -81,15 +81,19 @@ public class SceneLoadManager : Singleton<SceneLoadManager>
     }
 
     /// <summary>
-    /// Records the finished level's score and time and reports it (a played level only, not a
-    /// cutscene), and loads the level after it.
+    /// The level's end. A played level records its score and time, reports them and shows the
+    /// level-complete page, whose Continue comes back here to load the level after it; a
+    /// cutscene goes straight on.
     /// </summary>
     public void NextLevel()
     {
-        if (CurrLevelRoot.sceneType == SceneType.Normal)
+        PanelManager panelManager = Singleton<PanelManager>.GetInstance;
+        if (CurrLevelRoot.sceneType == SceneType.Normal && panelManager.currentPanelController != panelManager.levelCompletePanelController)
         {
             Singleton<ProgressManager>.GetInstance.FinishLevel();
             Singleton<ReportingManager>.GetInstance.ReportFinishLevel();
+            panelManager.currentPanelController = panelManager.levelCompletePanelController;
+            return;
         }
         LoadLevel(CurrLevelRoot.nextLevelName);
     }

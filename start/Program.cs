@@ -92,7 +92,7 @@ public static class Program
     {
         var uiRoot = new GameObject("UI Root (2D)");
         uiRoot.transform.parent = root.transform;
-        var uiCamera = new GameObject("Camera", typeof(Camera), typeof(UICamera), typeof(AndroidKeyListener));
+        var uiCamera = new GameObject("Camera", typeof(Camera), typeof(UICamera), typeof(AndroidKeyListener), typeof(GreenThrottleNGUIBroadcaster));
         uiCamera.transform.parent = uiRoot.transform;
 
         var panels = uiRoot.AddComponent<PanelManager>();
@@ -115,6 +115,8 @@ public static class Program
 
         // The other pages are loaded by name when first opened.
         panels.hudPanelController = Controller<HUDPanelController>(uiRoot, "HUD");
+        // The level's root page: a back press does not close it.
+        panels.hudPanelController.isBackButtonCapable = false;
         panels.cutscenePanelController = Controller<CutscenePanelController>(uiRoot, "Cutscene");
         panels.lockedLevelPanelController = Controller<LockedLevelPanelController>(uiRoot, "LockedLevel");
         panels.levelSelectPanelController = Controller<LevelSelectPanelController>(uiRoot, "LevelSelect");

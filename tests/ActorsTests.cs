@@ -148,6 +148,7 @@ public class ActorsTests : EngineTest
                 var hud = panels.transform.Find("HUD").gameObject.AddComponent<HUDPanel>();
                 hud.labelLives = Add<UILabel>(hud.gameObject, "Lives");
                 hud.spriteLives = Add<UISprite>(hud.gameObject, "Face");
+                hud.flashlightSprite = Add<UIFilledSprite>(hud.gameObject, "Flashlight");
                 panels.deathPanelController = Page<PanelController>(panels, "Death");
                 panels.quipPanelController = Page<PanelController>(panels, "Quip", true);
                 var quip = panels.transform.Find("Quip").gameObject.AddComponent<DeathQuipPanel>();
@@ -646,7 +647,7 @@ public class ActorsTests : EngineTest
     }
 
     [Fact]
-    public void GasFireSteamAndDeepWaterInjureTheSphynxAndSheRespawnsAtHerResetPoint()
+    public void GasFireSteamWaterSpikesAndDrowningInjureTheSphynxAndSheRespawnsAtHerResetPoint()
     {
         var zones = new List<GameObject>();
         Level("Sphynx", () =>
@@ -658,18 +659,25 @@ public class ActorsTests : EngineTest
             zones.Add(Zone("Steam", V(30, 1), V(2, 2, 4), typeof(Steam)));
             zones.Add(Zone("Water", V(40, 1), V(4, 2, 4), typeof(Water)));
             zones.Add(Zone("Bouncy", V(50, 3), V(4, 6, 4), typeof(BouncyDeadlyRegion)));
+            zones.Add(Zone("Spikes", V(60, 1), V(1, 2, 4), typeof(TriggerDeath)));
+            zones.Add(Zone("Shallows", V(70, 0), V(8, 1, 4), typeof(Water)));
         });
-        int injuries = 0;
+        int injuries = 0, deaths = 0;
         sphynx.OnInjure += (o, e) => injuries++;
+        sphynx.OnDie += (o, e) => deaths++;
         foreach (GameObject zone in zones)
         {
+            // She drowns after nine seconds afloat in the shallows.
             sphynx.transform.position = zone.transform.position + Vector3.left * 0.5f;
-            for (int i = 0; i < 150 && At(sphynx).x > -500; i++) Step();
+            for (int i = 0; i < 600 && At(sphynx).x > -500; i++) Step();
             Assert.True(At(sphynx).x < -500, zone.name);
             Run(4f);
             Assert.True((At(sphynx) - V(-3, 0.5f)).magnitude < 0.1f);
         }
-        Assert.True(injuries >= 4);
+        Assert.True(injuries >= 7);
+        Assert.Equal(0, deaths);
+        // Each injury runs its death sequence once: a cloud where she fell and one where she rises.
+        Assert.Equal(2 * zones.Count, levelRoot.GetComponentsInChildren<Transform>().Count(t => t.name.StartsWith("DeathCloud")));
         Assert.Equal(9, casey.Lives);
     }
 
@@ -774,9 +782,12 @@ public class ActorsTests : EngineTest
 
         Saved.SetProgressValue(ProgressCode.CaseyFlashLight, 1);
         Run(3.5f);
+        UIFilledSprite gauge = HUDPanel.GetInstance.flashlightSprite;
         Assert.False(light.lightRef.enabled);
+        Assert.True(gauge.color == Color.red && gauge.fillAmount < 1f);
         for (int i = 0; i < 120 && !light.lightRef.enabled; i++) Step();
         Step();
+        Assert.True(gauge.color == Color.white && gauge.fillAmount < 1f);
         Assert.Equal(GhostState.Frozen, spawned.ghostState);
         Assert.Equal("Stun", Clip(spawned));
         Assert.True(Progress("MonsterDeath", "StunGhosts") >= 1);
@@ -925,11 +936,17 @@ public class ActorsTests : EngineTest
                 pickups.Add(pickup);
             }
         });
+        UIFilledSprite gauge = HUDPanel.GetInstance.flashlightSprite;
         Run(0.3f);
         Assert.True(pickups.All(p => p == null));
         Assert.Equal(1, Saved.GetLevelProgressValue(ProgressCode.CaseyFlashLight));
         Assert.True(casey.flashLight.lightModel.activeSelf);
         Assert.Same(sphynx.unequippedItem, sphynx.currentlyUsing);
+        // The light recharges from empty, off in the light: the gauge shows it filling, grey.
+        Assert.True(gauge.gameObject.activeSelf && gauge.color == Color.grey);
+        float before = gauge.fillAmount;
+        Run(1f);
+        Assert.InRange(gauge.fillAmount - before, 0.2f, 0.3f);
         Assert.Empty(PlayerLoop.exceptions);
     }
 

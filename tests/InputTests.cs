@@ -372,6 +372,21 @@ public class InputTests : EngineTest, IDisposable
     }
 
     [Fact]
+    public void PadBackDuringPlayLeavesTheStartsHudOpen()
+    {
+        Console.SetIn(new StringReader(""));
+        Program.Main();
+        panels = PanelManager.GetInstance;
+        var hud = new GameObject("HUD", typeof(UIPanel), typeof(HUDPanel));
+        hud.transform.parent = panels.panelParent;
+        panels.OpenSceneRootPanel(SceneType.Normal);
+        UICamera.selectedObject = hud;
+        Pads(0);
+        Tap(1, 0);
+        Assert.Same(panels.hudPanelController, panels.currentPanelController);
+    }
+
+    [Fact]
     public void MenuKeyOpensAndClosesTheRadialMenuWhichBlocksInput()
     {
         BuildBoot();

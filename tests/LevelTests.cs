@@ -815,7 +815,6 @@ public class LevelTests : EngineTest
 			cauldron = Make<PuzMixologyCauldron>("Cauldron");
 			cauldron.targetTypes = new[] { TargetType.Door };
 			cauldron.switchable = new Switchable[0];
-			cauldron.UnlockOnce = false;
 			cauldron.vfxSplash = Make<ParticleSystem>("Splash", 0, 0, cauldron);
 			cauldron.goSphynxWarp = Spot("Warp", 4, 2).gameObject;
 			cauldron.goHairball = Obj("Hairball spot");
@@ -845,22 +844,22 @@ public class LevelTests : EngineTest
 	}
 
 	[Fact]
-	public void KeyOpensItsDoorOnce()
+	public void KeyOpensOnlyItsDoor()
 	{
 		var casey = Hero<ActorCasey>("Casey");
 		var gate = Sw("Gate");
 		DoorTarget door = Make<DoorTarget>("Tomb door"), other = Make<DoorTarget>("Other door");
 		door.targetTypes = other.targetTypes = new[] { TargetType.Door };
 		door.switchable = new[] { gate };
-		KeyItem wrongKey = Key<KeyItem>("Other key"), tombKey = Key<KeyItem>("Tomb key"), skeletonKey = Key<KeyItem>("Skeleton key");
+		KeyItem wrongKey = Key<KeyItem>("Other key"), tombKey = Key<KeyItem>("Tomb key");
 		wrongKey.doors = new[] { other };
 		tombKey.doors = new[] { door };
 		Step();
-		foreach (var key in new[] { wrongKey, tombKey, skeletonKey }) UseItem(casey, key, door);
+		Assert.False(UseItem(casey, wrongKey, door) || gate.SwitchedOn);
+		Assert.True(UseItem(casey, tombKey, door) && gate.SwitchedOn);
 		Step();
-		Assert.True(gate.SwitchedOn);
 		Assert.True(tombKey == null);
-		Assert.False(wrongKey == null || skeletonKey == null);
+		Assert.False(wrongKey == null);
 	}
 
 	[Fact]

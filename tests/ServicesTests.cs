@@ -89,6 +89,11 @@ public class ServicesTests : EngineTest
         Assert.Equal(new Vector3(7f, 1f, 0f), ActorSphynx.currInstance.ResetPosition);
         Assert.Equal(new Vector3(3f, 2f, 0f), casey.transform.position);
 
+        LevelCompletePanelController complete = panels.levelCompletePanelController;
+        var page = new GameObject("LevelComplete", typeof(UIPanel), typeof(UIFBFriendLevelFiller));
+        page.transform.parent = panels.panelParent;
+        complete.currScore = Add<UILabel>(page, "Score", Vector3.zero);
+        complete.twitterButton = Add<UIButton>(page, "Twitter", Vector3.zero);
         progress.StartPuzzle(PuzzleIdentifier.OneA);
         progress.FinishPuzzle(new ProgressManager.PuzzleData { score = 640000 });
         string log = Capture(() => loader.NextLevel());
@@ -96,6 +101,10 @@ public class ServicesTests : EngineTest
         Assert.Equal(640000, progress.GetBestLevelScore(LevelName.Level1));
         Assert.Equal(progress.GetCurrLevelTime(), progress.GetBestLevelTime(LevelName.Level1));
         Assert.Contains("\"eventId\":\"Finish Level Level1\"", log);
+        Assert.Same(complete, panels.currentPanelController);
+        Assert.Equal("640000", complete.currScore.text);
+        log = Capture(() => complete.SendMessage("ClickContinue"));
+        Assert.DoesNotContain("Finish Level", log);
         Assert.Same(panels.lockedLevelPanelController, panels.currentPanelController);
         PlayerLoop.Run(0.5f);
         Assert.Equal("Level1", Application.loadedLevelName);

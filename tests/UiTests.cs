@@ -232,7 +232,7 @@ public class UiTests : EngineTest
     public void OptionsStoreVolumesTutorialsAndPlayersAndShowCreditsOnlyOnTheTitleScreen()
     {
         PanelManager panels = Boot();
-        var controller = Page<PanelController>("Options", true);
+        var controller = Page<PanelController>("Options");
         var pause = Page<PanelController>("Pause");
         pause.isPausing = true;
         var options = W<OptionsPanel>(Pg(controller));
@@ -257,6 +257,8 @@ public class UiTests : EngineTest
             panels.ClosePanel();
             panels.currentPanelController = pause;
             Open(controller);
+            // Options hides the pause page beneath it, and time stays stopped.
+            Assert.True(!Shown(pause) && Time.timeScale == 0f);
             Assert.True(!Shown(options.creditsButton) && !tutorials.isChecked && coop.isChecked);
         }
         finally { PlayerInputManager.DesiredNumberOfPlayers = 1; }
@@ -430,8 +432,8 @@ public class UiTests : EngineTest
         Tap(summary, "ClickContinue");
         Assert.True(!Shown(summary) && observer == null);
 
-        Progress.FinishLevel();
-        Open(complete);
+        SceneLoadManager.GetInstance.NextLevel();
+        Frames();
         Assert.Equal(new[] { "Level 1 Completed!", "0:00" }, new[] { complete.levelName.text, complete.bestTimeTaken.text });
         Assert.Equal(new[] { summary.LabelScore.text, summary.LabelScore.text }, new[] { complete.currScore.text, complete.bestScore.text });
         FriendButton shown = friends.friendGrid.GetComponentInChildren<FriendButton>();
@@ -1029,7 +1031,10 @@ public class UiTests : EngineTest
         Tap(pause, "Restart");
         Tap(dialog.noButton);
         Assert.Same(pause, panels.currentPanelController);
+        // Restart pressed twice: the second dialog keeps its own answers.
         Tap(pause, "Restart");
+        Tap(pause, "Restart");
+        Assert.True(Shown(dialog.yesButton) && Shown(dialog.noButton));
         Click(dialog.yesButton);
         Run(0.5f);
         Assert.True(Ads() == 1 && Application.loadedLevelName == "Level1" && !Shown(pause));
