@@ -61,10 +61,26 @@ public class RankingManager : Singleton<RankingManager>
 
     /// <summary>
     /// Remembers the Twitter user on every successful login and persists it under TWITTER_KEY, then
-    /// initialises the Twitter plugin.
+    /// initialises the Twitter plugin. A Facebook session keeps the user under FACEBOOK_KEY and
+    /// pulls the friends' scores.
     /// </summary>
     void PrepSocial()
     {
+        // Facebook setup.
+        FacebookManager.sessionOpenedEvent += () =>
+        {
+            Facebook.instance.graphRequest( "me?fields=id", ( string error, object result ) =>
+            {
+                Dictionary<string, object> me = result as Dictionary<string, object>;
+                if( me == null ) return;
+                facebookId = me[ "id" ].ToString();
+                VALVAVELStore.SetString( FACEBOOK_KEY, facebookId );
+                VALVAVELStore.Save();
+                PullFBFriendData();
+            } );
+        };
+        FacebookCombo.init();
+
         // Twitter setup.
         TwitterManager.loginSucceededEvent += ( twitterID ) =>
         {
@@ -311,10 +327,20 @@ public class RankingManager : Singleton<RankingManager>
 
     public void LoginFacebook()
     {
+        if( FacebookCombo.isSessionValid() )
+        {
+            Singleton<PanelManager>.GetInstance.OpenDialog( "Login", "You appear to already be logged in to Facebook. Connect again?", 
+                                             LoginFacebookAction,delegate {},null );
+        }
+        else
+        {
+            LoginFacebookAction();
+        }
     }
 
     void LoginFacebookAction()
     {
+        FacebookCombo.loginWithReadPermissions( new string[] { "user_games_activity", "friends_games_activity" } );
     }
 
     public void LoginTwitter()
@@ -367,8 +393,33 @@ public class RankingManager : Singleton<RankingManager>
         TwitterCombo.showLoginDialog();
     }
 
+    /// <summary>
+    /// Posts the puzzle's solve as PullFBPuzzleData reads it back: the first post creates the
+    /// player's entry and keeps its id, later posts update that entry.
+    /// </summary>
     public void CapturePuzzleScoreFacebook( PuzzleIdentifier puzzleId, int medalCount, int bestScore )
     {
+        if( !FacebookCombo.isSessionValid() ) return;
+
+        Dictionary<string, object> solve = new Dictionary<string, object>()
+        {
+            { "puzzle", puzzleId.GetFBGraphID() },
+            { "best_score", bestScore },
+            { "medal_count", medalCount }
+        };
+        string entryId = VALVAVELStore.GetString( LeaderboardIDKey( puzzleId ), "" );
+        if( entryId != "" )
+        {
+            Facebook.instance.graphRequest( entryId, HTTPVerb.POST, solve, ( string error, object result ) => {} );
+            return;
+        }
+        Facebook.instance.graphRequest( "me/caseyandsphynx:solve", HTTPVerb.POST, solve, ( string error, object result ) =>
+        {
+            Dictionary<string, object> entry = result as Dictionary<string, object>;
+            if( entry == null ) return;
+            VALVAVELStore.SetString( LeaderboardIDKey( puzzleId ), entry[ "id" ].ToString() );
+            VALVAVELStore.Save();
+        } );
     }
 
     public void ReportPuzzleTwitter( PuzzleIdentifier puzzleId, string rank, int value )
@@ -390,6 +441,13 @@ public class RankingManager : Singleton<RankingManager>
 
     public void ReportLevelTwitter( LevelName levelName, int value )
     {
+        TwitterAuthCheck( () => {
+            string statusUpdate = cloudData[ "tw_level_message" ].ToString();
+            statusUpdate = statusUpdate.Replace( "$score", value.ToString() ).Replace( "$level", levelName.ToPlaintext() );
+            TwitterCombo.postStatusUpdate( statusUpdate );
+
+            Singleton<PanelManager>.GetInstance.OpenDialog( "Success", "You have successfully posted to Twitter", () =>{}, null, null );
+        } );
     }
 
     /// <summary>

@@ -664,14 +664,4 @@ public class InputTests : EngineTest, IDisposable
         PlayerLoop.Step();
         PlayerLoop.SetTouches();
     }
-
-    static string Logged(Action run)
-    {
-        TextWriter console = Console.Out;
-        var log = new StringWriter();
-        Console.SetOut(log);
-        try { run(); }
-        finally { Console.SetOut(console); }
-        return log.ToString();
-    }
 }

@@ -96,14 +96,14 @@ public class ServicesTests : EngineTest
         complete.twitterButton = Add<UIButton>(page, "Twitter", Vector3.zero);
         progress.StartPuzzle(PuzzleIdentifier.OneA);
         progress.FinishPuzzle(new ProgressManager.PuzzleData { score = 640000 });
-        string log = Capture(() => loader.NextLevel());
+        string log = Logged(() => loader.NextLevel());
 
         Assert.Equal(640000, progress.GetBestLevelScore(LevelName.Level1));
         Assert.Equal(progress.GetCurrLevelTime(), progress.GetBestLevelTime(LevelName.Level1));
         Assert.Contains("\"eventId\":\"Finish Level Level1\"", log);
         Assert.Same(complete, panels.currentPanelController);
         Assert.Equal("640000", complete.currScore.text);
-        log = Capture(() => complete.SendMessage("ClickContinue"));
+        log = Logged(() => complete.SendMessage("ClickContinue"));
         Assert.DoesNotContain("Finish Level", log);
         Assert.Same(panels.lockedLevelPanelController, panels.currentPanelController);
         PlayerLoop.Run(0.5f);
@@ -180,7 +180,7 @@ public class ServicesTests : EngineTest
         PassDoor(puzzle.Entrance);
         ActorSphynx.currInstance.Injure();
         ActorSphynx.currInstance.Injure();
-        string log = Capture(() => PassDoor(puzzle.Exit));
+        string log = Logged(() => PassDoor(puzzle.Exit));
 
         ProgressManager progress = ProgressManager.GetInstance;
         int score = progress.GetBestPuzzleScore(PuzzleIdentifier.TwoA);
@@ -291,7 +291,7 @@ public class ServicesTests : EngineTest
         Assert.Equal(3, PlayerPrefs.GetInt(AdManager.SKIPPED_KEY));
         Assert.False(ads.presentingInterstitial);
 
-        string log = Capture(() => ads.RunInterstital());     // AdColony has no video: Flurry shows one
+        string log = Logged(() => ads.RunInterstital());     // AdColony has no video: Flurry shows one
         Assert.True(log.IndexOf("provider: adcolony") < log.IndexOf("provider: flurry"));
         Assert.True(ads.presentingInterstitial);
         Assert.Equal(AdStatus.Presenting, ads.lastAdStatus);
@@ -360,11 +360,11 @@ public class ServicesTests : EngineTest
         DialogPanelController dialog = PanelManager.GetInstance.dialogPanelController;
         try
         {
-            string log = Capture(() => ranking.ReportPuzzleTwitter(PuzzleIdentifier.TwoA, "gold", 812345));
+            string log = Logged(() => ranking.ReportPuzzleTwitter(PuzzleIdentifier.TwoA, "gold", 812345));
             Assert.DoesNotContain("Twitter post", log);           // signed out: the login dialog fails
 
             Prime31.TwitterCombo.testLoginAnswer = "casey_fan";
-            log = Capture(() => ranking.LoginTwitter());
+            log = Logged(() => ranking.LoginTwitter());
             Assert.Contains("Twitter post: I scored 812345 on puzzle Two A and earned a gold medal!", log);
             Assert.Equal("casey_fan", PlayerPrefs.GetString(RankingManager.TWITTER_KEY));
             Assert.Same(dialog, PanelManager.GetInstance.currentPanelController);
@@ -381,31 +381,6 @@ public class ServicesTests : EngineTest
     }
 
     [Fact]
-    public void FacebookFriendsAreSortedByLevelAndByPuzzleFromFreshGraphData()
-    {
-        Boot();
-        RankingManager ranking = RankingManager.GetInstance;
-        string log = Capture(() => ranking.SendMessage("PullFBFriendData"));   // signed out: no friends
-        Assert.Empty(ranking.SortByLevel(LevelName.Level2));
-        try
-        {
-            Prime31.Facebook.testGraphAnswer = path =>
-                path.Contains("/scores") ? Graph(Entry("user", Node("id", "ann", "name", "Ann")), Entry("user", Node("id", "bob", "name", "Bob")))
-                : path.Contains(":complete") ? Graph(Entry("data", Node("best_score", path.StartsWith("ann") ? 500L : 800L, "level", Node("id", "LEVEL2_FB_GRAPH_ID"))))
-                : path.Contains(":solve") ? Graph(Entry("data", Node("best_score", path.StartsWith("ann") ? 900L : 100L, "medal_count", 1L, "puzzle", Node("id", "FB_GRAPH_ID_TWO_A"))))
-                : null;
-            log += Capture(() => ranking.SendMessage("PullFBFriendData"));
-        }
-        finally { Prime31.Facebook.testGraphAnswer = null; }
-
-        Assert.Equal(new[] { "bob", "ann" }, ranking.SortByLevel(LevelName.Level2).ConvertAll(f => f.id));
-        Assert.Equal(new[] { "ann", "bob" }, ranking.SortByPuzzle(PuzzleIdentifier.TwoA).ConvertAll(f => f.id));
-        var refresh = System.Text.RegularExpressions.Regex.Matches(log, "fbrefresh=([0-9a-f-]+)");
-        Assert.NotEqual(refresh[0].Groups[1].Value, refresh[1].Groups[1].Value);   // each pull asks afresh
-        Assert.DoesNotContain("fbrefresh=" + Guid.Empty, log);
-    }
-
-    [Fact]
     public void CheckpointAndLevelFinishReportsGoOutWithTheirBucketsAndTheQueuedEvents()
     {
         BootIntoLevel();
@@ -418,7 +393,7 @@ public class ServicesTests : EngineTest
         checkpoint.RestoreLives = false;
         AchievementsManager.GetInstance.AddProgress(new AchievementCategory { Name = "Tutorial", Details = new List<AchievementDetail> { new AchievementDetail { FieldName = "ViewTutorials", Value = 1 } } });
 
-        string log = Capture(() => checkpoint.SendMessage("OnTriggerEnter", ActorCasey.currInstance.collider));
+        string log = Logged(() => checkpoint.SendMessage("OnTriggerEnter", ActorCasey.currInstance.collider));
         Assert.Contains("{\"eventId\":\"Achievement \",\"parameters\":{\"achievementId\":\"Student\",\"minutes in\":\"40\"}}", log);
         Assert.Contains("\"eventId\":\"Checkpoint Level1.3\"", log);
         Assert.Contains("\"casey lives\":\"4\"", log);
@@ -426,7 +401,7 @@ public class ServicesTests : EngineTest
 
         progress.AddProgressValue(ProgressCode.Gems, 42);
         progress.AddProgressValue(ProgressCode.Deaths, 2);
-        log = Capture(() => ReportingManager.GetInstance.ReportFinishLevel());
+        log = Logged(() => ReportingManager.GetInstance.ReportFinishLevel());
         Assert.Contains("\"eventId\":\"Finish Level Level1\"", log);
         Assert.Contains("\"gems collected\":\"30\"", log);
         Assert.Contains("\"casey deaths\":\"2\"", log);
@@ -525,7 +500,7 @@ public class ServicesTests : EngineTest
         Assert.Equal(1, ProgressManager.GetInstance.GetLevelProgressValue(ProgressCode.IlluminatedGhosts));
         PlayerLoop.TapKey(KeyCode.Semicolon);
         Assert.Equal(new Vector3(13f, 2f, 0f), hairball.transform.position);   // third in line beside the cauldron
-        Assert.Contains("CaptureScreenshot screencap.png x2", Capture(() => PlayerLoop.TapKey(KeyCode.P)));
+        Assert.Contains("CaptureScreenshot screencap.png x2", Logged(() => PlayerLoop.TapKey(KeyCode.P)));
         Assert.Empty(PlayerLoop.exceptions);
     }
 
@@ -644,24 +619,6 @@ public class ServicesTests : EngineTest
         return item;
     }
 
-    /// <summary>A Facebook graph answer as the plug-in parses it: {"data": [entries]}.</summary>
-    private static Dictionary<string, object> Graph(params object[] entries)
-    {
-        return Node("data", new List<object>(entries));
-    }
-
-    private static Dictionary<string, object> Entry(string key, object value)
-    {
-        return Node("id", key + Guid.NewGuid().ToString("N"), key, value);
-    }
-
-    private static Dictionary<string, object> Node(params object[] keysAndValues)
-    {
-        var node = new Dictionary<string, object>();
-        for (int i = 0; i < keysAndValues.Length; i += 2) node[(string)keysAndValues[i]] = keysAndValues[i + 1];
-        return node;
-    }
-
     /// <summary>A blank placeholder clip in Resources, where the sound and music systems load them.</summary>
     private static AudioClip BlankClip(string path)
     {
@@ -710,16 +667,5 @@ public class ServicesTests : EngineTest
         sphynx.GetComponent<ActorSphynx>().DeathCloud = new GameObject("DeathCloud");
         new GameObject("Input").AddComponent<PlayerInputManager>().enabled = false;
         return casey;
-    }
-
-    /// <summary>What the game prints (Debug.Log and the analytics stand-in) while the action runs.</summary>
-    private static string Capture(Action action)
-    {
-        TextWriter console = Console.Out;
-        var log = new StringWriter();
-        Console.SetOut(log);
-        try { action(); }
-        finally { Console.SetOut(console); }
-        return log.ToString();
     }
 }

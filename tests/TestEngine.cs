@@ -27,6 +27,17 @@ public abstract class EngineTest : IDisposable
         PlayerLoop.Reset();
     }
 
+    /// <summary>What the game prints (Debug.Log and the plug-in stand-ins) while the action runs.</summary>
+    protected static string Logged(Action run)
+    {
+        TextWriter console = Console.Out;
+        var log = new StringWriter();
+        Console.SetOut(log);
+        try { run(); }
+        finally { Console.SetOut(console); }
+        return log.ToString();
+    }
+
     public void Dispose()
     {
         PlayerLoop.Reset();

@@ -378,23 +378,27 @@ public class UiTests : EngineTest
 
     static PuzzleObserver Puzzle() { return (PuzzleObserver)UnityEngine.Object.FindObjectOfType(typeof(PuzzleObserver)); }
 
-    [Fact]
-    public void PuzzleSummaryRetriesFromTheEntranceOrContinuesAndLevelCompleteShowsScoresFriendsRetryAndContinue()
+    /// <summary>
+    /// The puzzle summary and level-complete pages with their buttons and friend rows, and Level1
+    /// holding the heroes and puzzle One A, followed by the Tutorial.
+    /// </summary>
+    static void ResultPages(out PuzzleSummaryPanelController summary, out UIFBFriendPuzzleFiller puzzleFriends,
+        out LevelCompletePanelController complete, out UIFBFriendLevelFiller friends)
     {
-        PanelManager panels = Boot();
-        var summary = panels.puzzleSummaryPanelController = Page<PuzzleSummaryPanelController>("PuzzleSummary");
+        PanelManager panels = PanelManager.GetInstance;
+        summary = panels.puzzleSummaryPanelController = Page<PuzzleSummaryPanelController>("PuzzleSummary");
         On(summary.twitterButton, summary, "ClickTwitter");
-        Buttons(summary, "ClickRetry", "ClickContinue");
+        Buttons(summary, "ClickRetry", "ClickContinue", "ClickFacebook");
         summary.medalSpriteNames = new[] { "bronze", "silver", "gold" };
         for (int i = 0; i < 3; i++) summary.medals[i] = A<UISprite>(Pg(summary), "Medal" + i);
         GameObject row = Prefab("FriendRow");
         W<FriendButton>(row);
-        var puzzleFriends = W<UIFBFriendPuzzleFiller>(Pg(summary));
+        puzzleFriends = W<UIFBFriendPuzzleFiller>(Pg(summary));
         puzzleFriends.friendButtonPrefab = row;
-        var complete = panels.levelCompletePanelController = Page<LevelCompletePanelController>("LevelComplete");
+        complete = panels.levelCompletePanelController = Page<LevelCompletePanelController>("LevelComplete");
         On(complete.twitterButton, complete, "ClickTwitter");
-        Buttons(complete, "ClickRetry", "ClickContinue");
-        var friends = W<UIFBFriendLevelFiller>(Pg(complete));
+        Buttons(complete, "ClickRetry", "ClickContinue", "ClickFacebook");
+        friends = W<UIFBFriendLevelFiller>(Pg(complete));
         friends.friendButtonPrefab = row;
         Level(LevelName.Level1, SceneType.Normal, LevelName.Tutorial, () =>
         {
@@ -407,6 +411,13 @@ public class UiTests : EngineTest
         });
         Level(LevelName.Tutorial);
         Frames();
+    }
+
+    [Fact]
+    public void PuzzleSummaryRetriesFromTheEntranceOrContinuesAndLevelCompleteShowsScoresFriendsRetryAndContinue()
+    {
+        PanelManager panels = Boot();
+        ResultPages(out var summary, out var puzzleFriends, out var complete, out var friends);
         RankingManager.GetInstance.SendMessage("CreateDebugData");
         Load(LevelName.Level1);
 
@@ -449,6 +460,104 @@ public class UiTests : EngineTest
         Run(0.5f);
         Assert.Equal("Tutorial", Application.loadedLevelName);
         Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    /// <summary>A Facebook graph answer as the plug-in parses it: {"data": [entries]}.</summary>
+    static Dictionary<string, object> Graph(params object[] entries)
+    {
+        return Node("data", new List<object>(entries));
+    }
+
+    static Dictionary<string, object> Entry(string key, object value)
+    {
+        return Node("id", key + Guid.NewGuid().ToString("N"), key, value);
+    }
+
+    static Dictionary<string, object> Node(params object[] keysAndValues)
+    {
+        var node = new Dictionary<string, object>();
+        for (int i = 0; i < keysAndValues.Length; i += 2) node[(string)keysAndValues[i]] = keysAndValues[i + 1];
+        return node;
+    }
+
+
+    [Fact]
+    public void FacebookSignInKeepsTheIdFillsBothPagesFriendRowsFromFreshGraphDataAndPostsEachSolve()
+    {
+        PanelManager panels = Boot();
+        ResultPages(out var summary, out var puzzleFriends, out var complete, out var friends);
+        RankingManager ranking = RankingManager.GetInstance;
+        Load(LevelName.Level1);
+        PassThrough(Puzzle().Entrance);
+        string log = Logged(() => { PassThrough(Puzzle().Exit); Frames(); Tap(summary, "ClickFacebook"); });
+        Assert.True(Shown(summary) && ranking.facebookId == null);
+        Assert.DoesNotContain("Facebook graph", log);   // signed out: no session, nothing posted
+        try
+        {
+            Prime31.FacebookCombo.testLoginAnswer = true;
+            Prime31.Facebook.testGraphAnswer = path =>
+                path.StartsWith("me?") ? Node("id", "ann")
+                : path.Contains("/scores") ? Graph(Entry("user", Node("id", "ann", "name", "Ann")), Entry("user", Node("id", "bob", "name", "Bob")))
+                : path.Contains(":complete") ? Graph(Entry("data", Node("best_score", path.StartsWith("ann") ? 500L : 800L, "level", Node("id", "LEVEL1_FB_GRAPH_ID"))))
+                : path.StartsWith("bob/caseyandsphynx:solve") ? Graph(Entry("data", Node("best_score", 100L, "medal_count", 2L, "puzzle", Node("id", "FB_GRAPH_ID_ONE_A"))))
+                : path.Contains(":solve?") ? Graph()
+                : path == "me/caseyandsphynx:solve" ? Node("id", "solve-1")
+                : null;
+            log = Logged(() => Tap(summary, "ClickFacebook"));
+            Assert.Equal(new[] { "ann", "ann" }, new[] { ranking.facebookId, PlayerPrefs.GetString(RankingManager.FACEBOOK_KEY) });
+            FriendButton row = puzzleFriends.friendGrid.GetComponentInChildren<FriendButton>();
+            Assert.Equal(new[] { "Bob", "100", "silver" }, new[] { row.nameLabel.text, row.scoreLabel.text, row.rankSprite.spriteName });
+            for (int i = 0; i < 2; i++)
+            {
+                Click(summary, "ClickRetry");
+                Run(2f);
+                log += Logged(() => { PassThrough(Puzzle().Exit); Frames(); });
+            }
+        }
+        finally
+        {
+            Prime31.FacebookCombo.testLoginAnswer = Prime31.FacebookCombo.testSessionValid = false;
+            Prime31.Facebook.testGraphAnswer = null;
+        }
+        // The first solve creates the player's entry, the next updates it.
+        Assert.Contains("Facebook graph POST me/caseyandsphynx:solve", log);
+        Assert.Contains("Facebook graph POST solve-1", log);
+        var refresh = System.Text.RegularExpressions.Regex.Matches(log, "fbrefresh=([0-9a-f-]+)");
+        Assert.NotEqual(refresh[0].Groups[1].Value, refresh[1].Groups[1].Value);   // each pull asks afresh
+        Assert.DoesNotContain("fbrefresh=" + Guid.Empty, log);
+
+        Tap(summary, "ClickContinue");
+        SceneLoadManager.GetInstance.NextLevel();
+        Frames();
+        Assert.Equal(new[] { "Bob", "Ann" }, Array.ConvertAll(friends.friendGrid.GetComponentsInChildren<FriendButton>(), f => f.nameLabel.text));
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
+    public void LevelCompleteTweetPostsTheSettingsLevelMessageOnceSignedInAndShowsSuccess()
+    {
+        PanelManager panels = Boot();
+        DialogPanelController dialog = Dialog();
+        ResultPages(out var summary, out var puzzleFriends, out var complete, out var friends);
+        Load(LevelName.Level1);
+        PassThrough(Puzzle().Entrance);
+        PassThrough(Puzzle().Exit);
+        Frames();
+        Tap(summary, "ClickContinue");
+        SceneLoadManager.GetInstance.NextLevel();
+        Frames();
+        try
+        {
+            Prime31.TwitterCombo.testLoginAnswer = "casey_fan";
+            string log = Logged(() => Tap(complete.twitterButton));
+            Assert.Contains("Twitter post: I scored " + complete.currScore.text + " on Level 1!", log);
+            Assert.True(panels.currentPanelController == dialog && dialog.localizeTitle.key == "Success");
+        }
+        finally
+        {
+            Prime31.TwitterCombo.testLoginAnswer = null;
+            Prime31.TwitterCombo.testSignedInUser = null;
+        }
     }
 
     // ---- 6. achievements ----

@@ -1,4 +1,5 @@
-// Stand-in for the Prime31 Facebook plug-in: always signed out, so every graph request (printed) and image fetch
+// Stand-in for the Prime31 Facebook plug-in (Facebook, FacebookCombo, FacebookManager): signed out; the login never
+// opens a session unless a test sets FacebookCombo.testLoginAnswer; every graph request (printed) and image fetch
 // fails, unless a test sets Facebook.testGraphAnswer, which answers a request's path with its parsed result.
 using System;
 using System.Collections;
@@ -8,6 +9,33 @@ using UnityEngine;
 namespace Prime31
 {
     public enum HTTPVerb { GET, POST }
+
+    public static class FacebookManager
+    {
+        public static event Action sessionOpenedEvent;
+
+        internal static void SessionOpened()
+        {
+            if (sessionOpenedEvent != null) sessionOpenedEvent();
+        }
+    }
+
+    public static class FacebookCombo
+    {
+        public static bool testLoginAnswer;
+        public static bool testSessionValid;
+
+        public static void init() { }
+
+        public static bool isSessionValid() { return testSessionValid; }
+
+        public static void loginWithReadPermissions(string[] permissions)
+        {
+            if (!testLoginAnswer) return;
+            testSessionValid = true;
+            FacebookManager.SessionOpened();
+        }
+    }
 
     public class Facebook
     {
