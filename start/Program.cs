@@ -34,6 +34,8 @@ public static class Program
             PlayerLoop.ReleaseKey(key);
             PlayerLoop.Run(0.5f, FRAME);
         }
+        // The player closes: what the game set is written, as the engine does.
+        PlayerPrefs.Save();
         return 0;
     }
 

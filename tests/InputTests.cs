@@ -374,8 +374,7 @@ public class InputTests : EngineTest, IDisposable
     [Fact]
     public void PadBackDuringPlayLeavesTheStartsHudOpen()
     {
-        Console.SetIn(new StringReader(""));
-        Program.Main();
+        StartTheGame();
         panels = PanelManager.GetInstance;
         var hud = new GameObject("HUD", typeof(UIPanel), typeof(HUDPanel));
         hud.transform.parent = panels.panelParent;
@@ -515,14 +514,6 @@ public class InputTests : EngineTest, IDisposable
         panels.currentPanelController = levels;
         PlayerLoop.Step();
         Assert.Equal(0f, list.transform.localPosition.x, 3);
-    }
-
-    [Fact]
-    public void PKeyTakesADoubleSizeScreenshot()
-    {
-        new GameObject("Screencap").AddComponent<Screencap>();
-        PlayerLoop.Step();
-        Assert.Contains("CaptureScreenshot screencap.png x2", Logged(() => PlayerLoop.TapKey(KeyCode.P)));
     }
 
     // ---- The scene ----

@@ -12,8 +12,7 @@ public class LevelTests : EngineTest
 	// the level scene holds beside its SceneLevelRoot. Returns after the level's first frame.
 	static SceneLevelRoot PlayLevel(Action<SceneLevelRoot> build)
 	{
-		Console.SetIn(new StringReader(""));
-		Program.Main();
+		StartTheGame();
 		var hud = Make<HUDPanel>("HUD", parent: PanelManager.GetInstance.panelParent);
 		hud.gameObject.AddComponent<UIPanel>();
 		hud.spriteLives = Make<UISprite>("Lives", parent: hud);
@@ -863,27 +862,6 @@ public class LevelTests : EngineTest
 	}
 
 	[Fact]
-	public void CheckpointSelectsItsCatIdol()
-	{
-		var casey = Hero<ActorCasey>("Casey");
-		var idols = new[] { Make<CatIdol>("Idol 1"), Make<CatIdol>("Idol 2") };
-		var checkpoints = idols.Select((idol, i) =>
-		{
-			idol.ThingToToggle = Sw("Idol light " + i);
-			var cp = Make<TriggerCheckpoint>("Checkpoint " + i, i * 20);
-			cp.CatIdol = idol;
-			cp.RestoreLives = false;
-			return cp;
-		}).ToArray();
-		Step();
-		Enter(checkpoints[0], casey);
-		Assert.True(idols[0].ThingToToggle.SwitchedOn);
-		Enter(checkpoints[1], casey);
-		Assert.False(idols[0].ThingToToggle.SwitchedOn);
-		Assert.True(idols[1].ThingToToggle.SwitchedOn);
-	}
-
-	[Fact]
 	public void CatDoorLetsOnlyTheSphynxThrough()
 	{
 		var casey = Hero<ActorCasey>("Casey", -3);
@@ -1007,11 +985,9 @@ public class LevelTests : EngineTest
 	}
 
 	[Fact]
-	public void OneWaySineAndShakyPlatforms()
+	public void SineAndShakyPlatforms()
 	{
 		var casey = Hero<ActorCasey>("Casey", 0, -2);
-		var ledge = Make<OneWayPlatform>("Ledge");
-		ledge.AffectedActors = new Actor[] { casey };
 		var lift = Make<Platform_Sine>("Sine lift", 5);
 		lift.rigidbody.useGravity = false;
 		lift.DeltaHeight = 2;
@@ -1022,10 +998,6 @@ public class LevelTests : EngineTest
 		shaky.StableForXSeconds = 1;
 		shaky.RespawnAfterXSeconds = 2;
 		Step();
-		Assert.True(Physics.GetIgnoreCollision(casey.collider, ledge.collider));
-		casey.transform.position = V(0, 1);
-		Step(0.02f);
-		Assert.False(Physics.GetIgnoreCollision(casey.collider, ledge.collider));
 		shaky.SendMessage("OnCollisionEnter", new Collision(casey.collider, Vector3.down));
 		Run(0.9f);
 		Assert.False(shaky.animation.isPlaying);

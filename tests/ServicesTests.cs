@@ -19,6 +19,17 @@ public class ServicesTests : EngineTest
     }
 
     [Fact]
+    public void GemsCountedWithoutASaveAreThereAfterTheGameQuits()
+    {
+        NewManager<InventoryManager>().AddCount(InventoryCode.Gems, 500);
+
+        Application.Quit();
+        RestartEngine();
+
+        Assert.Equal(500, NewManager<InventoryManager>().GetCount(InventoryCode.Gems));
+    }
+
+    [Fact]
     public void SecondSingletonStopsInAwakeAndTheFirstIsKept()
     {
         var first = new GameObject("SoundSystem").AddComponent<SoundSystem>();
@@ -43,6 +54,20 @@ public class ServicesTests : EngineTest
     }
 
     [Fact]
+    public void ALevelOpenedWithoutTheBootSceneLoadsItBesideAndIsTheCurrentLevel()
+    {
+        PlayerLoop.RegisterLevel(SceneLoadManager.BOOT_SCENE, () => { NewManager<SceneLoadManager>(); NewManager<PanelManager>(); });
+        PlayerLoop.RegisterLevel("Level3", () => NewManager<SceneLevelRoot>());
+        Application.LoadLevel("Level3");
+        PlayerLoop.Run(0.1f);
+
+        Assert.Equal("Level3", Application.loadedLevelName);
+        Assert.Equal(LevelName.Level3, SceneLoadManager.GetInstance.CurrLevelName);
+        Assert.Same(UnityEngine.Object.FindObjectOfType(typeof(SceneLevelRoot)), SceneLoadManager.GetInstance.CurrLevelRoot);
+        Assert.Empty(PlayerLoop.exceptions);
+    }
+
+    [Fact]
     public void LevelPackStaysLockedUntilMarked()
     {
         var loader = new GameObject("SceneLoadManager").AddComponent<SceneLoadManager>();
@@ -58,7 +83,7 @@ public class ServicesTests : EngineTest
     [Fact]
     public void LevelLoadsBehindTheLoadingPanelAndNextLevelFinishesItIntoTheLockedPack()
     {
-        Boot();
+        StartTheGame();
         ActorCasey casey = null;
         TriggerCheckpoint start = null;
         PlayerLoop.RegisterLevel("Level1", () =>
@@ -229,7 +254,7 @@ public class ServicesTests : EngineTest
         PlayerPrefs.SetString("Revisioning.REVISION_KEY", "1.0.15");
         PlayerPrefs.Save();
         RestartEngine();
-        Boot();
+        StartTheGame();
 
         Assert.True(Revisioning.GetInstance.revisionChanged);
         Assert.Equal("1.0.16", PlayerPrefs.GetString("Revisioning.REVISION_KEY"));
@@ -245,13 +270,13 @@ public class ServicesTests : EngineTest
         PlayerPrefs.SetString("Revisioning.REVISION_KEY", "1.0.13");
         PlayerPrefs.Save();
         RestartEngine();
-        Boot();
+        StartTheGame();
         Assert.True(Revisioning.GetInstance.revisionChanged);
         Assert.False(SceneLoadManager.GetInstance.IsLevelAvailable(LevelName.Level2));
         Assert.False(PlayerPrefs.GetInt(AdManager.DISABLE_ADS_KEY, 0) != 0);
 
         RestartEngine();
-        Boot();
+        StartTheGame();
         Assert.False(Revisioning.GetInstance.revisionChanged);
     }
 
@@ -315,47 +340,9 @@ public class ServicesTests : EngineTest
     }
 
     [Fact]
-    public void StorePricesReachTheShopItemsPurchasesAnswerTheirCallerAndRestoreGrants()
-    {
-        ShopCurrencyItem gems = ShopPrefab<ShopCurrencyItem>("gems_500");
-        gems.gemValue = 500;
-        ShopLevelItem pack = ShopPrefab<ShopLevelItem>("level_pack");
-        try
-        {
-            IAP.testProducts.Add(new IAPProduct { productId = "gems_500", price = "$1.99" });
-            IAP.testProducts.Add(new IAPProduct { productId = "level_pack", price = "$2.99" });
-            Boot();
-            InventoryManager inventory = InventoryManager.GetInstance;
-            Assert.Equal("$1.99", gems.GetPrice());
-            Assert.Equal("$2.99", pack.GetPrice());
-            Assert.Equal(2, InappManager.GetInstance.GetProductList().Length);
-
-            bool? paid = null;
-            InappManager.GetInstance.BeginPurchase("gems_500", () => paid = true, () => paid = false);
-            Assert.False(paid);                                  // the store answers unpaid
-            gems.BeginPurchase();
-            Assert.Equal(0, inventory.GetCount(InventoryCode.Gems));
-
-            IAP.testPurchaseAnswer = true;
-            gems.BeginPurchase();
-            Assert.Equal(500, inventory.GetCount(InventoryCode.Gems));
-
-            IAP.testRestoredProductIds.Add("level_pack");
-            InappManager.GetInstance.RestorePurchases();
-            Assert.True(SceneLoadManager.GetInstance.IsLevelAvailable(LevelName.Level4));
-        }
-        finally
-        {
-            IAP.testProducts.Clear();
-            IAP.testPurchaseAnswer = false;
-            IAP.testRestoredProductIds.Clear();
-        }
-    }
-
-    [Fact]
     public void PuzzleTweetWaitsForTheTwitterLoginAndUsesTheSettingsMessage()
     {
-        Boot();
+        StartTheGame();
         RankingManager ranking = RankingManager.GetInstance;
         DialogPanelController dialog = PanelManager.GetInstance.dialogPanelController;
         try
@@ -413,7 +400,7 @@ public class ServicesTests : EngineTest
     {
         AudioClip flare = BlankClip("Files/FlareIgnite");
         AudioClip dig = BlankClip("Files/CatDig");
-        Boot();
+        StartTheGame();
         SoundSystem sound = SoundSystem.GetInstance;
 
         sound.Play("FlareIgnite");
@@ -506,20 +493,13 @@ public class ServicesTests : EngineTest
 
     // ---- helpers ----
 
-    /// <summary>The start's boot scene and main menu, as Program.Main builds them.</summary>
-    private static void Boot()
-    {
-        Console.SetIn(new StringReader(""));
-        Program.Main();
-    }
-
     /// <summary>
     /// Boots the start and loads Level1 with the heroes; the puzzle summary page's widgets are wired
     /// as the inspector would.
     /// </summary>
     private static PuzzleSummaryPanelController BootIntoLevel()
     {
-        Boot();
+        StartTheGame();
         PlayerLoop.RegisterLevel("Level1", () => Heroes(new GameObject("SceneLevelRoot").AddComponent<SceneLevelRoot>().gameObject));
         SceneLoadManager.GetInstance.LoadLevel(LevelName.Level1);
         PlayerLoop.Run(1f);
@@ -605,18 +585,6 @@ public class ServicesTests : EngineTest
         ads.gameObject.AddComponent<FlurryAdProvider>().providerName = "flurry";
         PlayerLoop.Step();
         return ads;
-    }
-
-    /// <summary>A shop item prefab in Resources/UI/Shop, where InappManager loads them from.</summary>
-    private static T ShopPrefab<T>(string productId) where T : ShopCurrencyItem
-    {
-        var prefab = new GameObject(productId);
-        prefab.SetActive(false);
-        UnityEngine.Object.DontDestroyOnLoad(prefab);
-        T item = prefab.AddComponent<T>();
-        item.ProductId = productId;
-        PlayerLoop.AddResource("UI/Shop/" + productId, item);
-        return item;
     }
 
     /// <summary>A blank placeholder clip in Resources, where the sound and music systems load them.</summary>

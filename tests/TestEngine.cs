@@ -27,6 +27,13 @@ public abstract class EngineTest : IDisposable
         PlayerLoop.Reset();
     }
 
+    /// <summary>The start's boot scene and main menu, as Program.Main builds them, with no keys typed.</summary>
+    protected static void StartTheGame()
+    {
+        Console.SetIn(new StringReader(""));
+        Program.Main();
+    }
+
     /// <summary>What the game prints (Debug.Log and the plug-in stand-ins) while the action runs.</summary>
     protected static string Logged(Action run)
     {

@@ -1,5 +1,6 @@
 // Stand-in for NGUI's layout types (UIPanel, UIGrid, UIDraggablePanel, UIAnchor, UITweener) and
 // the modified NGUI's UIDragProxy: they keep and move transforms; nothing is drawn or clipped.
+// UIAnchor and UITweener are bare component types, with no members of their own.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -128,28 +129,7 @@ public class UIDragProxy : MonoBehaviour
 }
 
 // A mount point only: nothing is anchored to the screen.
-public class UIAnchor : MonoBehaviour
-{
-    public enum Side { BottomLeft, Left, TopLeft, Top, TopRight, Right, BottomRight, Bottom, Center }
-    public Side side = Side.Center;
-}
+public class UIAnchor : MonoBehaviour { }
 
-// Play runs tweenFactor towards 1 (forward) or 0 over `duration` seconds, then disables itself.
-public class UITweener : MonoBehaviour
-{
-    public float duration = 1f;
-    float mFactor, mDir = 1f;
-
-    public float tweenFactor { get { return mFactor; } }
-    public void Play(bool forward) { mDir = forward ? 1f : -1f; enabled = true; }
-    public void Reset() { mFactor = mDir > 0f ? 0f : 1f; }
-
-    void Update()
-    {
-        mFactor = Mathf.Clamp01(mFactor + mDir * Time.deltaTime / Mathf.Max(duration, 0.0001f));
-        OnUpdate(mFactor);
-        if (mFactor == (mDir > 0f ? 1f : 0f)) enabled = false;
-    }
-
-    protected virtual void OnUpdate(float factor) { }
-}
+// A component type only: nothing is tweened.
+public class UITweener : MonoBehaviour { }

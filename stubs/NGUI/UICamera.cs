@@ -7,8 +7,7 @@ public class UICamera : MonoBehaviour
 {
     public class MouseOrTouch
     {
-        public Vector2 pos, lastPos, delta, totalDelta;
-        public GameObject current, pressed;
+        public Vector2 delta;
     }
 
     static readonly List<UICamera> list = new List<UICamera>();
@@ -87,11 +86,9 @@ public class UICamera : MonoBehaviour
         if (!IsClickable(go)) return;
         MouseOrTouch previous = currentTouch;
         currentTouch = controller;
-        controller.current = controller.pressed = go;
         Notify(go, "OnPress", true);
         Notify(go, "OnPress", false);
         Notify(go, "OnClick", null);
-        controller.pressed = null;
         currentTouch = previous;
     }
 }

@@ -1,20 +1,15 @@
 // Stand-in for NGUI's widgets (UIWidget, UILabel, UISprite, UIFilledSprite, UITexture) and its
 // localisation (UILocalize, Localization): they keep their state; nothing is drawn.
-using System.Collections.Generic;
 using UnityEngine;
 
 public class UIWidget : MonoBehaviour
 {
-    public enum Pivot { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
-
     [SerializeField] Color mColor = Color.white;
     [SerializeField] int mDepth;
-    [SerializeField] Pivot mPivot = Pivot.Center;
 
     public Color color { get { return mColor; } set { mColor = value; } }
     public float alpha { get { return mColor.a; } set { mColor.a = Mathf.Clamp01(value); } }
     public int depth { get { return mDepth; } set { mDepth = value; } }
-    public Pivot pivot { get { return mPivot; } set { mPivot = value; } }
 
     // No pixel data exists here: the widget is only snapped to whole pixels.
     public virtual void MakePixelPerfect()
@@ -78,16 +73,10 @@ public class UILocalize : MonoBehaviour
     }
 }
 
-// Language data is a TextAsset of "KEY = value" lines ("\n" in a value is a line break), taken
-// from `languages` by name, else Resources.Load(name). Without data a key reads as itself.
+// No language data is loaded here, so a key reads as itself.
 public class Localization : MonoBehaviour
 {
     static Localization mInstance;
-    public string startingLanguage;
-    public TextAsset[] languages;
-    string mLanguage;
-    bool mTried;
-    Dictionary<string, string> mTable = new Dictionary<string, string>();
 
     public static Localization instance
     {
@@ -100,34 +89,5 @@ public class Localization : MonoBehaviour
 
     void Awake() { if (mInstance == null) mInstance = this; }
 
-    public string currentLanguage
-    {
-        get { if (!mTried) currentLanguage = startingLanguage; return mLanguage; }
-        set
-        {
-            mTried = true;
-            if (string.IsNullOrEmpty(value) || value == mLanguage) return;
-            TextAsset asset = null;
-            if (languages != null)
-                foreach (TextAsset a in languages) if (a != null && a.name == value) asset = a;
-            if (asset == null) asset = Resources.Load(value, typeof(TextAsset)) as TextAsset;
-            if (asset == null) { Debug.LogWarning("Localization: no language data named " + value); return; }
-            mLanguage = value;
-            mTable = new Dictionary<string, string>();
-            foreach (string raw in asset.text.Split('\n'))
-            {
-                string line = raw.Trim();
-                int eq = line.IndexOf('=');
-                if (eq <= 0 || line.StartsWith("//")) continue;
-                mTable[line.Substring(0, eq).Trim()] = line.Substring(eq + 1).Trim().Replace("\\n", "\n");
-            }
-        }
-    }
-
-    public string Get(string key)
-    {
-        string value;
-        if (currentLanguage != null && key != null && mTable.TryGetValue(key, out value)) return value;
-        return key;
-    }
+    public string Get(string key) { return key; }
 }

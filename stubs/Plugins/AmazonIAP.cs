@@ -1,5 +1,5 @@
 // Stand-in for the Amazon IAP plug-in (AmazonIAP, AmazonIAPManager, AmazonItem, AmazonReceipt): no Amazon SDK comes up
-// and no user is signed in; item data lists only AmazonIAP.testItems and a purchase fails unless testPurchaseAnswer is set.
+// and no user is signed in; item data lists no items (every sku comes back unavailable) and a purchase fails, unpaid.
 using System;
 using System.Collections.Generic;
 
@@ -32,29 +32,23 @@ public static class AmazonIAPManager
         if (itemDataRequestFinishedEvent != null) itemDataRequestFinishedEvent(unavailableSkus, items);
     }
 
-    internal static void PurchaseAnswered(string sku, bool paid)
+    internal static void PurchaseFailed(string sku)
     {
-        if (paid) { if (purchaseSuccessfulEvent != null) purchaseSuccessfulEvent(new AmazonReceipt { sku = sku }); }
-        else if (purchaseFailedEvent != null) purchaseFailedEvent("purchase of " + sku + " failed: not paid");
+        if (purchaseFailedEvent != null) purchaseFailedEvent("purchase of " + sku + " failed: not paid");
     }
 }
 
 public static class AmazonIAP
 {
-    public static List<AmazonItem> testItems = new List<AmazonItem>();
-    public static bool testPurchaseAnswer;
-
     public static void initiateGetUserIdRequest() { }
 
     public static void initiateItemDataRequest(string[] skus)
     {
-        List<AmazonItem> found = testItems.FindAll(i => Array.IndexOf(skus, i.sku) >= 0);
-        List<string> unavailable = new List<string>(Array.FindAll(skus, s => !found.Exists(i => i.sku == s)));
-        AmazonIAPManager.ItemDataRequestFinished(unavailable, found);
+        AmazonIAPManager.ItemDataRequestFinished(new List<string>(skus), new List<AmazonItem>());
     }
 
     public static void initiatePurchaseRequest(string sku)
     {
-        AmazonIAPManager.PurchaseAnswered(sku, testPurchaseAnswer);
+        AmazonIAPManager.PurchaseFailed(sku);
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for the Prime31 Google IAB plug-in (GoogleIAB, GoogleIABManager): billing is reported supported on init,
-// unless a test clears GoogleIAB.testBillingSupported; purchases go through the IAP combo stand-in.
+// Stand-in for the Prime31 Google IAB plug-in (GoogleIAB, GoogleIABManager): billing is reported supported on init;
+// purchases go through the IAP combo stand-in.
 using System;
 
 public static class GoogleIABManager
@@ -14,10 +14,8 @@ public static class GoogleIABManager
 
 public static class GoogleIAB
 {
-    public static bool testBillingSupported = true;
-
     public static void init(string publicKey)
     {
-        if (testBillingSupported) GoogleIABManager.BillingSupported();
+        GoogleIABManager.BillingSupported();
     }
 }

@@ -3,7 +3,6 @@
 // An Animation records which states play; a playing state's time runs on game time (Time.time, read
 // when asked) at its speed, and a Once state stops at its end. No clip data exists here, so a state
 // asked for by a name not added yet is made on the spot with a 1-second clip of that name.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -131,13 +130,10 @@ namespace UnityEngine
         public bool isPlaying { get { return playing; } }
         public bool enableEmission { get; set; } = true;
         public bool loop { get; set; } = true;
-        public int particleCount { get; private set; }   // what Emit asked for, until Clear
 
         // With children, as the engine does by default.
         public void Play(bool withChildren = true) { foreach (var p in Targets(withChildren)) p.playing = true; }
         public void Stop(bool withChildren = true) { foreach (var p in Targets(withChildren)) p.playing = false; }
-        public void Clear(bool withChildren = true) { foreach (var p in Targets(withChildren)) p.particleCount = 0; }
-        public void Emit(int count) { particleCount += Math.Max(count, 0); }
         ParticleSystem[] Targets(bool withChildren) { return withChildren ? GetComponentsInChildren<ParticleSystem>() : new[] { this }; }
     }
 
@@ -146,8 +142,6 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public bool emit { get; set; } = true;
-        public int particleCount { get; private set; }
-        public void Emit(int count) { particleCount += Math.Max(count, 0); }
     }
 
     public class ParticleRenderer : Renderer { }

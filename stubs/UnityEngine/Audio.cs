@@ -1,4 +1,4 @@
-// Stands in for the engine's audio API (Unity 4): AudioClip, AudioSource, AudioListener.
+// Stands in for the engine's audio API (Unity 4): AudioClip, AudioSource.
 // Headless: nothing is heard; a source keeps its clip, volume and whether it plays.
 namespace UnityEngine
 {
@@ -26,10 +26,5 @@ namespace UnityEngine
         public void Stop() { isPlaying = false; time = 0f; }
         public void Pause() { isPlaying = false; }
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { lastOneShotClip = clip; lastOneShotVolume = volumeScale; oneShotCount++; }
-    }
-
-    public class AudioListener : Behaviour
-    {
-        public static float volume { get; set; } = 1f;
     }
 }

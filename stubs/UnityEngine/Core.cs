@@ -53,7 +53,6 @@ namespace UnityEngine
 
         public static Object Instantiate(Object original) { return Clone(original, null, null); }
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Clone(original, position, rotation); }
-        public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null, null); }
 
         static Object Clone(Object original, Vector3? position, Quaternion? rotation)
         {
@@ -102,18 +101,15 @@ namespace UnityEngine
 
         public T GetComponent<T>() where T : Component { return owner?.GetComponent<T>(); }
         public Component GetComponent(Type type) { return owner?.GetComponent(type); }
-        public Component GetComponent(string type) { return owner?.GetComponent(type); }
         public T[] GetComponents<T>() where T : Component { return owner.GetComponents<T>(); }
         public Component[] GetComponents(Type type) { return owner.GetComponents(type); }
         public T GetComponentInChildren<T>() where T : Component { return owner.GetComponentInChildren<T>(); }
         public Component GetComponentInChildren(Type type) { return owner.GetComponentInChildren(type); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) where T : Component { return owner.GetComponentsInChildren<T>(includeInactive); }
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return owner.GetComponentsInChildren(type, includeInactive); }
-        public T GetComponentInParent<T>() where T : Component { return owner.GetComponentInParent<T>(); }
 
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { owner.SendMessage(methodName, value, options); }
         public void SendMessage(string methodName, SendMessageOptions options) { owner.SendMessage(methodName, null, options); }
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { owner.SendMessageUpwards(methodName, value, options); }
         public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { owner.BroadcastMessage(methodName, parameter, options); }
         public void BroadcastMessage(string methodName, SendMessageOptions options) { owner.BroadcastMessage(methodName, null, options); }
 
@@ -156,14 +152,12 @@ namespace UnityEngine
             return PlayerLoop.StartCoroutine(this, routine, methodName);
         }
         public void StopCoroutine(string methodName) { PlayerLoop.StopCoroutines(this, methodName); }
-        public void StopCoroutine(IEnumerator routine) { PlayerLoop.StopCoroutines(this, routine); }
         public void StopAllCoroutines() { PlayerLoop.StopCoroutines(this, null); }
 
         public void Invoke(string methodName, float time) { PlayerLoop.AddInvoke(this, methodName, time, -1f); }
         public void InvokeRepeating(string methodName, float time, float repeatRate) { PlayerLoop.AddInvoke(this, methodName, time, repeatRate); }
         public void CancelInvoke() { PlayerLoop.CancelInvoke(this, null); }
         public void CancelInvoke(string methodName) { PlayerLoop.CancelInvoke(this, methodName); }
-        public bool IsInvoking(string methodName) { return PlayerLoop.IsInvoking(this, methodName); }
 
         public static void print(object message) { Debug.Log(message); }
     }
@@ -176,18 +170,12 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         public string text { get; internal set; }
-        public byte[] bytes { get; internal set; }
     }
 
     // Finds and calls message methods by name: the most derived declaration, public or not.
     internal static class Messages
     {
         static readonly Dictionary<(Type, string), MethodInfo> cache = new Dictionary<(Type, string), MethodInfo>();
-
-        public static Type TypeByName(string name)
-        {
-            return AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes()).FirstOrDefault(t => t.Name == name && typeof(Component).IsAssignableFrom(t));
-        }
 
         public static MethodInfo Find(Type type, string name)
         {

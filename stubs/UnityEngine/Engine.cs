@@ -14,18 +14,14 @@ namespace UnityEngine
     {
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
-        public static float fixedTime { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float realtimeSinceStartup { get; internal set; }
         public static float timeScale { get; set; } = 1f;
-        public static int frameCount { get; internal set; }
         internal static void Reset()
         {
-            time = deltaTime = unscaledDeltaTime = fixedTime = realtimeSinceStartup = 0f;
+            time = deltaTime = realtimeSinceStartup = 0f;
             fixedDeltaTime = 0.02f;
             timeScale = 1f;
-            frameCount = 0;
         }
     }
 
@@ -90,8 +86,9 @@ namespace UnityEngine
         }
         public static void LoadLevel(string name) { PlayerLoop.LoadLevel(name); }
         public static void LoadLevel(int index) { PlayerLoop.LoadLevel(PlayerLoop.levelNames[index]); }
-        public static void LoadLevelAdditive(string name) { Debug.Log("LoadLevelAdditive " + name); }
-        public static void Quit() { PlayerLoop.quitRequested = true; }
+        public static void LoadLevelAdditive(string name) { PlayerLoop.LoadLevelAdditive(name); }
+        // Quitting writes PlayerPrefs to disk, as the engine does.
+        public static void Quit() { PlayerPrefs.Save(); PlayerLoop.quitRequested = true; }
         public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
         public static void CaptureScreenshot(string filename, int superSize = 0) { Debug.Log("CaptureScreenshot " + filename + " x" + superSize); }
     }
@@ -129,7 +126,6 @@ namespace UnityEngine
         static string Folder { get { return Path.Combine(AppContext.BaseDirectory, "resources"); } }
 
         public static Object Load(string path) { return Load(path, typeof(Object)); }
-        public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
         public static Object Load(string path, Type type)
         {
             if (PlayerLoop.resources.TryGetValue(path, out Object asset) && type.IsInstanceOfType(asset)) return asset;
@@ -140,7 +136,7 @@ namespace UnityEngine
             // Audio files are (blank) clips; any other file is a text asset.
             Object loaded = Path.GetExtension(file) == ".wav"
                 ? new AudioClip { name = Path.GetFileName(path) }
-                : new TextAsset { name = Path.GetFileName(path), text = File.ReadAllText(file), bytes = File.ReadAllBytes(file) };
+                : new TextAsset { name = Path.GetFileName(path), text = File.ReadAllText(file) };
             return type.IsInstanceOfType(loaded) ? loaded : null;
         }
         public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
@@ -249,7 +245,6 @@ namespace UnityEngine
         public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) : this(requiredComponent, requiredComponent2) { m_Type2 = requiredComponent3; }
     }
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Field, Inherited = true)] public abstract class PropertyAttribute : Attribute { }
 
     public enum KeyCode

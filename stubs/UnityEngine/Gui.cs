@@ -31,7 +31,6 @@ namespace UnityEngine
         public GUIStyleState normal = new GUIStyleState();
         public int fontSize;
         public bool wordWrap;
-        public static GUIStyle none { get { return new GUIStyle(); } }
         public GUIStyle() { }
         public GUIStyle(GUIStyle other)
         {
@@ -68,12 +67,9 @@ namespace UnityEngine
     public static class GUI
     {
         public static Color color { get; set; } = Color.white;
-        public static Color backgroundColor { get; set; } = Color.white;
         public static Color contentColor { get; set; } = Color.white;
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
-        public static int depth { get; set; }
-        public static bool enabled { get; set; } = true;
-        internal static void Reset() { color = backgroundColor = contentColor = Color.white; matrix = Matrix4x4.identity; depth = 0; enabled = true; skinSet = null; }
+        internal static void Reset() { color = contentColor = Color.white; matrix = Matrix4x4.identity; skinSet = null; }
 
         static GUISkin skinSet, builtIn;
         // Null brings back the built-in skin.

@@ -20,7 +20,7 @@ namespace UnityEngine
             List<GameObject> tree = source.Subtree();
             foreach (GameObject s in tree)
             {
-                var g = new GameObject(s == source ? s.name + "(Clone)" : s.name) { layer = s.layer, tag = s.tag, isStatic = s.isStatic };
+                var g = new GameObject(s == source ? s.name + "(Clone)" : s.name) { layer = s.layer, tag = s.tag };
                 g.activeFlag = s != source && s.activeSelf;
                 map[s] = g;
                 map[s.transform] = g.transform;

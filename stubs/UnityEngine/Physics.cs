@@ -176,23 +176,8 @@ namespace UnityEngine
     {
         public const int IgnoreRaycastLayer = 4, DefaultRaycastLayers = ~IgnoreRaycastLayer, AllLayers = -1;
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-        static readonly HashSet<long> ignoredPairs = new HashSet<long>();
-
-        static long Pair(Collider a, Collider b)
-        {
-            long x = a.GetInstanceID(), y = b.GetInstanceID();
-            return x < y ? (x << 32) ^ (uint)y : (y << 32) ^ (uint)x;
-        }
-        // Recorded only; GetIgnoreCollision (a later engine's API) reads it back.
-        public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
-        {
-            if (collider1 == null || collider2 == null) return;
-            if (ignore) ignoredPairs.Add(Pair(collider1, collider2)); else ignoredPairs.Remove(Pair(collider1, collider2));
-        }
-        public static bool GetIgnoreCollision(Collider collider1, Collider collider2)
-        {
-            return collider1 != null && collider2 != null && ignoredPairs.Contains(Pair(collider1, collider2));
-        }
+        // Collisions are never detected here, so there is nothing to ignore.
+        public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true) { }
 
         // Enabled colliders on active objects whose layer is in the mask.
         static IEnumerable<Collider> Colliders(int layerMask)
@@ -244,7 +229,6 @@ namespace UnityEngine
         internal static void Reset()
         {
             gravity = new Vector3(0f, -9.81f, 0f);
-            ignoredPairs.Clear();
         }
     }
 }

@@ -37,6 +37,7 @@ namespace UnityEngine
         internal static readonly List<string> levelNames = new List<string>();
         internal static readonly Dictionary<string, Object> resources = new Dictionary<string, Object>();
         internal static string pendingLevel;
+        static readonly List<string> pendingAdditiveLevels = new List<string>();
         static float fixedAccumulator;
 
         /// <summary>Set by Application.Quit; the start stops when it is set.</summary>
@@ -83,21 +84,19 @@ namespace UnityEngine
         public static void Step(float frameTime = 1f / 60f)
         {
             frameCount++;
-            Time.frameCount = frameCount;
             Time.realtimeSinceStartup += frameTime;
-            Time.unscaledDeltaTime = frameTime;
             Time.deltaTime = frameTime * Time.timeScale;
             Time.time += Time.deltaTime;
             Input.BeginFrame();
 
             if (pendingLevel != null) FinishLevelLoad();
+            FinishAdditiveLoads();
             CallStart();
             fixedAccumulator += Time.deltaTime;
             float frameDelta = Time.deltaTime;
             while (fixedAccumulator >= Time.fixedDeltaTime && Time.fixedDeltaTime > 0f)
             {
                 fixedAccumulator -= Time.fixedDeltaTime;
-                Time.fixedTime += Time.fixedDeltaTime;
                 Time.deltaTime = Time.fixedDeltaTime;
                 Broadcast("FixedUpdate");
                 Physics.Step(Time.fixedDeltaTime);
@@ -189,10 +188,10 @@ namespace UnityEngine
             }
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner, object which)
+        internal static void StopCoroutines(MonoBehaviour owner, string methodName)
         {
             foreach (Routine r in routines.ToArray())
-                if (r.owner == (object)owner && (which == null || (which is string s ? r.methodName == s : r.stack.Contains((IEnumerator)which))))
+                if (r.owner == (object)owner && (methodName == null || r.methodName == methodName))
                     Finish(r);
         }
 
@@ -204,11 +203,6 @@ namespace UnityEngine
         internal static void CancelInvoke(MonoBehaviour owner, string methodName)
         {
             invokes.RemoveAll(i => i.owner == (object)owner && (methodName == null || i.methodName == methodName));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string methodName)
-        {
-            return invokes.Any(i => i.owner == (object)owner && i.methodName == methodName);
         }
 
         static void RunInvokes()
@@ -251,6 +245,18 @@ namespace UnityEngine
             SendToAll("OnLevelWasLoaded", Application.loadedLevel);
         }
 
+        internal static void LoadLevelAdditive(string name) { pendingAdditiveLevels.Add(name); }
+
+        // A level loaded additively adds its objects beside the loaded level, which stays the loaded one.
+        static void FinishAdditiveLoads()
+        {
+            foreach (string name in pendingAdditiveLevels.ToArray())
+            {
+                pendingAdditiveLevels.Remove(name);
+                if (levelBuilders.TryGetValue(name, out Action build)) build();
+            }
+        }
+
         /// <summary>A clean engine: no objects, time at zero, PlayerPrefs read again from their file.</summary>
         public static void Reset()
         {
@@ -264,6 +270,7 @@ namespace UnityEngine
             resources.Clear();
             exceptions.Clear();
             pendingLevel = null;
+            pendingAdditiveLevels.Clear();
             quitRequested = false;
             frameCount = 0;
             fixedAccumulator = 0f;

@@ -68,8 +68,6 @@ namespace UnityEngine
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public Color GetColor(string propertyName) { return Get(propertyName, Color.white); }
         public void SetColor(string propertyName, Color color) { Set(propertyName, color); }
-        public float GetFloat(string propertyName) { return Get(propertyName, 0f); }
-        public void SetFloat(string propertyName, float value) { Set(propertyName, value); }
         public Texture GetTexture(string propertyName) { return Get<Texture>(propertyName, null); }
         public void SetTexture(string propertyName, Texture texture) { Set(propertyName, texture); }
         public void SetTextureScale(string propertyName, Vector2 scale) { Set(propertyName + "@scale", scale); }
@@ -173,18 +171,14 @@ namespace UnityEngine
 
     public class Light : Behaviour
     {
-        public LightType type { get; set; } = LightType.Point;
         public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1f;
-        public float range { get; set; } = 10f;
     }
 
     public static class RenderSettings
     {
         public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
-        public static bool fog { get; set; }
-        public static Color fogColor { get; set; } = new Color(0.5f, 0.5f, 0.5f, 1f);
-        internal static void Reset() { ambientLight = new Color(0.2f, 0.2f, 0.2f, 1f); fog = false; fogColor = new Color(0.5f, 0.5f, 0.5f, 1f); }
+        internal static void Reset() { ambientLight = new Color(0.2f, 0.2f, 0.2f, 1f); }
     }
 
     // Settable here, for tests (the engine's are read-only).
@@ -199,7 +193,6 @@ namespace UnityEngine
     {
         public static Color color { get; set; } = Color.white;
         public static void DrawLine(Vector3 from, Vector3 to) { }
-        public static void DrawRay(Vector3 from, Vector3 direction) { }
         public static void DrawSphere(Vector3 center, float radius) { }
         public static void DrawWireSphere(Vector3 center, float radius) { }
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
