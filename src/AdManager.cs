@@ -67,12 +67,10 @@ public class AdManager : Singleton<AdManager>
 	
 	private void SetValues(object parsedData)
 	{
-		hasSettings = true;
-		
 		Dictionary<string,object> data = (Dictionary<string,object>)parsedData;
 		
 		// Throws if the settings lack "interstitialProviders" or hold it as something other than a
-		// JSON array.
+		// JSON array; hasSettings is then left as it was.
 		object[] providerKeys = (object[])data["interstitialProviders"];
 		
 		interstitialProviders = new List<string>();
@@ -81,6 +79,7 @@ public class AdManager : Singleton<AdManager>
 		{
 			interstitialProviders.Add(key);
 		}
+		hasSettings = true;
 	}
 	
 	
@@ -186,8 +185,8 @@ public class AdManager : Singleton<AdManager>
 	
 	public void DisableAds()
 	{
-		// Only the stored flag changes; disableAds is read in Start, so ads keep running until the
-		// next launch.
+		// Stored for later launches, and in force at once.
+		disableAds = true;
 		VALVAVELStore.SetBool(DISABLE_ADS_KEY, true);
 	}
 }

@@ -98,8 +98,8 @@ public class CloudSettings : VALVAVELBehaviour {
 			yield break;
 		} 
 		
-		this.SaveCache(www.text);
 		this.ProcessString(www.text);
+		this.SaveCache(www.text);
 	}
 	
 	string BuildURL() {

@@ -423,11 +423,10 @@ public class ProgressManager : Singleton<ProgressManager>
     }
         #endregion
 
-    public float GetLastSavedTimestamp()
+    public long GetLastSavedTimestamp()
     {
         if (InvalidGameSlot())
         { Debug.LogWarning("GetTimestamp() called for invalid game slot:" + gameSlot); return 0; }
-        // The long millisecond timestamp is returned as a float, so the lowest digits are lost.
         return SlotSerializers[gameSlot].timestamp;
     }
 

@@ -366,8 +366,8 @@ public class RankingManager : Singleton<RankingManager>
     }
 
     /// <summary>
-    /// Runs the action now if logged in to Twitter. Otherwise it runs once on the next successful
-    /// login and then unsubscribes itself.
+    /// Runs the action now if logged in to Twitter. Otherwise it unsubscribes itself on the next
+    /// successful login and then runs once.
     /// </summary>
     void TwitterAuthCheck( Action whenAuthorised )
     {
@@ -385,9 +385,9 @@ public class RankingManager : Singleton<RankingManager>
         }
         doOnceWhenAuthorized = ( string obj ) =>
         {
-            whenAuthorised();
             TwitterManager.loginSucceededEvent -= doOnceWhenAuthorized;
             doOnceWhenAuthorized = null;
+            whenAuthorised();
         };
         TwitterManager.loginSucceededEvent += doOnceWhenAuthorized;
         TwitterCombo.showLoginDialog();

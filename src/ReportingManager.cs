@@ -57,6 +57,11 @@ public class ReportingManager : Singleton<ReportingManager>
     public void ReportFinishPuzzle( PuzzleIdentifier puzzleIdentifier, int caseyDeaths, int sphynxStuns )
     {
         PlayerInputManager input = PlayerInputManager.Instance;
+        if( null == input )
+        {
+            Debug.LogError( "Playerinputmanager is null" );
+            return;
+        }
         string timeBucket = TimeBucket( Singleton<ProgressManager>.GetInstance.MsPlayedOnLevel() );
         string puzzleTimeBucket = TimeBucket( Singleton<ProgressManager>.GetInstance.GetCurrPuzzleTime() );
         string players = input.NumberOfPlayers.ToString();
@@ -80,6 +85,11 @@ public class ReportingManager : Singleton<ReportingManager>
     {
         ProgressManager progress = Singleton<ProgressManager>.GetInstance;
         PlayerInputManager input = PlayerInputManager.Instance;
+        if( null == input )
+        {
+            Debug.LogError( "Playerinputmanager is null" );
+            return;
+        }
         LevelName level = Singleton<SceneLoadManager>.GetInstance.CurrLevelName;
         string timeBucket = TimeBucket( Singleton<ProgressManager>.GetInstance.MsPlayedOnLevel() );
         string players = input.NumberOfPlayers.ToString();

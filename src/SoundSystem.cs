@@ -67,7 +67,7 @@ public class SoundSystem : Singleton<SoundSystem>
 		
 		// We have it, cool. But which to choose (it has a list of 1+ resources, 
 		// pick a random one)?
-		SoundResource randomResource = gotSound.Resources[(int)(Random.value * gotSound.Resources.Count)];
+		SoundResource randomResource = gotSound.Resources[Random.Range(0, gotSound.Resources.Count)];
 
         // Yes. Load it (if not loaded)
 		if (!_loadedSounds.ContainsKey(randomResource.Path))
