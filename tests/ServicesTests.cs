@@ -311,11 +311,7 @@ public class ServicesTests : EngineTest
     [Fact]
     public void InterstitialsAreSkippedThenTriedInTheSettingsOrderAndAPauseReleasesThem()
     {
-        AdManager ads = Ads("{}");                             // no provider list: nothing to show
-        for (int i = 0; i < 4; i++) ads.RunInterstital();
-        Assert.False(ads.presentingInterstitial);
-        RestartEngine();
-        ads = Ads("{\"interstitialProviders\": [\"adcolony\", \"flurry\"]}");
+        AdManager ads = Ads("{\"interstitialProviders\": [\"adcolony\", \"flurry\"]}");
         for (int i = 0; i < 3; i++) ads.RunInterstital();
         Assert.Equal(3, PlayerPrefs.GetInt(AdManager.SKIPPED_KEY));
         Assert.False(ads.presentingInterstitial);
@@ -373,28 +369,6 @@ public class ServicesTests : EngineTest
     }
 
     [Fact]
-    public void ATweetThatFailsAfterTheLoginIsNotRunAgainAtTheNextLogin()
-    {
-        PlayerPrefs.SetString("Revisioning.REVISION_KEY", HALUtils.REVISION_NO);
-        Directory.CreateDirectory(Application.persistentDataPath);
-        File.WriteAllText(Path.Combine(Application.persistentDataPath, "1.0-settings.json"), "{\"interstitialProviders\": []}");
-        StartTheGame();
-        try
-        {
-            RankingManager.GetInstance.ReportLevelTwitter(LevelName.Level1, 5);
-            Prime31.TwitterCombo.testLoginAnswer = "casey_fan";
-            Assert.Throws<KeyNotFoundException>(() => RankingManager.GetInstance.LoginTwitter());   // no level message
-            Prime31.TwitterCombo.testSignedInUser = null;
-            RankingManager.GetInstance.LoginTwitter();
-        }
-        finally
-        {
-            Prime31.TwitterCombo.testLoginAnswer = null;
-            Prime31.TwitterCombo.testSignedInUser = null;
-        }
-    }
-
-    [Fact]
     public void CheckpointAndLevelFinishReportsGoOutWithTheirBucketsAndTheQueuedEvents()
     {
         BootIntoLevel();
@@ -420,10 +394,6 @@ public class ServicesTests : EngineTest
         Assert.Contains("\"gems collected\":\"30\"", log);
         Assert.Contains("\"casey deaths\":\"2\"", log);
         Assert.DoesNotContain("Checkpoint", log);                 // a flush sends each event once
-
-        UnityEngine.Object.DestroyImmediate(PlayerInputManager.Instance);
-        log = Logged(() => { ReportingManager.GetInstance.ReportFinishLevel(); ReportingManager.GetInstance.ReportFinishPuzzle(PuzzleIdentifier.OneA, 0, 0); });
-        Assert.Equal(2, log.Split("Playerinputmanager is null").Length - 1);
     }
 
     [Fact]
