@@ -28,7 +28,7 @@ public class Gamepad_PCKeys : GamepadMonitor
 			jump = getButton (KeyCode.Space),
 			switchCharacter = getButton (KeyCode.Z),
 			itemMenu = getButton (KeyCode.LeftShift),
-			debug = getButton (KeyCode.A),
+			debug = getButton (KeyCode.Alpha0),
 			pause = getButton (KeyCode.Escape),
 			interact = getButton (KeyCode.X),
 			attack = getButton (KeyCode.C)

@@ -127,10 +127,11 @@ public class InputTests : EngineTest, IDisposable
         var pc = new GameObject("Casey").AddComponent<Gamepad_PCKeys>();
         var android = new GameObject("Sphynx").AddComponent<Gamepad_AndroidKeys>();
         pc.Enabled = android.Enabled = true;
-        foreach (KeyCode key in new[] { KeyCode.UpArrow, KeyCode.Space, KeyCode.Alpha6, KeyCode.C })
+        foreach (KeyCode key in new[] { KeyCode.UpArrow, KeyCode.Space, KeyCode.Alpha6, KeyCode.C, KeyCode.A })
             PlayerLoop.PressKey(key);
         PlayerLoop.Run(0.05f);
         Assert.Equal(1f, pc.CurrentState.leftStick.y);
+        Assert.True(pc.CurrentState.rightStick.x == -1f && !pc.CurrentState.debug.held);
         Assert.True(pc.CurrentState.jump.held && pc.CurrentState.attack.held);
         Assert.Equal(1f, android.CurrentState.leftStick.y);
         Assert.True(android.CurrentState.switchCharacter.held);
