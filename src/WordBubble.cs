@@ -80,8 +80,8 @@ public class WordBubble:MonoBehaviour
 	{
 		GUIContent content = new GUIContent( Text );
 		vSize.x = Screen.width / 4;
-		vSize.y = myStyle.CalcHeight(content, vSize.x );
 		myStyle.wordWrap = true;
+		vSize.y = myStyle.CalcHeight(content, vSize.x );
 		rectSize = new Rect( vBoxLoc.x, vBoxLoc.y, vSize.x, vSize.y );
         fBuffer = Screen.width / 20;
 	}

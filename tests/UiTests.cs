@@ -775,6 +775,17 @@ public class UiTests : EngineTest
         Assert.Empty(PlayerLoop.exceptions);
     }
 
+    [Fact]
+    public void WordBubbleBoxIsAsHighAsItsWrappedText()
+    {
+        var skin = ScriptableObject.CreateInstance<GUISkin>();
+        skin.customStyles = new[] { new GUIStyle { name = "WordBubble" } };
+        PlayerLoop.AddResource("MainGUISkin", skin);
+        WordBubble bubble = WordBubble.Create("Look over there, that door was not open before we pulled the lever by the stairs!", new GameObject("Casey"), 1f, 5f);
+        bubble.SendMessage("Start");
+        Assert.Equal(bubble.myStyle.CalcHeight(new GUIContent(bubble.Text), bubble.rectSize.width), bubble.rectSize.height);
+    }
+
     // ---- 10. death and banter quips ----
 
     static DeathQuip Quip(string key, DeathType type, int weighting = 50, bool onGameOver = false)
