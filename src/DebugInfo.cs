@@ -21,9 +21,12 @@ public class DebugInfo : MonoBehaviour
 	{
 		_fpsTimeLeft -= Time.deltaTime;
 		// Averages per-frame rates scaled by timeScale. For example, frames of 0.02 s at scale 1
-		// average 50.
-		_fpsAccum += Time.timeScale / Time.deltaTime;
-		++_fpsFrames;
+		// average 50. Frames with no scaled time (time stopped) are not counted.
+		if( Time.deltaTime > 0 )
+		{
+			_fpsAccum += Time.timeScale / Time.deltaTime;
+			++_fpsFrames;
+		}
 		
 		// Interval ended - update GUI text and start new interval
 		if( _fpsTimeLeft <= 0.0 )
