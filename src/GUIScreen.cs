@@ -41,6 +41,7 @@ public abstract class GUIScreen : MonoBehaviour {
 		
 		s_currentGUIholder.OnClose();
 		Destroy(s_currentGUIholder.gameObject);
+		s_currentGUIholder = null;
 	}
 	
 	public virtual void OnClose() {}
