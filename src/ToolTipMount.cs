@@ -36,12 +36,11 @@ class ToolTipMount : VALVAVELBehaviour
 		{
 			// Through SetUseIcon, so the bubble shows or hides with the icon.
 			toolTipContainer.SetUseIcon(useIcon);
-			
-			// Cancelling before rescheduling keeps exactly one pending EndToolTip, so the tooltip
-			// lives 0.2 s after the last call.
-			CancelInvoke("EndToolTip");
 		}
 
+		// Cancelling before rescheduling keeps exactly one pending EndToolTip, so the tooltip
+		// lives 0.2 s after the last call.
+		CancelInvoke("EndToolTip");
 		Invoke("EndToolTip", secondsBeforeDisappear);
 	}
 
