@@ -9,6 +9,9 @@ public class FriendButton : VALVAVELBehaviour
     public UILabel nameLabel;
     public UILabel scoreLabel;
 
+    // The face's own material, with its texture copy; released when replaced or destroyed.
+    private Material faceMat1;
+
     /// <summary>
     /// T picks the score table, and the leaderboard value converted to int is the index. Returns
     /// false and hides the row when the score is zero.
@@ -49,7 +52,8 @@ public class FriendButton : VALVAVELBehaviour
         // Image
         Shader faceShader = Shader.Find("Unlit/Transparent Colored");
         if (null != friend.texture && null != faceShader) {
-            Material faceMat1 = new Material(faceShader);
+            OnDestroy(); // releases the previous face
+            faceMat1 = new Material(faceShader);
             // The texture is copied, so the material does not share friend.texture.
             faceMat1.mainTexture = (Texture2D)Instantiate(friend.texture);
             this.faceTexture.material = faceMat1;
@@ -68,5 +72,14 @@ public class FriendButton : VALVAVELBehaviour
         // Enable self
         NGUITools.SetActive(this.gameObject, true);
         return true;
+    }
+
+    private void OnDestroy()
+    {
+        if (null != faceMat1)
+        {
+            Destroy(faceMat1.mainTexture);
+            Destroy(faceMat1);
+        }
     }
 }
