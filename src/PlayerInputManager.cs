@@ -184,6 +184,9 @@ public sealed class PlayerInputManager : VALVAVELBehaviour
         {
             Instance = null;
         }
+        // The gesture events are static, so fly mode's handlers must not outlive this manager.
+        TouchGestureReader.OnDoubleTap -= FlyMode_TouchGestureReader_OnTap;
+        TouchGestureReader.OnSwipe -= FlyMode_TouchGestureReader_OnSwipe;
     }
 
     private void FixedUpdate()
