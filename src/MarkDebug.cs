@@ -29,7 +29,8 @@ public class MarkDebug : MonoBehaviour
 			var corpses = FindObjectsOfType(typeof(CaseyCorpse)) as CaseyCorpse[];
 			foreach (var corpse in corpses)
 			{
-				Destroy(corpse);
+				// Resurrect destroys the whole corpse, not only this component.
+				corpse.Resurrect();
 			}
 		}
 
