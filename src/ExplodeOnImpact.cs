@@ -7,12 +7,12 @@ using UnityEngine;
 public class ExplodeOnImpact : Explodes
 {
     /// <summary>
-    /// Compared against the rigidbody speed at the moment of contact, in units per second.
+    /// Compared against the impact speed (the two bodies' relative speed), in units per second.
     /// </summary>
     public float minExplodeVelocity;
 
     void OnCollisionEnter(Collision col)
     {
-        if (GetComponent<Rigidbody>().velocity.magnitude >= minExplodeVelocity) Explode();
+        if (col.relativeVelocity.magnitude >= minExplodeVelocity) Explode();
     }
 }

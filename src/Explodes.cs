@@ -36,7 +36,7 @@ public class Explodes : VALVAVELBehaviour
 		// Either value near zero skips the force pass entirely.
 		if (ExplosionRadius > 1e-05f && ExplosionForce > 1e-05f)
 			applyExplosionToRBs();
-		if (KillRadius > 1e-05f)
+		if (KillActorsInRange && KillRadius > 1e-05f)
 			killActorsInRange();
 
 		if (ExplosionPrefab)
@@ -85,9 +85,8 @@ public class Explodes : VALVAVELBehaviour
 		foreach (Collider hit in colliders)
 			hit.gameObject.IfComponent<Actor>(x =>
 			{
-				// An actor named exactly "Sphynx" is never killed here, whatever KillSphynx is set
-				// to.
-				if (x.gameObject.name.Equals("Sphynx"))
+				// An actor named exactly "Sphynx" is killed here only when KillSphynx is set.
+				if (!KillSphynx && x.gameObject.name.Equals("Sphynx"))
 					return;
 
 				GameObject corpse = x.DieAndGetCorpse(DeathType.Explosion);
@@ -113,6 +112,9 @@ public class Explodes : VALVAVELBehaviour
 
 	public void OnAttack(Attackable.AttackInfo attackInfo)
 	{
+		// Destroy is deferred, so the prop stops listening first: a second hit in the same frame
+		// does not explode it again.
+		GetComponent<Attackable>().OnAttack -= OnAttack;
 		Explode();
 	}
 

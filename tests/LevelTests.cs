@@ -1008,6 +1008,32 @@ public class LevelTests : EngineTest
 	}
 
 	[Fact]
+	public void ExplosivesBlowOnAHardHitOrOnceForTwoHitsAndKillOnlyWhenSetTo()
+	{
+		var rat = Make<Actor>("Rat", 1);
+		Body(rat);
+		int deaths = 0;
+		rat.OnDie += (s, e) => deaths++;
+		var keg = Make<ExplodeOnImpact>("Keg");
+		keg.rigidbody.useGravity = false;
+		keg.minExplodeVelocity = 5;
+		var crate = Make<BoxCollider>("Crate", -1);
+		var barrel = Make<Attackable>("Barrel", 2).gameObject.AddComponent<Explodes>();
+		barrel.KillActorsInRange = true;
+		Step();
+		keg.SendMessage("OnCollisionEnter", new Collision(crate, V(2, 0)));
+		Step();
+		Assert.False(keg == null);
+		keg.SendMessage("OnCollisionEnter", new Collision(crate, V(8, 0)));
+		Step();
+		Assert.True(keg == null);
+		Assert.Equal(0, deaths);
+		Hit(barrel);
+		Hit(barrel);   // both heroes strike in one frame
+		Assert.Equal(1, deaths);
+	}
+
+	[Fact]
 	public void ZonesBlowSlideAndLiftHeroes()
 	{
 		var casey = Hero<ActorCasey>("Casey");
