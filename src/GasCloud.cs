@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 
@@ -19,7 +20,7 @@ public class GasCloud : VALVAVELBehaviour
   public bool recalculateDensityNow;
 
   private float _resurrectGasCountdown;
-  private GameObject _resurrectGasObject;
+  private List<GameObject> _resurrectGasObjects = new List<GameObject>();
 
   private void Start() {
     (collider as BoxCollider).size = new Vector3(wide, high, 15);
@@ -56,13 +57,13 @@ public class GasCloud : VALVAVELBehaviour
       recalculateDensityNow = false;
     }
 
-    // Only one resurrected gas is tracked at a time. It is reactivated once the countdown crosses
-    // zero.
+    // Every resurrected gas waits for the one countdown, which each new request restarts; all of
+    // them are reactivated once it crosses zero.
     if (_resurrectGasCountdown <= 0) return;
     _resurrectGasCountdown -= Time.deltaTime;
     if (_resurrectGasCountdown > 0) return;
-    NGUITools.SetActive(_resurrectGasObject, true);
-    _resurrectGasObject = null;
+    foreach (var o in _resurrectGasObjects) NGUITools.SetActive(o, true);
+    _resurrectGasObjects.Clear();
   }
 
   public void RequestExplosion() {
@@ -82,7 +83,7 @@ public class GasCloud : VALVAVELBehaviour
     o.transform.localPosition = allGone.transform.localPosition;
     NGUITools.SetActive(o, false);
     _resurrectGasCountdown = secondsToRespawn;
-    _resurrectGasObject = o;
+    _resurrectGasObjects.Add(o);
     // The burnt-out gas lingers for half of the new gas's secondsToSpread before it is destroyed.
     Destroy(allGone.gameObject, o.GetComponent<Combustable>().secondsToSpread / 2f);
   }

@@ -25,11 +25,13 @@ public class SpikeableObject : VALVAVELBehaviour
 	}
 
 	RigidbodyConstraints _constraintsCache;
+	int _freezes;
 	public void Freeze(float frozenTime)
 	{
-		// Calling Freeze again while frozen caches FreezeAll, so the earlier timer ends up
-		// restoring FreezeAll and the object stays locked.
-		_constraintsCache = FreezeTarget.constraints;
+		// Only the first of overlapping freezes caches the constraints, and the last timer to end
+		// restores them.
+		if(_freezes++ == 0)
+			_constraintsCache = FreezeTarget.constraints;
 		FreezeTarget.constraints = RigidbodyConstraints.FreezeAll;
 		StartCoroutine(unfreezeInTime(frozenTime));
 	}
@@ -37,6 +39,7 @@ public class SpikeableObject : VALVAVELBehaviour
 	IEnumerator unfreezeInTime(float time)
 	{
 		yield return new WaitForSeconds(time);
-		FreezeTarget.constraints = _constraintsCache;
+		if(--_freezes == 0)
+			FreezeTarget.constraints = _constraintsCache;
 	}
 }

@@ -1034,6 +1034,33 @@ public class LevelTests : EngineTest
 	}
 
 	[Fact]
+	public void GasComesBackForEveryBurntPuffAndASpikedCorpseFreesAfterItsLastFreeze()
+	{
+		var puff = Burnable("Puff", -50);
+		puff.gameObject.AddComponent<BoxCollider>();
+		puff.gameObject.AddComponent<Gas>().visibleGas = Spot("Look", -50, 0, puff).gameObject;
+		var cloud = Make<BoxCollider>("Cloud").gameObject.AddComponent<GasCloud>();
+		cloud.gasPrefab = puff.gameObject;
+		cloud.densityY = 1;
+		var corpse = Make<Rigidbody>("Corpse", 9);
+		corpse.useGravity = false;
+		corpse.constraints = RigidbodyConstraints.FreezeRotation;
+		var spikes = corpse.gameObject.AddComponent<SpikeableObject>();
+		Run(0.1f);
+		foreach (Gas gas in cloud.GetComponentsInChildren<Gas>()) gas.GetComponent<Combustable>().Ignite(false);
+		spikes.Freeze(1);
+		Run(0.5f);
+		spikes.Freeze(1);
+		Run(0.7f);
+		Assert.Equal(RigidbodyConstraints.FreezeAll, corpse.constraints);
+		Run(0.5f);
+		Assert.Equal(RigidbodyConstraints.FreezeRotation, corpse.constraints);
+		Assert.Empty(cloud.GetComponentsInChildren<Gas>());
+		Run(21);
+		Assert.Equal(2, cloud.GetComponentsInChildren<Gas>().Length);
+	}
+
+	[Fact]
 	public void ZonesBlowSlideAndLiftHeroes()
 	{
 		var casey = Hero<ActorCasey>("Casey");
