@@ -26,7 +26,7 @@ public class Platform_Sine : MonoBehaviour
 		Vector3 newPos = _origPos + Vector3.up*DeltaHeight*(1 - Mathf.Cos(Mathf.PI*2*((Time.time + Offset)/PeriodSeconds)));
 
 		if (_rb != null)
-			_rb.AddForce(newPos - transform.position - _rb.velocity, ForceMode.VelocityChange);
+			_rb.AddForce((newPos - transform.position)/Time.fixedDeltaTime - _rb.velocity, ForceMode.VelocityChange);
 		else
 			transform.Translate(newPos - transform.position);
 	}

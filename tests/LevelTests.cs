@@ -1002,7 +1002,7 @@ public class LevelTests : EngineTest
 		Assert.False(shaky.animation.isPlaying);
 		Run(0.2f);
 		Assert.True(shaky.animation.IsPlaying("Collapse"));
-		Assert.InRange(lift.transform.position.y, 0.5f, 4f);   // it trails the curve: each step closes 1/50 of the gap
+		Assert.InRange(lift.transform.position.y - 2 * (1 - Mathf.Cos(Mathf.PI * Time.time / 2)), -0.1f, 0.1f);   // it rides the curve
 		Run(2);
 		Assert.False(shaky.animation.isPlaying);
 	}
