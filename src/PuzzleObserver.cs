@@ -74,13 +74,25 @@ public class PuzzleObserver : VALVAVELBehaviour
 
 	private void FixedUpdate()
 	{
-		// Checked every tick; endPuzzle runs again on each tick the player stays inside the
-		// region.
+		// Checked every tick until the player is inside the region; the check then stops, so the
+		// puzzle ends once.
 		if (this.ElevatorExit != null && this.ElevatorExit.Contains(ActorCasey.currInstance.transform.position))
 		{
 			Singleton<GameCamera>.GetInstance.SetBaseController(null);
+			base.enabled = false;
 			this.endPuzzle();
 		}
+	}
+
+	private void OnDestroy()
+	{
+		this.Entrance.OnTrigger -= this.Entrance_OnTrigger;
+		if (this.Exit != null)
+		{
+			this.Exit.OnTrigger -= this.Exit_OnTrigger;
+		}
+		ActorCasey.currInstance.OnDie -= this.ActorCasey_OnDie;
+		ActorSphynx.currInstance.OnInjure -= this.ActorSphynx_OnStun;
 	}
 
 	private void ActorCasey_OnDie(object sender, EventArgs e)

@@ -690,6 +690,33 @@ public class LevelTests : EngineTest
 
 	// ---- Puzzles
 
+	[Fact]
+	public void PuzzleLeftByTheElevatorEndsOnce()
+	{
+		PuzzleObserver puzzle = null;
+		PlayLevel(r =>
+		{
+			Hero<ActorCasey>("Casey");
+			Hero<ActorSphynx>("Sphynx");
+			Make<PlayerInputManager>("Players").enabled = false;
+			puzzle = Make<PuzzleObserver>("Puzzle");
+			puzzle.PuzzleConfig = new PuzzleObserver.PuzzleScoreRange { PerfectTime = 60 };
+			puzzle.Entrance = Make<BoxCollider>("Entrance", -5).gameObject.AddComponent<AirlockDoor>();
+			Spot("Slider", -4, 0, puzzle.Entrance);
+			(puzzle.ElevatorExit = Make<Bounds2D>("Lift", 20)).Size = new Vector2(4, 4);
+		});
+		var page = PanelManager.GetInstance.puzzleSummaryPanelController;
+		page.LabelTime = page.LabelLivesUsed = page.LabelScore = Make<UILabel>("Label");
+		page.puzzleTitle = Make<UILocalize>("Title");
+		page.twitterButton = Make<UIButton>("Tweet");
+		page.medals = new[] { Make<UISprite>("Gold"), Make<UISprite>("Silver"), Make<UISprite>("Bronze") };
+		puzzle.Entrance.trigger();
+		ActorCasey.currInstance.transform.position = V(20, 0);
+		string log = Logged(() => Run(0.2f));
+		Assert.Equal(2, log.Split("\"eventId\":\"Puzzle ").Length);
+		Assert.Empty(PlayerLoop.exceptions);
+	}
+
 	// Stands a stone on each plate whose pattern entry is 1 and takes it off the others.
 	static void Press(SwitchRegion[] plates, params int[] pattern)
 	{
