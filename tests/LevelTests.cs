@@ -688,6 +688,18 @@ public class LevelTests : EngineTest
 		Assert.True(doors.All(d => !d.gameObject.activeSelf));
 	}
 
+	[Fact]
+	public void DestroyedElectricDoorLeavesTheStaticEvent()
+	{
+		var door = Make<LvlTwoElecDoorListen>("Door");
+		door.gameObject.SetActive(false);   // its room hidden and shown again
+		door.gameObject.SetActive(true);
+		UnityEngine.Object.Destroy(door.gameObject);
+		Step();
+		var open = (Delegate)typeof(LvlTwoElecDoorTrig).GetField("onElectricDoorOpen", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+		Assert.DoesNotContain(open?.GetInvocationList() ?? new Delegate[0], d => ReferenceEquals(d.Target, door));
+	}
+
 	// ---- Puzzles
 
 	[Fact]
