@@ -16,9 +16,9 @@ public class HexDoll : Spawner {
             attackInfo.DeathTypeFromAttack == DeathType.CaseyUpgradedBaton ||
             attackInfo.DeathTypeFromAttack == DeathType.SphynxClaws)
         {
-            // Progress and the achievement are counted before Destroy, once per qualifying hit;
-            // Destroy takes effect at frame end, so a second hit in the same frame would count
-            // again.
+            // Destroy takes effect at frame end, so the doll stops listening first: a second hit in
+            // the same frame counts nothing.
+            GetComponent<Attackable>().OnAttack -= Attackable_OnAttack;
             Singleton<ProgressManager>.GetInstance.AddProgressValue(ProgressCode.SmashedSmashables, 1);
             Singleton<AchievementsManager>.GetInstance.AddProgress(new AchievementCategory
             {

@@ -48,7 +48,7 @@ protected void CheckMixEvents(){
 		BanterHairball.BeginTalk();
 		goHairball.SetActive(true);
 		EventHairball = true;
-	}else if(CrushedScarab&&MummyPrincessHead&&OunceOfOoze&&DrownedRat&&EventHairball&&!EventShardDrop){
+	}else if(CrushedScarab&&MummyPrincessHead&&OunceOfOoze&&DrownedRat&&Hairball&&EventHairball&&!EventShardDrop){
 			goShard.Switch(gameObject,true);
 			EventShardDrop = true;
 	}

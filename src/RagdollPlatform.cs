@@ -11,7 +11,9 @@ public class RagdollPlatform : VALVAVELBehaviour
 
 	private void FixedUpdate()
 	{
-		// Follows the bone's position each physics step but keeps a fixed upright rotation.
+		// Follows the bone's position each physics step, at the velocity of that move, but keeps a
+		// fixed upright rotation.
+		velocity = (TargetBone.transform.position - transform.position)/Time.fixedDeltaTime;
 		transform.position = TargetBone.transform.position;
 		transform.rotation = Quaternion.identity;
 	}

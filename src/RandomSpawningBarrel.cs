@@ -23,7 +23,9 @@ public class RandomSpawningBarrel : VALVAVELBehaviour
 	/// </summary>
 	protected virtual void OnAttack(Attackable.AttackInfo attackInfo)
 	{
-		// Progress is counted before spawning, even when no item table is set.
+		// Destroy takes effect at frame end, so the barrel stops listening first: later hits in the
+		// same frame do nothing. Progress is counted before spawning, even when no item table is set.
+		GetComponent<Attackable>().OnAttack -= OnAttack;
 		Singleton<ProgressManager>.GetInstance.AddProgressValue(ProgressCode.SmashedSmashables, 1);
 
 		if (ItemLookupTable != null)
@@ -31,8 +33,7 @@ public class RandomSpawningBarrel : VALVAVELBehaviour
 				ItemLookupTable.GetRandomGameObjectByProbability, transform.position, Quaternion.identity);
 		if (DestroyFXPrefab != null)
 			Instantiate(DestroyFXPrefab, transform.position, Quaternion.identity);
-		// Destroyed on the first attack; later hits in the same frame would repeat the steps
-		// above.
+		// Destroyed on the first attack.
 		Destroy(this.gameObject);
 	}
 }
