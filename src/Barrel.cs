@@ -13,6 +13,8 @@ public class Barrel : VALVAVELBehaviour
 	
 	protected virtual void OnAttack(Attackable.AttackInfo attackInfo)
 	{
+		// Destroy takes effect at frame end, so the barrel stops listening first.
+		GetComponent<Attackable>().OnAttack -= OnAttack;
 		Singleton<ProgressManager>.GetInstance.AddProgressValue(ProgressCode.SmashedSmashables, 1);
 		if(PrefabToSpawn != null)
 		{

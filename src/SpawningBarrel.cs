@@ -12,6 +12,8 @@ public class SpawningBarrel : VALVAVELBehaviour
 	}
 
   public virtual void OnAttack(Attackable.AttackInfo attackInfo) {
+    // Destroy takes effect at frame end, so the barrel stops listening first.
+    GetComponent<Attackable>().OnAttack -= OnAttack;
     // Every attack counts as a smash, whether or not anything spawns.
     ProgressManager.GetInstance.AddProgressValue(ProgressCode.SmashedSmashables, 1);
     if (PrefabToSpawn != null) {
