@@ -68,7 +68,9 @@ public sealed class ActorCasey : ActorPlayerChar
 	
 	public void CushionFall()
 	{
-		_cushionedFall = true;
+		// Only a body in the air has a fall to cushion; walking into water gives none.
+		if(Walker.FloorCollision == null)
+			_cushionedFall = true;
 	}
 	
 	private bool PlayingAttackAnimation
@@ -830,7 +832,10 @@ public sealed class ActorCasey : ActorPlayerChar
 		public override void exitState (ActorCasey actor)
 		{
 			// Clearing it makes the next fall state measure from its own entry height; a water
-			// cushion covers only the fall it was given in.
+			// cushion covers only the fall it was given in. An attack in mid-air goes on with the
+			// same fall.
+			if(actor._stateMachine.CurrentState is CaseyJumpAttackState)
+				return;
 			actor._fallStartY = null;
 			actor._cushionedFall = false;
 		}
@@ -961,6 +966,9 @@ public sealed class ActorCasey : ActorPlayerChar
 
 		public override void exitState (ActorCasey actor)
 		{
+			// Falling on after the clip is the same fall.
+			if(actor._stateMachine.CurrentState is CaseyFallState)
+				return;
 			actor._fallStartY = null;
 			actor._cushionedFall = false;
 		}
@@ -1042,6 +1050,7 @@ public sealed class ActorCasey : ActorPlayerChar
 		{
 			// Reset death stack.
 			actor._fallStartY = null;
+			actor._cushionedFall = false;
 			// ... teleport Casey away into oblivion
 			actor.transform.position = actor.ResetPosition + 100.0f * Vector3.back;
 			// ... disable controls

@@ -359,6 +359,7 @@ public class ActorsTests : EngineTest
         {
             Zone("Water", V(12, 2), V(4, 4, 4), typeof(Water));
             Zone("Poison", V(30, 2), V(4, 4, 4), typeof(Water)).GetComponent<Water>().DeadlyDeadlyPoisonWater = true;
+            Zone("Shallows", V(70, 0), V(8, 1, 4), typeof(Water));
         });
         Put(casey, 12, 2);
         Run(8.5f);
@@ -380,6 +381,36 @@ public class ActorsTests : EngineTest
         Run(0.2f);
         Assert.Equal(1, Progress("CaseyDeaths", "ToxicPool"));
         Assert.Equal(6, casey.Lives);
+
+        // Neither poison he jumped into nor shallows he stood in cushion a later fall.
+        foreach (float x in new[] { 27f, 70f })
+        {
+            Run(12f);
+            Put(casey, x, 1);
+            Run(0.2f);
+            PlayerLoop.PressKey(KeyCode.RightArrow);
+            if (x < 30) Tap(KeyCode.Alpha1);
+            Run(0.3f);
+            PlayerLoop.ReleaseKey(KeyCode.RightArrow);
+            Run(12f);
+            Put(casey, 0, 9);
+            Run(1.5f);
+        }
+        Assert.Equal(2, Progress("CaseyDeaths", "ToxicPool"));
+        Assert.Equal(3, Progress("CaseyDeaths", "Falling"));
+    }
+
+    [Fact]
+    public void AnAttackLowInAHighFallKeepsTheFallsStartSoTheFallStillKills()
+    {
+        Level();
+        Put(casey, 0, 9);
+        Run(0.4f);
+        Assert.True(At(casey).y < 7f);
+        Tap(KeyCode.Alpha3);
+        Run(1f);
+        Assert.Equal(1, Progress("CaseyDeaths", "Falling"));
+        Assert.Equal(8, casey.Lives);
     }
 
     static GameObject Enemy(string name, Vector3 at, float height, TargetType type)
