@@ -537,7 +537,7 @@ public class Ghost : VALVAVELBehaviour, IGhost {
 	{
 		CancelInvoke("CalculateState");
 		Singleton<ProgressManager>.GetInstance.AddProgressValue(ProgressCode.IlluminatedGhosts, 1);
-		if(null != GemPrefab && GemCount > 0)
+		for(int i = 0; null != GemPrefab && i < GemCount; i++)
 			ItemGem.SpawnGem(GemPrefab, transform.position + Vector3.up * 2.0f);
 		Destroy(gameObject);
 	}

@@ -802,6 +802,9 @@ public class ActorsTests : EngineTest
         {
             Zone("Dark", V(0, 5), V(100, 20, 10), typeof(TriggerTheDark));
             doll = Doll(V(12, 1.5f));
+            var g = doll.PrefabToSpawn.GetComponent<Ghost>();
+            g.GemPrefab = Prefab("Gem");
+            g.GemCount = 3;
             UnityEngine.Object.Instantiate(casey.CorpsePrefab, V(16, 1), Quaternion.identity);
             (light = casey.flashLight).secondsToDrain = 1;
         });
@@ -831,6 +834,7 @@ public class ActorsTests : EngineTest
         Tap(KeyCode.Alpha3);
         Run(0.5f);
         Assert.True(doll == null && spawned == null);
+        Assert.Equal(3, UnityEngine.Object.FindObjectsOfType(typeof(ItemGem)).Length);
         Assert.Equal(1, Progress("MonsterDeath", "KillHexDolls"));
         Assert.Equal(1, Saved.GetLevelProgressValue(ProgressCode.SmashedSmashables));
         Assert.Equal(1, Saved.GetLevelProgressValue(ProgressCode.IlluminatedGhosts));
