@@ -257,7 +257,8 @@ public sealed class ActorCasey : ActorPlayerChar
         CurInputState = gm != null ? gm.CurrentState : GamepadState.Zero;
 
 		if(!IsUsingCrowbar && !IsUsingFlare){
-			_breakOverrideAnimation = CurInputState.attack.pressed || CurInputState.interact.pressed || CurInputState.jump.pressed;
+			// A press breaks a running celebration until its coroutine ends.
+			_breakOverrideAnimation = _startedAnimationCoroutine && (_breakOverrideAnimation || CurInputState.attack.pressed || CurInputState.interact.pressed || CurInputState.jump.pressed);
 
 			if(CurInputState.interact.pressed)
 				pressUseButton();
@@ -1122,13 +1123,17 @@ public sealed class ActorCasey : ActorPlayerChar
 		public override void enterState (ActorCasey actor, params object[] configuration)
 		{
 			// Invulnerability starts here and updateInvulnerability clears it after InvulnTimeMax
-			// (3 s) of fixed steps, which also ends the blinking coroutine started below.
+			// (3 s) of fixed steps, which also ends the blinking coroutine started below. After a
+			// death while still invulnerable the count starts over and the running blink goes on.
+			bool blinking = actor.IsInvulnerable;
 			actor.IsInvulnerable = true;
+			actor._invulnTimeCurrent = 0f;
 			
 			// play visual effect
 			respawnSpray = (GameObject)Instantiate( actor.RespawnSprayPrefab,
 				new Vector3( actor.transform.position.x, actor.transform.position.y-0.2f, actor.transform.position.z ), Quaternion.identity);
-			actor.StartCoroutine(actor.flashWhenInvulnerable());
+			if(!blinking)
+				actor.StartCoroutine(actor.flashWhenInvulnerable());
 			
 			_timeCounter = 0.0f;
 		}
