@@ -312,6 +312,8 @@ public sealed class ActorSphynx : ActorPlayerChar
 
         public bool fixedUpdate(ActorSphynx sphynx, GamepadState padState)
         {
+            // Held off on each step, since an old mode's onExit and the base fixed update turn it on.
+            sphynx.RB.useGravity = false;
             sphynx.RB.velocity = Vector3.zero;
             return true;
         }
@@ -577,8 +579,8 @@ public sealed class ActorSphynx : ActorPlayerChar
 
     public override void OnAttack(Attackable.AttackInfo attackInfo)
     {
-        // Hits during the post-stun window are ignored entirely.
-        if (_invulnerable)
+        // Hits during the post-stun window or the injury's death and respawn are ignored entirely.
+        if (_invulnerable || _specialMode is InjuredMode)
             return;
 
         // Knockback goes away from the attacker, up and sideways.
