@@ -121,7 +121,12 @@ public abstract class ActorPlayerChar : Actor
 
 		FloorDetector = transform.Find("CharacterModel/FloorDetector").GetComponent<LevelDetector>();
 
-        pressUseButton();
+        // Nothing is used at spawn; the hands get the use centre their first use would give them,
+        // so a held item's press still reaches a lever.
+        if (null == unequippedItem.useCenter)
+        {
+            unequippedItem.useCenter = unequippedItem.transform;
+        }
 
         base.actorStart();
 	}
@@ -347,7 +352,7 @@ public abstract class ActorPlayerChar : Actor
             }
         }
         // If just changed direction, apply more force
-        if (Mathf.Sign(CurInputState.leftStick.x)!=0 && Mathf.Sign(CurInputState.leftStick.x) != Mathf.Sign(RB.velocity.x))
+        if (CurInputState.leftStick.x!=0 && Mathf.Sign(CurInputState.leftStick.x) != Mathf.Sign(RB.velocity.x))
         {
             moveForce *= 2f;
             if (Walker.FloorCollision != null)
