@@ -38,14 +38,15 @@ public class Flashlight : ProgressItem
 
 		bool isOn = false;
 
-		// A spent light stays off until fully recharged, even in the dark.
+		// A spent light stays off until fully recharged, even in the dark; the next frame turns it
+		// on if it is dark.
 		if (isSpent)
 		{
 			if (powerPercentage >= 1)
 			{
 				powerPercentage = 1;
 				isSpent = false;
-				isOn = true;
+				isOn = false;
 			}
 			else
 			{
