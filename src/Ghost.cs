@@ -23,6 +23,9 @@ public class Ghost : VALVAVELBehaviour, IGhost {
 	const float travelSmoothing = 10.0f;	// How much to smooth out movement vector over multiple frames
 	
 	private static float dontTauntCountdown = 10.0f;
+	// The time of the step that last counted the shared countdown down, so that it runs once a step
+	// however many ghosts there are.
+	private static float dontTauntCountedAt = -1f;
 	// Lower/upper bounds, in seconds, on how long until the ghost will taunt when it hasn't yet seen Casey.
 	private const float TAUNT_MIN_TIME = 5.0f;
 	private const float TAUNT_MAX_TIME = 10.0f;
@@ -271,7 +274,11 @@ public class Ghost : VALVAVELBehaviour, IGhost {
 
 		eating = false;
 		
-		if(dontTauntCountdown > 0) dontTauntCountdown -= Time.fixedDeltaTime;
+		if(dontTauntCountdown > 0 && dontTauntCountedAt != Time.time)
+		{
+			dontTauntCountdown -= Time.fixedDeltaTime;
+			dontTauntCountedAt = Time.time;
+		}
 		
 		if(!_tauntedYet) // haven't seen casey yet
 		{
