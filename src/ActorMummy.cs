@@ -178,9 +178,10 @@ public class ActorMummy : Actor {
             actor.WalkingDirection = (int)Mathf.Sign(diff.x);
 
             var acceleration = actor.MaxSpeedAngry - Mathf.Abs(actor.rigidbody.velocity.x);
-            // Headroom left below MaxSpeedAngry. At the default 0.02 s step, headroom under 0.007
-            // is added as is; otherwise the full 0.35 is added. Example: speed 1.0 becomes 1.35.
-            var forceAmount = acceleration - actor.WalkForce * Time.fixedDeltaTime < 0 ? acceleration : actor.WalkForce;
+            // Headroom left below MaxSpeedAngry. Headroom under WalkForce (0.35) is added as is, so
+            // speed stops at MaxSpeedAngry; otherwise the full 0.35 is added. Example: speed 1.0
+            // becomes 1.35, speed 1.4 becomes 1.5.
+            var forceAmount = acceleration - actor.WalkForce < 0 ? acceleration : actor.WalkForce;
 
             if(Mathf.Abs(diff.x) < 0.5f) {
                 // Within half a unit horizontally it stops dead, including any vertical velocity.

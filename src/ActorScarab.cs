@@ -133,9 +133,9 @@ public class ActorScarab : Actor {
             actor.WalkingDirection = (int)Mathf.Sign(diff.x);
 
             var acceleration = actor.MaxSpeedAngry - Mathf.Abs(actor.rigidbody.velocity.x);
-            // With defaults (3 and 1) at a 0.02 s step, headroom under 0.02 is added as is;
+            // With defaults (3 and 1), headroom under 1 is added as is, so speed stops at 3;
             // otherwise a full 1 is added.
-            var forceAmount = acceleration - actor.WalkForce * Time.fixedDeltaTime < 0 ? acceleration : actor.WalkForce;
+            var forceAmount = acceleration - actor.WalkForce < 0 ? acceleration : actor.WalkForce;
 
             if(Mathf.Abs(diff.x) < 0.5f) {
                 // Brakes gradually instead of stopping: 10% per step, so 3 becomes 2.7.
