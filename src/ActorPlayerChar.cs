@@ -121,13 +121,6 @@ public abstract class ActorPlayerChar : Actor
 
 		FloorDetector = transform.Find("CharacterModel/FloorDetector").GetComponent<LevelDetector>();
 
-        // Nothing is used at spawn; the hands get the use centre their first use would give them,
-        // so a held item's press still reaches a lever.
-        if (null == unequippedItem.useCenter)
-        {
-            unequippedItem.useCenter = unequippedItem.transform;
-        }
-
         base.actorStart();
 	}
 	

@@ -48,7 +48,8 @@ public class UsableItem : TargetDetector
     {
         bool interactTarget = false;
 
-        List<Target> targets = DetectTargets(useCenter);
+        // Without a useCenter the object's transform is used, as in Use.
+        List<Target> targets = DetectTargets(null == useCenter ? transform : useCenter);
         // Every target with a UseButtonTarget is notified, not just the first. The result is true
         // if any was.
         foreach (Target target in targets)
@@ -67,8 +68,7 @@ public class UsableItem : TargetDetector
     //  call to process use for this item based on its place in the world.
     public bool Use()
     {
-        // The fallback is written back, so later calls to TryInteractUseButtonTarget also use this
-        // transform.
+        // The fallback is written back to useCenter.
         if (null == useCenter)
         {
             useCenter = transform;
